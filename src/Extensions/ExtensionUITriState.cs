@@ -1,0 +1,661 @@
+using System;
+using System.Text;
+
+using Crestron.DeviceDrivers.EntityModel.Data;
+
+using SOLNOTEC.BaseClass;
+using Crestron.DeviceDrivers.SDK.EntityModel;
+
+namespace SOLNOTEC.SDK.Extension
+{
+	/// <summary>
+	/// Extension UI Class
+	/// </summary>
+	public class CPLLCSDKExtensionUITriState : CPLLCSDKExtensionUIBase
+	{
+		public const int totalIDs = 3;
+		
+		public System.Action<string, string> onStateChanged;
+		public System.Action<bool> onValueChanged;
+		public System.Action onStopPressed;
+		public System.Action<bool> onTiltPressed;
+		public System.Action onButtonPressed;
+		
+		private CPLLCSDKExtensionUIButton _Button;
+		private CPLLCSDKUIXButton _ok;
+		private CPLLCSDKUIXButton _cancel;
+		private CPLLCSDKUIXButton _pause;
+		private CPLLCSDKExtensionUIPrompts _prompts;
+		private CPLLCSDKExtensionUITransitions _transitions;
+		private CPLLCSDKExtensionUIOCS _ocs;
+		private CPLLCSDKExtensionUIAutoClose _autoClose;
+		private CPLLCSDKExtensionUIFeedback _feedback;
+		private CPLLCSDKExtensionUIButton _tiltOpenButton;
+		private CPLLCSDKExtensionUIButton _tiltCloseButton;
+		
+		private bool _hasAutoClose = false;
+		private bool _isEmpty = false;
+		private bool _hasStop = false;
+		
+		public CPLLCSDKExtensionUITriState(ICPLLCOwner owner, SOLNOTECBaseDevice device, CPLLCSDKDeviceSettings settings, int id, CPLLCSDKUIXButton close, CPLLCSDKUIXButton open, CPLLCSDKUIXButton stop)
+		{
+			setOwner(owner);
+			setDevice(device);
+			setSettings(settings);
+			
+			setCoverType(getSettings().coverType);
+
+			setId(id);
+			Prefix = "TriState";
+			
+			setOpen(open);
+			setClose(close);
+			setPause(stop);
+			
+			set_hasStop(getSettings().hasAuto || getSettings().promptAuto);
+
+			setPrompts(new CPLLCSDKExtensionUIPrompts(getOwner(), getDevice(), getSettings(), id, false));
+			setTransitions(new CPLLCSDKExtensionUITransitions(getOwner(), getDevice(), getSettings(), id, false));
+			setOCS(new CPLLCSDKExtensionUIOCS(getOwner(), getDevice(), getSettings(), id, getClose(), getOpen(), getStop(), false, false));
+			id += 2;
+			setAutoClose(new CPLLCSDKExtensionUIAutoClose(getOwner(), getDevice(), getSettings(), id, getClose(), getOpen(), false));
+			id += 2;
+			setFeedback(new CPLLCSDKExtensionUIFeedback(getOwner(), getDevice(), getSettings(), id, getClose(), getOpen()));
+			
+			SOLNOTECTriStateDevice device2 = (SOLNOTECTriStateDevice)getDevice();
+			if (device2.hasOpenTilt)
+			{
+				setTiltOpenButton(new CPLLCSDKExtensionUIButton(getOwner(), getPrefix(), id, createButton("extOpenTilt", "Open", "Open")));
+				id += 1;
+			}
+			if (device2.hasCloseTilt)
+			{
+				setTiltCloseButton(new CPLLCSDKExtensionUIButton(getOwner(), getPrefix(), id, createButton("extCloseTilt", "Close", "Close")));
+				id += 1;
+			}
+			
+		}
+		
+		// ============================================================ //
+		
+		public bool Value
+		{
+			get
+			{
+				return getOCS().Value;
+			}
+		}
+		
+		public bool isMoving
+		{
+			get
+			{
+				return getOCS().isMoving;
+			}
+		}
+		
+		public CPLLCSDKExtensionUIButton Button
+		{
+			get
+			{
+				return _Button;
+			}
+		}
+		
+		// ============================================================ //
+		
+		private void set_Button(CPLLCSDKExtensionUIButton b)
+		{
+			_Button = b;
+		}
+		
+		// ============================================================ //
+		
+		private CPLLCSDKUIXButton getOpen()
+		{
+			return _ok;
+		}
+		
+		private void setOpen(CPLLCSDKUIXButton b)
+		{
+			_ok = b;
+		}
+		
+		// ============================================================ //
+		
+		private CPLLCSDKUIXButton getClose()
+		{
+			return _cancel;
+		}
+		
+		private void setClose(CPLLCSDKUIXButton b)
+		{
+			_cancel = b;
+		}
+		
+		// ============================================================ //
+		
+		private CPLLCSDKUIXButton getStop()
+		{
+			return _pause;
+		}
+		
+		private void setPause(CPLLCSDKUIXButton b)
+		{
+			_pause = b;
+		}
+		
+		// ============================================================ //
+		
+		private CPLLCSDKExtensionUIPrompts get_Prompts()
+		{
+			return _prompts;
+		}
+		
+		private void setPrompts(CPLLCSDKExtensionUIPrompts b)
+		{
+			_prompts = b;
+		}
+		
+		// ============================================================ //
+		
+		private CPLLCSDKExtensionUITransitions get_Transitions()
+		{
+			return _transitions;
+		}
+		
+		private void setTransitions(CPLLCSDKExtensionUITransitions b)
+		{
+			_transitions = b;
+		}
+		
+		// ============================================================ //
+		
+		private CPLLCSDKExtensionUIOCS getOCS()
+		{
+			return _ocs;
+		}
+		
+		private void setOCS(CPLLCSDKExtensionUIOCS b)
+		{
+			_ocs = b;
+		}
+		
+		// ============================================================ //
+		
+		private CPLLCSDKExtensionUIAutoClose getAutoClose()
+		{
+			return _autoClose;
+		}
+		
+		private void setAutoClose(CPLLCSDKExtensionUIAutoClose b)
+		{
+			_autoClose = b;
+		}
+		
+		// ============================================================ //
+		
+		private CPLLCSDKExtensionUIFeedback getFeedback()
+		{
+			return _feedback;
+		}
+		
+		private void setFeedback(CPLLCSDKExtensionUIFeedback b)
+		{
+			_feedback = b;
+		}
+		
+		// ============================================================ //
+		
+		private CPLLCSDKExtensionUIButton getTiltOpenButton()
+		{
+			return _tiltOpenButton;
+		}
+		
+		private void setTiltOpenButton(CPLLCSDKExtensionUIButton b)
+		{
+			_tiltOpenButton = b;
+		}
+		
+		// ============================================================ //
+		
+		private CPLLCSDKExtensionUIButton getTiltCloseButton()
+		{
+			return _tiltCloseButton;
+		}
+		
+		private void setTiltCloseButton(CPLLCSDKExtensionUIButton b)
+		{
+			_tiltCloseButton = b;
+		}
+		
+		// ============================================================ //
+		
+		private bool get_isEmpty()
+		{
+			return _isEmpty;
+		}
+		
+		private void set_isEmpty(bool b)
+		{
+			_isEmpty = b;
+		}
+		
+		// ============================================================ //
+		
+		private bool get_hasAutoClose()
+		{
+			return _hasAutoClose;
+		}
+		
+		private void set_hasAutoClose(bool b)
+		{
+			_hasAutoClose = b;
+		}
+		
+		// ============================================================ //
+		
+		private bool get_hasStop()
+		{
+			return _hasStop;
+		}
+		
+		private void set_hasStop(bool b)
+		{
+			_hasStop = b;
+		}
+		
+		// ============================================================ //
+		
+		public string getLabel()
+		{
+			return getOCS().getLabel();
+		}
+		
+		public string getIcon()
+		{
+			return getOCS().getIcon();
+		}
+		
+		public string getFB()
+		{
+			return getOCS().getFB();
+		}
+		
+		public eTriStateType getType()
+		{
+			return getOCS().getType();
+		}
+		
+		// ============================================================ //
+		
+		private static CPLLCSDKUIXButton createButton(string i, string t, string fb)
+		{
+			return new CPLLCSDKUIXButton
+			{
+				active = true,
+				icon = i,
+				text = t,
+				uiText = t,
+				uiFeedback = fb,
+				noAttributes = true
+			};
+
+		}
+		
+		// ============================================================ //
+		
+		public override void Dispose()
+		{
+			onConsole?.Invoke(Id + " - " + getPrefix() + " - Disposing ...");
+			
+			// Dispose sub-extensions.
+			get_Prompts()?.Dispose();
+			get_Transitions()?.Dispose();
+			getOCS()?.Dispose();
+			getAutoClose()?.Dispose();
+			getFeedback()?.Dispose();
+			getTiltOpenButton()?.Dispose();
+			getTiltCloseButton()?.Dispose();
+		}
+		
+		public override void Link(bool isTesting = false)
+		{
+			try
+			{
+				onConsole?.Invoke(string.Format(" - {0} - {1} - Linking... {2}", Id, getPrefix(), isTesting));
+				
+				base.Link(isTesting);
+				
+				get_Prompts().onConsole = forwardConsole;
+				get_Prompts().onException = onException;
+				
+				get_Transitions().onConsole = forwardConsole;
+				get_Transitions().onException = onException;
+				
+				getOCS().onConsole = forwardConsole;
+				getOCS().onException = onException;
+				getOCS().onButtonPressed = get_onButtonPressed;
+				getOCS().onStopPressed = get_onStopPressed;
+				getOCS().onStateChanged = get_onStateChanged;
+				getOCS().onValueChanged = get_onValueChanged;
+				getOCS().onTransitionStarted = get_onTransitionStarted;
+				getOCS().onTransitionStoppedOpening = get_onTransitionStoppedOpening;
+				getOCS().onTransitionStoppedClosing = get_onTransitionStoppedClosing;
+				getOCS().Link(isTesting);
+				getOCS().setValue(getDevice().isOn);
+				
+				getAutoClose().onConsole = forwardConsole;
+				getAutoClose().onException = onException;
+				getAutoClose().onButtonPressed = get_onButtonOCS;
+				getAutoClose().onValueChanged = get_onAutoClose;
+				getAutoClose().onTimerExpiration = get_onAutoCloseExpiration;
+				getAutoClose().onCountDown = get_onCountDown;
+				getAutoClose().Link(isTesting);
+				
+				getFeedback().onConsole = forwardConsole;
+				getFeedback().onException = onException;
+				getFeedback().onValueChanged = get_onFeedback;
+				getFeedback().Link(isTesting);
+				
+				if (getTiltOpenButton() != null)
+				{
+					getTiltOpenButton().onConsole = forwardConsole;
+					getTiltOpenButton().onException = onException;
+					getTiltOpenButton().onButtonPressed = get_onTiltOpen;
+					getTiltOpenButton().Link(isTesting);
+				}
+				if (getTiltCloseButton() != null)
+				{
+					getTiltCloseButton().onConsole = forwardConsole;
+					getTiltCloseButton().onException = onException;
+					getTiltCloseButton().onButtonPressed = get_onTiltClose;
+					getTiltCloseButton().Link(isTesting);
+				}
+				
+			}
+			catch (Exception ex)
+			{
+				onException?.Invoke(Id + " - " + getPrefix() + " - Exception thrown while linking.", ex);
+			}
+		}
+		
+		// ============================================================ //
+		
+		private void get_onButtonPressed()
+		{
+			onConsole?.Invoke(Id + " - " + getPrefix() + " - onButtonPressed");
+			set_isEmpty(true);
+			set_hasAutoClose(false);
+			
+			getAutoClose().cancelTimer();
+			
+			onButtonPressed?.Invoke();
+		}
+		
+		private void get_onStopPressed()
+		{
+			onConsole?.Invoke(Id + " - " + getPrefix() + " - onStopPressed");
+			set_isEmpty(true);
+			set_hasAutoClose(false);
+			
+			getAutoClose().cancelTimer();
+			
+			onStopPressed?.Invoke();
+		}
+		
+		private void get_onTransitionStoppedOpening()
+		{
+			onConsole?.Invoke(string.Format(" - {0} - {1} - onTransitionStoppedOpening hasAutoClose:{2} isEmpty:{3} hasAutoClose:{4} isWaiting:{5}", Id, getPrefix(), getSettings().hasAuto, get_isEmpty(), get_hasAutoClose(), getOCS().isWaiting));
+			
+			if (getOCS().isWaiting)
+				return;
+			
+			if (get_hasAutoClose())
+			{
+				set_hasAutoClose(false);
+				getAutoClose().startTimer();
+			}
+			else
+			{
+				if (getSettings().hasAuto && !get_isEmpty() && !getSettings().forceFeedback)
+					getAutoClose().startTimer();
+			}
+		}
+		
+		private void get_onTransitionStoppedClosing()
+		{
+			onConsole?.Invoke(Id + " - " + getPrefix() + " - onTransitionStoppedClosing");
+			set_hasAutoClose(false);
+			getAutoClose().cancelTimer();
+		}
+		
+		private void get_onStateChanged(string icon, string fb)
+		{
+			onConsole?.Invoke(string.Format(" - {0} - {1} - get_onStateChanged isMoving:{2} Value:{3}", Id, getPrefix(), getOCS().isMoving, getOCS().Value));
+			
+			getAutoClose().updateUI(getSettings().hasAuto, getOCS().State());
+			
+			onStateChanged?.Invoke(icon, fb);
+		}
+		
+		private void get_onButtonOCS()
+		{
+			onConsole?.Invoke(Id + " - " + getPrefix() + " - get_onButtonOCS ");
+			
+			onButtonPressed?.Invoke();
+			
+			set_isEmpty(false);
+			set_hasAutoClose(true);
+
+			getOCS().command(false);
+
+			if (get_hasAutoClose() && !getOCS().isMoving && !getOCS().isWaiting && !getOCS().Value)
+			{
+				get_onTransitionStoppedOpening();
+			}
+			
+		}
+		
+		private void get_onCountDown(string count)
+		{
+			using (getOwner().Base.PropertyChangeTracker.StartBatchedUpdate())
+			{
+				if (useButtonLabel())
+				{
+					CPLLCSDKExtensionUIButton button = Button;
+					if (button == null)
+						return;
+					
+					button.setLabel(Button.Value.uiText + "" + count + "");
+					return;
+				}
+				
+				setProperty<string>("", count);
+				setProperty<string>("", count);
+			}
+		}
+		
+		protected virtual void handleTilt(bool open)
+		{
+			onConsole?.Invoke(string.Format(" - {0} - {1} - handleTilt open:{2}", Id, getPrefix(), open));
+			
+			onButtonPressed?.Invoke();
+			onTiltPressed?.Invoke(open);
+		}
+		
+		private void get_onValueChanged(bool b)
+		{
+			onValueChanged?.Invoke(b);
+		}
+		
+		private void get_onTransitionStarted()
+		{
+			getAutoClose().updateUI(getSettings().hasAuto, false);
+		}
+		
+		private void get_onAutoClose(long num)
+		{
+			onButtonPressed?.Invoke();
+		}
+		
+		private void get_onAutoCloseExpiration()
+		{
+			getOCS().command(true);
+		}
+		
+		private void get_onFeedback(bool b)
+		{
+			
+			getOCS().setFeedback(b);
+			
+		}
+		
+		private void get_onTiltOpen()
+		{
+			handleTilt(true);
+		}
+		
+		private void get_onTiltClose()
+		{
+			handleTilt(false);
+		}
+		
+		public override void establishAttributes()
+		{
+			onConsole?.Invoke(Id + " - " + getPrefix() + " - establishAttributes");
+			
+			get_Prompts().establishAttributes();
+			get_Transitions().establishAttributes();
+			getOCS().establishAttributes();
+			getAutoClose().establishAttributes();
+			getFeedback().establishAttributes();
+			
+			getTiltOpenButton()?.establishAttributes();
+			getTiltCloseButton()?.establishAttributes();
+		}
+		
+		public override void retrieveAttributes()
+		{
+			onConsole?.Invoke(string.Format(" - {0} - {1} - retrieveAttributes! {2}", Id, getPrefix(), Value));
+			
+			get_Prompts().retrieveAttributes();
+			get_Transitions().retrieveAttributes();
+			getOCS().retrieveAttributes();
+			getAutoClose().retrieveAttributes();
+			getFeedback().retrieveAttributes();
+			
+			getTiltOpenButton()?.retrieveAttributes();
+			getTiltCloseButton()?.retrieveAttributes();
+		}
+		
+		public override void establishProperties()
+		{
+			onConsole?.Invoke(Id + " - " + getPrefix() + " - establishProperties");
+			
+			get_Prompts().establishProperties();
+			get_Transitions().establishProperties();
+			getOCS().establishProperties();
+			getAutoClose().establishProperties();
+			getFeedback().establishProperties();
+			
+			getTiltOpenButton()?.establishProperties();
+			getTiltCloseButton()?.establishProperties();
+		}
+		
+		public override void establishActions()
+		{
+			onConsole?.Invoke(string.Format(" - {0} - {1} - establishActions hasStop:{2}", Id, getPrefix(), get_hasStop()));
+			
+			getOCS().establishActions();
+			
+			if (get_hasStop())
+			{
+				getAutoClose().establishActions();
+			}
+			
+			getFeedback().establishActions();
+			
+			getTiltOpenButton()?.establishActions();
+			getTiltCloseButton()?.establishActions();
+		}
+		
+		public void setValue(bool closed)
+		{
+			onConsole?.Invoke(string.Format(" - {0} - {1} - setValue:{2}", Id, getPrefix(), closed));
+			getOCS().setValue(closed);
+		}
+		
+		public override void establishEvents()
+		{
+			try
+			{
+				onConsole?.Invoke(Id + " - " + getPrefix() + " - establishEvents");
+				
+				getOCS().establishEvents();
+				
+				getTiltOpenButton()?.establishEvents();
+				getTiltCloseButton()?.establishEvents();
+			}
+			catch (Exception ex)
+			{
+				onException?.Invoke(Id + " - " + getPrefix() + " - establishEvents", ex);
+			}
+		}
+		
+		public override string createUI(int indent = 15)
+		{
+			onConsole?.Invoke(string.Format(" - {0} - {1} - createUI indent:{2} hasStop:{3}", Id, getPrefix(), indent, getSettings().hasAuto));
+			
+			StringBuilder ret = new StringBuilder();
+			
+			ret.Append(getOCS().createUI(indent));
+			
+			ret.Append(getAutoClose().createUI(indent, false));
+			
+			if (getTiltOpenButton() != null || getTiltCloseButton() != null)
+			{
+				ret.Append(CPLLCSDKUIX.uiButtonGroupBegin(indent));
+				ret.Append(getTiltOpenButton()?.createUI(indent + 3));
+				ret.Append(getTiltCloseButton()?.createUI(indent + 3));
+				ret.Append(CPLLCSDKUIX.uiButtonGroupEnd(indent));
+			}
+			
+			return ret.ToString();
+		}
+		
+		public override void initializeUI()
+		{
+			onConsole?.Invoke(Id + " - " + getPrefix() + " - initializeUI.");
+
+			getOCS().initializeUI();
+			getAutoClose().initializeUI();
+			getFeedback().initializeUI();
+			
+			getTiltOpenButton()?.initializeUI();
+			getTiltCloseButton()?.initializeUI();
+
+			setIsUIInitialized(true);
+		}
+
+		public override void updateUI(bool visible = true, bool enabled = true)
+		{
+			onConsole?.Invoke(string.Format(" - {0} - {1} - updateUI Value:{2} isMoving:{3}", Id, getPrefix(), Value, getOCS().isMoving));
+			
+			if (!getIsUIInitialized())
+				initializeUI();
+			
+			getOCS().updateUI(true, true);
+
+			getAutoClose().updateUI(getSettings().hasAuto, getOCS().State());
+			getTiltOpenButton()?.updateUI(true, true);
+			getTiltCloseButton()?.updateUI(true, true);
+		}
+		
+		public void resetUi()
+		{
+			onConsole?.Invoke(Id + " - " + getPrefix() + " - resetUi");
+			onStateChanged?.Invoke(getIcon(), getFB());
+		}
+	}
+}

@@ -1,0 +1,81 @@
+namespace SOLNOTEC.SDK.Extension
+{
+    /// <summary>
+    /// A UI D-NAV control.
+    /// </summary>
+    public class CPLLCSDKExtensionUIDNAV : CPLLCSDKExtensionUIBase
+    {
+        ///<summary>The maximum amount of parameters for the command.</summary>
+        public const int        totalIDs          = 6;
+        ///<summary> The key when up is pressed.</summary>
+        public const long   keyUp           = 1;
+        ///<summary> The key when down is pressed.</summary>
+        public const long   keyDown         = 2;
+        ///<summary> The key when left is pressed.</summary>
+        public const long   keyLeft         = 3;
+        ///<summary> The key when right is pressed.</summary>
+        public const long   keyRight        = 4;
+        ///<summary> The key when OK is pressed.</summary>
+        public const long   keyOK           = 5;
+        ///<summary> The UI text was pressed.</summary>
+        public System.Action<long>                      onKeyPressed;
+
+        public bool hasSequence {
+            get { return sequenceEnabled; }
+    	    set { sequenceEnabled = value; }
+        }
+        private bool sequenceEnabled = true;
+        ///<summary> The command name to press the up action. </summary>
+        public string caUpCommand   { get { return commandName(keyUp); } }
+        ///<summary> The command name to press the down action. </summary>
+        public string caDownCommand { get { return commandName(keyDown); } }
+        ///<summary> The command name to press the left action. </summary>
+        public string caLeftCommand { get { return commandName(keyLeft); } }
+        ///<summary> The command name to press the right action. </summary>
+        public string caRightCommand{ get { return commandName(keyRight); } }
+        ///<summary> The command name to press the ok action. </summary>
+        public string caOKCommand   { get { return commandName(keyOK); } }
+        private string commandName (long id) {
+            return string.Format(ad.ev(1592888360), Prefix, bxx() + id);
+        }
+        public CPLLCSDKExtensionUIDNAV(ICPLLCOwner owner, string type, int id) {
+            ane(owner);
+            ane(type);
+            ane(id);
+            Prefix = ad.ev(1592889923);
+        }
+        public override void Dispose() {
+            onConsole?.Invoke(Id + ad.ev(1592887116) + bxy() + ad.ev(1592899379));
+        }
+        public override void establishActions() {
+            onConsole?.Invoke(string.Format(ad.ev(1592898506), Id, bxy(), hasSequence));
+            addKey(caUpCommand, ad.ev(1592889944), keyUp);
+            addKey(caDownCommand, ad.ev(1592889937), keyDown);
+            addKey(caLeftCommand, ad.ev(1592890028), keyLeft);
+            addKey(caRightCommand, ad.ev(1592890043), keyRight);
+            addKey(caOKCommand, ad.ev(1592889818), keyOK);
+        }  
+        private void addKey (string action, string name, long key) {
+            onConsole?.Invoke(Id + ad.ev(1592887116) + bxy() + ad.ev(1592890039) + action + ad.ev(1592913795) + name); 
+            removeAction(CPLLCSDKExtensionUIBase.setCommand(action));
+            if (hasSequence) addSequenceAction(CPLLCSDKExtensionUIBase.setCommand(action), bxy() + ad.ev(1592911394) + name + ad.ev(1592888980), () => handleKey(key));
+            addUIAction(action, () => handleKey(key));
+        }
+        ///<summary> Handles a key press from a UI. </summary>
+        protected virtual void handleKey (long key) {
+            onConsole?.Invoke(string.Format(ad.ev(1592890009), Id, bxy(), key, isActive));
+            if (!isActive) return;
+            onKeyPressed?.Invoke(key);
+        }
+        public override string createUI(int indent = 15) {
+            onConsole?.Invoke(string.Format(ad.ev(1592887548), Id, bxy(), indent));
+            return CPLLCSDKUIX.uiBeginOfLine(ad.ev(1592890110), indent) + CPLLCSDKUIX.uiId(Id)
+                + CPLLCSDKUIX.uiCommand(ad.ev(1592890101), caUpCommand)
+                + CPLLCSDKUIX.uiCommand(ad.ev(1592890072), caDownCommand)
+                + CPLLCSDKUIX.uiCommand(ad.ev(1592890157), caLeftCommand)
+                + CPLLCSDKUIX.uiCommand(ad.ev(1592890166), caRightCommand)
+                + CPLLCSDKUIX.uiCommand(ad.ev(1592890136), caOKCommand)
+                + uiCommon() + CPLLCSDKUIX.uiEndofLine(true);
+        }
+    }
+}

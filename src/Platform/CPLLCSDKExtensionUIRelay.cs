@@ -1,0 +1,359 @@
+using System;
+													
+
+
+												  
+using Newtonsoft.Json;
+using SOLNOTEC.BaseClass;
+
+namespace SOLNOTEC.SDK.Extension {
+  public class CPLLCSDKExtensionUIRelay : CPLLCSDKExtensionUIBase {
+    public const int totalIDs = 2;
+
+    public Action<string, string> onStateChanged;
+
+    public Action<bool> onValueChanged;
+
+    public Action onButtonPressed;
+
+    public CPLLCSDKUIXButton On { get; set; }
+
+    public CPLLCSDKUIXButton Off { get; set; }
+
+    public bool Value { get; set; }
+
+    public bool isWaiting { get; set; }
+
+    CPLLCSDKExtensionUIButton _on;
+
+    CPLLCSDKExtensionUIButton _off;
+
+    bool _alwaysTrigger = false;
+
+    string _uiPath;
+
+    bool _useUIWaiting = false;
+
+    int _lastSegmentId = 0;
+
+    // Constructors
+
+    public CPLLCSDKExtensionUIRelay(ICPLLCOwner owner, SOLNOTECBaseDevice device, CPLLCSDKDeviceSettings settings, int id, CPLLCSDKUIXButton on, CPLLCSDKUIXButton off, bool isList = false, bool alwaysTrigger = false) {
+      _owner = owner;
+      _device = device;
+      _settings = settings;
+      _type = settings.coverType;
+      _id = id;
+      _isList = isList;
+      _alwaysTrigger = alwaysTrigger;
+      Prefix = GetType().Name;
+      On = on;
+      Off = off;
+      Value = _device.isOn;
+      On.noAttributes = true;
+      Off.noAttributes = true;
+      _on = new CPLLCSDKExtensionUIButton(_owner, _name, Id, On);
+      _off = new CPLLCSDKExtensionUIButton(_owner, _name, Id + 1, Off);
+    }
+
+    // Attribute names
+
+    string PropertyValue => string.Format("{0} Value", Type);
+
+    string PropertyUITitle => string.Format("{0} UI Title", Type);
+
+    string ActionSetId => string.Format("{0} Set", Type);
+
+    string IconAttribute(string state) => string.Format("{0} {1} Icon", Type, state);
+
+    string LabelAttribute(string state) => string.Format("{0} {1} Label", Type, state);
+
+    string FeedbackAttribute(string state) => string.Format("{0} {1} Feedback", Type, state);
+
+    // Naming
+
+    public override string Name {
+      get { return _name; }
+      set {
+        _name = value;
+        _on.Name = value;
+        _off.Name = value;
+      }
+    }
+
+    public string uiPage {
+      set {
+        _uiPath = CPLLCSDKUIX.uiPageSubTitle(value);
+        _useUIWaiting = true;
+      }
+    }
+
+    // Dispose
+
+    public override void Dispose() {
+      onConsole?.Invoke(Id + ": " + _name + " dispose.");
+      _on?.Dispose();
+      _off?.Dispose();
+    }
+
+    // Linkage
+
+    public override void Link(bool isTesting = false) {
+      onConsole?.Invoke(string.Format("{0}: {1} offline link used? {2}", Id, _name, isTesting));
+      base.Link(isTesting);
+      _on.onConsole = _owner.onConsole;
+      _on.onException = onException;
+      _on.onButtonPressed = OnPress;
+      _off.onConsole = _owner.onConsole;
+      _off.onException = onException;
+      _off.onButtonPressed = OffPress;
+    }
+
+    // Attributes
+
+    public override void establishAttributes() {
+      onConsole?.Invoke(string.Format("{0}: {1} establishAttributes. prompt? {2}", Id, _name, _settings.promptFields));
+      addSaved<string>(PropertyValue, "Off");
+      if (!_settings.promptFields) return;
+      if (!_isList) {
+        string title = CPLLCIO.checkTranslation(_settings.uiTitle);
+        _owner.nd.addString(PropertyUITitle, "UI Title", "Title shown in the UI.", title, true, false);
+      }
+      _owner.nd.addString(
+        IconAttribute("On"),
+        _name + ": " + On.uiText + "(Icon)",
+        "Icon for UI: " + On.uiText,
+        On.icon,
+        true,
+        false
+      );
+      _owner.nd.addString(
+        LabelAttribute("On"),
+        _name + ": " + On.uiText + "(Label)",
+        "Label for UI: " + On.uiText + ".",
+        On.uiText,
+        true,
+        false
+      );
+      _owner.nd.addString(
+        FeedbackAttribute("On"),
+        _name + ": " + On.uiText + "(Feedback)",
+        "Feedback for UI: " + On.uiText,
+        On.uiText,
+        true,
+        false
+      );
+      _owner.nd.addString(
+        IconAttribute("Off"),
+        _name + ": " + Off.uiText + "(Icon)",
+        "Icon for UI: " + Off.uiText,
+        Off.icon,
+        true,
+        false
+      );
+      _owner.nd.addString(
+        LabelAttribute("Off"),
+        _name + ": " + Off.uiText + "(Label)",
+        "Label for UI: " + Off.uiText + ".",
+        Off.uiText,
+        true,
+        false
+      );
+      _owner.nd.addString(
+        FeedbackAttribute("Off"),
+        _name + ": " + Off.uiText + "(Feedback)",
+        "Feedback for UI: " + Off.uiText,
+        Off.uiText,
+        true,
+        false
+      );
+    }
+
+    public override void retrieveAttributes() {
+      Value = getSaved<string>(PropertyValue, "Off") == "On";
+      onConsole?.Invoke(string.Format("{0}: {1} retrieveAttributes. Value={2} prompt? {3}", Id, _name, Value, _settings.promptFields));
+      if (!_settings.promptFields) return;
+      if (!_isList) _settings.uiTitle = _owner.nd.getString(PropertyUITitle);
+      On.icon = _owner.nd.getString(IconAttribute("On"));
+      On.uiText = _owner.nd.getString(LabelAttribute("On"));
+      On.uiFeedback = _owner.nd.getString(FeedbackAttribute("On"));
+      On.uiMoving = On.uiFeedback;
+      On.text = On.uiText;
+      Off.icon = _owner.nd.getString(IconAttribute("Off"));
+      Off.uiText = _owner.nd.getString(LabelAttribute("Off"));
+      Off.uiFeedback = _owner.nd.getString(FeedbackAttribute("Off"));
+      Off.uiMoving = Off.uiFeedback;
+      Off.text = Off.uiText;
+    }
+
+    // Properties
+
+    public override void establishProperties() {
+      onConsole?.Invoke(Id + ": " + _name + " establishProperties.");
+      _on.establishProperties();
+      _off.establishProperties();
+    }
+
+    // Actions
+
+    public override void establishActions() {
+      onConsole?.Invoke(string.Format("{0}: {1} establishActions. Sequences? {2}", Id, _name, _settings.hasActions));
+      _on.usePress = false;
+      _on.hasSequence = _settings.hasActions;
+      _on.establishActions();
+      _off.usePress = false;
+      _off.hasSequence = _settings.hasActions;
+      _off.establishActions();
+      removeAction(ActionSetId);
+      if (_settings.hasActions) addSequenceAction(ActionSetId, CPLLCSDKExtensionUIBase.friendlyName(_name, "Set"), OnOff);
+      addUIAction(CPLLCSDKUIX.Action_Toggle, ActionToggle);
+    }
+    private void ActionToggle() {
+      onConsole?.Invoke(string.Format("{0}: {1} ActionToggle. Click? {2} eat={3}", Id, _name, _settings.hasClick, _settings.eatClick));
+      if (!_settings.hasClick || _settings.eatClick || _settings.hasPin) return;
+      toggle();
+    }
+
+    protected virtual void handlePress(bool state) {
+      onConsole?.Invoke(string.Format("{0}: {1} offline handlePress. State={2}", Id, _name, state));
+      if (!isActive) return;
+      onButtonPressed?.Invoke();  // Bubble event.
+      localSet(state);
+    }
+
+    public void toggle() {
+      onConsole?.Invoke(string.Format("{0}: {1} offline toggle called.  Current state={2}", Id, _name, Value));
+      if (!isActive) return;
+      onButtonPressed?.Invoke();  // Bubble event.
+      localSet(!Value);
+    }
+
+    public void command(bool state) {
+      onConsole?.Invoke(string.Format("{0}: {1} command state {2}", Id, _name, state));
+      localSet(state);
+    }
+
+    public void setFeedback(bool state) {
+      onConsole?.Invoke(string.Format("{0}: {1} setFeedback {2}", Id, _name, state));
+      localSet(state, true);
+    }
+
+    public void setValue(bool state) {
+      onConsole?.Invoke(string.Format("{0}: {1} setValue {2}", Id, _name, state));
+      saveState(state);
+    }
+
+    void localSet(bool state, bool vf = false) {
+      try {
+        onConsole?.Invoke(string.Format("{0}: {1} localSet. state={2} vf={3} isFB? {4}",
+            Id, _name, state, vf, _settings.useOnlyFeedback
+          )
+        );
+        if (!isActive) return;
+        using (_owner.Base.PropertyChangeTracker.StartBatchedUpdate()) {
+          isWaiting = _settings.useOnlyFeedback && !vf;
+          if (!isWaiting) saveState(state);
+          updateUI();
+          onStateChanged?.Invoke(getIcon(), getFB());
+          if (!vf) onValueChanged?.Invoke(state);
+        }
+        if (state) onFirst(); else onSecond();
+      } catch (Exception e) {
+        onException?.Invoke(Id + ": " + _name + " issue.", e);
+      }
+    }
+
+    void saveState(bool state) {
+      onConsole?.Invoke(string.Format("{0}: {1} saveState {2}", Id, _name, state));
+      Value = state;
+      storeSaved<string>(PropertyValue, Value ? "On" : "Off");
+    }
+
+    // Events
+
+    public override void establishEvents() {
+      onConsole?.Invoke(Id + ": " + _name + " establishEvents.");
+      _on.usePressed = false;
+      _on.establishEvents();
+      _off.usePressed = false;
+      _off.establishEvents();
+      hasEvent = true;
+    }
+
+    void onFirst() {
+      onConsole?.Invoke(Id + ": " + _name + " onFirst.");
+      if (_lastSegmentId != 1 || _alwaysTrigger) { if (hasEvent) _on.triggerEvent(); }
+      _lastSegmentId = 1;
+    }
+
+    void onSecond() {
+      onConsole?.Invoke(Id + ": " + _name + " onSecond.");
+      if (_lastSegmentId != 2 || _alwaysTrigger) { if (hasEvent) _off.triggerEvent(); }
+      _lastSegmentId = 2;
+    }
+
+    // UI
+
+    public override string createUI(int indent = 15) {
+      onConsole?.Invoke(string.Format("{0}: {1} createUI. indent={2}", Id, _name, indent));
+      return 
+        CPLLCSDKUIX.uiButtonGroupBegin(indent) + 
+          _on.createUI(indent + 3) + 
+          _off.createUI(indent + 3) +
+        CPLLCSDKUIX.uiButtonGroupEnd(indent);
+    }
+
+    public override void initializeUI() {
+      onConsole?.Invoke(Id + ": " + _name + " initializeUI. on=" + On.text + " off=" + Off.text);
+      setProperty<string>(PropertyUiTitle, _settings.uiTitle);
+      _on.initializeUI();
+      _off.initializeUI();
+      if (_useUIWaiting) setProperty(_uiPath, getFB());
+      hasUI = true;
+    }
+
+    public override void updateUI(bool visible = true, bool enabled = true) {
+      onConsole?.Invoke(string.Format("{0}: {1} updateUI.  Value={2} title={3}", Id, _name, Value, _settings.uiTitle));
+      if (!hasUI) initializeUI();
+      _on.updateUI(On.active, !isWaiting && !Value);
+      _off.updateUI(Off.active, !isWaiting && Value);
+      if (_isList) {
+        if (_useUIWaiting) {
+          setProperty(_uiPath, getFB());
+        }
+      } else {
+        setProperty<string>(PropertyUiTitle, _settings.uiTitle);
+      }
+      setProperty<string>(PropertyUiIcon, getIcon());
+      setProperty<string>(PropertyUiSubtitle, getFB());
+      setProperty<string>(PropertyUiLabel, getFB());
+    }
+
+    void OnPress() {
+      handlePress(true);
+    }
+
+    void OffPress() {
+      handlePress(false);
+    }
+
+    void OnOff() {
+      handlePress(!Value);
+    }
+
+    // Naming
+
+    public string getLabel() {
+      return Value ? On.uiText : Off.uiText;
+    }
+
+    public string getIcon() {
+      return !isWaiting ? (Value ? On.icon : Off.icon) : "cplc_chevron_down";
+    }
+
+    public string getFB() {
+      return isWaiting ? ("<font color=\"orange\">" + (Value ? Off.uiFeedback : On.uiFeedback) + "</font>") : (Value ? On.uiFeedback : Off.uiFeedback);
+    }
+
+  }
+}

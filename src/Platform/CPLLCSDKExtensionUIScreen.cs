@@ -1,0 +1,58 @@
+using System;
+													
+
+
+												  
+using SOLNOTEC.BaseClass;
+
+namespace SOLNOTEC.SDK.Extension {
+  public class CPLLCSDKExtensionUIScreen : CPLLCSDKExtensionUIBase {
+
+    public const int totalIDs = 1;
+
+    // Constructors
+
+    public CPLLCSDKExtensionUIScreen(ICPLLCOwner owner, SOLNOTECBaseDevice device, CPLLCSDKDeviceSettings settings, int id) {
+      _owner = owner;
+      _device = device;
+      _settings = settings;
+      _type = settings.coverType;
+      _id = id;
+      Prefix = GetType().Name;
+    }
+
+    // Atributes
+
+    string pnHome => string.Format("{0} Use Home", Type);
+    string pnRoom => string.Format("{0} Use Room", Type);
+
+    // Dispose
+
+    public override void Dispose() {
+      onConsole?.Invoke(Id + ": " + _name + " dispose.");
+    }
+
+    // Attributes
+
+    public override void establishAttributes() {
+      onConsole?.Invoke(string.Format("{0}: {1} establishAttributes. prompt? {2} hasUi={3}", Id, _name, _settings.promptScreen, _settings.hasUi));
+      if (!_settings.hasUi || !_settings.promptScreen) return;
+      _owner.nd.addBoolean(pnHome, "Use On Home Screen", "Check when controls are to be on the home screen", _settings.defHome, true, false);
+      _owner.nd.addBoolean(pnRoom, "Use On Room Screen", "Check when controls are to be on the room screen", _settings.defRoom, true, false);
+    }
+
+    public override void retrieveAttributes() {
+      onConsole?.Invoke(Id + ": " + _name + " retrieveAttributes.");
+      bool fromNT = _settings.hasUi && _settings.promptScreen ;
+      _settings.hasHome = fromNT ? _owner.nd.getBool(pnHome) : _settings.defHome;
+      _settings.hasRoom = fromNT ? _owner.nd.getBool(pnRoom) : _settings.defRoom;
+    }
+
+    // Properties
+
+    public override void establishProperties() {
+      onConsole?.Invoke(Id + ": " + _name + " establishProperties.");
+    }
+
+  }
+}

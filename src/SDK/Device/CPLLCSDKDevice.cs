@@ -1,0 +1,449 @@
+using SOLNOTEC.SDK.Extension;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Crestron.DeviceDrivers.EntityModel.Data;
+using Crestron.DeviceDrivers.SDK.EntityModel;
+using SOLNOTEC.BaseClass;
+using SOLNOTEC.Support;
+
+namespace SOLNOTEC.SDK.Device
+{
+    public partial class CPLLCSDKDeviceLogic : ICPLLCDevice, ICPLLCDeviceExtension, IDisposable
+    {
+        public Action<String> onConsole { get { return (ownerBySOLNOTECOwner?.isTesting ?? true) ? _onConsole : null; } set { _onConsole = value; } } private Action<String> _onConsole;
+        public Action<String, Exception> onException;
+        public Action addAttributes;
+        public Action<Boolean> onOutputChanged;
+        public Action<Int32, Boolean> onSignalChanged;
+        public SOLNOTECLogicType Logic { get { return _logic; } private set { _logic = value; } } private SOLNOTECLogicType _logic = SOLNOTECLogicType.Or;
+        public Boolean Active { get { return _active; } private set { _active = value; } } private Boolean _active = false;
+        internal SOLNOTECBaseDevice _baseDevice { get { return _sourceDevice; } set { _sourceDevice = value; } } private SOLNOTECBaseDevice _sourceDevice;
+        internal ICPLLCOwner ownerBySOLNOTECOwner   { get { return _ownerBySOLNOTECOwner; } set { _ownerBySOLNOTECOwner = value; } } private ICPLLCOwner _ownerBySOLNOTECOwner;
+        internal CPLLCSDKDeviceSettings _settingsSDKDevice { get { return _mySettingsSDKDevice; } set { _mySettingsSDKDevice = value; } } private CPLLCSDKDeviceSettings _mySettingsSDKDevice;
+        private CPLLCSDKExtensionUIScreen screenUI { get; set; } = null;
+        private CPLLCSDKExtensionUIEnableDisable enableUI { get; set; } = null;
+        private CPLLCSDKExtensionUIPinCode pinUI { get; set; } = null;
+        private CPLLCSDKExtensionUIPrompts promptsUI { get; set; } = null;
+        private CPLLCSDKExtensionUISignalList signalListUI { get; set; } = null;
+        private String _uiIconOpen { get { return _myUiIconOpen; } set { _myUiIconOpen = value; } } private String _myUiIconOpen = String.Empty;
+        private String _uiIconClose { get { return _myUiIconClose; } set { _myUiIconClose = value; } } private String _myUiIconClose = String.Empty;
+        private Boolean isRestored { get { return _isRestored; } set { _isRestored = value; } } private Boolean _isRestored = false;
+        private SOLNOTECTimer savestateTimer { get; set; } = null;
+
+        public CPLLCSDKDeviceLogic(ICPLLCOwner owner, SOLNOTECBaseDevice device, SOLNOTECLogicType logic, Int32 number = 20)
+        {
+            try
+            {
+                _baseDevice = device;
+                ownerBySOLNOTECOwner = owner;
+
+                _settingsSDKDevice = owner.Settings;
+                Logic = logic;
+
+                if (_settingsSDKDevice.hasEnableDisable)
+                {
+                    enableUI = new CPLLCSDKExtensionUIEnableDisable(ownerBySOLNOTECOwner, _nameSettingProperty, 0);
+                }
+
+                screenUI = new CPLLCSDKExtensionUIScreen(ownerBySOLNOTECOwner, _baseDevice, _settingsSDKDevice, 10);
+                pinUI = new CPLLCSDKExtensionUIPinCode(ownerBySOLNOTECOwner, _baseDevice, _settingsSDKDevice, 20);
+                promptsUI = new CPLLCSDKExtensionUIPrompts(ownerBySOLNOTECOwner, _baseDevice, _settingsSDKDevice, 30, false);
+                signalListUI = new CPLLCSDKExtensionUISignalList(ownerBySOLNOTECOwner, _settingsSDKDevice.coverType, 100, number);
+            }
+            catch (Exception ex)
+            {
+                onException?.Invoke(_errorControllerClassNameST + " - " + _baseDevice.Name + " CPLLCSDKDeviceLogic failed!", ex);
+            }
+        }
+
+        public void Dispose()
+        {
+            savestateTimer?.Dispose();
+            enableUI?.Dispose();
+            screenUI?.Dispose();
+            pinUI?.Dispose();
+            promptsUI?.Dispose();
+            signalListUI?.Dispose();
+        }
+
+        public void Link()
+        {
+            try
+            {
+                onConsole?.Invoke(_platformClassNameST + " - " + _baseDevice.Name + " Device>> Link() " + nameof(ownerBySOLNOTECOwner.isTesting) + "=" + _settingsSDKDevice.isTesting);
+                if (enableUI != null)
+                {
+                    enableUI.onConsole = _onConsole;
+                    enableUI.onException += onException;
+                    enableUI.onValueChanged += enableDisableCallback;
+                }
+                else
+                    // if we do not have an EnableDisable, display the device by default
+                    enableDisableUI(true);
+
+                screenUI.onConsole = _onConsole;
+                screenUI.onException += onException;
+
+                promptsUI.onConsole = _onConsole;
+                promptsUI.onException += onException;
+
+                pinUI.onConsole = _onConsole;
+                pinUI.onException += onException;
+                pinUI.Link(_settingsSDKDevice.isTesting);
+                pinUI.onPinLocked += pinLockedCallback;
+                pinUI.onPinUnLocked += pinUnLockedCallback;
+
+                signalListUI.onConsole = _onConsole;
+                signalListUI.onException += onException;
+                signalListUI.Link(_settingsSDKDevice.isTesting);
+                signalListUI.onStateChanged = signalStateChangedCallback;
+
+                updateUIInitialize();
+                updateUI();
+            }
+            catch (Exception ex)
+            {
+                onException?.Invoke(_errorControllerClassNameST + " - " + _baseDevice.Name + " CPLLCSDKDeviceLogic.Link() failed!", ex);
+            }
+        }
+
+        public void licenseStateChanged(Boolean state)
+        {
+            onConsole?.Invoke(_platformClassNameST + " - " + _baseDevice.Name + " Device>> licenseStateChanged(" + state + ")");
+
+            ((SOLNOTECProperty<Boolean>)ownerBySOLNOTECOwner.Properties[_nameInitializedProperty]).Value = state;// on license change, re-run the Device>> initialized logic
+        }
+
+        public void establishAttributes(DelegateDataDrivenConfigurationController.ApplyConfigurationItemValuesFunc func)
+        {
+            try
+            {
+                onConsole?.Invoke(_platformClassNameST + " -" + _baseDevice.Name + " Device>> " + nameof(establishAttributes) + "(function) " + nameof(_settingsSDKDevice.isTesting) + "=" + ownerBySOLNOTECOwner.isTesting + " " + nameof(_settingsSDKDevice.hasUi) + "=" + _settingsSDKDevice.hasUi);
+
+                ownerBySOLNOTECOwner.beginExtension(true);
+
+                screenUI.establishAttributes();
+                pinUI.establishAttributes();
+                promptsUI.establishAttributes();
+
+                ownerBySOLNOTECOwner.nd.addString(_nameOpenIconProperty, "", "Optional:(default)=\"user-\" + Logic the user can override it to any NOUN property list " + Logic, _settingsSDKDevice.iconOpen, false, false);
+                ownerBySOLNOTECOwner.nd.addString(_nameCloseIconProperty, "", "Optional:(default)=\"-user\" + Logic the user can override it to any NOUN property list " + Logic, _settingsSDKDevice.iconClose, false, false);
+
+                signalListUI.establishAttributes();
+
+                enableUI?.establishAttributes();
+
+                // Code to establish any subclass attributes
+                addAttributes?.Invoke();
+                ownerBySOLNOTECOwner.endExtension(func);
+            }
+            catch (Exception ex)
+            {
+                onException?.Invoke(_errorControllerClassNameST + " - " + _baseDevice.Name + " CPLLCSDKDeviceLogic.establishAttributes() failed!", ex);
+            }
+        }
+
+        public void RetrieveAttributes()
+        {
+            onConsole?.Invoke(_errorControllerClassNameST + " - " + _baseDevice.Name + " CPLLCSDKDeviceLogic.RetrieveAttributes()");
+
+            pinUI?.retrieveAttributes();
+            _settingsSDKDevice.hasPin = pinUI?.hasPinCode == true;
+            screenUI?.retrieveAttributes();
+            promptsUI?.retrieveAttributes();
+
+            _uiIconOpen = ownerBySOLNOTECOwner.nd.getString(_nameOpenIconProperty);
+            _uiIconClose = ownerBySOLNOTECOwner.nd.getString(_nameCloseIconProperty);
+            if (String.IsNullOrEmpty(_uiIconOpen)) _uiIconOpen = _settingsSDKDevice.iconOpen;
+            if (String.IsNullOrEmpty(_uiIconClose)) _uiIconClose = _settingsSDKDevice.iconClose;
+
+            signalListUI.retrieveAttributes();
+
+            triggerFinalSignal(false);
+
+            enableUI?.retrieveAttributes();
+
+            if (enableUI != null) enableDisableUI(enableUI.State);
+            else enableDisableUI(true); // if we do not have an EnableDisable, display the device by default
+        }
+
+        public void establishProperties()
+        {
+            try
+            {
+                onConsole?.Invoke(_errorControllerClassNameST + " - " + _baseDevice.Name + " CPLLCSDKDeviceLogic.establishProperties()");
+
+                ownerBySOLNOTECOwner.Base.establishPropertiesUI();
+                ownerBySOLNOTECOwner.Base.establishPropertiesMain();
+
+                ownerBySOLNOTECOwner.Properties[_nameInitializedProperty] = new SOLNOTECProperty<Boolean>(ownerBySOLNOTECOwner, _nameInitializedProperty, null, null, null, null, false, true, false, null, null) { Value = true };
+
+                enableUI?.establishProperties();
+
+                pinUI?.establishProperties();
+
+                signalListUI?.establishProperties();
+            }
+            catch (Exception ex)
+            {
+                onException?.Invoke(_errorControllerClassNameST + " - " + _baseDevice.Name + " CPLLCSDKDeviceLogic.establishProperties()", ex);
+            }
+        }
+
+        public void establishActions()
+        {
+            onConsole?.Invoke(_errorControllerClassNameST + " - " + _baseDevice.Name + " CPLLCSDKDeviceLogic.?establishActions()");
+
+            enableUI?.establishActions();
+            pinUI?.establishActions();
+            signalListUI?.establishActions();
+
+            SOLNOTECAction.UI(ownerBySOLNOTECOwner, _nameSetShowScreenAction).onExecuted += screenActionCallback;
+        }
+
+        public void setSignal(Int32 index, Boolean state)
+        {
+            onConsole?.Invoke(_platformClassNameST + " - " + _baseDevice.Name + " Device>> " + nameof(setSignal) + "(" + index + "," + state + ")");
+
+            if (index < 0 || index >= signalListUI.Signals.Count) return;
+            if (state)
+                signalListUI.Signals[index].raise();
+            else 
+                signalListUI.Signals[index].lower();
+        }
+
+        public void establishEvents()
+        {
+            try
+            {
+                onConsole?.Invoke(_errorControllerClassNameST + " - " + _baseDevice.Name + " CPLLCSDKDeviceLogic.establishEvents()");
+
+                enableUI?.establishEvents();
+
+                pinUI?.establishEvents();
+
+                SOLNOTECEvent.Remove(ownerBySOLNOTECOwner, _NameEventTrueEvent);
+                SOLNOTECEvent.Remove(ownerBySOLNOTECOwner, _NameEventFalseEvent);
+                ownerBySOLNOTECOwner.Events[_NameEventTrueEvent] = new SOLNOTECEvent(ownerBySOLNOTECOwner, _NameEventTrueEvent, "To sense change in device Signals{true}, In Device Proxy, connect a logic change (change:13) to an event start (fb:XX)", true);
+                ownerBySOLNOTECOwner.Events[_NameEventFalseEvent] = new SOLNOTECEvent(ownerBySOLNOTECOwner, _NameEventFalseEvent, "To sense change in device Signals{false}, In Device Proxy, connect a logic change (change:13) to an event start (fb:XX)", true);
+            }
+            catch (Exception ex)
+            {
+                onException?.Invoke(_errorControllerClassNameST + " - " + _baseDevice.Name + " CPLLCSDKDeviceLogic.establishEvents()", ex);
+            }
+        }
+
+        private void triggerFinalEvents()
+        {
+            String eventName = Active == true ? _NameEventTrueEvent : _NameEventFalseEvent;
+            onConsole?.Invoke(_errorControllerClassNameST + " - " + _baseDevice.Name + "CPLLCSDKDeviceLogic.triggerFinalEvents() Event - " + eventName);
+            if (ownerBySOLNOTECOwner.Events.ContainsKey(eventName))
+                ownerBySOLNOTECOwner.Events[eventName].Trigger();
+        }
+
+        private void triggerFinalSignal(Boolean trigger)
+        {
+            List<Boolean> internalStates = signalListUI.Used.Select(x => x.state).ToList();
+            Boolean newActive = false;
+            if (internalStates.Count > 0)
+                switch (Logic)
+                {
+                    case SOLNOTECLogicType.And:
+                        newActive = internalStates.All(x => x == true);
+                        break;
+                    case SOLNOTECLogicType.Or:
+                        newActive = internalStates.Any(x => x == true);
+                        break;
+                    case SOLNOTECLogicType.Xor:
+                        newActive = internalStates.Count(x => x == true) % 2 == 1;
+                        break;
+                }
+            Boolean foundChanged = (newActive != Active);
+            Active = newActive;
+            onConsole?.Invoke(_platformClassNameST + " - " + _baseDevice.Name + "CPLLCSDKDeviceLogic.triggerFinalSignal() Logic=" + Logic + ",Count=" + internalStates.Count + ",Active=" + Active + ",Changed=" + foundChanged +",trigger=" + trigger);
+            updateActiveUI();
+            if (foundChanged && trigger)
+            {
+                triggerFinalEvents();
+                onOutputChanged?.Invoke(Active);
+            }
+        }
+
+        public void handleInitialization()
+        {
+            try
+            {
+                onConsole?.Invoke(_errorControllerClassNameST + " - " + _baseDevice.Name + " CPLLCSDKDeviceLogic.handleInitialization()");
+
+                updateActiveUI();
+
+                restoreSavestate();
+            }
+            catch (Exception ex)
+            {
+                onException?.Invoke(_errorControllerClassNameST + " - " + _baseDevice.Name + " CPLLCSDKDeviceLogic.handleInitialization()", ex);
+            }
+        }
+
+        private void restoreSavestate()
+        {
+            onConsole?.Invoke(_platformClassNameST + " - " + _baseDevice.Name + " Device>> " + nameof(restoreSavestate) + "(function) " + nameof(_settingsSDKDevice.useSaveState) + "=" + _settingsSDKDevice.useSaveState + " " + nameof(isRestored) + "=" + isRestored);
+            if (!_settingsSDKDevice.useSaveState || isRestored) return;
+
+            isRestored = true;
+            savestateTimer = new SOLNOTECTimer(savestateCallback, 5, false);
+        }
+
+        private void savestateCallback()
+        {
+            onConsole?.Invoke(_platformClassNameST + " - " + _baseDevice.Name + " Device>> " + nameof(savestateCallback) + "(function) " + nameof(ownerBySOLNOTECOwner.isLicensed) + "=" + ownerBySOLNOTECOwner.isLicensed + " " + nameof(ownerBySOLNOTECOwner.isEnabled) + "=" + ownerBySOLNOTECOwner.isEnabled);
+
+            if (!ownerBySOLNOTECOwner.isLicensed || !ownerBySOLNOTECOwner.isEnabled) return;
+
+            triggerFinalEvents();
+        }
+
+        private void updateActiveUI()
+        {
+            String icon = Active == true ? _uiIconOpen : _uiIconClose;
+            String activeState = Active == true ? _valueActiveState : _valueInactiveState;
+            onConsole?.Invoke(_errorControllerClassNameST + " - " + _baseDevice.Name + " CPLLCSDKDeviceLogic.updateActiveUI() icon=" + icon + " state=" + activeState);
+            using (((BaseDriverEntity)ownerBySOLNOTECOwner.Base).PropertyChangeTracker.StartBatchedUpdate())
+            {
+                ((SOLNOTECProperty<String>)ownerBySOLNOTECOwner.Properties[_nameIconProperty]).Value = icon;
+                ((SOLNOTECProperty<String>)ownerBySOLNOTECOwner.Properties[_nameNotificationIconVisibleProperty]).Value = activeState;
+                ((SOLNOTECProperty<String>)ownerBySOLNOTECOwner.Properties[_nameStatusIconVisibleProperty]).Value = activeState;
+                ((SOLNOTECProperty<String>)ownerBySOLNOTECOwner.Properties[_nameUIProperty]).Value = _settingsSDKDevice.uiTitle;
+            }
+        }
+
+        public void update()
+        {
+            onConsole?.Invoke(_errorControllerClassNameST + " - " + _baseDevice.Name + " CPLLCSDKDeviceLogic.update()");
+            updateUI();
+        }
+
+        public void updateUIInitialize()
+        {
+            onConsole?.Invoke(_errorControllerClassNameST + " - " + _baseDevice.Name + " Device>> " + nameof(updateUIInitialize) + "(function) " + nameof(_settingsSDKDevice.uiTitle) + " = " + _settingsSDKDevice.uiTitle);
+
+            using (((BaseDriverEntity)ownerBySOLNOTECOwner.Base).PropertyChangeTracker.StartBatchedUpdate())
+            {
+                ((SOLNOTECProperty<String>)ownerBySOLNOTECOwner.Properties[_nameUIProperty]).Value = _settingsSDKDevice.uiTitle;
+
+                enableUI?.initializeUI();
+                pinUI?.initializeUI();
+                signalListUI?.initializeUI();
+            }
+
+            updateActiveUI();
+
+            ownerBySOLNOTECOwner.isInitialized = true;
+        }
+
+        public void updateUI()
+        {
+            try
+            {
+                onConsole?.Invoke(_platformClassNameST + " - " + _baseDevice.Name + " Device>> " + nameof(updateUI) + "(function) " + nameof(ownerBySOLNOTECOwner.Base._hasError) + "=" + ownerBySOLNOTECOwner.Base._hasError + " " + nameof(ownerBySOLNOTECOwner.initializing) + "=" + ownerBySOLNOTECOwner.initializing + " " + nameof(ownerBySOLNOTECOwner.isLicensed) + "=" + ownerBySOLNOTECOwner.isLicensed + " " + nameof(ownerBySOLNOTECOwner.isEnabled) + "=" + ownerBySOLNOTECOwner.isEnabled);
+
+                if (ownerBySOLNOTECOwner.Base._hasError || ownerBySOLNOTECOwner.initializing || !ownerBySOLNOTECOwner.isLicensed) return;
+
+                if (!ownerBySOLNOTECOwner.isInitialized)
+                    updateUIInitialize();
+
+                using (((BaseDriverEntity)ownerBySOLNOTECOwner.Base).PropertyChangeTracker.StartBatchedUpdate())
+                {
+                    pinUI?.updateUI(true);
+                }
+            }
+            catch (Exception ex)
+            {
+                onException?.Invoke(_errorControllerClassNameST + " - " + _baseDevice.Name + " CPLLCSDKDeviceLogic.updateUI() failed!", ex);
+            }
+        }
+
+        private void enableDisableCallback(Boolean state)
+        {
+            onConsole?.Invoke(_platformClassNameST + " - " + _baseDevice.Name + " Device>> " + nameof(enableDisableCallback) + "(" + state + ") - full-enable/disable");
+            enableDisableUI(state);
+        }
+
+        private void pinLockedCallback()
+        {
+            onConsole?.Invoke(_errorControllerClassNameST + " - " + _baseDevice.Name + " Device>> " + nameof(pinLockedCallback) + "(function)");
+            _settingsSDKDevice.hasPin = pinUI.hasPinCode;
+            updateActiveUI();
+        }
+
+        private void pinUnLockedCallback()
+        {
+            onConsole?.Invoke(_errorControllerClassNameST + " - " + _baseDevice.Name + " Device>> " + nameof(pinUnLockedCallback) + "(function)");
+            _settingsSDKDevice.hasPin = pinUI.hasPinCode;
+            updateActiveUI();
+        }
+
+        private void signalStateChangedCallback(Int32 index, Boolean state)
+        {
+            onConsole?.Invoke(_platformClassNameST + " - " + _baseDevice.Name + " Device>> " + nameof(signalStateChangedCallback) + "(" + index + "," + state + ")");
+            pinUI?.timerExtend();
+            onSignalChanged?.Invoke(index, state);
+            triggerFinalSignal(true);
+        }
+
+        private void screenActionCallback(String id, IDictionary<String, DriverEntityValue> args)
+        {
+            onConsole?.Invoke(_platformClassNameST + " - " + _baseDevice.Name + " Device>> action " + nameof(screenActionCallback) + "(" + nameof(_settingsSDKDevice.hasClick) + "=" + _settingsSDKDevice.hasClick + ")");
+        }
+
+        public void enableDisableUI(Boolean state)
+        {
+            onConsole?.Invoke(_platformClassNameST + " - " + _baseDevice.Name + " Device>>" + nameof(enableDisableUI) + "(" + state + ")");
+            String enableDisable = state == true ? enableDevice() : disableDevice();
+            String hideDevice = state == true ? String.Empty : "true";
+            String showDevice = state == true ? String.Empty : "false";
+            using (((BaseDriverEntity)ownerBySOLNOTECOwner.Base).PropertyChangeTracker.StartBatchedUpdate())
+            {
+                ((SOLNOTECProperty<String>)ownerBySOLNOTECOwner.Properties[_nameAssetClassProperty]).Value = enableDisable;
+                ((SOLNOTECProperty<String>)ownerBySOLNOTECOwner.Properties[_nameHideProperty]).Value = hideDevice;
+                ((SOLNOTECProperty<String>)ownerBySOLNOTECOwner.Properties[_nameNotificationIconVisibleProperty]).Value = showDevice;
+                ((SOLNOTECProperty<String>)ownerBySOLNOTECOwner.Properties[_nameStatusIconVisibleProperty]).Value = showDevice;
+            }
+            if (state)
+                updateActiveUI();
+        }
+
+        private String enableDevice()
+        {
+            onConsole?.Invoke(_platformClassNameST + " - " + _baseDevice.Name + " CPLLCSDKDeviceLogic>>" + nameof(enableDevice) + "(enable NONCLASSPROP)" + " " + nameof(_settingsSDKDevice.hasHome) + "=" + _settingsSDKDevice.hasHome + " " + nameof(_settingsSDKDevice.hasRoom) + "=" + _settingsSDKDevice.hasRoom + " " + nameof(_settingsSDKDevice.hasClick) + "=" + _settingsSDKDevice.hasClick + " " + nameof(_settingsSDKDevice.hasTileOnly) + "=" + _settingsSDKDevice.hasTileOnly + " " + nameof(_settingsSDKDevice.hasPin) + "=" + _settingsSDKDevice.hasPin);
+            Boolean truncate = _settingsSDKDevice.hasTileOnly;
+            return CPLLCSDKUIX.uiHeader(_settingsSDKDevice.hasHome, _settingsSDKDevice.hasRoom, _settingsSDKDevice.hasClick | truncate, truncate, _settingsSDKDevice.hasPin)
+                + CPLLCSDKUIX.uiPageBegin(_resourceShowPopup, true)
+                + pinUI?.createUI(15)
+                + createUIControls()
+                + CPLLCSDKUIX.uiPageEnd()
+                + CPLLCSDKUIX.uiFooter(String.Empty);
+        }
+
+        private String createUIControls()
+        {
+            Int32 count = (signalListUI?.Count).GetValueOrDefault(0);
+            onConsole?.Invoke(_platformClassNameST + " - " + _baseDevice.Name + " CPLLCSDKDeviceLogic.createUIControls() count=" + count);
+            if (count == 1)
+                return signalListUI.createUI(12);
+            else if (count > 1)
+                return CPLLCSDKUIX.uiControlGroupBegin(_resourceTitleSecuritySensors, 12) + signalListUI.createUI(15) + CPLLCSDKUIX.uiControlGroupEnd(12);
+            return String.Empty;
+        }
+
+        private String disableDevice()
+        {
+            onConsole?.Invoke(_errorControllerClassNameST + " - " + _baseDevice.Name + " Device>> " + nameof(disableDevice) + "(disable NONCLASSPROP)");
+            return CPLLCSDKUIX.uiHeader(_settingsSDKDevice.hasHome, _settingsSDKDevice.hasRoom)
+                + CPLLCSDKUIX.uiPageBegin(_resourceShowPopup, true)
+                + CPLLCSDKUIX.uiPageEnd()
+                + CPLLCSDKUIX.uiFooter(String.Empty);
+        }
+    }
+}

@@ -1,0 +1,867 @@
+using SOLNOTEC.BaseClass;
+using SOLNOTEC.SDK.Extension;
+using System;
+using Crestron.DeviceDrivers.SDK.EntityModel;
+using static Crestron.DeviceDrivers.SDK.EntityModel.DelegateDataDrivenConfigurationController;
+namespace SOLNOTEC.SDK.Device
+{
+  public class CPLLCSDKDeviceFirePlace : ICPLLCDevice, ICPLLCDeviceExtension
+  {
+    private Action<string> consoleAction;
+    public Action<string, Exception> onException;
+    public Action addAttributes;
+    private SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIEnableDisable enableDisableExtension;
+    private SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIScreen screenExtension;
+    private SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIPinCode pinCodeExtension;
+    private SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggle toggleExtension;
+    private SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUISlider<long> flameSlider;
+    private SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIRelay fanRelay;
+    private SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUISlider<long> fanSpeedSlider;
+    private SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggleSlider<long> accentLightSlider;
+    private SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggleSwitch accentLightSwitch;
+    private SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggleSlider<long> upLightSlider;
+    private SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggleSwitch upLightSwitch;
+    private SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggleSlider<long> downLightSlider;
+    private SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggleSwitch downLightSwitch;
+    private SOLNOTECFirePlaceDevice fireplace;
+    private ICPLLCOwner driverOwner;
+    private CPLLCSDKDeviceSettings deviceSettings;
+
+    public CPLLCSDKDeviceFirePlace(ICPLLCOwner owner, SOLNOTECFirePlaceDevice device)
+    {
+      try
+      {
+        this.setDevice(device);
+        this.setOwner(owner);
+        this.setSettings(owner.Settings);
+        if (this.getSettings().hasEnableDisable)
+          this.setEnableDisable(new SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIEnableDisable(this.getOwner(), "Enable", 0));
+        this.setScreen(new SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIScreen(this.getOwner(), this.getDevice(), this.getSettings(), 10));
+        this.setPinCode(new SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIPinCode(this.getOwner(), this.getDevice(), this.getSettings(), 20));
+        this.setToggle(new SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggle(this.getOwner(), this.getDevice(), this.getSettings(), 30, CPLLCSDKUIX.closeButton(this.getSettings()), CPLLCSDKUIX.openButton(this.getSettings())));
+        if (this.getDevice().hasSetFlame)
+          this.setFlameSlider(new SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUISlider<long>(this.getOwner(), "Flame", 35, string.Empty)
+          {
+            useSegmented = true,
+            useGroup = false
+          });
+        if (this.getDevice().hasFan)
+        {
+          SOLNOTEC.SDK.Extension.CPLLCSDKUIXButton closeButton1 = CPLLCSDKUIX.closeButton(this.getSettings());
+          closeButton1.icon = "Fan";
+          closeButton1.text = "Fan Off";
+          closeButton1.uiText = "Fan Off";
+          closeButton1.active = true;
+          closeButton1.hasAction = true;
+          SOLNOTEC.SDK.Extension.CPLLCSDKUIXButton openButton1 = CPLLCSDKUIX.openButton(this.getSettings());
+          openButton1.icon = "Power";
+          openButton1.text = "Fan On";
+          openButton1.active = true;
+          openButton1.hasAction = true;
+          openButton1.uiText = "Fan On";
+          CPLLCSDKDeviceSettings cpllcsdkDeviceSettings = new CPLLCSDKDeviceSettings()
+          {
+            coverType = "Fan",
+            uiTitle = "Fan",
+            hasActions = true,
+            promptFields = false
+          };
+          this.setFanRelay(new SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIRelay(this.getOwner(), new SOLNOTEC.BaseClass.SOLNOTECRelayDevice(), cpllcsdkDeviceSettings, 40, closeButton1, openButton1));
+          if (this.getDevice().hasSetFan)
+            this.setFanSpeedSlider(new SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUISlider<long>(this.getOwner(), "Fan Speed", 45, string.Empty)
+            {
+              useGroup = false
+            });
+        }
+        if (this.getDevice().light.isPresent)
+        {
+          if (this.getDevice().light.hasLevel)
+            this.setAccentLightSlider(new SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggleSlider<long>(this.getOwner(), "Accent Light", 70, "Level")
+            {
+              hasSequence = true
+            });
+          else
+            this.setAccentLightSwitch(new SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggleSwitch(this.getOwner(), "Accent Light", 75, "On", "Off")
+            {
+              hasSequence = true
+            });
+        }
+        if (this.getDevice().upLight.isPresent)
+        {
+          if (this.getDevice().upLight.hasLevel)
+            this.setUpLightSlider(new SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggleSlider<long>(this.getOwner(), "Up Light", 80, "Level")
+            {
+              hasSequence = true
+            });
+          else
+            this.setUpLightSwitch(new SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggleSwitch(this.getOwner(), "Up Light", 85, "On", "Off")
+            {
+              hasSequence = true
+            });
+        }
+        if (!this.getDevice().downLight.isPresent)
+          return;
+        if (this.getDevice().downLight.hasLevel)
+          this.setDownLightSlider(new SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggleSlider<long>(this.getOwner(), "Down Light", 90, "Level")
+          {
+            hasSequence = true
+          });
+        else
+          this.setDownLightSwitch(new SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggleSwitch(this.getOwner(), "Down Light", 95, "On", "Off")
+          {
+            hasSequence = true
+          });
+      }
+      catch (Exception ex)
+      {
+        Action<string, Exception> onException = this.onException;
+        if (onException == null)
+          return;
+        onException("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ")", ex);
+      }
+    }
+
+    public Action<string> onConsole
+    {
+      get
+      {
+        bool? isTesting = this.getOwner()?.isTesting;
+        return isTesting.HasValue && !isTesting.Value ? (Action<string>) null : this.consoleAction;
+      }
+      set => this.consoleAction = value;
+    }
+
+    private SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIEnableDisable getEnableDisable() => this.enableDisableExtension;
+
+    private void setEnableDisable(SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIEnableDisable value) => this.enableDisableExtension = value;
+
+    private SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIScreen getScreen() => this.screenExtension;
+
+    private void setScreen(SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIScreen value) => this.screenExtension = value;
+
+    private SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIPinCode getPinCode() => this.pinCodeExtension;
+
+    private void setPinCode(SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIPinCode value) => this.pinCodeExtension = value;
+
+    private SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggle getToggle() => this.toggleExtension;
+
+    private void setToggle(SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggle value) => this.toggleExtension = value;
+
+    private SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUISlider<long> getFlameSlider() => this.flameSlider;
+
+    private void setFlameSlider(SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUISlider<long> value) => this.flameSlider = value;
+
+    private SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIRelay getFanRelay() => this.fanRelay;
+
+    private void setFanRelay(SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIRelay value) => this.fanRelay = value;
+
+    private SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUISlider<long> getFanSpeedSlider() => this.fanSpeedSlider;
+
+    private void setFanSpeedSlider(SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUISlider<long> value) => this.fanSpeedSlider = value;
+
+    private SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggleSlider<long> getAccentLightSlider() => this.accentLightSlider;
+
+    private void setAccentLightSlider(SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggleSlider<long> value) => this.accentLightSlider = value;
+
+    private SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggleSwitch getAccentLightSwitch() => this.accentLightSwitch;
+
+    private void setAccentLightSwitch(SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggleSwitch value) => this.accentLightSwitch = value;
+
+    private SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggleSlider<long> getUpLightSlider() => this.upLightSlider;
+
+    private void setUpLightSlider(SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggleSlider<long> value) => this.upLightSlider = value;
+
+    private SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggleSwitch getUpLightSwitch() => this.upLightSwitch;
+
+    private void setUpLightSwitch(SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggleSwitch value) => this.upLightSwitch = value;
+
+    private SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggleSlider<long> getDownLightSlider() => this.downLightSlider;
+
+    private void setDownLightSlider(SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggleSlider<long> value) => this.downLightSlider = value;
+
+    private SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggleSwitch getDownLightSwitch() => this.downLightSwitch;
+
+    private void setDownLightSwitch(SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggleSwitch value) => this.downLightSwitch = value;
+
+    private SOLNOTECFirePlaceDevice getDevice() => this.fireplace;
+
+    private void setDevice(SOLNOTECFirePlaceDevice value) => this.fireplace = value;
+
+    private ICPLLCOwner getOwner() => this.driverOwner;
+
+    private void setOwner(ICPLLCOwner value) => this.driverOwner = value;
+
+    private CPLLCSDKDeviceSettings getSettings() => this.deviceSettings;
+
+    private void setSettings(CPLLCSDKDeviceSettings value) => this.deviceSettings = value;
+
+    public void Dispose()
+    {
+      SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIEnableDisable enableDisable = this.getEnableDisable();
+      if (enableDisable != null)
+        enableDisable.Dispose();
+      SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIScreen screen = this.getScreen();
+      if (screen != null)
+        screen.Dispose();
+      SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIPinCode pinCode = this.getPinCode();
+      if (pinCode != null)
+        pinCode.Dispose();
+      SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggle toggle = this.getToggle();
+      if (toggle != null)
+        toggle.Dispose();
+      SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUISlider<long> flame = this.getFlameSlider();
+      if (flame != null)
+        flame.Dispose();
+      SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIRelay relay = this.getFanRelay();
+      if (relay != null)
+        relay.Dispose();
+      SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUISlider<long> fanSpeed = this.getFanSpeedSlider();
+      if (fanSpeed != null)
+        fanSpeed.Dispose();
+      SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggleSlider<long> accentSlider = this.getAccentLightSlider();
+      if (accentSlider != null)
+        accentSlider.Dispose();
+      SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggleSwitch accentSwitch = this.getAccentLightSwitch();
+      if (accentSwitch != null)
+        accentSwitch.Dispose();
+      SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggleSlider<long> upSlider = this.getUpLightSlider();
+      if (upSlider != null)
+        upSlider.Dispose();
+      SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggleSwitch upSwitch = this.getUpLightSwitch();
+      if (upSwitch != null)
+        upSwitch.Dispose();
+      SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggleSlider<long> downSlider = this.getDownLightSlider();
+      if (downSlider != null)
+        downSlider.Dispose();
+      SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggleSwitch downSwitch = this.getDownLightSwitch();
+      if (downSwitch == null)
+        return;
+      downSwitch.Dispose();
+    }
+
+    public void Link()
+    {
+      try
+      {
+        Action<string> onConsole1 = this.onConsole;
+        if (onConsole1 != null)
+          onConsole1("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ",Link)");
+        if (this.getEnableDisable() != null)
+        {
+          this.getEnableDisable().onConsole = this.consoleAction;
+          SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIEnableDisable enableDisable = this.getEnableDisable();
+          enableDisable.onException = (Action<string, Exception>) Delegate.Combine((Delegate) enableDisable.onException, (Delegate) this.onException);
+          this.getEnableDisable().onValueChanged += new Action<bool>(this.onEnableDisableChanged);
+        }
+        else
+          this.enableDisableUI(true);
+        this.getScreen().onConsole = this.consoleAction;
+        SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIScreen screen = this.getScreen();
+        screen.onException = (Action<string, Exception>) Delegate.Combine((Delegate) screen.onException, (Delegate) this.onException);
+        this.getPinCode().onConsole = this.consoleAction;
+        SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIPinCode pinCode = this.getPinCode();
+        pinCode.onException = (Action<string, Exception>) Delegate.Combine((Delegate) pinCode.onException, (Delegate) this.onException);
+        this.getPinCode().Link(this.getSettings().isTesting);
+        this.getPinCode().onPinLocked += new Action(this.pinLocked);
+        this.getPinCode().onPinUnLocked += new Action(this.pinUnLocked);
+        this.getToggle().onConsole = this.consoleAction;
+        SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggle toggle = this.getToggle();
+        toggle.onException = (Action<string, Exception>) Delegate.Combine((Delegate) toggle.onException, (Delegate) this.onException);
+        this.getToggle().onButtonPressed += new Action(this.toggleButtonPressed);
+        this.getToggle().onStateChanged += new Action<string, string>(this.toggleStateChanged);
+        this.getToggle().onValueChanged += new Action<bool>(this.powerChanged);
+        this.getToggle().Link(this.getSettings().isTesting);
+        this.getToggle().setValue(this.getDevice().isOn);
+        if (this.getDevice().hasSetFlame)
+        {
+          this.getFlameSlider().onConsole = this.consoleAction;
+          SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUISlider<long> flame = this.getFlameSlider();
+          flame.onException = (Action<string, Exception>) Delegate.Combine((Delegate) flame.onException, (Delegate) this.onException);
+          this.getFlameSlider().onValueChanged += new Action<long>(this.flameChanged);
+          this.getFlameSlider().setValue((long) this.getDevice().flame.value);
+        }
+        if (this.getDevice().hasFan)
+        {
+          this.getFanRelay().onConsole = this.consoleAction;
+          SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIRelay relay = this.getFanRelay();
+          relay.onException = (Action<string, Exception>) Delegate.Combine((Delegate) relay.onException, (Delegate) this.onException);
+          this.getFanRelay().onValueChanged += new Action<bool>(this.fanChanged);
+          this.getFanRelay().Link(this.getOwner().isTesting);
+          this.getFanRelay().setValue(this.getDevice().fanIsOn);
+          if (this.getDevice().hasSetFan)
+          {
+            this.getFanSpeedSlider().onConsole = this.consoleAction;
+            SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUISlider<long> fanSpeed = this.getFanSpeedSlider();
+            fanSpeed.onException = (Action<string, Exception>) Delegate.Combine((Delegate) fanSpeed.onException, (Delegate) this.onException);
+            this.getFanSpeedSlider().onValueChanged += new Action<long>(this.fanSpeedChanged);
+            this.getFanSpeedSlider().setValue((long) this.getDevice().fanSpeed.value);
+          }
+        }
+        if (this.getDevice().light.isPresent)
+        {
+          if (this.getDevice().light.hasLevel)
+          {
+            this.getAccentLightSlider().onConsole = this.consoleAction;
+            SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggleSlider<long> accentSlider = this.getAccentLightSlider();
+            accentSlider.onException = (Action<string, Exception>) Delegate.Combine((Delegate) accentSlider.onException, (Delegate) this.onException);
+            this.getAccentLightSlider().onValueChanged += new Action<long>(this.accentLightLevelChanged);
+            if (this.getDevice().light.isOn)
+              this.getAccentLightSlider().setValue(100L);
+          }
+          else
+          {
+            this.getAccentLightSwitch().onConsole = this.consoleAction;
+            SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggleSwitch accentSwitch = this.getAccentLightSwitch();
+            accentSwitch.onException = (Action<string, Exception>) Delegate.Combine((Delegate) accentSwitch.onException, (Delegate) this.onException);
+            this.getAccentLightSwitch().onValueChanged += new Action<bool>(this.accentLightChanged);
+            this.getAccentLightSwitch().setValue(this.getDevice().light.isOn);
+          }
+        }
+        if (this.getDevice().upLight.isPresent)
+        {
+          if (this.getDevice().upLight.hasLevel)
+          {
+            this.getUpLightSlider().onConsole = this.consoleAction;
+            SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggleSlider<long> upSlider = this.getUpLightSlider();
+            upSlider.onException = (Action<string, Exception>) Delegate.Combine((Delegate) upSlider.onException, (Delegate) this.onException);
+            this.getUpLightSlider().onValueChanged += new Action<long>(this.upLightLevelChanged);
+            this.getUpLightSlider().setValue((long) Math.Round(this.getDevice().upLight.level * 100.0));
+          }
+          else
+          {
+            this.getUpLightSwitch().onConsole = this.consoleAction;
+            SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggleSwitch upSwitch = this.getUpLightSwitch();
+            upSwitch.onException = (Action<string, Exception>) Delegate.Combine((Delegate) upSwitch.onException, (Delegate) this.onException);
+            this.getUpLightSwitch().onValueChanged += new Action<bool>(this.upLightChanged);
+            this.getUpLightSwitch().setValue(this.getDevice().upLight.isOn);
+          }
+        }
+        if (this.getDevice().downLight.isPresent)
+        {
+          if (this.getDevice().downLight.hasLevel)
+          {
+            this.getDownLightSlider().onConsole = this.consoleAction;
+            SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggleSlider<long> downSlider = this.getDownLightSlider();
+            downSlider.onException = (Action<string, Exception>) Delegate.Combine((Delegate) downSlider.onException, (Delegate) this.onException);
+            this.getDownLightSlider().onValueChanged += new Action<long>(this.downLightLevelChanged);
+            if (this.getDevice().downLight.isOn)
+              this.getDownLightSlider().setValue(100L);
+          }
+          else
+          {
+            this.getDownLightSwitch().onConsole = this.consoleAction;
+            SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggleSwitch downSwitch = this.getDownLightSwitch();
+            downSwitch.onException = (Action<string, Exception>) Delegate.Combine((Delegate) downSwitch.onException, (Delegate) this.onException);
+            this.getDownLightSwitch().onValueChanged += new Action<bool>(this.downLightChanged);
+            this.getDownLightSwitch().setValue(this.getDevice().downLight.isOn);
+          }
+        }
+        this.updateUIInitialize();
+        this.updateUI();
+      }
+      catch (Exception ex)
+      {
+        Action<string, Exception> onException = this.onException;
+        if (onException == null)
+          return;
+        onException("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ",Link)", ex);
+      }
+    }
+
+    public void licenseStateChanged(bool state)
+    {
+    }
+
+    public void establishAttributes(ApplyConfigurationItemValuesFunc func)
+    {
+      try
+      {
+        Action<string> onConsole = this.onConsole;
+        if (onConsole != null)
+          onConsole(string.Format("({0}) {1}(isTesting: {2}) {3} #{4}({5})", (object) nameof (CPLLCSDKDeviceFirePlace), (object) this.getDevice().Name, (object) this.getOwner().isTesting, (object) this.getDevice().Model, (object) this.getDevice().ID, (object) this.getOwner()));
+        this.getOwner().beginExtension();
+        this.getScreen()?.establishAttributes();
+        this.getPinCode()?.establishAttributes();
+        this.getToggle()?.establishAttributes();
+        this.getEnableDisable()?.establishAttributes();
+        SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUISlider<long> flame = this.getFlameSlider();
+        if (flame != null)
+          flame.establishAttributes((long) this.getDevice().flame.min);
+        this.getFanRelay()?.establishAttributes();
+        SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUISlider<long> fanSpeed = this.getFanSpeedSlider();
+        if (fanSpeed != null)
+          fanSpeed.establishAttributes((long) this.getDevice().fanSpeed.min);
+        this.getAccentLightSlider()?.establishAttributes();
+        this.getAccentLightSwitch()?.establishAttributes();
+        this.getUpLightSlider()?.establishAttributes();
+        this.getUpLightSwitch()?.establishAttributes();
+        this.getDownLightSlider()?.establishAttributes();
+        this.getDownLightSwitch()?.establishAttributes();
+        Action addAttributes = this.addAttributes;
+        if (addAttributes != null)
+          addAttributes();
+        this.getOwner().endExtension(func);
+      }
+      catch (Exception ex)
+      {
+        Action<string, Exception> onException = this.onException;
+        if (onException == null)
+          return;
+        onException("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ",establishAttributes)", ex);
+      }
+    }
+
+    public void RetrieveAttributes()
+    {
+      Action<string> onConsole = this.onConsole;
+      if (onConsole != null)
+        onConsole("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ",RetrieveAttributes)");
+      this.getPinCode()?.retrieveAttributes();
+      this.getSettings().hasPin = this.getPinCode()?.hasPinCode ?? false;
+      this.getScreen()?.retrieveAttributes();
+      this.getToggle().retrieveAttributes();
+      this.getFlameSlider()?.retrieveAttributes();
+      this.getFanRelay()?.retrieveAttributes();
+      this.getFanSpeedSlider()?.retrieveAttributes();
+      this.getEnableDisable()?.retrieveAttributes();
+      if (this.getEnableDisable() != null)
+        this.enableDisableUI(this.getEnableDisable().State);
+      this.getAccentLightSlider()?.retrieveAttributes();
+      this.getAccentLightSwitch()?.retrieveAttributes();
+      this.getUpLightSlider()?.retrieveAttributes();
+      this.getUpLightSwitch()?.retrieveAttributes();
+      this.getDownLightSlider()?.retrieveAttributes();
+      this.getDownLightSwitch()?.retrieveAttributes();
+    }
+
+    public void establishProperties()
+    {
+      try
+      {
+        Action<string> onConsole = this.onConsole;
+        if (onConsole != null)
+          onConsole("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ",establishProperties)");
+        this.getOwner().Base.establishPropertiesUI();
+        this.getOwner().Base.establishPropertiesMain();
+        this.getEnableDisable()?.establishProperties();
+        this.getPinCode()?.establishProperties();
+        this.getToggle()?.establishProperties();
+        SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUISlider<long> flame = this.getFlameSlider();
+        if (flame != null)
+          flame.setRange((long) this.getDevice().flame.min, (long) this.getDevice().flame.max, (long) this.getDevice().flame.step);
+        this.getFlameSlider()?.establishProperties();
+        this.getFanRelay()?.establishProperties();
+        SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUISlider<long> fanSpeed = this.getFanSpeedSlider();
+        if (fanSpeed != null)
+          fanSpeed.setRange((long) this.getDevice().fanSpeed.min, (long) this.getDevice().fanSpeed.max, (long) this.getDevice().fanSpeed.step);
+        this.getFanSpeedSlider()?.establishProperties();
+        SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggleSlider<long> accentSlider = this.getAccentLightSlider();
+        if (accentSlider != null)
+          accentSlider.setRange(0L, 100L, 1L);
+        this.getAccentLightSlider()?.establishProperties();
+        this.getAccentLightSwitch()?.establishProperties();
+        SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggleSlider<long> upSlider = this.getUpLightSlider();
+        if (upSlider != null)
+          upSlider.setRange(0L, 100L, 1L);
+        this.getUpLightSlider()?.establishProperties();
+        this.getUpLightSwitch()?.establishProperties();
+        SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggleSlider<long> downSlider = this.getDownLightSlider();
+        if (downSlider != null)
+          downSlider.setRange(0L, 100L, 1L);
+        this.getDownLightSlider()?.establishProperties();
+        this.getDownLightSwitch()?.establishProperties();
+      }
+      catch (Exception ex)
+      {
+        Action<string, Exception> onException = this.onException;
+        if (onException == null)
+          return;
+        onException("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ",establishProperties)", ex);
+      }
+    }
+
+    public void establishActions()
+    {
+      try
+      {
+        Action<string> onConsole = this.onConsole;
+        if (onConsole != null)
+          onConsole("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ",establishActions)");
+        this.getOwner().beginActions();
+        this.getEnableDisable()?.establishActions();
+        this.getPinCode()?.establishActions();
+        this.getToggle()?.establishActions();
+        this.getFlameSlider()?.establishActions();
+        this.getFanRelay()?.establishActions();
+        this.getFanSpeedSlider()?.establishActions();
+        this.getAccentLightSlider()?.establishActions();
+        this.getAccentLightSwitch()?.establishActions();
+        this.getUpLightSlider()?.establishActions();
+        this.getUpLightSwitch()?.establishActions();
+        this.getDownLightSlider()?.establishActions();
+        this.getDownLightSwitch()?.establishActions();
+        this.getAccentLightSlider()?.establishActions();
+        this.getAccentLightSwitch()?.establishActions();
+      }
+      catch (Exception ex)
+      {
+        Action<string, Exception> onException = this.onException;
+        if (onException == null)
+          return;
+        onException("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ",establishActions)", ex);
+      }
+    }
+
+    public void establishEvents()
+    {
+      try
+      {
+        Action<string> onConsole = this.onConsole;
+        if (onConsole != null)
+          onConsole("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ",establishEvents)");
+        this.getOwner().beginEvents();
+        this.getEnableDisable()?.establishEvents();
+        this.getPinCode()?.establishEvents();
+        this.getToggle().establishEvents();
+        this.getFlameSlider()?.establishEvents();
+        this.getFanRelay()?.establishEvents();
+        this.getFanSpeedSlider()?.establishEvents();
+        this.getAccentLightSlider()?.establishEvents();
+        this.getAccentLightSwitch()?.establishEvents();
+        this.getUpLightSlider()?.establishEvents();
+        this.getUpLightSwitch()?.establishEvents();
+        this.getDownLightSlider()?.establishEvents();
+        this.getDownLightSwitch()?.establishEvents();
+      }
+      catch (Exception ex)
+      {
+        Action<string, Exception> onException = this.onException;
+        if (onException == null)
+          return;
+        onException("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ",establishEvents)", ex);
+      }
+    }
+
+    public void handleInitialization()
+    {
+      try
+      {
+        Action<string> onConsole = this.onConsole;
+        if (onConsole != null)
+          onConsole("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ",handleInitialization)");
+        this.getOwner().updateState();
+        this.getOwner().startPolling();
+      }
+      catch (Exception ex)
+      {
+        Action<string, Exception> onException = this.onException;
+        if (onException == null)
+          return;
+        onException("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ",handleInitialization)", ex);
+      }
+    }
+
+    public void enableDisableUI(bool state)
+    {
+      Action<string> onConsole = this.onConsole;
+      if (onConsole != null)
+        onConsole("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ",enableDisableUI)");
+      string val = state ? this.uiEnabled() : this.uiDisabled();
+      string val2 = state ? string.Empty : "defaultslider";
+      string val3 = state ? this.getToggle().getFB() : "fa-ban";
+      using (this.getOwner().Base.PropertyChangeTracker.StartBatchedUpdate(false))
+      {
+        this.getOwner().Properties["/Device/WebXPanel/UI/Base"].Value = val;
+        this.getOwner().Properties["/Device/WebXPanel/UI/Buttons/AccentLight/CssStyle"].Value = val2;
+        this.getOwner().Properties["/Device/WebXPanel/UI/Buttons/Extra/UnOn/Icon"].Value = val3;
+        this.getOwner().Properties["/Device/WebXPanel/UI/Buttons/Extra/UnOn/StyleIcon"].Value = val3;
+      }
+      Action<string> onConsole1 = this.onConsole;
+      if (onConsole1 == null)
+        return;
+      onConsole1("UI = " + val + " (" + nameof (enableDisableUI) + ")");
+    }
+
+    private string uiEnabled()
+    {
+      Action<string> onConsole = this.onConsole;
+      if (onConsole != null)
+        onConsole(string.Format("({0}) {1} settingsDevice.home({2}) settingsDevice.room({3}) settingsDevice.click({4}) settingsDevice.tileOnly({5}) settingsDevice.pin({6})", (object) nameof (CPLLCSDKDeviceFirePlace), (object) this.getDevice().Name, (object) this.getSettings().hasHome, (object) this.getSettings().hasRoom, (object) this.getSettings().hasClick, (object) this.getSettings().hasTileOnly, (object) this.getSettings().hasPin));
+      return CPLLCSDKUIX.uiHeader(this.getSettings().hasHome, this.getSettings().hasRoom, this.getSettings().hasClick, this.getSettings().hasTileOnly, this.getSettings().hasPin) + CPLLCSDKUIX.uiPageBegin("defaultpage", true) + this.getPinCode()?.createUI(15) + CPLLCSDKUIX.uiControlGroupBegin("FULL_Power", (byte) 12) + this.getToggle()?.createUI(15) + this.getFlameSlider()?.createUI(12) + this.getFanRelay()?.createUI(15) + this.getFanSpeedSlider()?.createUI(12) + this.getAccentLightSlider()?.createUI(12) + this.getAccentLightSwitch()?.createUI(12) + this.getUpLightSlider()?.createUI(12) + this.getUpLightSwitch()?.createUI(12) + this.getDownLightSlider()?.createUI(12) + this.getDownLightSwitch()?.createUI(12) + CPLLCSDKUIX.uiControlGroupEnd((byte) 12) + CPLLCSDKUIX.uiPageEnd() + CPLLCSDKUIX.uiFooter(string.Empty);
+    }
+
+    private string uiDisabled()
+    {
+      Action<string> onConsole = this.onConsole;
+      if (onConsole != null)
+        onConsole("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ",uiDisabled)");
+      return CPLLCSDKUIX.uiHeader(this.getSettings().hasHome, this.getSettings().hasRoom) + CPLLCSDKUIX.uiPageBegin("defaultpage", true) + CPLLCSDKUIX.uiPageEnd() + CPLLCSDKUIX.uiFooter(string.Empty);
+    }
+
+    public void update()
+    {
+      try
+      {
+        Action<string> onConsole1 = this.onConsole;
+        if (onConsole1 != null)
+          onConsole1(string.Format("({0}) {1} {2}", (object) nameof (CPLLCSDKDeviceFirePlace), (object) this.getDevice().Name, (object) this.getDevice().isOn));
+        this.getToggle()?.setValue(this.getDevice().isOn);
+        this.getFlameSlider()?.setValue((long) this.getDevice().flame.value);
+        this.getFanRelay()?.setValue(this.getDevice().fanIsOn);
+        this.getFanSpeedSlider()?.setValue((long) this.getDevice().fanSpeed.value);
+        this.getAccentLightSlider()?.setValue((long) Math.Round(this.getDevice().light.level * 100.0));
+        this.getAccentLightSwitch()?.setValue(this.getDevice().light.isOn);
+        this.getUpLightSlider()?.setValue((long) Math.Round(this.getDevice().upLight.level * 100.0));
+        this.getUpLightSwitch()?.setValue(this.getDevice().upLight.isOn);
+        this.getDownLightSlider()?.setValue((long) Math.Round(this.getDevice().downLight.level * 100.0));
+        this.getDownLightSwitch()?.setValue(this.getDevice().downLight.isOn);
+        this.updateUI();
+      }
+      catch (Exception ex)
+      {
+        Action<string, Exception> onException = this.onException;
+        if (onException == null)
+          return;
+        onException("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ",update)", ex);
+      }
+    }
+
+    public void updateUIInitialize()
+    {
+      Action<string> onConsole1 = this.onConsole;
+      if (onConsole1 != null)
+        onConsole1("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ",icon : " + this.getSettings().iconClose + ",ui : " + this.getSettings().uiClose);
+      Action<string> onConsole2 = this.onConsole;
+      if (onConsole2 != null)
+        onConsole2("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ",icon : " + this.getSettings().iconOpen + ",ui : " + this.getSettings().uiOpen);
+      using (this.getOwner().Base.PropertyChangeTracker.StartBatchedUpdate(false))
+      {
+        this.getOwner().Properties["/Device/WebXPanel/UI/Buttons/Extra/Icon"].Value = this.getSettings().coverType;
+        this.getEnableDisable()?.initializeUI();
+        this.getPinCode()?.initializeUI();
+        this.getToggle()?.initializeUI();
+        this.getFlameSlider()?.initializeUI("Flame");
+        this.getFanRelay()?.initializeUI();
+        this.getFanSpeedSlider()?.initializeUI("Fan Speed");
+        this.getAccentLightSlider()?.initializeUI("Accent Light");
+        this.getAccentLightSwitch()?.initializeUI("Accent Light");
+        this.getUpLightSlider()?.initializeUI("Up Light");
+        this.getUpLightSwitch()?.initializeUI("Up Light");
+        this.getDownLightSlider()?.initializeUI("Down Light");
+        SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggleSwitch downSwitch = this.getDownLightSwitch();
+        if (downSwitch != null)
+          downSwitch.initializeUI("Down Light");
+      }
+      this.getOwner().isInitialized = true;
+    }
+
+    public void updateUI()
+    {
+      try
+      {
+        Action<string> onConsole1 = this.onConsole;
+        if (onConsole1 != null)
+          onConsole1(string.Format("({0}) {1} edvce.HasError({2}) spxc.Initializing({3}) spxc.IsLicensed({4}) spxc.Enabled({5}) device.IsOn({6})", (object) nameof (CPLLCSDKDeviceFirePlace), (object) this.getDevice().Name, (object) this.getOwner().Base._hasError, (object) this.getOwner().initializing, (object) this.getOwner().isLicensed, (object) this.getOwner().isEnabled, (object) this.getDevice().isOn));
+        if (this.getOwner().Base._hasError || this.getOwner().initializing || !this.getOwner().isLicensed)
+          return;
+        if (!this.getOwner().isInitialized)
+          this.updateUIInitialize();
+        Action<string> onConsole2 = this.onConsole;
+        if (onConsole2 != null)
+          onConsole2("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ") settingsDevice.uiCloseFeedback : " + this.getSettings().uiCloseFeedback + ",ui : " + this.getSettings().uiOpenFeedback);
+        using (this.getOwner().Base.PropertyChangeTracker.StartBatchedUpdate(false))
+        {
+          this.getPinCode()?.updateUI(true, true);
+          this.getToggle()?.updateUI(true, true);
+          this.getFlameSlider()?.updateUI(true, true);
+          this.getFanRelay()?.updateUI(true, true);
+          this.getFanSpeedSlider()?.updateUI(true, true);
+          this.getAccentLightSlider()?.updateUI(true, true);
+          this.getAccentLightSwitch()?.updateUI(true, true);
+          this.getUpLightSlider()?.updateUI(true, true);
+          this.getUpLightSwitch()?.updateUI(true, true);
+          this.getDownLightSlider()?.updateUI(true, true);
+          this.getDownLightSwitch()?.updateUI(true, true);
+        }
+      }
+      catch (Exception ex)
+      {
+        Action<string, Exception> onException = this.onException;
+        if (onException == null)
+          return;
+        onException("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ",updateUI)", ex);
+      }
+    }
+
+    private void onEnableDisableChanged(bool b)
+    {
+      Action<string> onConsole = this.onConsole;
+      if (onConsole != null)
+        onConsole(string.Format("({0}) {1} state({2})", (object) nameof (CPLLCSDKDeviceFirePlace), (object) this.getDevice().Name, (object) b));
+      this.enableDisableUI(b);
+    }
+
+    private void pinLocked()
+    {
+      Action<string> onConsole = this.onConsole;
+      if (onConsole != null)
+        onConsole("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ",pinLocked)");
+      this.getSettings().hasPin = this.getPinCode().hasPinCode;
+      if (!this.getSettings().hasClose && !this.getSettings().hasOpen)
+        this.getToggle().Value = true;
+      this.getToggle()?.resetUi();
+    }
+
+    private void pinUnLocked()
+    {
+      Action<string> onConsole = this.onConsole;
+      if (onConsole != null)
+        onConsole("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ",pinUnLocked)");
+      this.getOwner().Properties["/Device/WebXPanel/UI/Buttons/Extra/UnOn/StyleIcon"].Value = this.getToggle().getLabel();
+      this.getSettings().hasPin = this.getPinCode().hasPinCode;
+      if (!this.getSettings().hasClose && !this.getSettings().hasOpen)
+        this.getToggle().Value = false;
+      this.getToggle().resetUi();
+    }
+
+    private void toggleButtonPressed() => this.getPinCode()?.timerExtend();
+
+    private void toggleStateChanged(string b, string c)
+    {
+      Action<string> onConsole = this.onConsole;
+      if (onConsole != null)
+        onConsole(string.Format("({0}) {1} uiSupported({2}) state({3})", (object) nameof (CPLLCSDKDeviceFirePlace), (object) this.getDevice().Name, (object) this.getSettings().isDevice, (object) this.getToggle().Value));
+      using (this.getOwner().Base.PropertyChangeTracker.StartBatchedUpdate(false))
+      {
+        this.getOwner().Properties["/Device/WebXPanel/UI/Buttons/Extra/UI"].Value = b;
+        this.getOwner().Properties["/Device/WebXPanel/UI/Buttons/Extra/UnOn/Icon"].Value = c;
+        this.getOwner().Properties["/Device/WebXPanel/UI/Buttons/Extra/UnOn/StyleIcon"].Value = c;
+      }
+    }
+
+    private void powerChanged(bool b)
+    {
+      Action<string> onConsole = this.onConsole;
+      if (onConsole != null)
+        onConsole(string.Format("({0}) {1} Open({2}) uiSupported({3})", (object) nameof (CPLLCSDKDeviceFirePlace), (object) this.getDevice().Name, (object) b, (object) this.getSettings().isDevice));
+      if (!this.getSettings().isDevice)
+        return;
+      if (b)
+        this.getDevice().setOn();
+      else
+        this.getDevice().setOff();
+    }
+
+    private void flameChanged(long b)
+    {
+      Action<string> onConsole = this.onConsole;
+      if (onConsole != null)
+        onConsole(string.Format("({0}) {1} Type({2}) uiSupported({3})", (object) nameof (CPLLCSDKDeviceFirePlace), (object) this.getDevice().Name, (object) b, (object) this.getSettings().isDevice));
+      this.getDevice().setFlame(b);
+    }
+
+    private void fanChanged(bool b)
+    {
+      Action<string> onConsole = this.onConsole;
+      if (onConsole != null)
+        onConsole(string.Format("({0}) {1} Open({2}) uiSupported({3})", (object) nameof (CPLLCSDKDeviceFirePlace), (object) this.getDevice().Name, (object) b, (object) this.getSettings().isDevice));
+      if (!this.getSettings().isDevice)
+        return;
+      if (b)
+        this.getDevice().setFanOn();
+      else
+        this.getDevice().setFanOff();
+    }
+
+    private void fanSpeedChanged(long b)
+    {
+      Action<string> onConsole = this.onConsole;
+      if (onConsole != null)
+        onConsole(string.Format("({0}) {1} Level({2}) uiSupported({3})", (object) nameof (CPLLCSDKDeviceFirePlace), (object) this.getDevice().Name, (object) b, (object) this.getSettings().isDevice));
+      if (!this.getSettings().isDevice)
+        return;
+      this.getDevice().setFanSpeed(b);
+    }
+
+    private void accentLightLevelChanged(long b)
+    {
+      Action<string> onConsole = this.onConsole;
+      if (onConsole != null)
+        onConsole(string.Format("({0}) {1} Type({2})", (object) nameof (CPLLCSDKDeviceFirePlace), (object) this.getDevice().Name, (object) b));
+      if (!this.getSettings().isDevice)
+        return;
+      if (b != 0L)
+        this.getDevice().setLightOn(this.getDevice().light);
+      else
+        this.getDevice().setLightOff(this.getDevice().light);
+      this.getDevice().setLightLevel(this.getDevice().light, (double) b / 100.0);
+    }
+
+    private void accentLightChanged(bool b)
+    {
+      Action<string> onConsole = this.onConsole;
+      if (onConsole != null)
+        onConsole(string.Format("({0}) {1} Type({2})", (object) nameof (CPLLCSDKDeviceFirePlace), (object) this.getDevice().Name, (object) b));
+      if (!this.getSettings().isDevice)
+        return;
+      if (b)
+        this.getDevice().setLightOn(this.getDevice().light);
+      else
+        this.getDevice().setLightOff(this.getDevice().light);
+    }
+
+    private void upLightLevelChanged(long b)
+    {
+      Action<string> onConsole = this.onConsole;
+      if (onConsole != null)
+        onConsole(string.Format("({0}) {1} Type({2})", (object) nameof (CPLLCSDKDeviceFirePlace), (object) this.getDevice().Name, (object) b));
+      if (!this.getSettings().isDevice)
+        return;
+      if (b != 0L)
+        this.getDevice().setLightOn(this.getDevice().upLight);
+      else
+        this.getDevice().setLightOff(this.getDevice().upLight);
+      this.getDevice().setLightLevel(this.getDevice().upLight, (double) b / 100.0);
+    }
+
+    private void upLightChanged(bool b)
+    {
+      Action<string> onConsole = this.onConsole;
+      if (onConsole != null)
+        onConsole(string.Format("({0}) {1} Type({2})", (object) nameof (CPLLCSDKDeviceFirePlace), (object) this.getDevice().Name, (object) b));
+      if (!this.getSettings().isDevice)
+        return;
+      if (b)
+        this.getDevice().setLightOn(this.getDevice().upLight);
+      else
+        this.getDevice().setLightOff(this.getDevice().upLight);
+    }
+
+    private void downLightLevelChanged(long b)
+    {
+      Action<string> onConsole = this.onConsole;
+      if (onConsole != null)
+        onConsole(string.Format("({0}) {1} Type({2})", (object) nameof (CPLLCSDKDeviceFirePlace), (object) this.getDevice().Name, (object) b));
+      if (!this.getSettings().isDevice)
+        return;
+      if (b != 0L)
+        this.getDevice().setLightOn(this.getDevice().downLight);
+      else
+        this.getDevice().setLightOff(this.getDevice().downLight);
+      this.getDevice().setLightLevel(this.getDevice().downLight, (double) b / 100.0);
+    }
+
+    private void downLightChanged(bool b)
+    {
+      Action<string> onConsole = this.onConsole;
+      if (onConsole != null)
+        onConsole(string.Format("({0}) {1} Type({2})", (object) nameof (CPLLCSDKDeviceFirePlace), (object) this.getDevice().Name, (object) b));
+      if (!this.getSettings().isDevice)
+        return;
+      if (b)
+        this.getDevice().setLightOn(this.getDevice().downLight);
+      else
+        this.getDevice().setLightOff(this.getDevice().downLight);
+    }
+  }
+}

@@ -1,0 +1,259 @@
+using System;
+using SOLNOTEC.BaseClass;
+using Crestron.DeviceDrivers.SDK.EntityModel;
+
+namespace SOLNOTEC.SDK.Extension
+{
+    public class CPLLCSDKExtensionUIOnOff : CPLLCSDKExtensionUIBase
+    {
+        public const int totalIDs = 2;
+        
+        public Action<bool> onValueChanged;
+        
+        private bool mValue { get; set; }
+        private CPLLCSDKUIXButton mOn { get; set; }
+        private CPLLCSDKUIXButton mOff { get; set; }
+        private CPLLCSDKExtensionUIButton mBOn { get; set; }
+        private CPLLCSDKExtensionUIButton mBOff { get; set; }
+
+        /// <summary>
+        /// The UI On/Off state `(false=Off, true=On)`
+        /// </summary>
+        public bool Value
+        {
+            get => mValue;
+        }
+        private void assignValue(bool b) => mValue = b;
+        private CPLLCSDKUIXButton On
+        {
+            get => mOn;
+            set => mOn = value;
+        }
+        private CPLLCSDKUIXButton Off
+        {
+            get => mOff;
+            set => mOff = value;
+        }
+        private CPLLCSDKExtensionUIButton bOn
+        {
+            get => mBOn;
+            set => mBOn = value;
+        }
+        private CPLLCSDKExtensionUIButton bOff
+        {
+            get => mBOff;
+            set => mBOff = value;
+        }
+        
+        /// <summary>
+        /// Supporting UI On/Off with standard feedback in ECS
+        /// </summary>
+        /// <param name="owner">The device wrapper</param>
+        /// <param name="device">The device</param>
+        /// <param name="settings">The SDK settings interface</param>
+        /// <param name="id">The smart object id index</param>
+        /// <param name="on">Disabled UI On Button</param>
+        /// <param name="off">Disabled UI Off Button</param>
+        public CPLLCSDKExtensionUIOnOff(ICPLLCOwner owner, SOLNOTECBaseDevice device, CPLLCSDKDeviceSettings settings, int id, CPLLCSDKUIXButton on, CPLLCSDKUIXButton off) : base()
+        {
+            setOwner(owner);
+            setDevice(device);
+            setSettings(settings);
+            setType(getSettings().coverType);
+            setId(id);
+            Prefix = "trigger";
+            this.On = on;
+            this.Off = off;
+            bOn = new CPLLCSDKExtensionUIButton(getOwner(), getDeviceName(), id, this.On);
+            bOff = new CPLLCSDKExtensionUIButton(getOwner(), getDeviceName(), (id + 1), this.Off);
+        }
+        
+        public string ioSave
+        {
+            get => $"trigger{CPLLCSDKUIX.uiRemoveSpaces(getDeviceName())}IO";
+        }
+        
+        private string actionName()
+        {
+            return $"trigger{CPLLCSDKUIX.uiRemoveSpaces(getDeviceName())}IO";
+        }
+
+        public override void Dispose()
+        {
+            onConsole?.Invoke($"{Id}:{getDeviceName()}:Dispose");
+            bOn?.Dispose();
+            bOff?.Dispose();
+        }
+
+        /// <summary>
+        /// Link the Attribute SOLNOTEC Device
+        /// </summary>
+        public override void Link(bool isTesting = false)
+        {
+            onConsole?.Invoke($"{Id}:{getDeviceName()}:Link(isTesting={isTesting})");
+            base.Link(isTesting);
+            bOn.onConsole = relayConsole;
+            bOn.onException = onException;
+            bOn.onButtonPressed = pressOn;
+            
+            bOff.onConsole = relayConsole;
+            bOff.onException = onException;
+            bOff.onButtonPressed = pressOff;
+        }
+
+        /// <summary>
+        /// Smart Object Attributes
+        /// </summary>
+        public override void establishAttributes()
+        {
+            onConsole?.Invoke($"{Id}:{getDeviceName()}:establishAttributes");
+            establishAttributes("false");
+        }
+        
+        /// <summary>
+        /// Smart Object Attributes
+        /// </summary>
+        public void establishAttributes(string value)
+        {
+            onConsole?.Invoke($"{Id}:{getDeviceName()}:establishAttributes:Value={value}");
+            this.addSaved<string>(ioSave, value);
+        }
+        
+        /// <summary>
+        /// Retrieve Smart Object Attributes
+        /// </summary>
+        public override void retrieveAttributes()
+        {
+            assignValue(getSaved<string>(ioSave, "false") == "true");
+            onConsole?.Invoke($"{Id}:{getDeviceName()}:retrieveAttributes(Value={Value})");
+        }
+
+        /// <summary>
+        /// Smart Object Properties
+        /// </summary>
+        public override void establishProperties()
+        {
+            onConsole?.Invoke($"{Id}:{getDeviceName()}:establishProperties");
+            bOn.establishProperties();
+            bOff.establishProperties();
+        }
+        
+        /// <summary>
+        /// Smart Object Actions
+        /// </summary>
+        public override void establishActions()
+        {
+            onConsole?.Invoke($"{Id}:{getDeviceName()}:establishActions");
+            bOn.usePress = false;
+            bOn.establishActions();
+            
+            bOff.usePress = false;
+            bOff.establishActions();
+
+            addSequenceAction(actionName(),
+                CPLLCSDKExtensionUIBase.friendlyName(getDeviceName(), "Toggle"), pressToggle);
+        }
+
+        /// <summary>
+        /// Handle a UI Button Press
+        /// </summary>
+        protected virtual void handleState(bool state)
+        {
+            try
+            {
+                onConsole?.Invoke($"{Id}:{getDeviceName()}:handleState({state})");
+                if (!isActive) return;
+                using (((BaseDriverEntity)getOwner().Base).PropertyChangeTracker.StartBatchedUpdate(false))
+                {
+                    storeValue(state);
+                    updateUI(true, true);
+                    onValueChanged?.Invoke(Value);
+                }
+                
+                if (Value) bOn.triggerEvent(); else bOff.triggerEvent();
+            }
+            catch (Exception e)
+            {
+                onException?.Invoke($"{Id}:{getDeviceName()}:handleState()", e);
+            }
+        }
+        
+        /// <summary>
+        /// Display the UI On/Off Buttons based on a Saved State
+        /// </summary>
+        /// <param name="state">The UI State to show, on being true</param>
+        public void setValue(bool state)
+        {
+            onConsole?.Invoke($"{Id}:{getDeviceName()}:setValue({state})");
+            storeValue(state);
+            updateUI(true, true);
+        }
+
+        /// <summary>
+        /// Set and save the UI On/Off State
+        /// </summary>
+        private void storeValue(bool b)
+        {
+            onConsole?.Invoke($"{Id}:{getDeviceName()}:storeValue({b})");
+            assignValue(b);
+            this.storeSaved<string>(ioSave, Value ? "true" : "false");
+        }
+        
+        /// <summary>
+        /// Smart Object Events
+        /// </summary>
+        public override void establishEvents()
+        {
+            onConsole?.Invoke($"{Id}:{getDeviceName()}:establishEvents");
+            bOn.establishEvents();
+            bOff.establishEvents();
+        }
+        
+        /// <summary>
+        /// Create ECS UI for On/Off
+        /// </summary>
+        public override string createUI(int indent = 15)
+        {
+            onConsole?.Invoke($"{Id}:{getDeviceName()}:createUI(indent={indent})");
+            return (CPLLCSDKUIX.uiButtonGroupBegin(indent) +
+                    bOn.createUI(indent + 3) +
+                    bOff.createUI(indent + 3) +
+                    CPLLCSDKUIX.uiButtonGroupEnd(indent));
+        }
+        
+        /// <summary>
+        /// Initialize ECS UI
+        /// </summary>
+        public override void initializeUI()
+        {
+            onConsole?.Invoke($"{Id}:{getDeviceName()}:initializeUI(Value={Value})");
+            bOn.setButton(On.text, Value ? "On" : "Off");
+            bOff.setButton(Off.text, Value ? "Off" : "On");
+        }
+        
+        /// <summary>
+        /// Update ECS UI with current state
+        /// </summary>
+        public override void updateUI(bool visible = true, bool enabled = true)
+        {
+            onConsole?.Invoke($"{Id}:{getDeviceName()}:updateUI(Value={Value})");
+            bOn.updateUI(On.text, Value ? "On" : "Off", visible, !Value);
+            bOff.updateUI(Off.text, Value ? "Off" : "On", visible, Value);
+        }
+
+        private void pressOn()
+        {
+            handleState(true);
+        }
+
+        private void pressOff()
+        {
+            handleState(false);
+        }
+        
+        private void pressToggle()
+        {
+            handleState(!Value);
+        }
+    }
+}

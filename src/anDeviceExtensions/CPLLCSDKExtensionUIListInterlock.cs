@@ -1,0 +1,101 @@
+using System.Collections.Generic;
+using System.Linq;
+
+namespace SOLNOTEC.SDK.Extension
+{
+    /// <summary>
+    /// <c>CPLLCSDKExtensionUIListInterlock</c> extends CPLLCSDKExtensionUIButtonList to provide a Selectable Button List with Interlock UI and Control. 
+    /// </summary>
+    public class CPLLCSDKExtensionUIListInterlock : CPLLCSDKExtensionUIButtonList
+    {
+        private int _last = -1;
+
+        #region Constructors
+
+        public CPLLCSDKExtensionUIListInterlock(ICPLLCOwner owner, string type, int id, string item, int number = 10) : base(owner, type, id, item, number)
+        {
+            Prefix = "interlock";
+            Example = "\"interlock\" : { \"item\" : \"HDMI_\", \"example\" : \"1\" }";
+        }
+
+        #endregion
+
+        #region Properties
+
+        private int lastPressed() { return _last; }
+        private void lastPressed(int _) { _last = _; }
+
+        #endregion
+
+        #region Utilities
+
+        private static string caPress(int x) { return string.Format("press{0}", (x + 1)); }
+
+        private static string caRelease(int x) { return string.Format("release{0}", (x + 1)); }
+
+        #endregion
+
+
+        #region Common Properties
+
+        public string Current
+        {
+            get { return getLabel(); }
+        }
+
+        #endregion
+
+        #region Methods
+
+        public void setMode(string mode)
+        {
+            onConsole?.Invoke(Id + " <" + propertiesId() + "> Set Mode: " + mode);
+            CPLLCSDKExtensionUIButton item = find(mode);
+            if (item != null) select(item);
+        }
+
+        public override void restore()
+        {
+            onConsole?.Invoke(string.Format("{0} <{1}> Restore, Last={2}, isActive={3}", Id, propertiesId(), Last, isActive));
+
+            if (find(Last) != null) { press(Last); return; }
+
+            CPLLCSDKExtensionUIButton item = Buttons.FirstOrDefault(x => x.Value.index == 0);
+
+            if (item != null) press(item.Value.index);
+
+        }
+
+        public override void establishEvents()
+        {
+            onConsole?.Invoke(Id + " <" + propertiesId() + "> Establish Events");
+
+            foreach(CPLLCSDKExtensionUIButton item in Buttons)
+            {
+                int index = item.Value.index;
+
+                removeEvent(caPress(index));
+                removeEvent(caRelease(index));
+
+                if (item.Value.active)
+                {
+                    addEvent(caPress(index), item.Value.text + " Active");
+                    addEvent(caRelease(index), item.Value.text + " Inactive");
+                }
+            }
+
+            enableEvents(true);
+        }
+
+        protected override void raisePressed(int index)
+        {
+            onConsole?.Invoke(string.Format("{0} <{1}> raisePressed, last={2}, index={3}", Id, propertiesId(), lastPressed(), index));
+            if (lastPressed() != index && (find(lastPressed()) != null)) raiseEvent(caRelease(lastPressed()));
+            raiseEvent(caPress(index));
+            lastPressed(index);
+        }
+
+
+        #endregion
+    }
+}

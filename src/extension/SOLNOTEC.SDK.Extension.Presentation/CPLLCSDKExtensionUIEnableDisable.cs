@@ -1,0 +1,99 @@
+using System;
+
+using SOLNOTEC.SDK.UI;
+using Crestron.DeviceDrivers.SDK.EntityModel;
+using Newtonsoft.Json;
+
+namespace SOLNOTEC.SDK.Extension
+{
+    public class CPLLCSDKExtensionUIEnableDisable : CPLLCSDKExtensionUIBase
+    {
+        public const int totalIDs = 0;
+
+        public Action<bool> onValueChanged;
+
+        public CPLLCSDKExtensionUIEnableDisable(ICPLLCOwner owner, string type = "Extension", int id = 0)
+        {
+            this.owner = owner;
+            this.type = type;
+            this.id = id;
+
+            Prefix = XUI.prefix + "ED";
+        }
+
+        public bool State { get { return owner.isEnabled; } }
+
+        public override void Dispose()
+        {
+            onConsole?.Invoke(Id + XUI.identifier + name() + XUI.identifier + "dispose");
+        }
+
+        public override void establishAttributes()
+        {
+            onConsole?.Invoke(Id + XUI.identifier + name() + XUI.identifier + "establishAttributes");
+            establishAttributes(XUI.Enable);
+        }
+
+        public void establishAttributes(string value)
+        {
+            onConsole?.Invoke(Id + XUI.identifier + name() + XUI.identifier + "establishAttributes value " + value);
+            addSaved(XUI.sPrefix + "state", value);
+        }
+
+        public override void retrieveAttributes()
+        {
+            onConsole?.Invoke(Id + XUI.identifier + name() + XUI.identifier + "retrieveAttributes");
+            owner.isEnabled = getSaved(XUI.sPrefix + "state", XUI.Enable) == XUI.Enable;
+
+            raiseEvent(owner.isEnabled ? XUI.eState : XUI.dState);
+        }
+
+        public override void establishProperties()
+        {
+            onConsole?.Invoke(Id + XUI.identifier + name() + XUI.identifier + "establishProperties");
+        }
+
+        public override void establishActions()
+        {
+            onConsole?.Invoke(Id + XUI.identifier + name() + XUI.identifier + "establishActions");
+            addSequenceAction(XUI.Enable, name() + XUI.Action + XUI.Enable, handleEnable);
+            addSequenceAction(XUI.Disable, name() + XUI.Action + XUI.Disable, handleDisable);
+        }
+
+        protected virtual void handleState(bool enabled)
+        {
+            onConsole?.Invoke(string.Format("IH." + XUI.handleState, Id, name(), enabled, owner.isLicensed, owner.isEnabled));
+            if (!owner.isLicensed || owner.isEnabled == enabled)
+            {
+                return;
+            }
+
+            owner.isEnabled = enabled;
+            storeSaved(XUI.sPrefix + "state", enabled ? XUI.Enable : XUI.Disable);
+
+            raiseEvent(enabled ? XUI.eState : XUI.dState);
+
+            if (onValueChanged != null)
+            {
+                onValueChanged(enabled);
+            }
+        }
+
+        public override void establishEvents()
+        {
+            onConsole?.Invoke(Id + XUI.identifier + name() + XUI.identifier + "establishEvents");
+            addEvent(XUI.eState, name() + XUI.Event + XUI.eState);
+            addEvent(XUI.dState, name() + XUI.Event + XUI.dState);
+        }
+
+        void handleEnable()
+        {
+            handleState(true);
+        }
+
+        void handleDisable()
+        {
+            handleState(false);
+        }
+    }
+}

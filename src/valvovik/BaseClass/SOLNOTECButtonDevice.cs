@@ -1,0 +1,10 @@
+using Crestron.SimplSharp; 
+
+namespace SOLNOTEC.BaseClass
+{
+    public class SOLNOTECButtonDevice : SOLNOTECBaseDevice
+    {
+        public virtual void setPress() { } 
+        public virtual void setRelease() { } 
+    }
+}
