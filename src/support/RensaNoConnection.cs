@@ -19,7 +19,7 @@ namespace SOLNOTEC.Devices
         private SOLNOTECTcp tcp;
         private PCQueue<byte[]> tcpQueue;
 
-        private readonly SOLNOTECBinaryMessage binaryMessage = new SOLNOTECBinaryMessage();
+        private readonly SlipDecoder binaryMessage = new SlipDecoder();
         
         // address the connection was linked to
         private string addr = string.Empty;
@@ -41,7 +41,7 @@ namespace SOLNOTEC.Devices
 
         public RensaNoConnection()
         {
-            binaryMessage.onMessage = tcpRxMessage;
+            binaryMessage.onFrame = tcpRxMessage;
         }
 
         public string Address
@@ -184,7 +184,7 @@ namespace SOLNOTEC.Devices
                 tcp.onConnected = tcpConnected;
                 tcp.onDisconnected = tcpDisconnected;
                 tcp.onHeartbeat = Query;
-                tcp.onRx = binaryMessage.Rx;
+                tcp.onRx = binaryMessage.Process;
 
                 bool success = tcp.Link(Address, Port, true);
                 if (!success)
@@ -213,7 +213,7 @@ namespace SOLNOTEC.Devices
             tcpQueue?.Dispose();
             tcpQueue = null;
 
-            binaryMessage.dispose();
+            binaryMessage.Reset();
 
             isOnline = false;
         }
@@ -223,7 +223,7 @@ namespace SOLNOTEC.Devices
             onConsole?.Invoke("connected RensaNo at " + Address);
 
             // discard a partial rx message left over from a previous connection
-            binaryMessage.dispose();
+            binaryMessage.Reset();
 
             isOnline = true;
 
@@ -257,7 +257,7 @@ namespace SOLNOTEC.Devices
         {
             onConsole?.Invoke("query RensaNo at " + Address);
 
-            tcpEnqueue(RensaNoSdk.queryMessage());
+            tcpEnqueue(RensaNoProtocol.BuildQuery());
         }
 
         // send a set step for one attribute
@@ -265,7 +265,7 @@ namespace SOLNOTEC.Devices
         {
             onConsole?.Invoke(string.Format("send RensaNo at {0} attribute {1} value {2}", Address, attribute, value));
 
-            tcpEnqueue(RensaNoSdk.stepMessage(attribute, value));
+            tcpEnqueue(RensaNoProtocol.BuildCommand(attribute, value));
         }
 
         // - - - - communication to the device
@@ -299,7 +299,7 @@ namespace SOLNOTEC.Devices
             try
             {
                 // rx a device configuration or event message
-                RensaNoSdk.decode(b, Properties);
+                RensaNoProtocol.Parse(b, Properties);
 
                 // build the fan device when the configuration is complete
                 if (Fan == null)

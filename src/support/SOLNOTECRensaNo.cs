@@ -211,7 +211,7 @@ namespace SOLNOTEC.Devices
                     mdns.onConsole = console;
                     mdns.onException = exception;
 
-                    foreach (SOLNOTECMdnsService r in mdns.Browse(RensaNoSdk.mdnsService, seconds))
+                    foreach (SOLNOTECMdnsService r in mdns.Browse(RensaNoProtocol.mdnsService, seconds))
                     {
                         string version;
                         int apiVersion;

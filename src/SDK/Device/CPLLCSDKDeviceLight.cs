@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using SOLNOTEC.BaseClass;
-using SOLNOTEC.Core;
 using SOLNOTEC.Support;
 using SOLNOTEC.SDK.Definitions;
 using Crestron.DeviceDrivers.EntityModel.Data;

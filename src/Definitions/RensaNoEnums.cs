@@ -1,0 +1,88 @@
+using Crestron.DeviceDrivers.SDK.EntityModel.Attributes;
+
+namespace SOLNOTEC.SDK.Definitions
+{
+  [EntityDataType(Id = "crestron:DeviceUxCategory")]
+  public enum DeviceUxCategory
+  {
+    Other,
+    Fan,
+    Light,
+    Shade,
+    Lock,
+    Outlet,
+    Sensor,
+    Fireplace,
+    Hvac
+  }
+
+  [EntityDataType(Id = "lightType:Variant")]
+  public enum LightTypeVariant
+  {
+    Switch,
+    Dimmer
+  }
+
+  [EntityDataType(Id = "lightTunable:TuningMode")]
+  public enum LightTunableTuningMode
+  {
+    Color,
+    White
+  }
+
+  [EntityDataType(Id = "entry:State")]
+  public enum EntryState
+  {
+    Closed,
+    Open,
+    Opening,
+    Closing
+  }
+
+  [EntityDataType(Id = "entry:Error")]
+  public enum EntryError
+  {
+    Obstructed,
+    Jammed
+  }
+
+  [EntityDataType(Id = "lock:State")]
+  public enum LockState
+  {
+    Locked,
+    Unlocked,
+    Locking,
+    Unlocking
+  }
+
+  [EntityDataType(Id = "lock:EventType")]
+  public enum LockEventType
+  {
+    Locked,
+    Unlocked,
+    LockedRemotely,
+    UnlockedRemotely
+  }
+
+  [EntityDataType(Id = "lock:ErrorCode")]
+  public enum LockErrorCode
+  {
+    None,
+    Failed
+  }
+
+  [EntityDataType(Id = "entryUserManagement:ErrorCode")]
+  public enum EntryUserManagementErrorCode
+  {
+    None,
+    Failed
+  }
+
+  [EntityDataType(Id = "entryUserManagement:AccessType")]
+  public enum EntryUserManagementAccessType
+  {
+    Always,
+    Weekly,
+    TimeInterval
+  }
+}

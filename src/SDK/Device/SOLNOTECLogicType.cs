@@ -1,0 +1,12 @@
+namespace SOLNOTEC.SDK.Device
+{
+    /// <summary>
+    /// Logic applied over the signals
+    /// </summary>
+    public enum SOLNOTECLogicType
+    {
+        And,
+        Or,
+        Xor
+    }
+}

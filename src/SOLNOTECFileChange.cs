@@ -1,0 +1,13 @@
+namespace SOLNOTEC.Support
+{
+    /// <summary>
+    /// Kind of file-system change.
+    /// </summary>
+    public enum SOLNOTECFileChange
+    {
+        Created,
+        Changed,
+        Deleted,
+        Renamed
+    }
+}
