@@ -167,7 +167,7 @@ namespace SOLNOTEC.Devices
             {
                 isOn = p.fanMode != RensaNoMode.off;
                 autoMode_ = p.fanMode == RensaNoMode.auto;
-                state = isOn ? SOLNOTECMoveState.solnotecMoveStateClosing : SOLNOTECMoveState.solnotecMoveStateOpening;
+                state = isOn ? SOLNOTECMoveState.closing : SOLNOTECMoveState.opening;
             }
 
             if (p.speed != null && p.speed.Value > 0)
