@@ -469,6 +469,8 @@ namespace SOLNOTEC.SDK.Device
 
                 extender.Base.establishPropertiesUI();
                 extender.Base.establishPropertiesMain();
+                foreach (string name in new[] { "UITile", "UITileOnly", "Label_FD", "Label_ST", "CoverType" })
+                    extender.Properties[name] = new SOLNOTECProperty<string>(extender.Base, name, null, null, null, null, false, true, false, null, null);
 
                 ExtensionUIEnableDisable_?.establishProperties();
 

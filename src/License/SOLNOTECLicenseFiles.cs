@@ -275,7 +275,7 @@ namespace SOLNOTEC.License
 
             try
             {
-                return SOLNOTECFile.Exists(kSitesVar, kSites);
+                return SOLNOTECFile.Exists(kSitesVar, SOLNOTECLicensePaths.cDevelopment);
             }
             catch (Exception exc)
             {

@@ -7,7 +7,7 @@ using Newtonsoft.Json;
 using SOLNOTEC.BaseClass;
 
 namespace SOLNOTEC.SDK.Extension {
-  public class CPLLCSDKExtensionUIRelay : CPLLCSDKExtensionUIBase {
+  public partial class CPLLCSDKExtensionUIRelay : CPLLCSDKExtensionUIBase {
     public const int totalIDs = 2;
 
     public Action<string, string> onStateChanged;
@@ -43,7 +43,7 @@ namespace SOLNOTEC.SDK.Extension {
       _device = device;
       _settings = settings;
       _type = settings.coverType;
-      _id = id;
+      this.id = id;
       _isList = isList;
       _alwaysTrigger = alwaysTrigger;
       Prefix = GetType().Name;
@@ -52,8 +52,8 @@ namespace SOLNOTEC.SDK.Extension {
       Value = _device.isOn;
       On.noAttributes = true;
       Off.noAttributes = true;
-      _on = new CPLLCSDKExtensionUIButton(_owner, _name, Id, On);
-      _off = new CPLLCSDKExtensionUIButton(_owner, _name, Id + 1, Off);
+      _on = new CPLLCSDKExtensionUIButton(_owner, _name, id, On);
+      _off = new CPLLCSDKExtensionUIButton(_owner, _name, id + 1, Off);
     }
 
     // Attribute names
@@ -192,6 +192,7 @@ namespace SOLNOTEC.SDK.Extension {
       onConsole?.Invoke(Id + ": " + _name + " establishProperties.");
       _on.establishProperties();
       _off.establishProperties();
+      establishUiProperties();
     }
 
     // Actions
@@ -305,7 +306,7 @@ namespace SOLNOTEC.SDK.Extension {
 
     public override void initializeUI() {
       onConsole?.Invoke(Id + ": " + _name + " initializeUI. on=" + On.text + " off=" + Off.text);
-      setProperty<string>(PropertyUiTitle, _settings.uiTitle);
+      setProperty<string>(PropertyUITitle, _settings.uiTitle);
       _on.initializeUI();
       _off.initializeUI();
       if (_useUIWaiting) setProperty(_uiPath, getFB());
@@ -322,7 +323,7 @@ namespace SOLNOTEC.SDK.Extension {
           setProperty(_uiPath, getFB());
         }
       } else {
-        setProperty<string>(PropertyUiTitle, _settings.uiTitle);
+        setProperty<string>(PropertyUITitle, _settings.uiTitle);
       }
       setProperty<string>(PropertyUiIcon, getIcon());
       setProperty<string>(PropertyUiSubtitle, getFB());

@@ -17,7 +17,7 @@ namespace SOLNOTEC.SDK.Extension {
       _device = device;
       _settings = settings;
       _type = settings.coverType;
-      _id = id;
+      this.id = id;
       Prefix = GetType().Name;
     }
 

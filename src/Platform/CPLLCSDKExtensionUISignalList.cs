@@ -33,7 +33,7 @@ namespace SOLNOTEC.SDK.Extension {
       _owner = owner;
       _settings = owner?.Settings;
       _type = type;
-      _id = id;
+      this.id = id;
       _maximum = Math.Max(0, Math.Min(number, cLimit));
       Prefix = GetType().Name;
       hasVisible = false;

@@ -7,7 +7,7 @@ using Newtonsoft.Json;
 using SOLNOTEC.BaseClass;
 
 namespace SOLNOTEC.SDK.Extension {
-  public class CPLLCSDKExtensionUISlider<T> : CPLLCSDKExtensionUIValue<T> {
+  public partial class CPLLCSDKExtensionUISlider<T> : CPLLCSDKExtensionUIValue<T> {
 
     public bool isMinutes { get; set; }
 

@@ -118,7 +118,7 @@ namespace SOLNOTEC.SDK.Extension
 
         public string prLabel
         {
-            get { return getProperty("Label"); }
+            get { return pr("Label"); }
         }
 
         public string caCommand

@@ -357,6 +357,7 @@ namespace SOLNOTEC.SDK
 	}
 	public interface ICPLLCOwner
 	{
+		Action<string> onConsole { get; set; }
 		bool isTesting { get; set; }
 		bool isLicensed { get; set; }
 		bool isInitialized { get; set; }

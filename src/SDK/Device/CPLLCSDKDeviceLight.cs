@@ -330,20 +330,20 @@ namespace SOLNOTEC.SDK.Device
             getOwner().Properties[SOLNOTECProperties.propSaturation] = new SOLNOTECProperty<DriverEntityValueRelativeRange>(getOwner(), SOLNOTECProperties.propSaturation)
                                                                {Value = getScaleRange(getDevice().SScale)};
             getOwner().Properties[SOLNOTECProperties.propSaturationRamping] = new SOLNOTECProperty<double>(getOwner(), SOLNOTECProperties.propSaturationRamping,
-                                                                                                scaleName: SOLNOTECProperties.propSaturation);
-            getOwner().Properties[SOLNOTECProperties.propHueRamping] = new SOLNOTECProperty<double>(getOwner(), SOLNOTECProperties.propHueRamping, scaleName: SOLNOTECProperties.propHue);
+                                                                                                relativeRange: SOLNOTECProperties.propSaturation);
+            getOwner().Properties[SOLNOTECProperties.propHueRamping] = new SOLNOTECProperty<double>(getOwner(), SOLNOTECProperties.propHueRamping, relativeRange: SOLNOTECProperties.propHue);
 
             getOwner().Properties[SOLNOTECProperties.propHueTransition] = new SOLNOTECProperty<LevelTransition>(getOwner(), SOLNOTECProperties.propHueTransition);
             getOwner().Properties[SOLNOTECProperties.propSaturationTransition] = new SOLNOTECProperty<LevelTransition>(getOwner(), SOLNOTECProperties.propSaturationTransition);
 
             getOwner().Actions[SOLNOTECAction.actActionHueSet] = new SOLNOTECAction(getOwner(), SOLNOTECAction.actActionHueSet);
-            getOwner().Actions[SOLNOTECAction.actActionHueSet].AddParameter<double>(SOLNOTECProperties.propNewLevel, null, SOLNOTECProperties.propSaturation, null, false, false, null, null);
+            getOwner().Actions[SOLNOTECAction.actActionHueSet].AddParameter<double>(SOLNOTECProperties.propNewLevel, null, SOLNOTECProperties.propHue, null, false, false, null, null);
             getOwner().Actions[SOLNOTECAction.actActionHueSet].AddParameter<long>(SOLNOTECProperties.propTime, null, null, null, true, true, SOLNOTECProperties.unitMilliseconds, null);
             getOwner().Actions[SOLNOTECAction.actActionHueSet].Create();
             getOwner().Actions[SOLNOTECAction.actActionHueSet].onExecuted += event_HueSet;
 
             getOwner().Actions[SOLNOTECAction.actActionSaturationSet] = new SOLNOTECAction(getOwner(), SOLNOTECAction.actActionSaturationSet);
-            getOwner().Actions[SOLNOTECAction.actActionSaturationSet].AddParameter<double>(SOLNOTECProperties.propNewLevel, null, SOLNOTECProperties.propHue, null, false, false, null, null);
+            getOwner().Actions[SOLNOTECAction.actActionSaturationSet].AddParameter<double>(SOLNOTECProperties.propNewLevel, null, SOLNOTECProperties.propSaturation, null, false, false, null, null);
             getOwner().Actions[SOLNOTECAction.actActionSaturationSet].AddParameter<long>(SOLNOTECProperties.propTime, null, null, null, true, true, SOLNOTECProperties.unitMilliseconds, null);
             getOwner().Actions[SOLNOTECAction.actActionSaturationSet].Create();
             getOwner().Actions[SOLNOTECAction.actActionSaturationSet].onExecuted += event_SaturationSet;
@@ -381,7 +381,7 @@ namespace SOLNOTEC.SDK.Device
             getOwner().Properties[SOLNOTECProperties.propIntensity] = new SOLNOTECProperty<DriverEntityValueRelativeRange>(getOwner(), SOLNOTECProperties.propIntensity)
                                                               {Value = new DriverEntityValueRelativeRange(0.01)};
             getOwner().Properties[SOLNOTECProperties.propIntensityRamping] =
-                new SOLNOTECProperty<double>(getOwner(), SOLNOTECProperties.propIntensityRamping, scaleName: SOLNOTECProperties.propIntensity);
+                new SOLNOTECProperty<double>(getOwner(), SOLNOTECProperties.propIntensityRamping, relativeRange: SOLNOTECProperties.propIntensity);
             getOwner().Properties[SOLNOTECProperties.propIntensityTransition] = new SOLNOTECProperty<LevelTransition>(getOwner(), SOLNOTECProperties.propIntensityTransition);
 
             getOwner().Actions[SOLNOTECAction.actActionRamp] = new SOLNOTECAction(getOwner(), SOLNOTECAction.actActionRamp);
@@ -562,12 +562,12 @@ namespace SOLNOTEC.SDK.Device
 
                 onConsole?.Invoke(
                     $"{nameof(CPLLCSDKDeviceLight)}: {getDevice().Name} - ActionName='{SOLNOTECAction.actActionHueSet}', GUID='{SOLNOTECAction.getDoubleDisplay(newS)}', T2L='{SOLNOTECAction.getLongDisplay(transition)}', isLicensed='{getOwner().isLicensed}'");
-                RampAction(SOLNOTECProperties.propSaturationTransition, newS, transition, getDevice().S);
-                getDevice().S = newS;
+                RampAction(SOLNOTECProperties.propHueTransition, newS, transition, getDevice().H);
+                getDevice().H = newS;
                 getDevice().TT = transition ?? 0;
 
-                updateSaturation();
-                getDevice().setS();
+                updateHue();
+                getDevice().setH();
             }
             catch (Exception ex)
             {
@@ -587,12 +587,12 @@ namespace SOLNOTEC.SDK.Device
 
                 onConsole?.Invoke(
                     $"{nameof(CPLLCSDKDeviceLight)}.{nameof(SOLNOTECAction.actActionSaturationSet)}: {getDevice().Name} - ActionName='{SOLNOTECAction.actActionSaturationSet}', Saturation='{SOLNOTECAction.getDoubleDisplay(newL)}', T2L='{SOLNOTECAction.getLongDisplay(transition)}', isLicensed='{getOwner().isLicensed}'");
-                RampAction(SOLNOTECProperties.propHueTransition, newL, transition, getDevice().H);
-                getDevice().H = newL;
+                RampAction(SOLNOTECProperties.propSaturationTransition, newL, transition, getDevice().S);
+                getDevice().S = newL;
                 getDevice().TT = transition ?? 0;
-                updateHue();
+                updateSaturation();
 
-                getDevice().setH();
+                getDevice().setS();
             }
             catch (Exception ex)
             {
@@ -797,7 +797,7 @@ namespace SOLNOTEC.SDK.Device
             {
                 if (getDevice().hasCCTRamp)
                 {
-                    getDevice().setCCTUp();
+                    getDevice().setCCTDown();
                     return;
                 }
 
@@ -849,9 +849,9 @@ namespace SOLNOTEC.SDK.Device
         {
             onConsole?.Invoke($"handleStateChange: setting up color temperature properties for light device '{getDevice().Name}'...");
             setTemperatureRange(new DriverEntityValueRange(getDevice().cct.min, getDevice().cct.max, 100));
-            getOwner().Properties[SOLNOTECProperties.propTemperature] = new SOLNOTECProperty<DriverEntityValueRange>(getOwner(), SOLNOTECProperties.propTemperature, unit: SOLNOTECProperties.unitKelvins) {Value = getTemperatureRange()};
+            getOwner().Properties[SOLNOTECProperties.propTemperature] = new SOLNOTECProperty<DriverEntityValueRange>(getOwner(), SOLNOTECProperties.propTemperature, units: SOLNOTECProperties.unitKelvins) {Value = getTemperatureRange()};
 
-            getOwner().Properties[SOLNOTECProperties.propTemperatureRamping] = new SOLNOTECProperty<long>(getOwner(), SOLNOTECProperties.propTemperatureRamping, SOLNOTECProperties.propTemperature, unit: SOLNOTECProperties.unitKelvins);
+            getOwner().Properties[SOLNOTECProperties.propTemperatureRamping] = new SOLNOTECProperty<long>(getOwner(), SOLNOTECProperties.propTemperatureRamping, SOLNOTECProperties.propTemperature, units: SOLNOTECProperties.unitKelvins);
             getOwner().Properties[SOLNOTECProperties.propTemperatureTransition] = new SOLNOTECProperty<LevelTransition>(getOwner(), SOLNOTECProperties.propTemperatureTransition);
 
             getOwner().Actions[SOLNOTECAction.actActionKelvinSet] = new SOLNOTECAction(getOwner(), SOLNOTECAction.actActionKelvinSet);

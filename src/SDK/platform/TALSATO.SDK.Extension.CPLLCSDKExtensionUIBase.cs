@@ -8,7 +8,7 @@ using SOLNOTEC.BaseClass;
 
 namespace SOLNOTEC.SDK.Extension
 {
-    public class CPLLCSDKExtensionUIBase : IDisposable
+    public partial class CPLLCSDKExtensionUIBase : IDisposable
     {
         public const string sfLabel = "L";
         public const string sfSecondary = "S";
@@ -43,7 +43,7 @@ namespace SOLNOTEC.SDK.Extension
         internal bool hasBeenRetrieved;
         internal bool hasActions;
         internal bool hasProperties;
-        internal bool hasEvents;
+        internal bool hasEvent;
         internal bool hasBeenInitialized;
 
         public Action<string> onConsole

@@ -251,7 +251,7 @@ namespace SOLNOTEC.SDK.Extension
         {
             onConsole?.Invoke($"{Id} {instanceName} createUI {indent} {btn.hasAction} {btn.hasNavigation}");
             return
-                CPLLCSDKUIX.uiBeginOfLine("<Button", indent) +
+                CPLLCSDKUIX.uiBeginOfLine("Button", indent) +
                 CPLLCSDKUIX.uiId(Id) +
                 CPLLCSDKUIX.uiLabel(prLabel) +
                 CPLLCSDKUIX.uiIcon(prIcon) +

@@ -7,7 +7,7 @@ namespace SOLNOTEC.SDK.Extension
 	/// <summary>
 	/// CPLLCSDKExtensionsUIStatusButton class. This class is a UI driver that defines a status with a Button
 	/// </summary>
-	public class CPLLCSDKExtensionUIStatusButton : CPLLCSDKExtensionUIButton
+	public partial class CPLLCSDKExtensionUIStatusButton : CPLLCSDKExtensionUIButton
 	{
 		private string _label;
 

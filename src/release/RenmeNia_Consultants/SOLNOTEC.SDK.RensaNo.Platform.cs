@@ -478,16 +478,16 @@ namespace SOLNOTEC.SDK.Extension
         public void initializeUISettings()
         {
             onConsole?.Invoke("initializeUISettings");
-            Settings.hasHome = nd.getBool("hasHome");
-            Settings.hasRoom = nd.getBool("hasRoom");
-            Settings.hasClick = nd.getBool("hasClick");
-            Settings.useOnlyFeedback = nd.getBool("useFeedbackOnly");
-            Settings.hasTileOnly = nd.getBool("hasTileOnly");
-            Settings.hasAuto = nd.getBool("hasAuto");
+            Settings.hasHome = nd.getBool("Home");
+            Settings.hasRoom = nd.getBool("Rooms");
+            Settings.hasClick = nd.getBool("ClickFeedback");
+            Settings.useOnlyFeedback = nd.getBool("Feedback");
+            Settings.hasTileOnly = nd.getBool("TileOnly");
+            Settings.hasAuto = nd.getBool("Auto");
             Settings.pinExpire = nd.getLong("pinExpire");
             if (Device is SOLNOTECBaseDeviceOpenCloseStop && !(Device is SOLNOTECTriStateDevice))
             {
-                (Device as SOLNOTECBaseDeviceOpenCloseStop).hasStop = nd.getBool("deviceHasStop") || Settings.forceStop;
+                (Device as SOLNOTECBaseDeviceOpenCloseStop).hasStop = nd.getBool("Stop") || Settings.forceStop;
             }
             isInitialized = false;
         }
@@ -503,13 +503,13 @@ namespace SOLNOTEC.SDK.Extension
             {
                 return;
             }
-            Settings.coverType = nd.getString("coverType");
-            Settings.iconClose = nd.getString("iconClose");
-            Settings.uiClose = nd.getString("uiClose");
-            Settings.uiCloseFeedback = nd.getString("uiCloseFeedback");
-            Settings.iconOpen = nd.getString("iconOpen");
-            Settings.uiOpen = nd.getString("uiOpen");
-            Settings.uiOpenFeedback = nd.getString("uiOpenFeedback");
+            Settings.coverType = nd.getString("ControlsTitle");
+            Settings.iconClose = nd.getString("CloseIcon");
+            Settings.uiClose = nd.getString("CloseUI");
+            Settings.uiCloseFeedback = nd.getString("CloseFeedback");
+            Settings.iconOpen = nd.getString("OpenIcon");
+            Settings.uiOpen = nd.getString("OpenUI");
+            Settings.uiOpenFeedback = nd.getString("OpenFeedback");
             isInitialized = false;
         }
 
@@ -520,15 +520,15 @@ namespace SOLNOTEC.SDK.Extension
             {
                 return false;
             }
-            Settings.hasAuto = nd.getBool("hasAuto");
-            Settings.units = nd.getLong("units");
+            Settings.hasAuto = nd.getBool("Auto");
+            Settings.units = nd.getLong("AutoClose");
             return Settings.hasAuto;
         }
 
         public bool initializeFeedbackOnly()
         {
             onConsole?.Invoke("initializeFeedbackOnly");
-            Settings.useOnlyFeedback = nd.getBool("useFeedbackOnly") || Settings.forceFeedback;
+            Settings.useOnlyFeedback = nd.getBool("Feedback") || Settings.forceFeedback;
             return Settings.useOnlyFeedback;
         }
 
@@ -537,7 +537,7 @@ namespace SOLNOTEC.SDK.Extension
             onConsole?.Invoke(string.Format("updateState | {0}", Settings.useSaveState));
             if (Settings.useSaveState)
             {
-                Device.isOn = nd.getSaved("savedIsOn", Device.isOn);
+                Device.isOn = nd.getSaved("AdvState", Device.isOn);
             }
         }
 
@@ -548,13 +548,13 @@ namespace SOLNOTEC.SDK.Extension
             {
                 return;
             }
-            Settings.coverType = nd.getString("coverType");
-            Settings.iconClose = nd.getString("iconClose");
-            Settings.uiClose = nd.getString("uiClose");
-            Settings.uiCloseFeedback = nd.getString("uiCloseFeedback");
-            Settings.iconOpen = nd.getString("iconOpen");
-            Settings.uiOpen = nd.getString("uiOpen");
-            Settings.uiOpenFeedback = nd.getString("uiOpenFeedback");
+            Settings.coverType = nd.getString("ControlsTitle");
+            Settings.iconClose = nd.getString("CloseIcon");
+            Settings.uiClose = nd.getString("CloseUI");
+            Settings.uiCloseFeedback = nd.getString("CloseFeedback");
+            Settings.iconOpen = nd.getString("OpenIcon");
+            Settings.uiOpen = nd.getString("OpenUI");
+            Settings.uiOpenFeedback = nd.getString("OpenFeedback");
         }
 
         public void updateTransition()
@@ -565,8 +565,8 @@ namespace SOLNOTEC.SDK.Extension
             {
                 return;
             }
-            cpllcbaseDeviceOpenCloseStop.transitionOpen = nd.getLong("transitionOpen") * 1000L;
-            cpllcbaseDeviceOpenCloseStop.transitionClose = nd.getLong("transitionClose") * 1000L;
+            cpllcbaseDeviceOpenCloseStop.transitionOpen = nd.getLong("OpenTime") * 1000L;
+            cpllcbaseDeviceOpenCloseStop.transitionClose = nd.getLong("CloseTime") * 1000L;
         }
 
         public void standardPromptsExtension()
@@ -729,10 +729,10 @@ namespace SOLNOTEC.SDK.Extension
             {
                 nd.Update(values);
                 _hasPolling = false;
-                if (Attributes.ContainsKey("pollingMinutes"))
+                if (Attributes.ContainsKey("Polling"))
                 {
                     bool b = !Attributes.ContainsKey("useCommunication") || nd.getBool("useCommunication");
-                    _pollingSeconds = (int)nd.getLong("pollingMinutes");
+                    _pollingSeconds = (int)nd.getLong("Polling");
                     _hasPolling = (b && _pollingSeconds > 0);
                     if (_hasPolling)
                     {
@@ -771,8 +771,8 @@ namespace SOLNOTEC.SDK.Extension
             {
                 return;
             }
-            Settings.hasClick = nd.getBool("hasClick");
-            Settings.hasTileOnly = nd.getBool("hasTileOnly");
+            Settings.hasClick = nd.getBool("ClickFeedback");
+            Settings.hasTileOnly = nd.getBool("TileOnly");
             updateUiDefinition();
         }
 

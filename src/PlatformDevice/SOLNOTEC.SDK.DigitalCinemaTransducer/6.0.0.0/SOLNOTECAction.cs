@@ -6,7 +6,7 @@ using Crestron.DeviceDrivers.SDK.EntityModel;
 
 namespace SOLNOTEC.SDK
 {
-    public class SOLNOTECAction
+    public partial class SOLNOTECAction
     {
         public Action<string> onConsole { get => (_device?.isTesting ?? true) ? _onConsole : null; set => _onConsole = value; } private Action<string> _onConsole;
         public Action<string, Exception> onException;

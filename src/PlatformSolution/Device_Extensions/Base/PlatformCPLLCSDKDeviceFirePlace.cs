@@ -15,6 +15,7 @@ namespace SOLNOTEC.SDK.Platform
 		public CPLLCSDKPairedFirePlace(CPLLCSDKPlatform owner, SOLNOTECFirePlaceDevice device, Boolean testing = false)
 			: base(owner, device.ID)
 		{
+			base.Device = device;
 			Device = device;
 
 			Base = this;

@@ -15,6 +15,7 @@ namespace SOLNOTEC.SDK.Platform
 		public CPLLCSDKPairedLight(CPLLCSDKPlatform owner, SOLNOTECLightDevice device, Boolean testing = false)
 			: base(owner, device.ID)
 		{
+			base.Device = device;
 			Device = device;
 
 			Base = this;
@@ -95,14 +96,14 @@ namespace SOLNOTEC.SDK.Platform
 		{
 			onConsole?.Invoke("CPLLCSDKPairedLight: " + Device.Name + " marked as unlicensed.");
 
-			((SOLNOTECProperty<Boolean>)Properties["cpLicensed"]).Value = false;
+			DeviceBehaviors.licenseStateChanged(false);
 		}
 
 		public override void onIsLicensed()
 		{
 			onConsole?.Invoke("CPLLCSDKPairedLight: " + Device.Name + " marked as licensed.");
 
-			((SOLNOTECProperty<Boolean>)Properties["cpLicensed"]).Value = true;
+			DeviceBehaviors.licenseStateChanged(true);
 		}
 
 		protected override ConfigurationItemErrors ApplyConfigurationItems(DataDrivenConfigurationController.ApplyConfigurationAction action, string stepId, System.Collections.Generic.IDictionary<string, DriverEntityValue?> values)

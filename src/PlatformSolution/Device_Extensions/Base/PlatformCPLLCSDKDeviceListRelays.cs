@@ -15,6 +15,7 @@ namespace SOLNOTEC.SDK.Platform
 		public CPLLCSDKPairedListRelays(CPLLCSDKPlatform owner, SOLNOTECBaseDevice device, string item, int number = 48, Boolean testing = false)
 			: base(owner, device.ID)
 		{
+			base.Device = device;
 			Device = device;
 
 			Base = this;

@@ -28,7 +28,7 @@ namespace SOLNOTEC.SDK.Extension
             this.Device = device;
             this.Settings = settings;
             this.DeviceCoverType = settings.coverType;
-            this.Id = id;
+            this.id = id;
 
             this.Prefix = "PC";
 
@@ -241,8 +241,8 @@ namespace SOLNOTEC.SDK.Extension
 
             if (this.Settings.hasUi && this.Settings.promptPin)
             {
-                this.Device.nd.addString(this.attrMPC(), "PRIVILEGE", "Disable PIN Code.", this.Settings.defPin == null ? string.Empty : this.Settings.defPin, this.Settings.forcePin, false);
-                this.Device.nd.addNumber(this.attrUN(), "PRIVILEGE", "Seconds PIN Code is viewable.", 10, true, false);
+                this.Owner.nd.addString(this.attrMPC(), "PRIVILEGE", "Disable PIN Code.", this.Settings.defPin == null ? string.Empty : this.Settings.defPin, this.Settings.forcePin, false);
+                this.Owner.nd.addNumber(this.attrUN(), "PRIVILEGE", "Seconds PIN Code is viewable.", 10, true, false);
             }
         }
 
@@ -258,8 +258,8 @@ namespace SOLNOTEC.SDK.Extension
 
             // Device attributes; use this.Device.nd.<variable_type>() for persistance.
 
-            this._PinCodeDef(this.Device.nd.getString(this.attrMPC()));
-            this._PinCodeSeconds(this.Device.nd.getLong(this.attrUN()));
+            this._PinCodeDef(this.Owner.nd.getString(this.attrMPC()));
+            this._PinCodeSeconds(this.Owner.nd.getLong(this.attrUN()));
 
             this.setPinCode(!string.IsNullOrEmpty(this._PinCodeDef()));
             if (this._PinCodeSeconds() <= 0) { this._PinCodeSeconds(10); }
@@ -305,7 +305,7 @@ namespace SOLNOTEC.SDK.Extension
             this.onConsole?.Invoke(this.Id + this.uiDevice() + " UI _uiButtonViewPressed.");
             if (!this.pinCodeIsValid()) { return; }
 
-            using (((BaseDriverEntity)this.Device.Base).PropertyChangeTracker.StartBatchedUpdate(false))
+            using (((BaseDriverEntity)this.Owner.Base).PropertyChangeTracker.StartBatchedUpdate(false))
             {
                 this.setProperty<bool>(this.prPCCVisible, false);
                 this.setProperty<bool>(this.prPCUVisible, true);
@@ -324,7 +324,7 @@ namespace SOLNOTEC.SDK.Extension
         {
             this.onConsole?.Invoke(this.Id + this.uiDevice() + " UI _uiButtonUpdatePressed.");
 
-            using (((BaseDriverEntity)this.Device.Base).PropertyChangeTracker.StartBatchedUpdate(false))
+            using (((BaseDriverEntity)this.Owner.Base).PropertyChangeTracker.StartBatchedUpdate(false))
             {
                 this.setProperty<bool>(this.prPCCVisible, true);
                 this.setProperty<bool>(this.prPCUVisible, false);
@@ -355,7 +355,7 @@ namespace SOLNOTEC.SDK.Extension
 
             this._Keypad().setValue(this._PinCodeOld());
 
-            using (((BaseDriverEntity)this.Device.Base).PropertyChangeTracker.StartBatchedUpdate(false))
+            using (((BaseDriverEntity)this.Owner.Base).PropertyChangeTracker.StartBatchedUpdate(false))
             {
                 this.setProperty<string>("RootPropertyUIPCVisible", this._PinCodeOld());
                 this.setProperty<bool>(this.prPCVisible, true);
@@ -378,7 +378,7 @@ namespace SOLNOTEC.SDK.Extension
 
             this._Keypad().setValue(this._PinCodeOld());
 
-            using (((BaseDriverEntity)this.Device.Base).PropertyChangeTracker.StartBatchedUpdate(false))
+            using (((BaseDriverEntity)this.Owner.Base).PropertyChangeTracker.StartBatchedUpdate(false))
             {
                 this.setProperty<string>("RootPropertyUIPCVisible", this._PinCodeOld());
                 this.setProperty<bool>(this.prPCVisible, false);

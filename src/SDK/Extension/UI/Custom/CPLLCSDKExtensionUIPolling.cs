@@ -23,7 +23,7 @@ namespace SOLNOTEC.SDK.Extension
             this.Device = device;
             this.Settings = settings;
             this.DeviceCoverType = settings?.coverType;
-            this.Id = id;
+            this.id = id;
 
             this.Prefix = "PL";
         }
@@ -72,11 +72,11 @@ namespace SOLNOTEC.SDK.Extension
         // Called from extension constructor.  Establishes available attributes.  Should only have one per attribute connect to the panel.  Do not store.  Reuse the function for retrieving the value by reference.  Attribute setter / getter; use extension's "Prefix" to define group as a property or function.
         public override void establishAttributes()
         {
-            this.onConsole?.Invoke($"UI {this.Id} {this.uiDevice()} UI establishAttributes poll_seconds({this.Settings.pollingSeconds}) poll_min({this.Settings.pollingMin}) poll_max({this.Settings.pollingMax}).");
+            this.onConsole?.Invoke($"UI {this.Id} {this.uiDevice()} UI establishAttributes poll_seconds({this.Device.pollingSeconds}) poll_min({this.Device.pollingMin}) poll_max({this.Device.pollingMax}).");
 
             // Device attributes; use this.Device.nd.<variable_type>() for persistance.
 
-            this.Device.nd.addNumber(this.attrT(), "VIDEO", "Rate in seconds between feedback polling.", this.Settings.pollingSeconds, this.Settings.pollingMin, this.Settings.pollingMax, true, false);
+            this.Owner.nd.addNumber(this.attrT(), "VIDEO", "Rate in seconds between feedback polling.", this.Device.pollingSeconds, this.Device.pollingMin, this.Device.pollingMax, true, false);
         }
 
         // Called from extension constructor.  Retrieves updated attributes from cldbServer. Use once per board per attribute.  Use variables; attribute setter / getter; use extension's "Prefix" to define group as a property or function.
@@ -86,7 +86,7 @@ namespace SOLNOTEC.SDK.Extension
 
             // Device attributes; use this.Device.nd.<variable_type>() for persistance.
 
-            this.Settings.pollingSeconds = (int)this.Device.nd.getLong(this.attrT());
+            this.Device.pollingSeconds = (int)this.Owner.nd.getLong(this.attrT());
 
         }
 
@@ -99,9 +99,9 @@ namespace SOLNOTEC.SDK.Extension
 
         public void startPolling()
         {
-            this.onConsole?.Invoke($"UI {this.Id} {this.uiDevice()} Start Polling {this.Settings.pollingSeconds}.");
+            this.onConsole?.Invoke($"UI {this.Id} {this.uiDevice()} Start Polling {this.Device.pollingSeconds}.");
             this._PollingDevice().Stop();
-            if (this.Settings.pollingSeconds > 0) { this._PollingDevice().Start(this.Settings.pollingSeconds); }
+            if (this.Device.pollingSeconds > 0) { this._PollingDevice().Start(this.Device.pollingSeconds); }
         }
 
         public void stopPolling()

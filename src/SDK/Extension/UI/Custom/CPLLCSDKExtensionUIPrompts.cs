@@ -24,7 +24,7 @@ namespace SOLNOTEC.SDK.Extension
             this.Device = device;
             this.Settings = settings;
             this.DeviceCoverType = settings.coverType;
-            this.Id = id;
+            this.id = id;
             this.List = isList;
 
             this.Prefix = "UI";
@@ -74,25 +74,25 @@ namespace SOLNOTEC.SDK.Extension
 
             if (this.List)
             {
-                if (this.Settings.promptClick) { this.Device.nd.addBoolean(this.attrC(), this.uiDevice() + " Offers Click.", "LIST", this.Settings.defClick, true, false); }
+                if (this.Settings.promptClick) { this.Owner.nd.addBoolean(this.attrC(), this.uiDevice() + " Offers Click.", "LIST", this.Settings.defClick, true, false); }
 
-                if (this.Settings.promptAuto) { this.Device.nd.addBoolean(this.attrA(), this.uiDevice() + " Offers Auto.", "Offers Auto.", false, true, false); }
-                if (this.Settings.promptAutoSeconds) { this.Device.nd.addBoolean(this.attrAS(), this.uiDevice() + " Offers Auto Seconds.", "Offers Auto Seconds.", false, true, false); }
-                if (this.Settings.promptAuto) { this.Device.nd.addNumber(this.attrAM(), this.uiDevice() + " maximum value.", "maximum value.", (int)this.Settings.max, 1, 0, true, false); }
+                if (this.Settings.promptAuto) { this.Owner.nd.addBoolean(this.attrA(), this.uiDevice() + " Offers Auto.", "Offers Auto.", false, true, false); }
+                if (this.Settings.promptAutoSeconds) { this.Owner.nd.addBoolean(this.attrAS(), this.uiDevice() + " Offers Auto Seconds.", "Offers Auto Seconds.", false, true, false); }
+                if (this.Settings.promptAuto) { this.Owner.nd.addNumber(this.attrAM(), this.uiDevice() + " maximum value.", "maximum value.", (int)this.Settings.max, 1, 0, true, false); }
 
-                if (this.Settings.promptFeedback) { this.Device.nd.addBoolean(this.attrF(), this.uiDevice() + " Uses Feedback Only.", "Uses Feedback Only.", this.Settings.defFeedback, true, false); }
+                if (this.Settings.promptFeedback) { this.Owner.nd.addBoolean(this.attrF(), this.uiDevice() + " Uses Feedback Only.", "Uses Feedback Only.", this.Settings.defFeedback, true, false); }
 
             }
             else
             {
-                if (this.Settings.promptClick) { this.Device.nd.addBoolean(this.attrC(), "LIST", "Offers Click.", this.Settings.defClick, true, false); }
-                if (this.Settings.promptTileOnly) { this.Device.nd.addBoolean(this.attrTO(), "LIST", "Offers Tile Only.", this.Settings.defTileOnly, true, false); }
+                if (this.Settings.promptClick) { this.Owner.nd.addBoolean(this.attrC(), "LIST", "Offers Click.", this.Settings.defClick, true, false); }
+                if (this.Settings.promptTileOnly) { this.Owner.nd.addBoolean(this.attrTO(), "LIST", "Offers Tile Only.", this.Settings.defTileOnly, true, false); }
 
-                if (this.Settings.promptAuto) { this.Device.nd.addBoolean(this.attrA(), "LIST", "Offers Auto.", false, true, false); }
-                if (this.Settings.promptAutoSeconds) { this.Device.nd.addBoolean(this.attrAS(), "LIST", "Offers Auto Seconds.", false, true, false); }
-                if (this.Settings.promptAuto) { this.Device.nd.addNumber(this.attrAM(), "LIST", "maximum value.", (int)this.Settings.max, 1, 0, true, false); }
+                if (this.Settings.promptAuto) { this.Owner.nd.addBoolean(this.attrA(), "LIST", "Offers Auto.", false, true, false); }
+                if (this.Settings.promptAutoSeconds) { this.Owner.nd.addBoolean(this.attrAS(), "LIST", "Offers Auto Seconds.", false, true, false); }
+                if (this.Settings.promptAuto) { this.Owner.nd.addNumber(this.attrAM(), "LIST", "maximum value.", (int)this.Settings.max, 1, 0, true, false); }
 
-                if (this.Settings.promptFeedback) { this.Device.nd.addBoolean(this.attrF(), "ADVANCED", "Uses Feedback Only.", this.Settings.defFeedback, true, false); }
+                if (this.Settings.promptFeedback) { this.Owner.nd.addBoolean(this.attrF(), "ADVANCED", "Uses Feedback Only.", this.Settings.defFeedback, true, false); }
             }
         }
 
@@ -100,14 +100,14 @@ namespace SOLNOTEC.SDK.Extension
         {
             this.onConsole?.Invoke(this.Id + this.uiDevice() + " UI retrieveAttributes.");
 
-            this.Settings.hasClick = this.Settings.promptClick ? this.Device.nd.getBool(this.attrC()) : this.Settings.defClick;
-            this.Settings.hasTileOnly = this.Settings.promptTileOnly ? this.Device.nd.getBool(this.attrTO()) : this.Settings.defTileOnly;
+            this.Settings.hasClick = this.Settings.promptClick ? this.Owner.nd.getBool(this.attrC()) : this.Settings.defClick;
+            this.Settings.hasTileOnly = this.Settings.promptTileOnly ? this.Owner.nd.getBool(this.attrTO()) : this.Settings.defTileOnly;
 
-            this.Settings.hasAuto = this.Device.nd.getBool(this.attrA());
-            this.Settings.hasAutoSeconds = this.Settings.promptAutoSeconds && this.Device.nd.getBool(this.attrAS());
-            if (this.Settings.promptAuto) { this.Settings.max = Math.Max(1, this.Device.nd.getLong(this.attrAM())); }
+            this.Settings.hasAuto = this.Owner.nd.getBool(this.attrA());
+            this.Settings.hasAutoSeconds = this.Settings.promptAutoSeconds && this.Owner.nd.getBool(this.attrAS());
+            if (this.Settings.promptAuto) { this.Settings.max = Math.Max(1, this.Owner.nd.getLong(this.attrAM())); }
 
-            this.Settings.useOnlyFeedback = this.Settings.promptFeedback ? this.Device.nd.getBool(this.attrF()) : this.Settings.defFeedback;
+            this.Settings.useOnlyFeedback = this.Settings.promptFeedback ? this.Owner.nd.getBool(this.attrF()) : this.Settings.defFeedback;
         }
 
         // Called from extension constructor.  Establishes available properties.  Define variables and functions as a property in Crestron Neo; use extension's "Prefix" to define group as a property or function.

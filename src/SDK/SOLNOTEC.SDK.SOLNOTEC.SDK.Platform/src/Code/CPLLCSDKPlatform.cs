@@ -20,7 +20,7 @@ namespace SOLNOTEC.SDK.Platform
     /// <summary>
     /// This is the Platform Driver Manager in the SDK for Managing linkages to Third Party devices.
     /// </summary>
-    public class CPLLCSDKPlatform : ReflectedAttributeDriverEntity, IPlatform, ICPLLCConfigurable
+    public partial class CPLLCSDKPlatform : ReflectedAttributeDriverEntity, IPlatform, ICPLLCConfigurable
     {
         #region Events
 

@@ -284,7 +284,7 @@ namespace SOLNOTEC.Support {
                 change           = change,
                 fullPath         = fullPath,
                 relativePath     = relativePath,
-                folder           = ( slash < 0 ? string.Empty : relativePath.Substring(0,slash) ),
+                folder           = ( slash < 0 ? directory : directory + "/" + relativePath.Substring(0,slash) ),
                 name             = ( slash < 0 ? relativePath : relativePath.Substring(slash+1) ),
                 isDirectory      = isDirectory
             });

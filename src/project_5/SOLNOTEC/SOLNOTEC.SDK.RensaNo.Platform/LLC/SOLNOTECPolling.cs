@@ -109,7 +109,7 @@ namespace SOLNOTEC.Support {
             }
 
             int liveId  = id;
-            timer       = new SOLNOTECTimer((object input) => HandleElapsed(liveId), seconds,true,false);
+            timer       = new SOLNOTECTimer(() => HandleElapsed(liveId), seconds,true,false);
             return(liveId);
         }
 

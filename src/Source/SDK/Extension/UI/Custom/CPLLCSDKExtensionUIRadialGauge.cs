@@ -29,7 +29,7 @@ namespace SOLNOTEC.SDK.Extension
         {
             this.Owner = owner;
             this.DeviceCoverType = type;
-            this.Id = id;
+            this.id = id;
 
             this.Prefix = "RG";
             this.Label = type;

@@ -1,0 +1,309 @@
+using System;
+
+using SOLNOTEC.BaseClass;
+
+namespace SOLNOTEC.SDK.Extension
+{
+    /// <summary>
+    /// The accessors the UI extensions call, each under the names its callers use.
+    /// Every name hands on to one of the fields of CPLLCSDKExtensionUIBase.
+    /// </summary>
+    public partial class CPLLCSDKExtensionUIBase
+    {
+        // The type the extension was created for (cover type, control type). It keys the saved values and the
+        // configuration items, so it stays when the extension is renamed (Relay: Name is set after its attributes).
+        internal string instanceType;
+        // Whether the extension is an item of a list (no title of its own).
+        internal bool instanceList;
+        // The number of items a list extension was asked for (one id each).
+        internal int instanceCount;
+
+        public const string kPropLabel = sfLabel;
+        public const string kPropStatus = sfSecondary;
+        public const string kPropStatusIcon = sfStatusIcon;
+        public const string kPropButtonLabel = sfButtonLabel;
+        public const string kPropError = sfError;
+        public const string kPropLine1 = sfLine1;
+        public const string kPropLine2 = sfLine2;
+        public const string kPropLine3 = sfLine3;
+
+        // =================================================================================
+        // Owner
+
+        public ICPLLCOwner Owner
+        {
+            get { return owner; }
+            set { owner = value; }
+        }
+
+        protected ICPLLCOwner _owner
+        {
+            get { return owner; }
+            set { owner = value; }
+        }
+
+        protected ICPLLCOwner getOwner() { return owner; }
+        protected void setOwner(ICPLLCOwner value) { owner = value; }
+        protected void SetOwner(ICPLLCOwner value) { owner = value; }
+        protected void ane(ICPLLCOwner value) { owner = value; }
+        protected ICPLLCOwner ane() { return owner; }
+        protected void establish(ICPLLCOwner value) { owner = value; }
+        protected ICPLLCOwner establish() { return owner; }
+        protected void _notNull(ICPLLCOwner value) { if (value != null) owner = value; }
+
+        protected CPLLCIO cd() { return owner?.nd; }
+
+        // =================================================================================
+        // Device
+
+        public SOLNOTECBaseDevice Device
+        {
+            get { return device; }
+            set { device = value; }
+        }
+
+        protected SOLNOTECBaseDevice _device
+        {
+            get { return device; }
+            set { device = value; }
+        }
+
+        protected SOLNOTECBaseDevice getDevice() { return device; }
+        protected void setDevice(SOLNOTECBaseDevice value) { device = value; }
+        protected void SetDevice(SOLNOTECBaseDevice value) { device = value; }
+        protected void establish(SOLNOTECBaseDevice value) { device = value; }
+        protected void _notNull(SOLNOTECBaseDevice value) { if (value != null) device = value; }
+
+        // =================================================================================
+        // Settings
+
+        public CPLLCSDKDeviceSettings Settings
+        {
+            get { return settings; }
+            set { settings = value; }
+        }
+
+        protected CPLLCSDKDeviceSettings _settings
+        {
+            get { return settings; }
+            set { settings = value; }
+        }
+
+        protected CPLLCSDKDeviceSettings getSettings() { return settings; }
+        protected CPLLCSDKDeviceSettings loadConfiguration() { return settings; }
+        protected CPLLCSDKDeviceSettings bxw() { return settings; }
+        protected void setSettings(CPLLCSDKDeviceSettings value) { settings = value; }
+        protected void SetSettings(CPLLCSDKDeviceSettings value) { settings = value; }
+        protected void setOwner(CPLLCSDKDeviceSettings value) { settings = value; }
+        protected void ane(CPLLCSDKDeviceSettings value) { settings = value; }
+        protected void establish(CPLLCSDKDeviceSettings value) { settings = value; }
+        protected void _notNull(CPLLCSDKDeviceSettings value) { if (value != null) settings = value; }
+
+        /// <summary>Whether the device shows a UI (the settings' hasUi).</summary>
+        protected bool hasUi
+        {
+            get { return settings?.hasUi ?? false; }
+            set { if (settings != null) settings.hasUi = value; }
+        }
+
+        protected bool useButtonLabel() { return hasUi; }
+
+        protected bool isDevice
+        {
+            get { return settings?.isDevice ?? false; }
+        }
+
+        // =================================================================================
+        // Type: setting it names the extension too (the name starts as the type).
+
+        protected void setType(string value)
+        {
+            instanceType = value;
+            instanceName = value;
+        }
+
+        public string Type
+        {
+            get { return instanceType; }
+        }
+
+        protected string _type
+        {
+            get { return instanceType; }
+            set { setType(value); }
+        }
+
+        protected string type
+        {
+            get { return instanceType; }
+            set { setType(value); }
+        }
+
+        public string DeviceCoverType
+        {
+            get { return instanceType; }
+            set { setType(value); }
+        }
+
+        public string Key
+        {
+            get { return instanceType; }
+        }
+
+        protected string getKey() { return instanceType; }
+        protected string getDeviceKey() { return instanceType; }
+        protected string subType(string sub) { return friendlyName(instanceType, sub); }
+        protected void setCoverType(string value) { setType(value); }
+        protected void SetControlType(string value) { setType(value); }
+        protected void ane(string value) { setType(value); }
+        protected void establish(string value) { setType(value); }
+        protected void _notNull(string value) { if (value != null) setType(value); }
+
+        // =================================================================================
+        // Name
+
+        protected string _name
+        {
+            get { return instanceName; }
+            set { instanceName = value; }
+        }
+
+        public string Label
+        {
+            get { return instanceName; }
+        }
+
+        public string MemberName
+        {
+            get { return instanceName; }
+        }
+
+        protected string name() { return instanceName; }
+        protected string uiName() { return instanceName; }
+        protected string uiDevice() { return instanceName; }
+        protected string getDeviceName() { return instanceName; }
+        protected string propertiesId() { return instanceName; }
+        protected string bxy() { return instanceName; }
+
+        // =================================================================================
+        // Id: the index is the number, Id the prefixed name of it.
+
+        protected int id
+        {
+            get { return instanceIndex; }
+            set { instanceIndex = value; }
+        }
+
+        protected int _id() { return instanceIndex; }
+        protected int bxx() { return instanceIndex; }
+        protected void setId(int value) { instanceIndex = value; }
+        protected void SetId(int value) { instanceIndex = value; }
+        protected void ane(int value) { instanceIndex = value; }
+        protected void establish(int value) { instanceIndex = value; }
+        protected void _notNull(int value) { instanceIndex = value; }
+
+        public string uniqueKey
+        {
+            get { return Id; }
+        }
+
+        protected string uniqueId() { return Id; }
+
+        protected string getPrefix() { return Prefix; }
+
+        protected string propertyName(string suffix) { return pr(suffix); }
+
+        // =================================================================================
+        // List
+
+        public bool List
+        {
+            get { return instanceList; }
+            set { instanceList = value; }
+        }
+
+        protected bool _isList
+        {
+            get { return instanceList; }
+            set { instanceList = value; }
+        }
+
+        protected bool isList
+        {
+            get { return instanceList; }
+            set { instanceList = value; }
+        }
+
+        protected bool isDefault() { return instanceList; }
+        protected void setIsList(bool value) { instanceList = value; }
+        protected void establish(bool value) { instanceList = value; }
+
+        // =================================================================================
+        // Number of items
+
+        protected int _maximum
+        {
+            get { return instanceCount; }
+            set { instanceCount = value; }
+        }
+
+        protected int totalNumber() { return instanceCount; }
+        protected int anf() { return instanceCount; }
+        protected void setNumber(int value) { instanceCount = value; }
+        protected void anf(int value) { instanceCount = value; }
+
+        // =================================================================================
+        // Actions and events
+
+        protected bool hasAction() { return hasActions; }
+        protected void setHasAction(bool value) { hasActions = value; }
+
+        protected bool hasEvents() { return hasEvent; }
+        protected void hasEvents(bool value) { hasEvent = value; }
+        protected void enableEvents(bool value) { hasEvent = value; }
+        protected void setEvents(bool value) { hasEvent = value; }
+        protected void setHasLongEvents(bool value) { hasEvent = value; }
+        protected bool isTransitionalEvents() { return hasEvent; }
+        protected void setTransitionalEvents(bool value) { hasEvent = value; }
+        protected bool ang() { return hasEvent; }
+        protected void ang(bool value) { hasEvent = value; }
+
+        // =================================================================================
+        // UI initialized
+
+        protected bool hasUI
+        {
+            get { return hasBeenInitialized; }
+            set { hasBeenInitialized = value; }
+        }
+
+        protected bool uiInitialized
+        {
+            get { return hasBeenInitialized; }
+            set { hasBeenInitialized = value; }
+        }
+
+        protected bool getIsUIInitialized() { return hasBeenInitialized; }
+        protected void setIsUIInitialized(bool value) { hasBeenInitialized = value; }
+        protected bool isInitialized() { return hasBeenInitialized; }
+        protected void setInitilaized(bool value) { hasBeenInitialized = value; }
+        protected bool isInitialize() { return hasBeenInitialized; }
+        protected void setInitialize(bool value) { hasBeenInitialized = value; }
+        protected void setActive(bool value) { hasBeenInitialized = value; }
+
+        // =================================================================================
+        // Console handed on to the child extensions
+
+        protected void forwardConsole(string message)
+        {
+            onConsole?.Invoke(message);
+        }
+
+        protected Action<string> relayConsole { get { return forwardConsole; } }
+        protected Action<string> parentConsole { get { return forwardConsole; } }
+        protected Action<string> onConsoleAdmin { get { return forwardConsole; } }
+        protected Action<string> _console { get { return forwardConsole; } }
+        protected Action<string> amm { get { return forwardConsole; } }
+        protected Action<string> feedback { get { return forwardConsole; } }
+    }
+}
