@@ -60,6 +60,7 @@ namespace SOLNOTEC.SDK.RensaNo.Tests
         {
             FanServer server = StartFan("Patio Fan");
             server.Set(FanServer.FieldSpeed, 2);
+            server.Set(FanServer.FieldFanMode, FanServer.ModeOn);
 
             Assert.True(rensaNo.Link("127.0.0.1", server.Port));
             Assert.True(WaitFor(() => Added<RensaNoFan>() != null && Added<RensaNoLight>() != null));
@@ -70,8 +71,8 @@ namespace SOLNOTEC.SDK.RensaNo.Tests
             fan.setFanSpeed(5);
 
             Assert.True(WaitFor(() => server.Get(FanServer.FieldSpeed) == 5));
-            Assert.True(WaitFor(() => fan.speed.value == 5));
-            lock (updated) Assert.Contains(fan, updated);
+            Assert.True(WaitFor(() => fan.Owner.Properties.speed == 5));   // the fan's echo, parsed
+            Assert.Equal(5, fan.speed.value);
         }
 
         [Fact]
@@ -99,6 +100,7 @@ namespace SOLNOTEC.SDK.RensaNo.Tests
 
             Assert.True(WaitFor(() => !fan.isAvailable));
             Assert.False(rensaNo.Connections.Single().isOnline);
+            lock (updated) Assert.Contains(fan, updated);   // handed on to the platform
         }
 
         [Fact]

@@ -22,6 +22,7 @@ namespace Host
             string addresses = string.Join(" ", args);
             string data = Path.Combine(Path.GetTempPath(), "rensano-host");
             Directory.CreateDirectory(data);
+            Directory.SetCurrentDirectory(data);   // the host runs the driver in its data folder (relative flag folders land there)
 
             DispatchingDeviceController controller = (DispatchingDeviceController)new SOLNOTECEntryPoint<Platform>()
                 .CreateDriverControllerInstance(new DriverControllerCreationArgs(data));
