@@ -75,9 +75,11 @@ namespace Host
                     Console.WriteLine(string.Join(" ", Find(platform, words[1]).CommandNames.OrderBy(n => n)));
                     break;
                 case "run":
-                    Dictionary<string, DriverEntityValue> parameters = words.Skip(3).Select(w => w.Split(new[] { '=' }, 2))
-                        .ToDictionary(p => p[0], p => Parse(p.Length > 1 ? p[1] : string.Empty));
-                    Console.WriteLine(DriverHost.Run(Find(platform, words[1]), words[2], parameters));
+                    // the command's name runs up to the first name=value word (names may hold spaces)
+                    string command = string.Join(" ", words.Skip(2).TakeWhile(w => !w.Contains("=")));
+                    Dictionary<string, DriverEntityValue> parameters = words.Skip(2).SkipWhile(w => !w.Contains("="))
+                        .Select(w => w.Split(new[] { '=' }, 2)).ToDictionary(p => p[0], p => Parse(p[1]));
+                    Console.WriteLine(DriverHost.Run(Find(platform, words[1]), command, parameters));
                     break;
                 default:
                     Console.WriteLine("unknown command " + words[0]);
