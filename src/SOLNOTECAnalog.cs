@@ -329,7 +329,7 @@ namespace SOLNOTEC.Support
                                     current++;
 
                                     // Rolled over?
-                                    if (current > target)
+                                    if (current >= target)
                                     {
                                         current = target;
                                         complete = true;
@@ -345,7 +345,7 @@ namespace SOLNOTEC.Support
                                     current--;
 
                                     // Rolled over?
-                                    if (current < target)
+                                    if (current <= target)
                                     {
                                         current = target;
                                         complete = true;

@@ -238,6 +238,8 @@ namespace SOLNOTEC.SDK
             { onException?.Invoke(@"SOLNOTECProperty<" + name + @">.link", e); }
         }
 
+        object ICPLLCProperty.Value { get => Value; set => Value = (T)value; }
+
         public T Value
         {
             get => InternalValue;

@@ -111,6 +111,8 @@ namespace SOLNOTEC.SDK
             }
         }
 
+        object ICPLLCProperty.Value { get => Value; set => Value = (IEnumerable<T>)value; }
+
         public IEnumerable<T> Value
         {
             get

@@ -24,8 +24,12 @@ namespace SOLNOTEC.SDK.RensaNo.Tests
         {
             string[] folders = { "/user", SOLNOTEC.License.SOLNOTECLicensePaths.cRoot };
             string made = folders.FirstOrDefault(f => !System.IO.Directory.Exists(f));
-            if (made != null)
-                System.AppDomain.CurrentDomain.ProcessExit += (s, e) => System.IO.Directory.Delete(made, true);
+            System.AppDomain.CurrentDomain.ProcessExit += (s, e) =>
+            {
+                lock (TestPlatform.live) TestPlatform.live.ForEach(p => p.Dispose());   // no licence left to write its entry
+                if (made != null && System.IO.Directory.Exists(made))
+                    System.IO.Directory.Delete(made, true);
+            };
         }
     }
 
@@ -35,6 +39,8 @@ namespace SOLNOTEC.SDK.RensaNo.Tests
     /// </summary>
     public class TestPlatform : CPLLCSDKPlatform
     {
+        internal static readonly System.Collections.Generic.List<TestPlatform> live = new System.Collections.Generic.List<TestPlatform>();
+
         public TestPlatform() : this(System.IO.Directory.CreateTempSubdirectory("solnotec-test").FullName)
         {
         }
@@ -47,6 +53,7 @@ namespace SOLNOTEC.SDK.RensaNo.Tests
             : base(args, DriverImplementationResources.FromCreationArgs(args, typeof(TestPlatform)),
                 new SOLNOTECBaseDevice { Name = "Test" }, "test", "1.0.0.0")
         {
+            lock (live) live.Add(this);
         }
 
         /// <summary> Pairs the device, publishes it and applies its configuration defaults, as the host does. </summary>

@@ -206,6 +206,8 @@ namespace SOLNOTEC.SDK.Device
 				this.owner.Base.establishPropertiesMain();
 
 				this.owner.Properties["Licensed"] = new SOLNOTECProperty<bool>(this.owner, "Licensed", null, null, null, null, false, true) { Value = true };
+				foreach (String name in new[] { "Dynamic-UI", "Dynamic-UI-Panel", "Header-Icon", "Dynamic-UI-Header", "Hvac-Ui", "Cover-Type" })
+					this.owner.Properties[name] = new SOLNOTECProperty<String>(this.owner, name, null, null, null, null, false, true);
 
 				this.UISystem?.establishProperties();
 				this.UIPin?.establishProperties();
@@ -269,7 +271,7 @@ namespace SOLNOTEC.SDK.Device
 
 			for (Int32 i = 0; i < this.relays.Count; i++)
 			{
-				relays.Add(CPLLCIO.CreateAvailableValue((i + 1).ToString("00"), this.relays[i].Name));
+				relays.Add(CPLLCIO.CreateAvailableValue(this.relays[i].Name, this.relays[i].Name));
 			}
 
 			this.owner.Properties["Relays"] = new SOLNOTECProperty<IEnumerable<DriverEntityAvailableValue>>(this.owner, "Relays", null, null, null, null, false, true) { Value = relays };
@@ -289,13 +291,13 @@ namespace SOLNOTEC.SDK.Device
 			action.Create(true);
 			action.onExecuted += (method_, args) =>
 			{
-				String relayName = (string)((SOLNOTECProperty<String>)args["Relay"]).Value;
+				String relayName = SOLNOTECAction.getString(args, "Relay");
 				SOLNOTECRelayDevice relay = this.relays.FirstOrDefault(r => r.Name == relayName);
 
 				//
 				// Do  the work
 				//
-				method(relay, hasSeconds == true ? ((SOLNOTECProperty<double>)args["Seconds"]).Value : 0);
+				method(relay, hasSeconds == true ? SOLNOTECAction.getDouble(args, "Seconds") : 0);
 			};
 
 			//
@@ -333,7 +335,7 @@ namespace SOLNOTEC.SDK.Device
 				// now set the relay and create a new timer callback to correctly turn of relay
 				//
 				relay.setOn();
-				this.timers[id] = new SOLNOTECTimer(args =>
+				this.timers[id] = new SOLNOTECTimer(() =>
 				{
 					//
 					// turn off relay

@@ -11,8 +11,8 @@ namespace SOLNOTEC.SDK.Device
 
         protected override CPLLCSDKExtensionUIButtonList newList(string item, int number)
         {
-            this.onConsole?.Invoke($"{this.device.Name}: Is creating '{item}' with {number} items.");
-            return new CPLLCSDKExtensionUIListInterlock(this.owner, this.settings.coverType, 100, item, number);
+            this.onConsole?.Invoke($"{this.Device.Name}: Is creating '{item}' with {number} items.");
+            return new CPLLCSDKExtensionUIListInterlock(this.Owner, this.Settings.coverType, 100, item, number);
         }
 
         public string Current
@@ -22,7 +22,7 @@ namespace SOLNOTEC.SDK.Device
 
         public void setMode(string mode)
         {
-            this.onConsole?.Invoke("CPLLCSDKDeviceListInterlock: Is asked to " + this.device.Name + "' to " + mode);
+            this.onConsole?.Invoke("CPLLCSDKDeviceListInterlock: Is asked to " + this.Device.Name + "' to " + mode);
             (this._list as CPLLCSDKExtensionUIListInterlock)?.setMode(mode);
         }
     }

@@ -272,10 +272,12 @@ namespace SOLNOTEC.SDK.Device
                 this.owner.Base.establishPropertiesMain();
                 this.owner.Properties[CPLLCIDs.propertyIsLicensed] = new SOLNOTECProperty<bool>(
                     owner: this.owner,
-                    id: CPLLCIDs.propertyIsLicensed,
-                    description: null, groups: null, property: null, name: null,
-                    hidden: false, readOnly: true, pii: false, path: null, units: null)
+                    name: CPLLCIDs.propertyIsLicensed,
+                    range: null, avail: null, units: null, typeref: null,
+                    prog: false, ui: true, refresh: false, itemTypeRef: null)
                 { Value = true };
+                foreach (string name in new[] { CPLLCIDs.propertyUx, CPLLCIDs.propertyIconStatus, CPLLCIDs.propertyStatus, CPLLCIDs.propertyText, CPLLCIDs.propertyTextServe, CPLLCIDs.propertySubheaderText })
+                    this.owner.Properties[name] = new SOLNOTECProperty<string>(this.owner, name, null, null, null, null, false, true, false, null, null);
                 this.ui_enableDisable?.establishProperties();
                 this.ui_pinCode?.establishProperties();
                 this.ui_list?.establishProperties();
@@ -327,22 +329,22 @@ namespace SOLNOTEC.SDK.Device
             {
                 switch (item)
                 {
-                    case "+":
+                    case CPLLCSDKExtensionUIListRelays.cmdOn:
                         this.wakeAction(index);
                         control.setOn();
                         break;
-                    case "-":
+                    case CPLLCSDKExtensionUIListRelays.cmdOff:
                         this.wakeAction(index);
                         control.setOff();
                         break;
-                    case "<>":
+                    case CPLLCSDKExtensionUIListRelays.cmdToggle:
                         this.wakeAction(index);
                         if (control.isOn)
                             control.setOff();
                         else
                             control.setOn();
                         break;
-                    case "@":
+                    case CPLLCSDKExtensionUIListRelays.cmdCycle:
                         this.onCycle(index, control);
                         break;
                 }

@@ -59,6 +59,7 @@ namespace SOLNOTEC.SDK.Extension
 			setOCS(new CPLLCSDKExtensionUIOCS(getOwner(), getDevice(), getSettings(), id, getClose(), getOpen(), getStop(), false, false));
 			id += 2;
 			setAutoClose(new CPLLCSDKExtensionUIAutoClose(getOwner(), getDevice(), getSettings(), id, getClose(), getOpen(), false));
+			setButton(getAutoClose().Control);
 			id += 2;
 			setFeedback(new CPLLCSDKExtensionUIFeedback(getOwner(), getDevice(), getSettings(), id, getClose(), getOpen()));
 			
@@ -104,7 +105,7 @@ namespace SOLNOTEC.SDK.Extension
 		
 		// ============================================================ //
 		
-		private void set_Button(CPLLCSDKExtensionUIButton b)
+		private void setButton(CPLLCSDKExtensionUIButton b)
 		{
 			_Button = b;
 		}

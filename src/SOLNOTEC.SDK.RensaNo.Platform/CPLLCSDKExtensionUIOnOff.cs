@@ -145,9 +145,11 @@ namespace SOLNOTEC.SDK.Extension
         {
             onConsole?.Invoke($"{Id}:{getDeviceName()}:establishActions");
             bOn.usePress = false;
+            bOn.triggerOnPress = false;
             bOn.establishActions();
             
             bOff.usePress = false;
+            bOff.triggerOnPress = false;
             bOff.establishActions();
 
             addSequenceAction(actionName(),

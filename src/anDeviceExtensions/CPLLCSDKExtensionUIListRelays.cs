@@ -338,7 +338,7 @@ namespace SOLNOTEC.SDK.Extension
 
                 if (Count == 0) continue;
 
-                addSequenceAction<string>(caCommand(command), caName(command), _itemCamelCap, delegate (string name) { command_raise(command, name); }, prValues: prValues);
+                addSequenceAction<string>(caCommand(command), caName(command), _itemCamelCap, delegate (string name) { command_raise(command, name); }, available: prValues);
             }
         }
 
@@ -363,7 +363,6 @@ namespace SOLNOTEC.SDK.Extension
             {
                 case 0: command(_selection, "on"); break;
                 case 1: command(_selection, "off"); break;
-                case 2: command(_selection, "toggle"); break;
             }
         }
 

@@ -13,7 +13,7 @@ using Newtonsoft.Json;
 
 namespace SOLNOTEC.SDK.Extension
 {
-	public class CPLLCSDKExtensionUIAutoClose : CPLLCSDKExtensionUIBase
+	public partial class CPLLCSDKExtensionUIAutoClose : CPLLCSDKExtensionUIBase
 	{
 		#region Constants
 		public const int totalIDs = 2;

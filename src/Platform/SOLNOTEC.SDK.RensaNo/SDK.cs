@@ -307,6 +307,7 @@ namespace SOLNOTEC.SDK
 	public interface ICPLLCProperty
 	{
 		string Name { get; set; }
+		object Value { get; set; }
 		void Link(
 			ICPLLCOwner owner, string name, string range = null, string avail = null,
 			string units = null, string typeref = null, bool prog = false, bool ui = true, bool refresh = false,
@@ -363,6 +364,7 @@ namespace SOLNOTEC.SDK
 		bool isInitialized { get; set; }
 		bool initializing { get; set; }
 		CPLLCIO nd { get; set; }
+		CPLLCIO extension => nd;    // the configuration being built (CPLLCSDKDeviceLock)
 		bool isEnabled { get; set; }
 		Crestron.DeviceDrivers.EntityModel.DriverControllerCreationArgs Args { get; set; }
 		DriverImplementationResources Resources { get; set; }

@@ -178,6 +178,8 @@ namespace SOLNOTEC.SDK.Device
                 ownerBySOLNOTECOwner.Base.establishPropertiesMain();
 
                 ownerBySOLNOTECOwner.Properties[_nameInitializedProperty] = new SOLNOTECProperty<Boolean>(ownerBySOLNOTECOwner, _nameInitializedProperty, null, null, null, null, false, true, false, null, null) { Value = true };
+                foreach (String name in new[] { _nameAssetClassProperty, _nameIconProperty, _nameStatusIconVisibleProperty, _nameNotificationIconVisibleProperty, _nameUIProperty, _nameHideProperty })
+                    ownerBySOLNOTECOwner.Properties[name] = new SOLNOTECProperty<String>(ownerBySOLNOTECOwner, name, null, null, null, null, false, true, false, null, null);
 
                 enableUI?.establishProperties();
 
@@ -244,7 +246,7 @@ namespace SOLNOTEC.SDK.Device
 
         private void triggerFinalSignal(Boolean trigger)
         {
-            List<Boolean> internalStates = signalListUI.Used.Select(x => x.state).ToList();
+            List<Boolean> internalStates = signalListUI.Used.Select(x => x.State).ToList();
             Boolean newActive = false;
             if (internalStates.Count > 0)
                 switch (Logic)

@@ -5,7 +5,7 @@ using SOLNOTEC.BaseClass;
 
 namespace SOLNOTEC.SDK.Extension
 {
-    public class CPLLCSDKExtensionUIButton : CPLLCSDKExtensionUIBase
+    public partial class CPLLCSDKExtensionUIButton : CPLLCSDKExtensionUIBase
     {
         public const int totalIDs = 1;
 

@@ -379,7 +379,7 @@ namespace SOLNOTEC.SDK.Device
         Action<string> onConsole = this.onConsole;
         if (onConsole != null)
           onConsole(string.Format("({0}) {1}(isTesting: {2}) {3} #{4}({5})", (object) nameof (CPLLCSDKDeviceFirePlace), (object) this.getDevice().Name, (object) this.getOwner().isTesting, (object) this.getDevice().Model, (object) this.getDevice().ID, (object) this.getOwner()));
-        this.getOwner().beginExtension();
+        this.getOwner().beginExtension(true);
         this.getScreen()?.establishAttributes();
         this.getPinCode()?.establishAttributes();
         this.getToggle()?.establishAttributes();
@@ -443,6 +443,8 @@ namespace SOLNOTEC.SDK.Device
           onConsole("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ",establishProperties)");
         this.getOwner().Base.establishPropertiesUI();
         this.getOwner().Base.establishPropertiesMain();
+        foreach (string name in new[] { "/Device/WebXPanel/UI/Base", "/Device/WebXPanel/UI/Buttons/AccentLight/CssStyle", "/Device/WebXPanel/UI/Buttons/Extra/Icon", "/Device/WebXPanel/UI/Buttons/Extra/UI", "/Device/WebXPanel/UI/Buttons/Extra/UnOn/Icon", "/Device/WebXPanel/UI/Buttons/Extra/UnOn/StyleIcon" })
+          this.getOwner().Properties[name] = new SOLNOTECProperty<string>(this.getOwner(), name);
         this.getEnableDisable()?.establishProperties();
         this.getPinCode()?.establishProperties();
         this.getToggle()?.establishProperties();
@@ -500,8 +502,6 @@ namespace SOLNOTEC.SDK.Device
         this.getUpLightSwitch()?.establishActions();
         this.getDownLightSlider()?.establishActions();
         this.getDownLightSwitch()?.establishActions();
-        this.getAccentLightSlider()?.establishActions();
-        this.getAccentLightSwitch()?.establishActions();
       }
       catch (Exception ex)
       {

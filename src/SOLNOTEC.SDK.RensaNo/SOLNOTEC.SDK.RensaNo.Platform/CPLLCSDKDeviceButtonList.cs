@@ -299,7 +299,7 @@ namespace SOLNOTEC.SDK.Device
             try
             {
                 onConsole?.Invoke($"{"at"} {Device.Name} {Owner.isTesting} establishAttributes {Settings.hasUi}");
-                Owner.beginExtension();
+                Owner.beginExtension(true);
                 Screen.establishAttributes();
                 PinCode.establishAttributes();
                 Owner.nd.addString("icon", "SDK : icon for device", "Icon to be used on the user interface", Settings.iconClose);
@@ -354,6 +354,8 @@ namespace SOLNOTEC.SDK.Device
                 onConsole?.Invoke($"{"at"} {Device.Name} -> establishProperties");
                 Owner.Base.establishPropertiesUI();
                 Owner.Base.establishPropertiesMain();
+                foreach (string name in new[] { "_label", "Label", "Title", "Process" })
+                    Owner.Properties[name] = new SOLNOTECProperty<string>(Owner, name, null, null, null, null, false, true, false, null, null);
                 Owner.Properties["IsLicensed"] = new SOLNOTECProperty<bool>(Owner, "IsLicensed", null, null, null, null, false, true, false, null, null)
                 {
                     Value = true
@@ -466,7 +468,7 @@ namespace SOLNOTEC.SDK.Device
             onConsole?.Invoke($"{"at"} {Device.Name} -> processPlatformValues -> {text1} {text2}");
             using (Owner.Base.PropertyChangeTracker.StartBatchedUpdate())
             {
-                ((SOLNOTECProperty<string>)Owner.Properties["Icon"]).Value = text1;
+                ((SOLNOTECProperty<string>)Owner.Properties["icon"]).Value = text1;
                 ((SOLNOTECProperty<string>)Owner.Properties["_label"]).Value = text2;
                 ((SOLNOTECProperty<string>)Owner.Properties["Label"]).Value = text2;
                 ((SOLNOTECProperty<string>)Owner.Properties["Title"]).Value = getTitle();
@@ -486,7 +488,7 @@ namespace SOLNOTEC.SDK.Device
             string str3 = state ? Label : "Not Available";
             using (Owner.Base.PropertyChangeTracker.StartBatchedUpdate())
             {
-                ((SOLNOTECProperty<string>)Owner.Properties["UI"]).Value = str1;
+                ((SOLNOTECProperty<string>)Owner.Properties["ui"]).Value = str1;
                 ((SOLNOTECProperty<string>)Owner.Properties["Process"]).Value = str2;
                 ((SOLNOTECProperty<string>)Owner.Properties["_label"]).Value = str3;
                 ((SOLNOTECProperty<string>)Owner.Properties["Label"]).Value = str3;

@@ -9,7 +9,7 @@ using Newtonsoft.Json;
 
 namespace SOLNOTEC.SDK.Extension
 {
-    public class CPLLCSDKExtensionUIHVAC : CPLLCSDKExtensionUIBase
+    public partial class CPLLCSDKExtensionUIHVAC : CPLLCSDKExtensionUIBase
     {
         private CPLLCHVACDevice hvac { get; set; }
         private CPLLCSDKExtensionUIPrompts prompts { get; set; }

@@ -73,6 +73,11 @@ namespace SOLNOTEC.SDK.Platform
             Platform.Link();
         }
 
+        public override void Update()
+        {
+            Platform.Update();
+        }
+
         public override void Trigger(string user)
         {
             onConsole?.Invoke($"Lock: {Device.Name} {nameof(Trigger)} {user}");

@@ -135,10 +135,12 @@ namespace SOLNOTEC.SDK.Device {
                 ownerEntity.Base.establishPropertiesMain();
                 ownerEntity.Properties[SDKExtensionProperties.prop_License_Valid] = new SOLNOTECProperty<bool>(
                     owner: ownerEntity,
-                    Name: SDKExtensionProperties.prop_License_Valid
+                    name: SDKExtensionProperties.prop_License_Valid
                 ) {
                     Value = true
                 };
+                foreach (string name in new[] { SDKExtensionProperties._prop_UI, SDKExtensionProperties._prop_UI_DISABLED, SDKExtensionProperties._prop_UI_FB, SDKExtensionProperties._prop_FB, SDKExtensionProperties._prop_UI_MOVE, SDKExtensionProperties._prop_UI_CoverValue })
+                    ownerEntity.Properties[name] = new SOLNOTECProperty<string>(ownerEntity, name);
                 extEnableDisable?.establishProperties();
                 extPinCode?.establishProperties();
                 extScreen?.establishActions();

@@ -241,6 +241,8 @@ namespace SOLNOTEC.SDK.Device {
         onConsole?.Invoke("SDKDevice".Secure() + ": " + UIScreen.Name + ": Establish properties.");
         base_.Base.establishPropertiesUI();
         base_.Base.establishPropertiesMain();
+        foreach (string name in new[] { CPLLCSDKConstantsRequired.PROPERTY_NAME_UI, CPLLCSDKConstantsRequired.PROPERTY_NAME_ICON, CPLLCSDKConstantsRequired.PROPERTY_NAME_CONTROL_BUTTON_FEEDBACK, CPLLCSDKConstantsRequired.PROPERTY_NAME_FEEDBACK_BUTTON, CPLLCSDKConstantsRequired.PROPERTY_NAME_CONTROL_COVER_TYPE })
+          base_.Properties[name] = new SOLNOTECProperty<string>(base_, name, null, null, null, null, false, true, false, null, null);
         base_.Properties[CPLLCSDKConstantsRequired.PROPERTY_NAME_LICENSED] = new SOLNOTECProperty<bool>(base_, CPLLCSDKConstantsRequired.PROPERTY_NAME_LICENSED, null, null, null, null, false, true, false, null, null) {
           Value = true
         };

@@ -253,13 +253,13 @@ namespace SOLNOTEC.SDK.Device
                __Timer = new SOLNOTECTimer(__MOV_OnChange, ms, false, true);
             }
          }
-         DEVICE().state = state ? SOLNOTECMoveState.CLOSING : SOLNOTECMoveState.OPENING;     // Assume it is doing what the button requests for 'TransitionTime' Milliseconds
+         DEVICE().state = state ? SOLNOTECMoveState.closing : SOLNOTECMoveState.opening;     // Assume it is doing what the button requests for 'TransitionTime' Milliseconds
       }
 
       void __MOV_OnChange()
       {
          onConsole?.Invoke($"CPLLCSDKDeviceCover::__MOV_OnChange() : '{DEVICE().Name}' : isOn='{DEVICE().isOn}'");
-         DEVICE().state = DEVICE().isOn ? SOLNOTECMoveState.CLOSED : SOLNOTECMoveState.OPEN;     // Done       
+         DEVICE().state = DEVICE().isOn ? SOLNOTECMoveState.closed : SOLNOTECMoveState.opened;     // Done       
          Update();
       }
 

@@ -263,6 +263,8 @@ namespace SOLNOTEC.SDK.Device
             OWNER().Base.establishPropertiesUI();
             OWNER().Base.establishPropertiesMain();
             OWNER().Properties[SOLNOTECDefinition.PropertyIsEnabled] = new SOLNOTECProperty<bool>(OWNER(), SOLNOTECDefinition.PropertyIsEnabled) { Value = true };
+            foreach (string name in new[] { SOLNOTECDefinition.PropertyChangeMainIcon, SOLNOTECDefinition.PropertyChangeMainFooter, SOLNOTECDefinition.PropertyChangeIcon, SOLNOTECDefinition.PropertyChangeText, SOLNOTECDefinition.PropertyChangeLabel, SOLNOTECDefinition.PropertyChangeSensorLabel })
+               OWNER().Properties[name] = new SOLNOTECProperty<string>(OWNER(), name);
 
             EnableDisable()?.establishProperties();
          }

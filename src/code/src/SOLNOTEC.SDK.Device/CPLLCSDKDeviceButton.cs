@@ -154,6 +154,8 @@ namespace SOLNOTEC.SDK.Device
 
                 this.owner.Base.establishPropertiesUI();
                 this.owner.Base.establishPropertiesMain();
+                foreach (string name in new[] { SOLNOTECDriverProperty.UI, SOLNOTECDriverProperty.VISIBLE, SOLNOTECDriverProperty.CURRENTTEXT, SOLNOTECDriverProperty.PARENT_CURRENTTEXT, SOLNOTECDriverProperty.ICONCLOSE, SOLNOTECDriverProperty.COVERTYPE })
+                    this.owner.Properties[name] = new SOLNOTECProperty<string>(this.owner, name, null, null, null, null, false, true, false, null, null);
 
                 this.owner.Properties[SOLNOTECDriverProperty.CPLLCSDK_VISIBLE] = new SOLNOTECProperty<bool>(this.owner, SOLNOTECDriverProperty.CPLLCSDK_VISIBLE, null, null, null, null, false, true, false, null, null)
                 {

@@ -14,7 +14,7 @@ namespace SOLNOTEC.SDK.Platform
     /// <summary>
     /// Extension Enbedding Class.
     /// </summary>
-    public class CPLLCSDKPlatformExtension : CPLLCSDKExtensionBase, IPlatformDevice, IPlatformExtension, IDisposable
+    public partial class CPLLCSDKPlatformExtension : CPLLCSDKExtensionBase, IPlatformDevice, IPlatformExtension, IDisposable
     {
         #region Instantance
 

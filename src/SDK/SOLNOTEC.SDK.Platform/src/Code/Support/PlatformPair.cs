@@ -30,7 +30,7 @@ namespace SOLNOTEC.SDK.Platform
         public static object CreatePairedObject(string domain, CPLLCSDKPlatform owner, SOLNOTEC.BaseClass.SOLNOTECBaseDevice device, Boolean testing = false)
         {
             // Type
-            string typename = "SOLNOTEC.SDK.Platform.Paired." + domain;
+            string typename = "SOLNOTEC.SDK.Platform.CPLLCSDKPaired" + domain;
 
             // Type
             Type type = Type.GetType(typename);
