@@ -35,12 +35,12 @@ namespace SOLNOTEC.SDK.RensaNo.Tests
                 new Dictionary<string, string> { { "Static IP Addresses", addresses } });
         }
 
-        public static DriverRun WithOneFan(string name = "Living Room Fan")
+        public static DriverRun WithOneFan(string name = "Living Room Fan", Dictionary<string, string> installer = null)
         {
             DriverRun run = new DriverRun("127.0.0.1", new FanServer(FanServer.DefaultPort, name));
             Assert.True(DriverHost.WaitFor(() => run.Platform.SubControllers.Count == 2, 20000));
             foreach (ConfigurableDriverEntity device in run.Platform.SubControllers)
-                Assert.Null(DriverHost.ApplyDefaults(device.ConfigurationController));
+                Assert.Null(DriverHost.ApplyDefaults(device.ConfigurationController, installer));
             return run;
         }
 
@@ -169,6 +169,22 @@ namespace SOLNOTEC.SDK.RensaNo.Tests
                 Assert.Contains("toggle45", ids);        // direction
                 Assert.Contains("toggle50", ids);        // breeze
                 Assert.Contains("dropDown120", ids);     // presets
+            }
+        }
+
+        [Fact]
+        public void InstallerPromptsShapeTheTile()
+        {
+            Dictionary<string, string> installer = new Dictionary<string, string>
+            {
+                { "CoverShade Use Home", "True" }, { "CoverShade Use Room", "False" }
+            };
+            using (DriverRun run = DriverRun.WithOneFan("Den Fan", installer))
+            {
+                XElement tile = XElement.Parse(DriverHost.Property(run.Device("fan"), "UITile")).Element("tile");
+
+                Assert.Equal("#true", (string)tile.Attribute("showinhomepage"));
+                Assert.Equal("#false", (string)tile.Attribute("showinroom"));
             }
         }
 
