@@ -67,6 +67,13 @@ namespace SOLNOTEC.SDK.RensaNo.Tests
             Assert.True(DriverHost.Run(device, command, parameters).Success, command);
         }
 
+        // the fan has the value; its echo is let through before the next command (the driver's own updates race a command)
+        static void Reached(FanServer fan, int field, long value)
+        {
+            Assert.True(DriverHost.WaitFor(() => fan.Get(field) == value), "field " + field + " is " + fan.Get(field));
+            System.Threading.Thread.Sleep(300);
+        }
+
         static void Follows(BaseDriverEntity device, string property, string value)
         {
             Assert.True(DriverHost.WaitFor(() => DriverHost.Property(device, property) == value, 5000),
@@ -121,23 +128,23 @@ namespace SOLNOTEC.SDK.RensaNo.Tests
                 BaseDriverEntity fan = run.Device("fan");
 
                 Run(fan, "CoverShade Set", Value("value", new DriverEntityValue(true)));
-                Assert.True(DriverHost.WaitFor(() => run.Fan.Get(FanServer.FieldFanMode) == FanServer.ModeOn));
+                Reached(run.Fan, FanServer.FieldFanMode, FanServer.ModeOn);
                 Follows(fan, "Label_ST", "CoverShadeClose");
                 Run(fan, "SetClose40Value", Value("value", new DriverEntityValue(6L)));
-                Assert.True(DriverHost.WaitFor(() => run.Fan.Get(FanServer.FieldSpeed) == 6));
+                Reached(run.Fan, FanServer.FieldSpeed, 6);
                 Follows(fan, "Close40Value", "6");
                 Run(fan, "SetToggle45Value", Value("value", new DriverEntityValue(true)));
+                Reached(run.Fan, FanServer.FieldReverse, 1);
                 Follows(fan, "toggle45Secondary", "Reverse");
                 Run(fan, "SetToggle50Value", Value("value", new DriverEntityValue(true)));
+                Reached(run.Fan, FanServer.FieldWhoosh, 1);
                 Follows(fan, "toggle50Secondary", "On");
                 Run(fan, "SetDropDown120Value", Value("value", new DriverEntityValue("Eco")));
+                Reached(run.Fan, FanServer.FieldEco, 1);
                 Follows(fan, "dropDown120Value", "Eco");
-                Assert.Equal(1, run.Fan.Get(FanServer.FieldReverse));
-                Assert.Equal(1, run.Fan.Get(FanServer.FieldWhoosh));
-                Assert.Equal(1, run.Fan.Get(FanServer.FieldEco));
 
                 Run(fan, "CoverShade Set", Value("value", new DriverEntityValue(false)));
-                Assert.True(DriverHost.WaitFor(() => run.Fan.Get(FanServer.FieldFanMode) == FanServer.ModeOff));
+                Reached(run.Fan, FanServer.FieldFanMode, FanServer.ModeOff);
                 Follows(fan, "Label_ST", "CoverShadeOpen");
             }
         }
@@ -198,18 +205,19 @@ namespace SOLNOTEC.SDK.RensaNo.Tests
                 BaseDriverEntity light = run.Device("light");
 
                 Run(light, "light:on", none);
+                Reached(run.Fan, FanServer.FieldLightMode, FanServer.ModeOn);
                 Follows(light, "light:isOn", "true");
                 Run(light, "lightDimmer:setLevel", Value("level", new DriverEntityValue(0.4)));
-                Assert.True(DriverHost.WaitFor(() => run.Fan.Get(FanServer.FieldBrightness) == 40));
+                Reached(run.Fan, FanServer.FieldBrightness, 40);
                 Follows(light, "lightDimmer:level", "0.4");
                 Run(light, "lightEmulatedColorTemperature:setLevel", Value("level", new DriverEntityValue(3000L)));
-                Assert.True(DriverHost.WaitFor(() => run.Fan.Get(FanServer.FieldColorTemperature) == 3000));
+                Reached(run.Fan, FanServer.FieldColorTemperature, 3000);
                 Follows(light, "lightEmulatedColorTemperature:level", "3000");
 
                 Run(light, "lightDimmer:raise", Value("action", new DriverEntityValue("pulse")));
-                Assert.True(DriverHost.WaitFor(() => run.Fan.Get(FanServer.FieldBrightness) == 41));
+                Reached(run.Fan, FanServer.FieldBrightness, 41);
                 Run(light, "lightDimmer:lower", Value("action", new DriverEntityValue("pulse")));
-                Assert.True(DriverHost.WaitFor(() => run.Fan.Get(FanServer.FieldBrightness) == 40));
+                Reached(run.Fan, FanServer.FieldBrightness, 40);
             }
         }
 
