@@ -264,6 +264,7 @@ namespace SOLNOTEC.SDK.RensaNo.Tests
 
             gate.Device.setSignal(2, true);   // unnamed signal: no input
             Assert.Equal(bothRaised, gate.Device.Active);
+            Assert.NotEmpty(outputs);
             Assert.Equal(outputs.Count, Raised(gate, "outputTrue") + Raised(gate, "outputFalse"));
         }
 

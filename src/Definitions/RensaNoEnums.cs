@@ -19,8 +19,8 @@ namespace SOLNOTEC.SDK.Definitions
   [EntityDataType(Id = "lightType:Variant")]
   public enum LightTypeVariant
   {
-    Switch,
-    Dimmer
+    Dimmer,   // the light always publishes its dimmer (lightDimmer:*)
+    Switch
   }
 
   [EntityDataType(Id = "lightTunable:TuningMode")]
@@ -42,8 +42,7 @@ namespace SOLNOTEC.SDK.Definitions
   [EntityDataType(Id = "entry:Error")]
   public enum EntryError
   {
-    Obstructed,
-    Jammed
+    Obstructed
   }
 
   [EntityDataType(Id = "lock:State")]
@@ -67,22 +66,18 @@ namespace SOLNOTEC.SDK.Definitions
   [EntityDataType(Id = "lock:ErrorCode")]
   public enum LockErrorCode
   {
-    None,
-    Failed
+    None
   }
 
   [EntityDataType(Id = "entryUserManagement:ErrorCode")]
   public enum EntryUserManagementErrorCode
   {
-    None,
-    Failed
+    None
   }
 
   [EntityDataType(Id = "entryUserManagement:AccessType")]
   public enum EntryUserManagementAccessType
   {
-    Always,
-    Weekly,
-    TimeInterval
+    Always
   }
 }

@@ -1,5 +1,3 @@
-using System;
-
 namespace SOLNOTEC.SDK.Extension {
   public partial class CPLLCSDKExtensionUIRelay {
 

@@ -1,3 +1,5 @@
+using SOLNOTEC.SDK.UI;
+
 namespace SOLNOTEC.SDK.Extension
 {
     public partial class CPLLCSDKExtensionUIHVAC
@@ -6,21 +8,25 @@ namespace SOLNOTEC.SDK.Extension
 
         void handleMode(string value)
         {
+            onConsole?.Invoke(Id + XUI.identifier + name() + XUI.identifier + "handleMode " + value);
             hvac.sendModeCommand(value);
         }
 
         void handleFanMode(string value)
         {
+            onConsole?.Invoke(Id + XUI.identifier + name() + XUI.identifier + "handleFanMode " + value);
             hvac.sendFanCommand(value);
         }
 
         void handleSwingMode(string value)
         {
+            onConsole?.Invoke(Id + XUI.identifier + name() + XUI.identifier + "handleSwingMode " + value);
             hvac.sendSwingCommand(value);
         }
 
         void handleSmartMode(string value)
         {
+            onConsole?.Invoke(Id + XUI.identifier + name() + XUI.identifier + "handleSmartMode " + value);
             hvac.sendSmartCommand(value);
         }
     }

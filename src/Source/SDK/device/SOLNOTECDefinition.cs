@@ -16,10 +16,10 @@ namespace SOLNOTEC.SDK.Device
       public const string PropertyEntryError = SOLNOTECCons.ceError;
 
       // the event list's tile: markup, icon and labels as CPLLCSDKDeviceFan's (the tile binds UITileOnly / Label_ST)
-      public const string PropertyChangeMainIcon = "UITile";
-      public const string PropertyChangeIcon = "UITileOnly";
-      public const string PropertyChangeText = "Label_FD";
-      public const string PropertyChangeLabel = "Label_ST";
+      public const string PropertyChangeMainIcon = SOLNOTEC.SDK.Extension.Constants.Required.CPLLCSDKConstantsRequired.PROPERTY_NAME_UI;
+      public const string PropertyChangeIcon = SOLNOTEC.SDK.Extension.Constants.Required.CPLLCSDKConstantsRequired.PROPERTY_NAME_ICON;
+      public const string PropertyChangeText = SOLNOTEC.SDK.Extension.Constants.Required.CPLLCSDKConstantsRequired.PROPERTY_NAME_CONTROL_BUTTON_FEEDBACK;
+      public const string PropertyChangeLabel = SOLNOTEC.SDK.Extension.Constants.Required.CPLLCSDKConstantsRequired.PROPERTY_NAME_FEEDBACK_BUTTON;
       public const string PropertyChangeSensorLabel = "Title";        // the title, as CPLLCSDKDeviceButtonList's
       public const string PropertyChangeMainFooter = "Footer";        // "<b>Disabled</b>" while disabled
       #endregion
