@@ -324,29 +324,17 @@ namespace Crestron.DeviceDrivers.EntityModel.Data
         public bool RefreshOnSave { get; }
     }
 
-    public class DriverEntityParameterDefinition
+    /// <summary> A command's or event's parameter: described as a property is, and maybe optional. </summary>
+    public class DriverEntityParameterDefinition : DriverEntityPropertyDefinition
     {
         public DriverEntityParameterDefinition(DriverEntityLocalizedString name, string typeRef, DriverEntityTypeDefinition type,
             string rangeProperty, string relativeRangeProperty, string units, string availableValuesProperty,
             bool isOptionalFeature, bool isOptional)
+            : base(name, typeRef, type, rangeProperty, relativeRangeProperty, units, availableValuesProperty)
         {
-            Name = name;
-            TypeRef = typeRef;
-            Type = type;
-            RangeProperty = rangeProperty;
-            RelativeRangeProperty = relativeRangeProperty;
-            Units = units;
-            AvailableValuesProperty = availableValuesProperty;
             IsOptionalFeature = isOptionalFeature;
             IsOptional = isOptional;
         }
-        public DriverEntityLocalizedString Name { get; }
-        public string TypeRef { get; }
-        public DriverEntityTypeDefinition Type { get; }
-        public string RangeProperty { get; }
-        public string RelativeRangeProperty { get; }
-        public string Units { get; }
-        public string AvailableValuesProperty { get; }
         public bool IsOptionalFeature { get; }
         public bool IsOptional { get; }
     }
