@@ -79,16 +79,24 @@ namespace Crestron.DeviceDrivers.SDK.EntityModel
         }
     }
 
-    /// <summary> "DO": runs the entity command named by the "command" parameter with the other parameters. </summary>
-    public class ExtensionDoCommandExecutor : CommandInstance
+    /// <summary> A command that finds another of the entity's commands by name and runs it. </summary>
+    public abstract class ExtensionCommandExecutor : CommandInstance
     {
-        readonly Func<string, CommandInstance> _getCommand;
-        readonly IComponentLogger _logger;
+        protected readonly Func<string, CommandInstance> _getCommand;
+        protected readonly IComponentLogger _logger;
 
-        public ExtensionDoCommandExecutor(Func<string, CommandInstance> getCommand, IComponentLogger logger)
+        protected ExtensionCommandExecutor(Func<string, CommandInstance> getCommand, IComponentLogger logger)
         {
             _getCommand = getCommand;
             _logger = logger;
+        }
+    }
+
+    /// <summary> "DO": runs the entity command named by the "command" parameter with the other parameters. </summary>
+    public class ExtensionDoCommandExecutor : ExtensionCommandExecutor
+    {
+        public ExtensionDoCommandExecutor(Func<string, CommandInstance> getCommand, IComponentLogger logger) : base(getCommand, logger)
+        {
         }
 
         public override void Execute(string name, IDictionary<string, DriverEntityValue> parameters, EntityTypeLookup typeLookup,
@@ -109,15 +117,10 @@ namespace Crestron.DeviceDrivers.SDK.EntityModel
     }
 
     /// <summary> "SETPROP": sets the property named by "property" to "value" through its set command. </summary>
-    public class ExtensionSetPropertyValueExecutor : CommandInstance
+    public class ExtensionSetPropertyValueExecutor : ExtensionCommandExecutor
     {
-        readonly Func<string, CommandInstance> _getCommand;
-        readonly IComponentLogger _logger;
-
-        public ExtensionSetPropertyValueExecutor(Func<string, CommandInstance> getCommand, IComponentLogger logger)
+        public ExtensionSetPropertyValueExecutor(Func<string, CommandInstance> getCommand, IComponentLogger logger) : base(getCommand, logger)
         {
-            _getCommand = getCommand;
-            _logger = logger;
         }
 
         public override void Execute(string name, IDictionary<string, DriverEntityValue> parameters, EntityTypeLookup typeLookup,
