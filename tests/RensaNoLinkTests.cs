@@ -72,7 +72,7 @@ namespace SOLNOTEC.SDK.RensaNo.Tests
 
             Assert.True(WaitFor(() => server.Get(FanServer.FieldSpeed) == 5));
             Assert.True(WaitFor(() => fan.Owner.Properties.speed == 5));   // the fan's echo, parsed
-            Assert.Equal(5, fan.speed.value);
+            Assert.True(WaitFor(() => fan.speed.value == 5));
         }
 
         [Fact]
@@ -100,7 +100,7 @@ namespace SOLNOTEC.SDK.RensaNo.Tests
 
             Assert.True(WaitFor(() => !fan.isAvailable));
             Assert.False(rensaNo.Connections.Single().isOnline);
-            lock (updated) Assert.Contains(fan, updated);   // handed on to the platform
+            Assert.True(WaitFor(() => { lock (updated) return updated.Contains(fan); }));   // handed on to the platform
         }
 
         [Fact]
