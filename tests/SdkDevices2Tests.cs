@@ -19,6 +19,13 @@ namespace SOLNOTEC.SDK.RensaNo.Tests
         public override void setStop() => Calls.Add("stop");
     }
 
+    sealed class RecCover : SOLNOTECCoverDevice
+    {
+        public readonly List<string> Calls = new List<string>();
+        public override void setOpen() => Calls.Add("open");
+        public override void setClose() => Calls.Add("close");
+    }
+
     sealed class RecLock : SOLNOTECLockDevice
     {
         public readonly List<string> Calls = new List<string>();
@@ -46,6 +53,8 @@ namespace SOLNOTEC.SDK.RensaNo.Tests
         public override void setOn() => Calls.Add("on");
         public override void setOff() => Calls.Add("off");
         public override void setFlame(long value) => Calls.Add("flame " + value);
+        public override void setFanOn() => Calls.Add("fan on");
+        public override void setFanOff() => Calls.Add("fan off");
     }
 
     /// <summary> A driver author's paired device around an SDK behaviour that has no paired class for it. </summary>
@@ -115,6 +124,22 @@ namespace SOLNOTEC.SDK.RensaNo.Tests
             Follows(s, "Label_ST", "Closing");
             Assert.Equal("arrowdown", Prop(s, "UITileOnly"));
             Assert.Contains("<uidefinition", Prop(s, "UITile"));
+
+            Run(s, "toggle");       // a tap on the tile
+            Assert.Equal(new[] { "close", "stop", "open", "open" }, d.Calls);
+        }
+
+        [Fact]
+        public void CoverCloseStopOpenReachTheDevice()
+        {
+            TestPlatform p = new TestPlatform();
+            RecShade d = new RecShade { ID = "cover1", Name = "Pergola", Model = "T", hasStop = true, transitionOpen = 0, transitionClose = 0 };
+            CPLLCSDKPairedCover c = p.Pair(new CPLLCSDKPairedCover(p, d, true), d);
+
+            Run(c, "But102");
+            Run(c, "But101");
+            Run(c, "But100");
+            Assert.Equal(new[] { "close", "stop", "open" }, d.Calls);
         }
 
         [Fact]
@@ -132,7 +157,7 @@ namespace SOLNOTEC.SDK.RensaNo.Tests
 
         // - - - - entry cover
 
-        static Hosted Entry(SOLNOTECCoverDevice d, long closeSeconds)
+        static Hosted Entry(SOLNOTECCoverDevice d, long closeSeconds, List<string> calls = null)
         {
             TestPlatform p = new TestPlatform();
             Hosted h = new Hosted(p, d, (x, f) =>
@@ -140,6 +165,8 @@ namespace SOLNOTEC.SDK.RensaNo.Tests
                 x.Settings.hasEvents = true;
                 x.Settings.promptTransition = true;
                 CPLLCSDKDeviceCover c = new CPLLCSDKDeviceCover(x, d);
+                c.onStateChanged = state => calls?.Add("state " + state);
+                c.onMoving = moving => calls?.Add("moving " + moving);
                 c.establishAttributes(f);
                 c.establishProperties();
                 x.Configured = () => { c.establishActions(); c.establishEvents(); c.handleInitialization(); };
@@ -154,7 +181,9 @@ namespace SOLNOTEC.SDK.RensaNo.Tests
         [Fact]
         public void EntryCloseGoesThroughClosingToClosedAndRaisesItsEvent()
         {
-            Hosted h = Entry(new SOLNOTECCoverDevice { ID = "gate1", Name = "Gate", Model = "T", Category = SOLNOTECCoverCat.gate }, 1);
+            RecCover d = new RecCover { ID = "gate1", Name = "Gate", Model = "T", Category = SOLNOTECCoverCat.gate };
+            List<string> raised = new List<string>();
+            Hosted h = Entry(d, 1, raised);
             Assert.Equal("[closed, open, opening, closing]", Prop(h, "entry:supportedStates"));
 
             Run(h, "entry:close");
@@ -164,6 +193,8 @@ namespace SOLNOTEC.SDK.RensaNo.Tests
 
             Run(h, "entry:toggle");
             Assert.Equal("open", Prop(h, "entry:state"));
+            Assert.Equal(new[] { "close", "open" }, d.Calls);
+            Assert.Equal(new[] { "state True", "moving True", "moving False", "state False" }, raised);
         }
 
         [Fact]
@@ -315,6 +346,20 @@ namespace SOLNOTEC.SDK.RensaNo.Tests
             p.Changed(d);
             Follows(f, "Close35Value", "4");
             Assert.Contains("<uidefinition", Prop(f, "/Device/WebXPanel/UI/Base"));
+        }
+
+        [Fact]
+        public void FireplaceFanButtonsSwitchTheFanAndATileTapTheFire()
+        {
+            TestPlatform p = new TestPlatform();
+            RecFire d = new RecFire { ID = "fire2", Name = "Den Fire", Model = "T", hasFan = true };
+            CPLLCSDKPairedFirePlace f = p.Pair(new CPLLCSDKPairedFirePlace(p, d, true), d);
+            Assert.Equal("Fan On", Prop(f, "But40Label"));
+
+            Run(f, "But40");
+            Run(f, "But41");
+            Run(f, "toggle");
+            Assert.Equal(new[] { "fan on", "fan off", "on" }, d.Calls);
         }
     }
 }

@@ -394,7 +394,7 @@ namespace SOLNOTEC.SDK.Extension
             if (getSettings().hasActions)
                 addSequenceAction(actionToggle(),
                     CPLLCSDKExtensionUIBase.friendlyName(getSettings().coverType, "Toggle"), pressToggle);
-            addUIAction("Set/Click", () =>
+            addUIAction(CPLLCSDKUIX.Action_Toggle, () =>
             {
                 onConsole?.Invoke($"{Id}:{getDeviceName()}:Click(hasClick={getSettings().hasClick},eatClick={getSettings().eatClick},isMoving={isMoving})");
                 if (!getSettings().hasClick || getSettings().eatClick || getSettings().hasPin) return;

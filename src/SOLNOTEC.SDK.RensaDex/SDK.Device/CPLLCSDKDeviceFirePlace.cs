@@ -66,7 +66,7 @@ namespace SOLNOTEC.SDK.Device
             hasActions = true,
             promptFields = false
           };
-          this.setFanRelay(new SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIRelay(this.getOwner(), new SOLNOTEC.BaseClass.SOLNOTECRelayDevice(), cpllcsdkDeviceSettings, 40, closeButton1, openButton1));
+          this.setFanRelay(new SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIRelay(this.getOwner(), new SOLNOTEC.BaseClass.SOLNOTECRelayDevice(), cpllcsdkDeviceSettings, 40, openButton1, closeButton1));
           if (this.getDevice().hasSetFan)
             this.setFanSpeedSlider(new SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUISlider<long>(this.getOwner(), "Fan Speed", 45, string.Empty)
             {
@@ -492,9 +492,9 @@ namespace SOLNOTEC.SDK.Device
         this.getOwner().beginActions();
         this.getEnableDisable()?.establishActions();
         this.getPinCode()?.establishActions();
+        this.getFanRelay()?.establishActions();
         this.getToggle()?.establishActions();
         this.getFlameSlider()?.establishActions();
-        this.getFanRelay()?.establishActions();
         this.getFanSpeedSlider()?.establishActions();
         this.getAccentLightSlider()?.establishActions();
         this.getAccentLightSwitch()?.establishActions();

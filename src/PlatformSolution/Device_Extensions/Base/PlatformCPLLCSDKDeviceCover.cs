@@ -31,6 +31,7 @@ namespace SOLNOTEC.SDK.Platform
 			Settings.hasAuto = true;
 			Settings.coverType = "TriStateBlind";
 			Settings.uiTitle = "PCover";
+			Settings.isDevice = true;
 			Settings.iconClose = "ShadeClosed";
 			Settings.textClose = "CLOSE";
 			Settings.uiClose = "Close";

@@ -232,6 +232,8 @@ namespace SOLNOTEC.SDK.Device
          if (!OWNER().isLicensed) return;
 
          DEVICE().isOn = state;
+         if (state) DEVICE().setClose(); else DEVICE().setOpen();
+         onStateChanged?.Invoke(state);
          __MOV_On(state);
          Update();
       }
@@ -254,12 +256,14 @@ namespace SOLNOTEC.SDK.Device
             }
          }
          DEVICE().state = state ? SOLNOTECMoveState.closing : SOLNOTECMoveState.opening;     // Assume it is doing what the button requests for 'TransitionTime' Milliseconds
+         onMoving?.Invoke(true);
       }
 
       void __MOV_OnChange()
       {
          onConsole?.Invoke($"CPLLCSDKDeviceCover::__MOV_OnChange() : '{DEVICE().Name}' : isOn='{DEVICE().isOn}'");
          DEVICE().state = DEVICE().isOn ? SOLNOTECMoveState.closed : SOLNOTECMoveState.opened;     // Done       
+         onMoving?.Invoke(false);
          Update();
       }
 
