@@ -165,6 +165,24 @@ namespace SOLNOTEC.SDK.RensaNo.Tests
         }
 
         [Fact]
+        public void FanTileFollowsPowerSetByASpeedOrAtTheFan()
+        {
+            using (DriverRun run = DriverRun.WithOneFan())
+            {
+                BaseDriverEntity fan = run.Device("fan");
+
+                Run(fan, "SetClose40Value", Value("value", new DriverEntityValue(5L)));     // a speed switches the fan on
+                Reached(run.Fan, FanServer.FieldFanMode, FanServer.ModeOn);
+                Follows(fan, "Label_ST", "CoverShadeClose");
+                Follows(fan, "UITileOnly", "CoverClosedShade");
+
+                run.Fan.Set(FanServer.FieldFanMode, FanServer.ModeOff);
+                Follows(fan, "Label_ST", "CoverShadeOpen");
+                Follows(fan, "UITileOnly", "CoverOpenShade");
+            }
+        }
+
+        [Fact]
         public void FanTileHoldsItsControls()
         {
             using (DriverRun run = DriverRun.WithOneFan())

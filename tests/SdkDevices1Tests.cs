@@ -100,8 +100,8 @@ namespace SOLNOTEC.SDK.RensaNo.Tests
             Run(outlet, "But102");
 
             Assert.Equal(new[] { "on", "off" }, relay.Made);
-            Assert.NotEqual(0, Raised(outlet, "But101"));
-            Assert.NotEqual(0, Raised(outlet, "But102"));
+            Assert.Equal(1, Raised(outlet, "But101"));     // one event per press
+            Assert.Equal(1, Raised(outlet, "But102"));
         }
 
         [Fact]
@@ -129,10 +129,17 @@ namespace SOLNOTEC.SDK.RensaNo.Tests
             contact.isOn = true;
             platform.Changed(contact);
             Assert.Equal("Closed", DriverHost.Property(sensor, "BinarySensor UI Label"));
+            Assert.Equal("Closed", DriverHost.Property(sensor, "Label_ST"));     // the tile follows
+            Assert.Equal("circle", DriverHost.Property(sensor, "UITileOnly"));
+            Assert.Equal(1, Raised(sensor, "But101"));     // Closed
+            Assert.Equal(0, Raised(sensor, "But102"));     // the open state read at start raised nothing
 
             contact.isOn = false;
             platform.Changed(contact);
+            platform.Changed(contact);
             Assert.Equal("Open", DriverHost.Property(sensor, "BinarySensor UI Label"));
+            Assert.Equal("Open", DriverHost.Property(sensor, "Label_ST"));
+            Assert.Equal(1, Raised(sensor, "But102"));     // once per change
         }
 
         // - - - - button
@@ -171,6 +178,7 @@ namespace SOLNOTEC.SDK.RensaNo.Tests
             Assert.Equal("Music", DriverHost.Property(list, "Label"));
             Assert.True(DriverHost.WaitFor(() => scenes.Calls.Count == 2, 8000), "no restore");
             Assert.Equal("1:Music|note", scenes.Calls[1]);
+            Assert.Equal(1, Raised(list, "press2"));     // the restore raised no event
         }
 
         [Fact]
@@ -189,6 +197,8 @@ namespace SOLNOTEC.SDK.RensaNo.Tests
             Paired<CPLLCSDKDeviceListInterlock> paired = Pair(new Paired<CPLLCSDKDeviceListInterlock>(platform, inputs,
                 owner => new CPLLCSDKDeviceListInterlock(owner, inputs, "Input", 3)), inputs, platform,
                 "input1", "HDMI 1|tv", "input2", "HDMI 2|tv", "input3", "USB|usb");
+            List<int> pressed = new List<int>();
+            paired.Device.onButtonPressed += pressed.Add;     // as the author's paired class hands it to the device
 
             Run(paired, "But100");
             Run(paired, "But102");
@@ -200,6 +210,11 @@ namespace SOLNOTEC.SDK.RensaNo.Tests
             Assert.Equal("HDMI 1", paired.Device.Current);
             Assert.Equal(1, Raised(paired, "release3"));
             Assert.Equal(2, Raised(paired, "press1"));
+
+            Assert.True(DriverHost.WaitFor(() => pressed.Count == 4, 8000), "no restore");
+            Assert.Equal(2, Raised(paired, "press1"));     // the restore pressed it again, and raised no event
+            Run(paired, "But101");
+            Assert.Equal(2, Raised(paired, "release1"));
         }
 
         // - - - - event list

@@ -200,9 +200,11 @@ namespace SOLNOTEC.SDK.Extension {
     public override void establishActions() {
       onConsole?.Invoke(string.Format("{0}: {1} establishActions. Sequences? {2}", Id, _name, _settings.hasActions));
       _on.usePress = false;
+      _on.triggerOnPress = false;
       _on.hasSequence = _settings.hasActions;
       _on.establishActions();
       _off.usePress = false;
+      _off.triggerOnPress = false;
       _off.hasSequence = _settings.hasActions;
       _off.establishActions();
       removeAction(ActionSetId);
@@ -241,7 +243,9 @@ namespace SOLNOTEC.SDK.Extension {
 
     public void setValue(bool state) {
       onConsole?.Invoke(string.Format("{0}: {1} setValue {2}", Id, _name, state));
+      if (hasUI) { setFeedback(state); return; }     // once the UI is up, a state the device reports shows as feedback
       saveState(state);
+      _lastSegmentId = state ? 1 : 2;                  // the state read at start is no change: no event for it
     }
 
     void localSet(bool state, bool vf = false) {

@@ -58,11 +58,11 @@ namespace SOLNOTEC.SDK.Extension
         {
             onConsole?.Invoke(string.Format("{0} <{1}> Restore, Last={2}, isActive={3}", Id, propertiesId(), Last, isActive));
 
-            if (find(Last) != null) { press(Last); return; }
+            if (find(Last) != null) { pressAsNow(Last); lastPressed(Last); return; }
 
             CPLLCSDKExtensionUIButton item = Buttons.FirstOrDefault(x => x.Value.index == 0);
 
-            if (item != null) press(item.Value.index);
+            if (item != null) { pressAsNow(item.Value.index); lastPressed(Last); }
 
         }
 

@@ -252,8 +252,15 @@ namespace SOLNOTEC.SDK.Extension
         ///<summary> Resets the buttons to its last state, but doesn't create new events. </summary>
         public virtual void restore() {
             onConsole?.Invoke(string.Format(ad.ev(1592889771), Id, bxy(), Last, isActive));
-            if (find(Last) != null) handlePress(Last);
+            if (find(Last) != null) pressAsNow(Last);
  	    }
+        ///<summary> Presses the button as the device is now: its state follows, no event is raised. </summary>
+        protected void pressAsNow(int index) {
+            bool events = ang();
+            ang(false);
+            handlePress(index);
+            ang(events);
+        }
         ///<summary> Moves to the next button not disabled or the first button not blocked. </summary>
         public void next() {
             onConsole?.Invoke(string.Format(ad.ev(1592889738), Id, bxy(), Last));
