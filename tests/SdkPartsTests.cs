@@ -112,6 +112,10 @@ namespace SOLNOTEC.SDK.RensaNo.Tests
             b.setLabel("Pick a scene");
             Assert.Equal("Pick a scene", Prop(o, "button4Label"));
             Shows(o, "<Confirmation id=\"confirmation3\"", "<button id=\"button4\"");
+
+            System.Xml.Linq.XDocument page = System.Xml.Linq.XDocument.Parse(CPLLCSDKUIX.uiHeader(false, true) + CPLLCSDKUIX.uiPageBegin("main", true) +
+                o.Markup + CPLLCSDKUIX.uiPageEnd() + CPLLCSDKUIX.uiFooter());
+            Assert.Equal(b.ActionParameters, (string)page.Descendants("button").Single().Attribute("actionparameters"));
         }
 
         [Fact]
@@ -193,6 +197,11 @@ namespace SOLNOTEC.SDK.RensaNo.Tests
             s.switchEventOn(); s.switchEventOn(); s.switchEventOff();
             Assert.Equal(1, Raised(o, "5-ex-switch-5-switch-event-on"));
             Assert.Equal(1, Raised(o, "5-ex-switch-5-switch-event-off"));
+
+            System.Xml.Linq.XElement ui = System.Xml.Linq.XElement.Parse(o.Markup);
+            Assert.Equal("{" + s.prLabel + "}", (string)ui.Attribute("label"));
+            Assert.Equal("{" + s.prIcon + "}", (string)ui.Attribute("icon"));
+            Assert.Equal("command:5-ex-switch-5-ui-switch", (string)ui.Attribute("Token"));
         }
 
         [Fact]

@@ -190,6 +190,23 @@ namespace SOLNOTEC.SDK.Extension
 
 			setProperty(prIcon, Value ? "fa fa-check-circle-o" : "fa fa-circle-o");
 		}
+
+		/// <summary>
+		/// Creates the markup of the switch: its label and icon, and a tap that sends ui-switch.
+		/// <summary>
+		public override string createUI(int indent = 15)
+		{
+			onConsole?.Invoke($"{Id}.{Name}: Creating UI");
+
+			return
+				CPLLCSDKUIX.uiBeginOfLine("Button", indent) +
+				CPLLCSDKUIX.uiId(Id) +
+				CPLLCSDKUIX.uiLabel(prLabel) +
+				CPLLCSDKUIX.uiIcon(prIcon) +
+				CPLLCSDKUIX.uiCommand("Token", _UISwitch()) +
+				uiCommon() +
+				CPLLCSDKUIX.uiEndofLine(true);
+		}
 		#endregion
 
 		#region Action Handlers

@@ -178,8 +178,8 @@ namespace SOLNOTEC.SDK.Extension
         // put out attribute
         public static string uiEndElement(string element, int indent) => new string(' ', indent) + UHEADER_ELEMENT + element + kCLT;
 
-        // put out attribute
-        public static string uiAttribute(string name, string value) => string.IsNullOrEmpty(value) ? string.Empty : name + kEQT + value + UHEADER_ATTRIB;
+        // put out attribute (a double quote in the value, as in JSON parameters, is written as &quot;)
+        public static string uiAttribute(string name, string value) => string.IsNullOrEmpty(value) ? string.Empty : name + kEQT + value.Replace("\"", "&quot;") + UHEADER_ATTRIB;
 
         // put out attribute with property
         public static string uiBound(string name, string property) => uiAttribute(name, bind(property));
