@@ -243,9 +243,9 @@ namespace SOLNOTEC.SDK.Extension {
 
     public void setValue(bool state) {
       onConsole?.Invoke(string.Format("{0}: {1} setValue {2}", Id, _name, state));
-      if (hasUI) { setFeedback(state); return; }     // once the UI is up, a state the device reports shows as feedback
+      if (hasUI && state != Value) { setFeedback(state); return; }     // once the UI is up, a change the device reports shows as feedback
       saveState(state);
-      _lastSegmentId = state ? 1 : 2;                  // the state read at start is no change: no event for it
+      _lastSegmentId = state ? 1 : 2;                                    // a state read at start, or unchanged, is no change: no event for it
     }
 
     void localSet(bool state, bool vf = false) {
