@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Xml.Linq;
 using Crestron.DeviceDrivers.EntityModel.Data;
 using Crestron.DeviceDrivers.SDK.EntityModel;
 using Crestron.DeviceDrivers.SDK.Host;
@@ -113,7 +114,7 @@ namespace SOLNOTEC.SDK.RensaNo.Tests
             Assert.Equal("Pick a scene", Prop(o, "button4Label"));
             Shows(o, "<Confirmation id=\"confirmation3\"", "<button id=\"button4\"");
 
-            System.Xml.Linq.XDocument page = System.Xml.Linq.XDocument.Parse(CPLLCSDKUIX.uiHeader(false, true) + CPLLCSDKUIX.uiPageBegin("main", true) +
+            XDocument page = XDocument.Parse(CPLLCSDKUIX.uiHeader(false, true) + CPLLCSDKUIX.uiPageBegin("main", true) +
                 o.Markup + CPLLCSDKUIX.uiPageEnd() + CPLLCSDKUIX.uiFooter());
             Assert.Equal(b.ActionParameters, (string)page.Descendants("button").Single().Attribute("actionparameters"));
         }
@@ -198,7 +199,7 @@ namespace SOLNOTEC.SDK.RensaNo.Tests
             Assert.Equal(1, Raised(o, "5-ex-switch-5-switch-event-on"));
             Assert.Equal(1, Raised(o, "5-ex-switch-5-switch-event-off"));
 
-            System.Xml.Linq.XElement ui = System.Xml.Linq.XElement.Parse(o.Markup);
+            XElement ui = XElement.Parse(o.Markup);
             Assert.Equal("{" + s.prLabel + "}", (string)ui.Attribute("label"));
             Assert.Equal("{" + s.prIcon + "}", (string)ui.Attribute("icon"));
             Assert.Equal("command:5-ex-switch-5-ui-switch", (string)ui.Attribute("Token"));
