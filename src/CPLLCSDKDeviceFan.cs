@@ -833,6 +833,7 @@ namespace SOLNOTEC.SDK.Device
             onConsole?.Invoke(String.Format("{0} ({1}) CPLLCSDKDeviceFan::onFanSpeedValueChanged() -> {2} d.isDevice -> {3}", "DEBUG", device.Name, value, deviceSettings.isDevice));
 
             device.setFanSpeed(value);
+            ExtensionUIFan_?.setValue(device.isOn);     // the command may switch the fan on: its power control follows
         }
 
         private void onFanDirectionValueChanged(bool value)
@@ -965,6 +966,7 @@ namespace SOLNOTEC.SDK.Device
             if (!deviceSettings.isDevice) { return; }
 
             device.setFanPreset(value);
+            ExtensionUIFan_?.setValue(device.isOn);     // the command may switch the fan on: its power control follows
         }
     }
 }

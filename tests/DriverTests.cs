@@ -171,7 +171,7 @@ namespace SOLNOTEC.SDK.RensaNo.Tests
             {
                 BaseDriverEntity fan = run.Device("fan");
 
-                Run(fan, "SetClose40Value", Value("value", new DriverEntityValue(5L)));     // a speed switches the fan on
+                Run(fan, "SetClose40Value", Value("value", new DriverEntityValue(3L)));     // a speed switches the fan on, also at the speed it has
                 Reached(run.Fan, FanServer.FieldFanMode, FanServer.ModeOn);
                 Follows(fan, "Label_ST", "CoverShadeClose");
                 Follows(fan, "UITileOnly", "CoverClosedShade");
