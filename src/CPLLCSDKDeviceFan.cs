@@ -832,6 +832,8 @@ namespace SOLNOTEC.SDK.Device
         {
             onConsole?.Invoke(String.Format("{0} ({1}) CPLLCSDKDeviceFan::onFanSpeedValueChanged() -> {2} d.isDevice -> {3}", "DEBUG", device.Name, value, deviceSettings.isDevice));
 
+            if (!deviceSettings.isDevice) { return; }
+
             device.setFanSpeed(value);
             ExtensionUIFan_?.setValue(device.isOn);     // the command may switch the fan on: its power control follows
         }

@@ -159,14 +159,14 @@ namespace SOLNOTEC.Support
                     return;
                 }
                 SetQuietly(b);
-            }
-            try
-            {
-                onChanged?.Invoke(b);
-            }
-            catch (Exception e)
-            {
-                onException?.Invoke("SOLNOTECFileFlag.Set", e);
+                try
+                {
+                    onChanged?.Invoke(b);   // under the lock: notifications keep the order of the changes
+                }
+                catch (Exception e)
+                {
+                    onException?.Invoke("SOLNOTECFileFlag.Set", e);
+                }
             }
         }
 

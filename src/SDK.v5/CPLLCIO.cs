@@ -243,7 +243,7 @@ namespace SOLNOTEC.SDK
         {
             establishIP(ipAddress, ipPort);
             addString("Username", "Username", "Username", username, "IP");
-            addString("Password", "Password", "Password", password, "IP");
+            addString("Password", "Password", "Password", password, "IP", true);
         }
 
         /// <summary>
@@ -647,7 +647,7 @@ namespace SOLNOTEC.SDK
         public void addLogin(string username = "", string password = "", string udesc = "Username", string pdesc = "Password", bool required = true)
         {
             addString("Username", "Username", udesc, username, required);
-            addString("Password", "Password", pdesc, password, required);
+            addString("Password", "Password", pdesc, password, required, true);
         }
 
         /// <summary>
@@ -758,10 +758,10 @@ namespace SOLNOTEC.SDK
         /// <param name="description"></param>
         /// <param name="value"></param>
         /// <param name="usage"></param>
-        public ConfigurationItemDefinition addString(string id, string title, string description, string value, string usage)
+        public ConfigurationItemDefinition addString(string id, string title, string description, string value, string usage, bool secret = false)
         {
-            Attributes[id] = new SOLNOTECAttribute<string>(id);
-            return CreateUIItem(id, title, description, value, "Text", usage, true, false);
+            Attributes[id] = new SOLNOTECAttribute<string>(id) { isMasked = secret };
+            return CreateUIItem(id, title, description, value, "Text", usage, true, secret);
         }
 
         /// <summary>
@@ -777,7 +777,7 @@ namespace SOLNOTEC.SDK
         {
             Attributes[id] = new SOLNOTECAttribute<string>(id)
             { isMasked = secret };
-            return CreateUIItem(id, title, description, value, "Text", "CrestronAppMenu", required, false);
+            return CreateUIItem(id, title, description, value, "Text", "CrestronAppMenu", required, secret);
         }
 
         /// <summary>

@@ -67,7 +67,7 @@ namespace SOLNOTEC.SDK
             string name = value.ToString();
             EntityTypeInstance type = find(lookup, typeId(value.GetType()));
             DriverEntityAvailableValue item =
-                type?.Definition?.AvailableValues?.FirstOrDefault(v => v.Value == name);
+                type?.Definition?.AvailableValues?.FirstOrDefault(v => string.Equals(v.Value, name, StringComparison.OrdinalIgnoreCase));
             return item != null ? item.Value : camelCase(name);
         }
 
@@ -379,7 +379,8 @@ namespace SOLNOTEC.SDK
                 // a registered model type owns its own conversion
                 return definition.ToValue(value, lookup);
             }
-            return toObjectValue(value, type, lookup);
+            // a date, time span, GUID or char is neither walked nor converted: its invariant text
+            return isObject(type) ? toObjectValue(value, type, lookup) : new DriverEntityValue(Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture));
         }
 
         /**

@@ -155,6 +155,7 @@ namespace SOLNOTEC.Devices
                 if (string.IsNullOrWhiteSpace(address))
                 {
                     onInvalidAddress?.Invoke();
+                    onEnd?.Invoke();
 
                     return false;
                 }
@@ -197,6 +198,7 @@ namespace SOLNOTEC.Devices
             catch (Exception e)
             {
                 onException?.Invoke("in RensaNoConnection.Link", e);
+                onEnd?.Invoke();
             }
 
             return false;

@@ -210,7 +210,8 @@ namespace SOLNOTEC.Devices
                 humidity_ = p.humidity;
 
             // auto comfort capability from comfort 1 or comfort 3
-            hasAutoComfort_ = (p.hasComfort1 == true || p.hasComfort3 == true);
+            if (p.hasComfort1 != null || p.hasComfort3 != null)
+                hasAutoComfort_ = (p.hasComfort1 == true || p.hasComfort3 == true);
 
             preset = presetName();
         }

@@ -133,7 +133,7 @@ namespace SOLNOTEC.SDK {
                         dev = SOLNOTECEntityConvert.toValue(value, SOLNOTECEntityConvert.lookupFor(owner));
                         break;
                     case PropertyTypes.Entries:
-                        dev = owner.Base.getDriverEntity((IEnumerable<KeyValuePair<string, T>>)value);
+                        dev = owner.Base.getDriverEntity(((System.Collections.IEnumerable)value).Cast<dynamic>().Select(p => new KeyValuePair<string, object>(p.Key, p.Value)));
                         break;
                 }
             }
@@ -206,20 +206,20 @@ namespace SOLNOTEC.SDK {
             return valueType;
         }
 
-        public static IEnumerable<T> convertToIEnumerable<T>(T input)
+        public static IEnumerable<object> convertToIEnumerable<T>(T input)
         {
             if (input == null)
             {
-                return Enumerable.Empty<T>();
+                return Enumerable.Empty<object>();
             }
 
             var enumerableObject = input as System.Collections.IEnumerable;
             if (enumerableObject != null)
             {
-                return enumerableObject.Cast<T>();
+                return enumerableObject.Cast<object>();
             }
 
-            return Enumerable.Repeat<T>(input, 1);
+            return Enumerable.Repeat<object>(input, 1);
         }
     }
 }

@@ -76,6 +76,7 @@ namespace SOLNOTEC.SDK.Device
 
         private void setRampTimer(SOLNOTECTimer timer)
         {
+            rampTimer?.Dispose();   // a new ramp replaces a running one
             rampTimer = timer;
         }
 
@@ -124,6 +125,7 @@ namespace SOLNOTEC.SDK.Device
         public void Dispose()
         {
             getOwner().stopPolling();
+            getRampTimer()?.Dispose();
 
             lock (transitionTimers)
             {

@@ -750,6 +750,7 @@ namespace SOLNOTEC.SDK.Extension
             catch (Exception ex)
             {
                 onException("CSSD08", ex);
+                eDict[stepId ?? string.Empty] = ex.Message;
             }
             return handleApplyConfigurationItemsReturn();
         }

@@ -22,7 +22,7 @@ namespace SOLNOTEC.SDK.Extension
         // drop the s
         public static string uiSingular(string input)
         { // open uiSingular
-            return input.TrimEnd(new char[] { 's' });
+            return input.EndsWith("s") ? input.Substring(0, input.Length - 1) : input;
         } // close uiSingular
 
         // bind strings

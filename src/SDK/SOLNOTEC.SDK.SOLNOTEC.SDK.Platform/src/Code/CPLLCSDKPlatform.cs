@@ -289,7 +289,7 @@ namespace SOLNOTEC.SDK.Platform
             onConsole?.Invoke("[solnotec] Debugging");
 
             // Establish State
-            var state = _debugFile || _debug?.isSet == true || _suppress?.isSet == true;
+            var state = (_debugFile || _debug?.isSet == true) && _suppress?.isSet != true;
 
             // Check State
             if (state == testing)
