@@ -466,7 +466,8 @@ namespace SOLNOTEC.Support
         /// Analog clicked - raise or lower
         /// </summary>
         /// <param name="b">Raise or lower</param>
-        private void Increment(bool b)
+        /// <param name="repeat">A repeat of the held button: waits the increment timer, not the start timer</param>
+        private void Increment(bool b, bool repeat = false)
         {
             lock (_sync)
             {
@@ -476,7 +477,7 @@ namespace SOLNOTEC.Support
                 // Increment or decrement the value
                 if (Step(b))
                 {
-                    _ramp = new Timer(Math.Max((int)startTimer, 1))
+                    _ramp = new Timer(Math.Max((int)(repeat ? incrementTimer : startTimer), 1))
                     {
                         AutoReset = false
                     };
@@ -492,7 +493,7 @@ namespace SOLNOTEC.Support
                             }
 
                             // Increment/decrement the value again
-                            Increment(b);
+                            Increment(b, true);
                         }
 
                         // Update

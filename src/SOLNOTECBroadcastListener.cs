@@ -226,7 +226,7 @@ namespace SOLNOTEC.Support
                     // Anything received, raise external events
                     try
                     {
-                        var msg = Encoding.ASCII.GetString(datagram);
+                        var msg = SOLNOTECCopy.BytesToString(datagram);     // one char per byte
                         onConsole?.Invoke(string.Format("SOLNOTECBroadcastListener.Listen {0} {1}", msg, endpoint));
                         onMessageReceived?.Invoke(msg);
                         onMessageReceivedFrom?.Invoke(endpoint, msg);

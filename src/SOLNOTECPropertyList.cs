@@ -143,7 +143,7 @@ namespace SOLNOTEC.SDK
         public void Add(T item)
         {
             onConsole?.Invoke(@"SOLNOTECPropertyList<" + Name + @">.add");
-            Insert(Count, item);
+            lock (sync) { Insert(Count, item); }     // no remove between reading Count and inserting
         }
 
         public void Insert(int index, T item)

@@ -38,6 +38,7 @@ namespace SOLNOTEC.SDK.RensaNo.Tests
         public readonly List<string> Calls = new List<string>();
         public override void sendModeCommand(string mode) => Calls.Add("mode " + mode);
         public override void setHeatTemp(double temp) => Calls.Add("heat " + temp);
+        public override void setCoolTemp(double temp) => Calls.Add("cool " + temp);
     }
 
     sealed class RecRelay : SOLNOTECRelayDevice
@@ -269,7 +270,7 @@ namespace SOLNOTEC.SDK.RensaNo.Tests
             TestPlatform p = new TestPlatform();
             RecHvac d = new RecHvac { ID = "hvac1", Name = "Hall", Model = "T", hasThermostat = true, isCentigrade = true };
             d.heat = new SOLNOTECRange { min = 10, max = 30, step = 0.5 };
-            d.modes["heat"] = "Heat"; d.modes["cool"] = "Cool"; d.modes["off"] = "Off";
+            d.modes["heat"] = "Heat"; d.modes["cool"] = "Cool"; d.modes["off"] = "Off"; d.modes["heat_cool"] = "Heat/Cool";
             return (p.Pair(new CPLLCSDKPairedHVAC(p, d, true), d), d, p);
         }
 
@@ -289,6 +290,13 @@ namespace SOLNOTEC.SDK.RensaNo.Tests
             Follows(h, "label" + Thermo, "Heat");
             Assert.Equal("Heat", Prop(h, "Header-Icon"));
             Assert.Equal("19", Prop(h, "heatSetpoint" + Thermo));
+
+            d.Calls.Clear();                    // heat/cool with the cool setpoint under the heat one raises it at the device
+            Run(h, "SetDropDown101Value", Arg("value", new DriverEntityValue("heat_cool")));
+            Assert.Equal(new[] { "cool 20", "mode heat_cool" }, d.Calls);
+            Run(h, "SetDropDown101Value", Arg("value", new DriverEntityValue("off")));
+            Assert.Equal(1, Raised(h, "mode_Off" + Thermo));
+            Assert.Equal("mode_off", h.Events["mode_Off" + Thermo].Friendly);
         }
 
         [Fact]
@@ -346,6 +354,10 @@ namespace SOLNOTEC.SDK.RensaNo.Tests
             p.Changed(d);
             Follows(f, "Close35Value", "4");
             Assert.Contains("<uidefinition", Prop(f, "/Device/WebXPanel/UI/Base"));
+
+            f.Settings.isDevice = false;        // not a device: the flame stays with the UI
+            Run(f, "SetClose35Value", Arg("value", new DriverEntityValue(2L)));
+            Assert.Equal(new[] { "on", "flame 3" }, d.Calls);
         }
 
         [Fact]

@@ -294,14 +294,26 @@ namespace SOLNOTEC.SDK.RensaNo.Tests
         public void SchedulerFiresComingEventsAndSkipsPastOnes()
         {
             var fired = new List<string>();
-            using (SOLNOTECScheduler s = new SOLNOTECScheduler { onEventFired = e => { lock (fired) fired.Add(e.name); } })
+            string tz = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "Asia/Tokyo");     // away from UTC: a UTC time is not taken for a local one
+            TimeZoneInfo.ClearCachedData();
+            try
             {
-                s.scheduleEvent("past", DateTime.Now.AddMinutes(-1));
-                s.scheduleEvent("soon", DateTime.Now.AddMilliseconds(600));
-                s.scheduleStart();
-                Assert.True(DriverHost.WaitFor(() => fired.Count > 0, 3000));
-                Thread.Sleep(300);
-                Assert.Equal(new[] { "soon" }, fired);
+                using (SOLNOTECScheduler s = new SOLNOTECScheduler { onEventFired = e => { lock (fired) fired.Add(e.name); } })
+                {
+                    s.scheduleEvent("past", DateTime.Now.AddMinutes(-1));
+                    s.scheduleEvent("soon", DateTime.Now.AddMilliseconds(600));
+                    s.scheduleEvent("soon UTC", DateTime.UtcNow.AddMilliseconds(800));
+                    s.scheduleStart();
+                    Assert.True(DriverHost.WaitFor(() => fired.Count > 1, 3000));
+                    Thread.Sleep(300);
+                    Assert.Equal(new[] { "soon", "soon UTC" }, fired);
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", tz);
+                TimeZoneInfo.ClearCachedData();
             }
         }
 

@@ -293,6 +293,7 @@ namespace SOLNOTEC.SDK.Device
 			{
 				String relayName = SOLNOTECAction.getString(args, "Relay");
 				SOLNOTECRelayDevice relay = this.relays.FirstOrDefault(r => r.Name == relayName);
+				if (relay == null) return;     // not in the current relay list
 
 				//
 				// Do  the work
@@ -345,7 +346,11 @@ namespace SOLNOTEC.SDK.Device
 					//
 					// destory this timer
 					//
-					this.timers[id].Dispose();
+					lock (this.timers)
+					{
+						SOLNOTECTimer done;
+						if (this.timers.TryGetValue(id, out done) == true) { done.Dispose(); this.timers.Remove(id); }
+					}
 				}, seconds);
             }
         }

@@ -72,7 +72,7 @@ namespace SOLNOTEC.SDK.Device
         public CPLLCSDKDeviceListRelays(ICPLLCOwner owner, SOLNOTECBaseDevice device, string item, int number = 48, CPLLCHVACDevice sensor = null)
         {
             if (String.IsNullOrWhiteSpace(item))
-                throw new ArgumentException("CPLLCSDKDeviceListRelays: item is missing!", nameof(device));
+                throw new ArgumentException("CPLLCSDKDeviceListRelays: item is missing!", nameof(item));
             try
             {
                 this.device = device;

@@ -126,7 +126,7 @@ namespace SOLNOTEC.Support
 
                     if (_running == false) { return; }
 
-                    if (datetime <= DateTime.Now)
+                    if (datetime.ToUniversalTime() <= DateTime.UtcNow)
                     {
                         if (onConsole != null) { onConsole("event:" + name + " is in the past and will be ignored"); }
                     }
@@ -160,11 +160,11 @@ namespace SOLNOTEC.Support
                     _upcoming.Clear();
 
                     int ignored;
-                    DateTime now = DateTime.Now;
+                    DateTime now = DateTime.UtcNow;       // times of either kind compare in UTC
                     ignored = 0;
                     foreach (SOLNOTECScheduleEvent e in _events)
                     {
-                        if (e.datetime > now) { _upcoming.Add(e); }
+                        if (e.datetime.ToUniversalTime() > now) { _upcoming.Add(e); }
                         else { ignored++; }
                     }
 
@@ -225,7 +225,7 @@ namespace SOLNOTEC.Support
                 return;
             }
 
-            TimeSpan wait = _upcoming[0].datetime - DateTime.Now;
+            TimeSpan wait = _upcoming[0].datetime.ToUniversalTime() - DateTime.UtcNow;
             if (wait < TimeSpan.Zero) { wait = TimeSpan.Zero; }     // already due; fire now
 
             // Never sleep longer than the refresh interval, so a wall clock
@@ -249,13 +249,13 @@ namespace SOLNOTEC.Support
                     if (_disposed || _running == false) { return; }     // disposed or stopped in the meantime
                     gen = _generation;
 
-                    DateTime now = DateTime.Now;
-                    while (_upcoming.Count > 0 && _upcoming[0].datetime <= now)
+                    DateTime now = DateTime.UtcNow;
+                    while (_upcoming.Count > 0 && _upcoming[0].datetime.ToUniversalTime() <= now)
                     {
                         SOLNOTECScheduleEvent e = _upcoming[0];
                         _upcoming.RemoveAt(0);
 
-                        if (now - e.datetime > _MAX_LATE)
+                        if (now - e.datetime.ToUniversalTime() > _MAX_LATE)
                         {
                             if (onConsole != null) { onConsole(String.Format("Schedule: '{0}' @ {1:HH:mm} was too late and was skipped", e.name, e.datetime)); }
                             continue;
@@ -304,7 +304,7 @@ namespace SOLNOTEC.Support
         private static void _insert(List<SOLNOTECScheduleEvent> list, SOLNOTECScheduleEvent e)
         {
             int i = list.Count;
-            while (i > 0 && list[i - 1].datetime > e.datetime) { i--; }
+            while (i > 0 && list[i - 1].datetime.ToUniversalTime() > e.datetime.ToUniversalTime()) { i--; }
             list.Insert(i, e);
         }
     }

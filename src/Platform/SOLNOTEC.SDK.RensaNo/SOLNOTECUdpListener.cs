@@ -48,8 +48,8 @@ namespace SOLNOTEC.Support
 			{
 				onConsole?.Invoke($"UdpListener Link on {_port} ->");
 
-				// Clean any prior socket first
-				CloseSocketQuiet();
+				// Stop any prior receiver and its socket first, so Start() reads the new one
+				Stop();
 
 				// Create socket & allow address reuse
 				local = new UdpClient();

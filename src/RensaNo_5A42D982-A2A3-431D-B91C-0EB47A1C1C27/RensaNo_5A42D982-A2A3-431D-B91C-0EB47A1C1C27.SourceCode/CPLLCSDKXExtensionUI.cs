@@ -395,7 +395,7 @@ useSingleSetPoint: {device.useSingleSetPoint}");
                     coolChanged);
             removeAction(autoChanged);
             if (device.modes.ContainsKey("auto") || auto)
-                this.addSequenceAction<T>(autoChanged, $"set_{(auto ? string.Empty : "auto")}_setpoint", "set_auto_setpoint",
+                this.addSequenceAction<T>(autoChanged, $"set_{(auto ? string.Empty : "auto_")}setpoint", "set_auto_setpoint",
                     handleAutoSetpoint, ICON, heatChanged);
             this.addSetAction<T>(heatSetpointString, handleHeatSetpoint);
             this.addSetAction<T>(coolSetpointString, handleCoolSetpoint);
@@ -463,9 +463,9 @@ isActive: {isActive}");
         {
             onConsole?.Invoke($"{Id}:{Key} is establishing events ...");
             addEvent(modeChanged, "mode_changed");
-            addEvent(modeOffString, "heat_setpoint_changed");
-            addEvent(warmerThanString, "cool_setpoint_changed");
-            addEvent(coolerThanString, "current_temp_changed");
+            addEvent(modeOffString, "mode_off");
+            addEvent(warmerThanString, "warmer_than_setpoint");
+            addEvent(coolerThanString, "cooler_than_setpoint");
             hasEvents(true);
         }
 
@@ -610,6 +610,9 @@ trigger: {trigger}");
                         SetCool((T) Convert.ChangeType((Convert.ToDouble(heat) + 1.00), typeof(T)));
                         this.storeSaved(coolString, cool);
                         this.setProperty(coolSetpointString, cool);
+                        Value = cool;                       // the device takes the adjusted cool setpoint too
+                        device.cool.value = getDouble();
+                        onCoolSetpointChanged?.Invoke();
                     }
 
                     SetIcon("hvac-auto");

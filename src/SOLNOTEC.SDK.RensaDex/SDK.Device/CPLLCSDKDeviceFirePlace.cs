@@ -305,8 +305,7 @@ namespace SOLNOTEC.SDK.Device
             SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggleSlider<long> accentSlider = this.getAccentLightSlider();
             accentSlider.onException = (Action<string, Exception>) Delegate.Combine((Delegate) accentSlider.onException, (Delegate) this.onException);
             this.getAccentLightSlider().onValueChanged += new Action<long>(this.accentLightLevelChanged);
-            if (this.getDevice().light.isOn)
-              this.getAccentLightSlider().setValue(100L);
+            this.getAccentLightSlider().setValue((long) Math.Round(this.getDevice().light.level * 100.0));
           }
           else
           {
@@ -757,6 +756,8 @@ namespace SOLNOTEC.SDK.Device
       Action<string> onConsole = this.onConsole;
       if (onConsole != null)
         onConsole(string.Format("({0}) {1} Type({2}) uiSupported({3})", (object) nameof (CPLLCSDKDeviceFirePlace), (object) this.getDevice().Name, (object) b, (object) this.getSettings().isDevice));
+      if (!this.getSettings().isDevice)
+        return;
       this.getDevice().setFlame(b);
     }
 

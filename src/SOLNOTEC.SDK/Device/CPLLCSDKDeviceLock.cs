@@ -120,7 +120,14 @@ namespace SOLNOTEC.SDK.Device
                 return;
             }
 
+            bool? wasLocked = this.IsLocked;
+
             this.IsLocked = state;
+
+            if ((wasMoving == false) && (wasLocked == null))
+            {
+                return;     // the first report is the lock's starting state: no one operated it
+            }
 
             LockEventType type = state ? (wasMoving ? LockEventType.LockedRemotely : LockEventType.Locked) :
                 (wasMoving ? LockEventType.UnlockedRemotely : LockEventType.Unlocked);

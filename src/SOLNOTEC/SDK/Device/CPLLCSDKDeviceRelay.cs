@@ -304,7 +304,7 @@ namespace SOLNOTEC.SDK.Device {
       return CPLLCSDKUIX.uiHeader(settings_.hasHome, settings_.hasRoom, settings_.hasClick, settings_.hasTileOnly, settings_.hasPin) +
         CPLLCSDKUIX.uiPageBegin("pian_rel_control_page", true) +
         uiPin_?.createUI(15) + 
-        CPLLCSDKUIX.uiControlGroupBegin("Open/<span style='color:red'>Close<span>", 12) + 
+        CPLLCSDKUIX.uiControlGroupBegin("Open/<span style='color:red'>Close</span>", 12) + 
         uiToggle_?.createUI(15) + 
         CPLLCSDKUIX.uiControlGroupEnd(12) + 
         CPLLCSDKUIX.uiPageEnd() +

@@ -329,6 +329,7 @@ namespace SOLNOTEC.SDK.Device
          try
          {
             OWNER().Properties[SOLNOTECDefinition.PropertyIsEnabled].Value = DEVICE().isAvailable;
+            OWNER().Properties[SOLNOTECDefinition.PropertyIsAvailable].Value = DEVICE().isAvailable;
             if (DEVICE().isAvailable == false) return;
             OWNER().Properties[SOLNOTECDefinition.PropertyEntryError].Value = null;
 

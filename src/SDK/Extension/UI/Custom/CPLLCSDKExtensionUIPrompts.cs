@@ -74,7 +74,7 @@ namespace SOLNOTEC.SDK.Extension
 
             if (this.List)
             {
-                if (this.Settings.promptClick) { this.Owner.nd.addBoolean(this.attrC(), this.uiDevice() + " Offers Click.", "LIST", this.Settings.defClick, true, false); }
+                if (this.Settings.promptClick) { this.Owner.nd.addBoolean(this.attrC(), this.uiDevice() + " Offers Click.", "Offers Click.", this.Settings.defClick, true, false); }
 
                 if (this.Settings.promptAuto) { this.Owner.nd.addBoolean(this.attrA(), this.uiDevice() + " Offers Auto.", "Offers Auto.", false, true, false); }
                 if (this.Settings.promptAutoSeconds) { this.Owner.nd.addBoolean(this.attrAS(), this.uiDevice() + " Offers Auto Seconds.", "Offers Auto Seconds.", false, true, false); }
