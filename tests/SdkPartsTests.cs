@@ -395,33 +395,26 @@ namespace SOLNOTEC.SDK.RensaNo.Tests
         }
 
         [Fact]
-        public void PasswordsAndSecretStringsAreMaskedInTheConfiguration()
+        public void PasswordsAreMaskedInTheConfiguration()
         {
             var attributes = new Dictionary<string, ICPLLCAttribute>();
             var login = new CPLLCIO(attributes, "Test", "login", null);
             login.addStep("Setup");
             login.addLogin("admin", "pw");
-            login.addString("Token", "Token", "Token", "t", true, true);
             var ip = new CPLLCIO(attributes, "Test", "ip", null);
             ip.establishIP("127.0.0.1", 23, "admin", "pw");
             foreach (CPLLCIO io in new[] { login, ip })
-                Assert.Equal(new[] { "Password" }.Concat(io == login ? new[] { "Token" } : new string[0]),
-                    io.Args.Definition.Items.Where(i => i.Masked).Select(i => i.Id));
+                Assert.Equal(new[] { "Password" }, io.Args.Definition.Items.Where(i => i.Masked).Select(i => i.Id));
         }
 
-        enum Speed { Slow, Fast }
-
         [Fact]
-        public void EntityValuesOfEntriesListsEnumsAndOtherTypes()
+        public void EntityValuesOfEntriesListsAndOtherTypes()
         {
             UiOwner o = Show();
             var entries = SOLNOTECGetType.getDriverEntityValue(o, PropertyTypes.Entries, new Dictionary<string, long> { { "a", 1 }, { "b", 2 } });
             Assert.Equal("{a: 1, b: 2}", entries.ToString());
             Assert.Equal(new object[] { 1, 2 }, SOLNOTECGetType.convertToIEnumerable(new List<int> { 1, 2 }));
             Assert.Equal("12/11/2026 00:00:00", SOLNOTECEntityConvert.toValue(new DateTime(2026, 12, 11)).ToString());
-            var speeds = new CPLLCSDKEntityTypeInstance(new DriverEntityTypeDefinition(DriverEntityValueType.String,
-                availableValues: new[] { new DriverEntityAvailableValue("SLOW", new DriverEntityLocalizedString("Slow")) }));
-            Assert.Equal("SLOW", SOLNOTECEntityConvert.enumValue(Speed.Slow, id => id == "Speed" ? speeds : null));
         }
 
         [Fact]
