@@ -3,8 +3,8 @@ using System;
 namespace SOLNOTEC.SDK.Device
 {
     /// <summary>
-    /// The SDK's string table: the strings its classes look up by id (CPLLCSDKDeviceLock here, the UI extensions
-    /// through <c>ad.ev</c>). Console notes follow CPLLCSDKExtensionUIValue ("Id - name - step"); ids, element names
+    /// The SDK's string table: the strings its classes look up by id (CPLLCSDKDeviceLock here, and the UI
+    /// extensions). Console notes follow CPLLCSDKExtensionUIValue ("Id - name - step"); ids, element names
     /// and labels follow the plain UI siblings; the lock ids are SOLNOTECCons' lock block.
     /// </summary>
     internal static class StringTable

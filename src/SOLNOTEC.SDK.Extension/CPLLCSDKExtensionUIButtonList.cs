@@ -1,4 +1,5 @@
 using System.Linq;
+using SOLNOTEC.SDK.Device;
 
 namespace SOLNOTEC.SDK.Extension
 {
@@ -31,7 +32,7 @@ namespace SOLNOTEC.SDK.Extension
             get { return example; }
     	    set { example = value; }
         }
-        private string         example  = ad.ev(1592889390);
+        private string         example  = StringTable.Get(1592889390);
         ///<summary> Whether the items come from the device instead of the parameters.</summary>
         public bool            fromDevice {
             get { return isFromDevice; }
@@ -62,16 +63,16 @@ namespace SOLNOTEC.SDK.Extension
             get { return repeatName; }
     	    set { repeatName = value; }
         }
-        private string repeatName = ad.ev(1592889356);
+        private string repeatName = StringTable.Get(1592889356);
         public string ioText(int index) {
-            return string.Format(ad.ev(1592889409), camelItem, index + 1);
+            return string.Format(StringTable.Get(1592889409), camelItem, index + 1);
         }
         public string ioLabel(int index) {
-            return string.Format(ad.ev(1592889425), Item, index + 1);
+            return string.Format(StringTable.Get(1592889425), Item, index + 1);
         }
         private readonly System.Collections.Generic.List<string[]>  deviceItems = new System.Collections.Generic.List<string[]>();
         public CPLLCSDKExtensionUIButtonList(ICPLLCOwner owner, string type, int id, string item, int number = cMaximum) {
-            if (string.IsNullOrWhiteSpace(item)) throw new System.ArgumentException(ad.ev(1592907664), ad.ev(1592889369));
+            if (string.IsNullOrWhiteSpace(item)) throw new System.ArgumentException(StringTable.Get(1592907664), StringTable.Get(1592889369));
             ane(owner);
             ane(owner?.Settings);
             ane(type);
@@ -79,9 +80,9 @@ namespace SOLNOTEC.SDK.Extension
             anf(System.Math.Max(0, System.Math.Min(number, cLimit)));
             Item = item.Trim();
             compactItem = CPLLCSDKUIX.uiRemoveSpaces(Item);
-            camelItem = string.Format(ad.ev(1592889364), char.ToLowerInvariant(compactItem[0]), compactItem.Substring(1));
-            Parameters = new string[] { Item.ToLowerInvariant() + ad.ev(1592889441), ad.ev(1592889469) };
-            Prefix = ad.ev(1592889416);
+            camelItem = string.Format(StringTable.Get(1592889364), char.ToLowerInvariant(compactItem[0]), compactItem.Substring(1));
+            Parameters = new string[] { Item.ToLowerInvariant() + StringTable.Get(1592889441), StringTable.Get(1592889469) };
+            Prefix = StringTable.Get(1592889416);
             hasVisible = false;
             hasEnable = false;
             for (int i = 0; i < anf(); i++)
@@ -92,15 +93,15 @@ namespace SOLNOTEC.SDK.Extension
     	    private set { buttons = value; }
         }
         public string Item { get { return itemText; } private set { itemText = value; } }
-        public string ioSave        { get { return ad.ev(1592889510) + compactItem; } }
-        public string selectAction  { get { return ad.ev(1592889533) + compactItem; } }
-        public string selectName    { get { return ad.ev(1592889486) + Item; } }
+        public string ioSave        { get { return StringTable.Get(1592889510) + compactItem; } }
+        public string selectAction  { get { return StringTable.Get(1592889533) + compactItem; } }
+        public string selectName    { get { return StringTable.Get(1592889486) + Item; } }
         public string selectParameter { get { return camelItem; } }
         private string repeatProperty () {
-            return pr(ad.ev(1592889496));
+            return pr(StringTable.Get(1592889496));
         }
         private static string eventName (int index) {
-            return string.Format(ad.ev(1592889493), index + 1);
+            return string.Format(StringTable.Get(1592889493), index + 1);
         }
         ///<summary>Raised the first time a value is changed.</summary>
         public System.Action<string>    onValueChanged;
@@ -108,13 +109,13 @@ namespace SOLNOTEC.SDK.Extension
         private string         compactItem;
         private string         camelItem;
         public override void Dispose() {
-            onConsole?.Invoke(Id + ad.ev(1592887116) + bxy() + ad.ev(1592899379));
+            onConsole?.Invoke(Id + StringTable.Get(1592887116) + bxy() + StringTable.Get(1592899379));
             foreach (var button in Buttons)
                 button.Dispose();
         }
         ///<summary> Links the callbacks of the buttons to this list. </summary>
         public override void Link(bool isTesting = false) {
-            onConsole?.Invoke(string.Format(ad.ev(1592899277), Id, bxy(), isTesting));
+            onConsole?.Invoke(string.Format(StringTable.Get(1592899277), Id, bxy(), isTesting));
             base.Link(isTesting);
             foreach (var button in Buttons) {
                 int index = button.Value.index;
@@ -134,7 +135,7 @@ namespace SOLNOTEC.SDK.Extension
             return Buttons.Find((x) => x.Value.active && x.Value.text == text);
         }
         public void setItems(System.Collections.Generic.IEnumerable<string[]> items) {
-            onConsole?.Invoke(Id + ad.ev(1592887116) + bxy() + ad.ev(1592908082));
+            onConsole?.Invoke(Id + StringTable.Get(1592887116) + bxy() + StringTable.Get(1592908082));
             deviceItems.Clear();
             if (items == null) return;
             foreach (var item in items.Take(anf()))
@@ -158,14 +159,14 @@ namespace SOLNOTEC.SDK.Extension
             return button != null ? button.Value.icon : string.Empty;
         }
         public override void establishAttributes() {
-            onConsole?.Invoke(Id + ad.ev(1592887116) + bxy() + ad.ev(1592906967));
+            onConsole?.Invoke(Id + StringTable.Get(1592887116) + bxy() + StringTable.Get(1592906967));
             if (!fromDevice)
                 for (int i = 0; i < anf(); i++)
                 addParameters(ioText(i), ioLabel(i), Parameters, Example, string.Empty, false);
             addSaved<long>(ioSave, 0);
         }
         public override void retrieveAttributes() {
-            onConsole?.Invoke(Id + ad.ev(1592887116) + bxy() + ad.ev(1592887707));
+            onConsole?.Invoke(Id + StringTable.Get(1592887116) + bxy() + StringTable.Get(1592887707));
             int requiredParameters = System.Math.Max(2, Parameters?.Length ?? 0);
             Values.Clear();
             var entities = new System.Collections.Generic.List<Crestron.DeviceDrivers.EntityModel.Data.DriverEntityAvailableValue>();
@@ -181,8 +182,8 @@ namespace SOLNOTEC.SDK.Extension
                     entities.Add(CPLLCIO.CreateAvailableValue(button.Value.text, button.Value.text));
             }
             // Re-establish the valid values because we have acheieved some parameters.
-            removeProperty(ad.ev(1592889572));
-            addProperty<System.Collections.Generic.IEnumerable<Crestron.DeviceDrivers.EntityModel.Data.DriverEntityAvailableValue>>(ad.ev(1592889572)).Value = entities;
+            removeProperty(StringTable.Get(1592889572));
+            addProperty<System.Collections.Generic.IEnumerable<Crestron.DeviceDrivers.EntityModel.Data.DriverEntityAvailableValue>>(StringTable.Get(1592889572)).Value = entities;
             // Restore the index of the last button pressed.
             Last = (int)getSaved<long>(ioSave, 0) - 1;
             // Validate index is active.
@@ -191,7 +192,7 @@ namespace SOLNOTEC.SDK.Extension
             initializeUI();
         }
         public override void establishProperties() {            
-            onConsole?.Invoke(Id + ad.ev(1592887116) + bxy() + ad.ev(1592907036));
+            onConsole?.Invoke(Id + StringTable.Get(1592887116) + bxy() + StringTable.Get(1592907036));
             foreach (var button in Buttons)
                 button.establishProperties();
             // Re-establish the repeat property because validation for repeat has passed.
@@ -200,28 +201,28 @@ namespace SOLNOTEC.SDK.Extension
                 addProperty<Crestron.DeviceDrivers.EntityModel.Data.DriverEntityValueRange>(repeatProperty()).Value = new Crestron.DeviceDrivers.EntityModel.Data.DriverEntityValueRange(1d, (long)Repeat, 1);
         }
         public override void establishActions() {
-            onConsole?.Invoke(string.Format(ad.ev(1592898506), Id, bxy(), Count));
+            onConsole?.Invoke(string.Format(StringTable.Get(1592898506), Id, bxy(), Count));
             foreach (var button in Buttons)
                 button.establishActions();
             removeAction(selectAction);
             if (Count == 0) return;
             if (Repeat > 0)
-                addSequenceAction<string, long>(selectAction, selectName, selectParameter, RepeatName, handleSelectRepeat, 1L, ad.ev(1592889572), repeatProperty());
+                addSequenceAction<string, long>(selectAction, selectName, selectParameter, RepeatName, handleSelectRepeat, 1L, StringTable.Get(1592889572), repeatProperty());
             else
-                addSequenceAction<string>(selectAction, selectName, selectParameter, handleSelect, null, null, ad.ev(1592889572));
+                addSequenceAction<string>(selectAction, selectName, selectParameter, handleSelect, null, null, StringTable.Get(1592889572));
         }
         private void handleSelect (string uitext) {
-            onConsole?.Invoke(Id + ad.ev(1592887116) + bxy() + ad.ev(1592889544) + uitext);
+            onConsole?.Invoke(Id + StringTable.Get(1592887116) + bxy() + StringTable.Get(1592889544) + uitext);
             handleSelectRepeat(uitext, 1L);
         }
         private void handleSelectRepeat (string uitext, long times) {
-            onConsole?.Invoke(string.Format(ad.ev(1592889554), Id, bxy(), uitext, times));
+            onConsole?.Invoke(string.Format(StringTable.Get(1592889554), Id, bxy(), uitext, times));
             var button = find(uitext);
             if (button != null) handlePress(button.Value.index, (int)System.Math.Max(1L, System.Math.Min(System.Math.Max(1, Repeat), times)));
         }
         ///<summary> Handles press to update button state. </summary>
         protected virtual void handlePress(int index, int times = 1) {
-            onConsole?.Invoke(string.Format(ad.ev(1592889654), Id, bxy(), index, times, isActive));
+            onConsole?.Invoke(string.Format(StringTable.Get(1592889654), Id, bxy(), index, times, isActive));
     	    if (!isActive) return;
             var button = find(index);
             if (button == null) return;
@@ -233,7 +234,7 @@ namespace SOLNOTEC.SDK.Extension
     	}
         ///<summary> Selects the button and newly updates state. Saves index. </summary>
         protected void select(CPLLCSDKExtensionUIButton button) {
-            onConsole?.Invoke(string.Format(ad.ev(1592889705), Id, bxy(), button.Value.index, ang()));
+            onConsole?.Invoke(string.Format(StringTable.Get(1592889705), Id, bxy(), button.Value.index, ang()));
             Last = button.Value.index;
             storeSaved<long>(ioSave, Last + 1);
             if (ang())
@@ -241,17 +242,17 @@ namespace SOLNOTEC.SDK.Extension
             onStateChanged?.Invoke(button.Value.icon, button.Value.text);
         }
  	    protected virtual void raisePressed(int index) {
-            onConsole?.Invoke(string.Format(ad.ev(1592889675), Id, bxy(), index));
+            onConsole?.Invoke(string.Format(StringTable.Get(1592889675), Id, bxy(), index));
             raiseEvent(eventName(index));
         }
         ///<summary> Uses index of the list to press a button. </summary>
         public void press (int index) {
-            onConsole?.Invoke(string.Format(ad.ev(1592908035), Id, bxy(), index));
+            onConsole?.Invoke(string.Format(StringTable.Get(1592908035), Id, bxy(), index));
             handlePress(index);
         }
         ///<summary> Resets the buttons to its last state, but doesn't create new events. </summary>
         public virtual void restore() {
-            onConsole?.Invoke(string.Format(ad.ev(1592889771), Id, bxy(), Last, isActive));
+            onConsole?.Invoke(string.Format(StringTable.Get(1592889771), Id, bxy(), Last, isActive));
             if (find(Last) != null) pressAsNow(Last);
  	    }
         ///<summary> Presses the button as the device is now: its state follows, no event is raised. </summary>
@@ -263,7 +264,7 @@ namespace SOLNOTEC.SDK.Extension
         }
         ///<summary> Moves to the next button not disabled or the first button not blocked. </summary>
         public void next() {
-            onConsole?.Invoke(string.Format(ad.ev(1592889738), Id, bxy(), Last));
+            onConsole?.Invoke(string.Format(StringTable.Get(1592889738), Id, bxy(), Last));
             var live = Buttons.Where((x) => x.Value.active).ToList();
             if (live.Count == 0) return;
             var button = live.FirstOrDefault(isAfterLast) ?? live[0];
@@ -273,25 +274,25 @@ namespace SOLNOTEC.SDK.Extension
             return button.Value.index > Last;
         }
         public override void establishEvents() {
-            onConsole?.Invoke(Id + ad.ev(1592887116) + bxy() + ad.ev(1592907197));
+            onConsole?.Invoke(Id + StringTable.Get(1592887116) + bxy() + StringTable.Get(1592907197));
             foreach (var button in Buttons) {
                 var index = button.Value.index;
                 removeEvent(eventName(index));
                 if (button.Value.active)
-                    addEvent(eventName(index), button.Value.text + ad.ev(1592889091));
+                    addEvent(eventName(index), button.Value.text + StringTable.Get(1592889091));
             }
             // Allow events to be raised again.
             ang(true);
         }
         public override string createUI(int indent = 15) {
-            onConsole?.Invoke(string.Format(ad.ev(1592887548), Id, bxy(), indent));
+            onConsole?.Invoke(string.Format(StringTable.Get(1592887548), Id, bxy(), indent));
             var sb = new System.Text.StringBuilder();
             foreach (var button in Buttons.Where((x) => x.Value.active))
                 sb.Append(button.createUI(indent));
             return sb.ToString();
         }
         public override void initializeUI() {
-            onConsole?.Invoke(Id + ad.ev(1592887116) + bxy() + ad.ev(1592887259));
+            onConsole?.Invoke(Id + StringTable.Get(1592887116) + bxy() + StringTable.Get(1592887259));
             foreach (var button in Buttons) {
                 button.initializeUI();
                 button.updateUI(button.Value.active, button.Value.active);

@@ -1,3 +1,5 @@
+using SOLNOTEC.SDK.Device;
+
 namespace SOLNOTEC.SDK.Extension
 {
     /// <summary>
@@ -8,11 +10,11 @@ namespace SOLNOTEC.SDK.Extension
         ///<summary>The maximum amount of parameters for the command.</summary>
         public const int        totalIDs       = 1;
         ///<summary> The property name of the label.. </summary>
-        public string prMessage { get { return pr(ad.ev(1592886986)); } }
+        public string prMessage { get { return pr(StringTable.Get(1592886986)); } }
         ///<summary> The property name of the label.. </summary>
-        public string prProceed { get { return pr(ad.ev(1592889893)); } }
+        public string prProceed { get { return pr(StringTable.Get(1592889893)); } }
         ///<summary> The property name of the label.. </summary>
-        public string prCancel  { get { return pr(ad.ev(1592889906)); } }
+        public string prCancel  { get { return pr(StringTable.Get(1592889906)); } }
         ///<summary> The command format. Base ID. </summary>
         public string caCommand   { get { return Id;  } }
         ///<summary> The UI text was pressed.</summary>
@@ -20,7 +22,7 @@ namespace SOLNOTEC.SDK.Extension
         ///<summary> The UI text was pressed.</summary>
         public System.Action<System.Collections.Generic.List<string>>  onButtonArgs;
         ///<summary> Show the UI. </summary>
-        public string Show { get { return ad.ev(1592887420) + Id; } }
+        public string Show { get { return StringTable.Get(1592887420) + Id; } }
 
         public string Message {
             get { return messageText; }
@@ -54,42 +56,42 @@ namespace SOLNOTEC.SDK.Extension
             ane(owner);
             ane(type);
             ane(id);
-            Prefix = ad.ev(1592889900);
+            Prefix = StringTable.Get(1592889900);
             Message = message;
             hasVisible = false;
             hasEnable = false;
         }
         private string messageText;
-        private string proceedLabel = ad.ev(1592889818);
-        private string cancelLabel = ad.ev(1592889811);
+        private string proceedLabel = StringTable.Get(1592889818);
+        private string cancelLabel = StringTable.Get(1592889811);
         private string actionParameters;
         private string navigation;
         private string navigationParameters;
         private string inputParameters;
         public override void Dispose() {
-            onConsole?.Invoke(Id + ad.ev(1592887116) + bxy() + ad.ev(1592899379));
+            onConsole?.Invoke(Id + StringTable.Get(1592887116) + bxy() + StringTable.Get(1592899379));
         }
         public override void establishProperties() {
-            onConsole?.Invoke(Id + ad.ev(1592887116) + bxy() + ad.ev(1592907036));
+            onConsole?.Invoke(Id + StringTable.Get(1592887116) + bxy() + StringTable.Get(1592907036));
             addProperty<string>(prMessage);
             addProperty<string>(prProceed);
             addProperty<string>(prCancel);
         }
         public override void establishActions() {
-            onConsole?.Invoke(Id + ad.ev(1592887116) + bxy() + ad.ev(1592907099));
+            onConsole?.Invoke(Id + StringTable.Get(1592887116) + bxy() + StringTable.Get(1592907099));
             addUIArgsAction(caCommand, handleProceed);
         }
         ///<summary> Handles proceed from UI. </summary>
         protected virtual void handleProceed (System.Collections.Generic.List<string> args) {
-            onConsole?.Invoke(string.Format(ad.ev(1592889867), Id, bxy(), isActive));
+            onConsole?.Invoke(string.Format(StringTable.Get(1592889867), Id, bxy(), isActive));
             if (!isActive) return;
             onButtonPressed?.Invoke();
             onButtonArgs?.Invoke(args);
         }
         public override string createUI(int indent = 6) {
-            onConsole?.Invoke(string.Format(ad.ev(1592887548), Id, bxy(), indent));
+            onConsole?.Invoke(string.Format(StringTable.Get(1592887548), Id, bxy(), indent));
             var hasForward = !string.IsNullOrEmpty(Navigation);
-            return CPLLCSDKUIX.uiBeginOfLine(ad.ev(1592889960), indent)
+            return CPLLCSDKUIX.uiBeginOfLine(StringTable.Get(1592889960), indent)
                 + CPLLCSDKUIX.uiId(Id)
                 + CPLLCSDKUIX.uiMessageLabel(prMessage)
                 + CPLLCSDKUIX.uiProceedButtonLabel(prProceed)
@@ -102,14 +104,14 @@ namespace SOLNOTEC.SDK.Extension
                 + CPLLCSDKUIX.uiEndofLine(true);
         }
         public override void initializeUI() {
-            onConsole?.Invoke(Id + ad.ev(1592887116) + bxy() + ad.ev(1592887604) + Message + ad.ev(1592913795) + ProceedLabel + ad.ev(1592913795) + CancelLabel); 
+            onConsole?.Invoke(Id + StringTable.Get(1592887116) + bxy() + StringTable.Get(1592887604) + Message + StringTable.Get(1592913795) + ProceedLabel + StringTable.Get(1592913795) + CancelLabel); 
             setProperty<string>(prMessage, Message);
             setProperty<string>(prProceed, ProceedLabel);
             setProperty<string>(prCancel, CancelLabel);
         }
         ///<summary> Sets the message. Doesn't update UI. Use updateUI to show it on UI. </summary>
         public void setMessage(string message) {
-            onConsole?.Invoke(Id + ad.ev(1592887116) + bxy() + ad.ev(1592889983) + message); 
+            onConsole?.Invoke(Id + StringTable.Get(1592887116) + bxy() + StringTable.Get(1592889983) + message); 
             Message = message;
             setProperty<string>(prMessage, Message);
         }

@@ -1,3 +1,5 @@
+using SOLNOTEC.SDK.Device;
+
 namespace SOLNOTEC.SDK.Extension
 {
     /// <summary>
@@ -36,45 +38,45 @@ namespace SOLNOTEC.SDK.Extension
         ///<summary> The command name to press the ok action. </summary>
         public string caOKCommand   { get { return commandName(keyOK); } }
         private string commandName (long id) {
-            return string.Format(ad.ev(1592888360), Prefix, bxx() + id);
+            return string.Format(StringTable.Get(1592888360), Prefix, bxx() + id);
         }
         public CPLLCSDKExtensionUIDNAV(ICPLLCOwner owner, string type, int id) {
             ane(owner);
             ane(type);
             ane(id);
-            Prefix = ad.ev(1592889923);
+            Prefix = StringTable.Get(1592889923);
         }
         public override void Dispose() {
-            onConsole?.Invoke(Id + ad.ev(1592887116) + bxy() + ad.ev(1592899379));
+            onConsole?.Invoke(Id + StringTable.Get(1592887116) + bxy() + StringTable.Get(1592899379));
         }
         public override void establishActions() {
-            onConsole?.Invoke(string.Format(ad.ev(1592898506), Id, bxy(), hasSequence));
-            addKey(caUpCommand, ad.ev(1592889944), keyUp);
-            addKey(caDownCommand, ad.ev(1592889937), keyDown);
-            addKey(caLeftCommand, ad.ev(1592890028), keyLeft);
-            addKey(caRightCommand, ad.ev(1592890043), keyRight);
-            addKey(caOKCommand, ad.ev(1592889818), keyOK);
+            onConsole?.Invoke(string.Format(StringTable.Get(1592898506), Id, bxy(), hasSequence));
+            addKey(caUpCommand, StringTable.Get(1592889944), keyUp);
+            addKey(caDownCommand, StringTable.Get(1592889937), keyDown);
+            addKey(caLeftCommand, StringTable.Get(1592890028), keyLeft);
+            addKey(caRightCommand, StringTable.Get(1592890043), keyRight);
+            addKey(caOKCommand, StringTable.Get(1592889818), keyOK);
         }  
         private void addKey (string action, string name, long key) {
-            onConsole?.Invoke(Id + ad.ev(1592887116) + bxy() + ad.ev(1592890039) + action + ad.ev(1592913795) + name); 
+            onConsole?.Invoke(Id + StringTable.Get(1592887116) + bxy() + StringTable.Get(1592890039) + action + StringTable.Get(1592913795) + name); 
             removeAction(CPLLCSDKExtensionUIBase.setCommand(action));
-            if (hasSequence) addSequenceAction(CPLLCSDKExtensionUIBase.setCommand(action), bxy() + ad.ev(1592911394) + name + ad.ev(1592888980), () => handleKey(key));
+            if (hasSequence) addSequenceAction(CPLLCSDKExtensionUIBase.setCommand(action), bxy() + StringTable.Get(1592911394) + name + StringTable.Get(1592888980), () => handleKey(key));
             addUIAction(action, () => handleKey(key));
         }
         ///<summary> Handles a key press from a UI. </summary>
         protected virtual void handleKey (long key) {
-            onConsole?.Invoke(string.Format(ad.ev(1592890009), Id, bxy(), key, isActive));
+            onConsole?.Invoke(string.Format(StringTable.Get(1592890009), Id, bxy(), key, isActive));
             if (!isActive) return;
             onKeyPressed?.Invoke(key);
         }
         public override string createUI(int indent = 15) {
-            onConsole?.Invoke(string.Format(ad.ev(1592887548), Id, bxy(), indent));
-            return CPLLCSDKUIX.uiBeginOfLine(ad.ev(1592890110), indent) + CPLLCSDKUIX.uiId(Id)
-                + CPLLCSDKUIX.uiCommand(ad.ev(1592890101), caUpCommand)
-                + CPLLCSDKUIX.uiCommand(ad.ev(1592890072), caDownCommand)
-                + CPLLCSDKUIX.uiCommand(ad.ev(1592890157), caLeftCommand)
-                + CPLLCSDKUIX.uiCommand(ad.ev(1592890166), caRightCommand)
-                + CPLLCSDKUIX.uiCommand(ad.ev(1592890136), caOKCommand)
+            onConsole?.Invoke(string.Format(StringTable.Get(1592887548), Id, bxy(), indent));
+            return CPLLCSDKUIX.uiBeginOfLine(StringTable.Get(1592890110), indent) + CPLLCSDKUIX.uiId(Id)
+                + CPLLCSDKUIX.uiCommand(StringTable.Get(1592890101), caUpCommand)
+                + CPLLCSDKUIX.uiCommand(StringTable.Get(1592890072), caDownCommand)
+                + CPLLCSDKUIX.uiCommand(StringTable.Get(1592890157), caLeftCommand)
+                + CPLLCSDKUIX.uiCommand(StringTable.Get(1592890166), caRightCommand)
+                + CPLLCSDKUIX.uiCommand(StringTable.Get(1592890136), caOKCommand)
                 + uiCommon() + CPLLCSDKUIX.uiEndofLine(true);
         }
     }
