@@ -19,7 +19,7 @@ namespace SOLNOTEC.Devices
         private SOLNOTECTcp tcp;
         private PCQueue<byte[]> tcpQueue;
 
-        private readonly SlipDecoder binaryMessage = new SlipDecoder();
+        private readonly SlipDecoder slipDecoder = new SlipDecoder();
         
         // address the connection was linked to
         private string addr = string.Empty;
@@ -41,7 +41,7 @@ namespace SOLNOTEC.Devices
 
         public RensaNoConnection()
         {
-            binaryMessage.onFrame = tcpRxMessage;
+            slipDecoder.onFrame = tcpRxMessage;
         }
 
         public string Address
@@ -173,7 +173,7 @@ namespace SOLNOTEC.Devices
                 tcpQueue = new PCQueue<byte[]>("RensaNo.Queue tx Thread on connection at " + Address, ThreadPriority.Highest, 100);
                 tcpQueue.onConsole = onConsole;
                 tcpQueue.onException = onException;
-                tcpQueue.onDequeued = tcpTxCommand;
+                tcpQueue.onDequeued = processMessage;
 
                 tcp = new SOLNOTECTcp();
                 tcp.onConsole = onConsole;
@@ -185,7 +185,7 @@ namespace SOLNOTEC.Devices
                 tcp.onConnected = tcpConnected;
                 tcp.onDisconnected = tcpDisconnected;
                 tcp.onHeartbeat = Query;
-                tcp.onRx = binaryMessage.Process;
+                tcp.onRx = slipDecoder.Process;
 
                 bool success = tcp.Link(Address, Port, true);
                 if (!success)
@@ -215,7 +215,7 @@ namespace SOLNOTEC.Devices
             tcpQueue?.Dispose();
             tcpQueue = null;
 
-            binaryMessage.Reset();
+            slipDecoder.Reset();
 
             isOnline = false;
         }
@@ -225,7 +225,7 @@ namespace SOLNOTEC.Devices
             onConsole?.Invoke("connected RensaNo at " + Address);
 
             // discard a partial rx message left over from a previous connection
-            binaryMessage.Reset();
+            slipDecoder.Reset();
 
             isOnline = true;
 
@@ -242,16 +242,16 @@ namespace SOLNOTEC.Devices
             offlineUpdate(Light);
         }
 
-        private void offlineUpdate(SOLNOTECBaseDevice b)
+        private void offlineUpdate(SOLNOTECBaseDevice device)
         {
-            onConsole?.Invoke("offline mark to " + b?.ID);
+            onConsole?.Invoke("offline mark to " + device?.ID);
 
-            if (b == null || !b.isAvailable)
+            if (device == null || !device.isAvailable)
                 return;
 
-            b.isAvailable = false;
+            device.isAvailable = false;
 
-            onUpdate?.Invoke(b);
+            onUpdate?.Invoke(device);
         }
 
         // query device configuration and current status
@@ -259,7 +259,7 @@ namespace SOLNOTEC.Devices
         {
             onConsole?.Invoke("query RensaNo at " + Address);
 
-            tcpEnqueue(RensaNoProtocol.BuildQuery());
+            tcpSend(RensaNoProtocol.BuildQuery());
         }
 
         // send a set step for one attribute
@@ -267,15 +267,15 @@ namespace SOLNOTEC.Devices
         {
             onConsole?.Invoke(string.Format("send RensaNo at {0} attribute {1} value {2}", Address, attribute, value));
 
-            tcpEnqueue(RensaNoProtocol.BuildCommand(attribute, value));
+            tcpSend(RensaNoProtocol.BuildCommand(attribute, value));
         }
 
         // - - - - communication to the device
 
         // send to the device when connected
-        private void tcpEnqueue(byte[] b)
+        private void tcpSend(byte[] message)
         {
-            onConsole?.Invoke(string.Format("enqueue RensaNo at {0} {1}-byte message", Address, b.Length));
+            onConsole?.Invoke(string.Format("enqueue RensaNo at {0} {1}-byte message", Address, message.Length));
 
             try
             {
@@ -285,23 +285,23 @@ namespace SOLNOTEC.Devices
                     return;
                 }
 
-                tcp.TxSend(b);
+                tcp.TxSend(message);
             }
             catch (Exception e)
             {
-                onException?.Invoke("in RensaNoConnection.tcpEnqueue", e);
+                onException?.Invoke("in RensaNoConnection.tcpSend", e);
             }
         }
 
         // rx message dequeued, decode it and update the devices
-        private void tcpTxCommand(byte[] b)
+        private void processMessage(byte[] message)
         {
-            onConsole?.Invoke(string.Format("tx command RensaNo at {0} {1}-byte message", Address, b.Length));
+            onConsole?.Invoke(string.Format("tx command RensaNo at {0} {1}-byte message", Address, message.Length));
 
             try
             {
                 // rx a device configuration or event message
-                RensaNoProtocol.Parse(b, Properties);
+                RensaNoProtocol.Parse(message, Properties);
 
                 // build the fan device when the configuration is complete
                 if (Fan == null)
@@ -347,14 +347,14 @@ namespace SOLNOTEC.Devices
             }
             catch (Exception e)
             {
-                onException?.Invoke("in RensaNoConnection.tcpTxCommand", e);
+                onException?.Invoke("in RensaNoConnection.processMessage", e);
             }
         }
 
         // rx message complete, queue it for processing
-        private void tcpRxMessage(byte[] b)
+        private void tcpRxMessage(byte[] message)
         {
-            tcpQueue?.TryEnqueue(b);
+            tcpQueue?.TryEnqueue(message);
         }
 
         // unable to resolve hostname

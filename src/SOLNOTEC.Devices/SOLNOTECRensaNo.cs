@@ -70,8 +70,8 @@ namespace SOLNOTEC.Devices
 
                 List<SOLNOTECRensaNoFound> fans = Discover(seconds, onConsole, onException);
 
-                foreach (SOLNOTECRensaNoFound b in fans)
-                    linkDiscovered(b);
+                foreach (SOLNOTECRensaNoFound found in fans)
+                    linkDiscovered(found);
 
                 int count = Connections.Count;
                 if (count == 0)
@@ -132,24 +132,24 @@ namespace SOLNOTEC.Devices
         }
 
         // begin a connection to a discovered device
-        private void linkDiscovered(SOLNOTECRensaNoFound b)
+        private void linkDiscovered(SOLNOTECRensaNoFound found)
         {
-            onConsole?.Invoke(string.Format("linking RensaNo discovered at {0}", b));
+            onConsole?.Invoke(string.Format("linking RensaNo discovered at {0}", found));
 
-            RensaNoConnection connection = findConnection(b.Address, b.Uuid);
+            RensaNoConnection connection = findConnection(found.Address, found.Uuid);
 
             if (connection == null)
             {
-                newConnection(b).Link(b.Address, b.Port);
+                newConnection(found).Link(found.Address, found.Port);
                 return;
             }
 
             // device already integrated, remember the advertisement
-            connection.Found = b;
+            connection.Found = found;
 
             // reconnect when the device address or port changed
-            if (connection.Address != b.Address || connection.Port != b.Port)
-                connection.Link(b.Address, b.Port);
+            if (connection.Address != found.Address || connection.Port != found.Port)
+                connection.Link(found.Address, found.Port);
         }
 
         // existing integration of the device, or null
@@ -160,23 +160,23 @@ namespace SOLNOTEC.Devices
             lock (connectionsLocker)
             {
                 // by UUID, the device keeps it across address changes and mixed hostname forms
-                RensaNoConnection connection = string.IsNullOrEmpty(uuid) ? null : connections_.Find(b => b.Uuid == uuid);
+                RensaNoConnection connection = string.IsNullOrEmpty(uuid) ? null : connections_.Find(c => c.Uuid == uuid);
 
                 // by address, for discovered devices not yet reporting their UUID
                 if (connection == null)
-                    connection = connections_.Find(b => string.Compare(b.Address, address, StringComparison.OrdinalIgnoreCase) == 0);
+                    connection = connections_.Find(c => string.Compare(c.Address, address, StringComparison.OrdinalIgnoreCase) == 0);
 
                 return connection;
             }
         }
 
         // create and remember a connection to a device
-        private RensaNoConnection newConnection(SOLNOTECRensaNoFound b)
+        private RensaNoConnection newConnection(SOLNOTECRensaNoFound found)
         {
-            onConsole?.Invoke("new RensaNo connection derived from " + b);
+            onConsole?.Invoke("new RensaNo connection derived from " + found);
 
             RensaNoConnection connection = new RensaNoConnection();
-            connection.Found = b;
+            connection.Found = found;
             connection.onConsole = onConsole;
             connection.onException = linkException;
             connection.onError = linkError;
@@ -202,7 +202,7 @@ namespace SOLNOTEC.Devices
             if (console != null)
                 console(string.Format("discover RensaNo, {0} seconds", seconds));
 
-            List<SOLNOTECRensaNoFound> b = new List<SOLNOTECRensaNoFound>();
+            List<SOLNOTECRensaNoFound> discovered = new List<SOLNOTECRensaNoFound>();
 
             try
             {
@@ -239,12 +239,12 @@ namespace SOLNOTEC.Devices
                             Uuid = txtValue(r, "uuid") ?? string.Empty
                         };
 
-                        if (!b.Exists(p => p.Address == found.Address && p.Instance == found.Instance))
+                        if (!discovered.Exists(p => p.Address == found.Address && p.Instance == found.Instance))
                         {
                             if (console != null)
                                 console(string.Format("RensaNo discovered {0}", found));
 
-                            b.Add(found);
+                            discovered.Add(found);
                         }
                     }
                 }
@@ -256,16 +256,16 @@ namespace SOLNOTEC.Devices
             }
 
             if (console != null)
-                console(string.Format("RensaNo discovered {0}", b.Count));
+                console(string.Format("RensaNo discovered {0}", discovered.Count));
 
-            return b;
+            return discovered;
         }
 
-        private static string txtValue(SOLNOTECMdnsService b, string key)
+        private static string txtValue(SOLNOTECMdnsService service, string key)
         {
             string value;
 
-            return (b.Txt.TryGetValue(key, out value) && !string.IsNullOrEmpty(value)) ? value : null;
+            return (service.Txt.TryGetValue(key, out value) && !string.IsNullOrEmpty(value)) ? value : null;
         }
 
         // from linking module
@@ -280,15 +280,15 @@ namespace SOLNOTEC.Devices
         }
 
         // pass through to device/system processing
-        private void integrateDevice(SOLNOTECBaseDevice b)
+        private void integrateDevice(SOLNOTECBaseDevice device)
         {
-            onAdd?.Invoke(b);
+            onAdd?.Invoke(device);
         }
 
         // pass through to device/system processing
-        private void updateSystem(SOLNOTECBaseDevice b)
+        private void updateSystem(SOLNOTECBaseDevice device)
         {
-            onUpdate?.Invoke(b);
+            onUpdate?.Invoke(device);
         }
 
         // could not reach device by name
