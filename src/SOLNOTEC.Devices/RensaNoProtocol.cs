@@ -55,25 +55,25 @@ namespace SOLNOTEC.Devices
 
         static byte[] Frame(List<byte> content)
         {
-            List<byte> result = new List<byte>(content.Count + 8) { 192 };
+            List<byte> result = new List<byte>(content.Count + 8) { SlipDecoder.FrameEnd };
             foreach (byte value in content)
             {
-                if (value == 192)
+                if (value == SlipDecoder.FrameEnd)
                 {
-                    result.Add(219);
-                    result.Add(220);
+                    result.Add(SlipDecoder.FrameEscape);
+                    result.Add(SlipDecoder.EscapedEnd);
                 }
-                else if (value == 219)
+                else if (value == SlipDecoder.FrameEscape)
                 {
-                    result.Add(219);
-                    result.Add(221);
+                    result.Add(SlipDecoder.FrameEscape);
+                    result.Add(SlipDecoder.EscapedEscape);
                 }
                 else
                 {
                     result.Add(value);
                 }
             }
-            result.Add(192);
+            result.Add(SlipDecoder.FrameEnd);
             return result.ToArray();
         }
 

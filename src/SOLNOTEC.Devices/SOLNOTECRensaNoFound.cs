@@ -4,12 +4,12 @@ namespace SOLNOTEC.Devices
 {
     public class SOLNOTECRensaNoFound
     {
-        private string msg = String.Empty;
+        private string msgInstance = String.Empty;
         private string msgName = String.Empty;
         private string msgModel = String.Empty;
         private string msgUuid = String.Empty;
         private string msgAddress = String.Empty;
-        private int msgPort = 31415;
+        private int msgPort = SOLNOTECRensaNo.defaultPort;
         private int msgApiVersion = 0;
 
         public SOLNOTECRensaNoFound()
@@ -20,11 +20,11 @@ namespace SOLNOTEC.Devices
         {
             get
             {
-                return this.msg;
+                return this.msgInstance;
             }
             set
             {
-                this.msg = value;
+                this.msgInstance = value;
             }
         }
 

@@ -8,10 +8,10 @@ namespace SOLNOTEC.Devices
     /// </summary>
     internal sealed class SlipDecoder
     {
-        const byte FrameEnd = 192;
-        const byte FrameEscape = 219;
-        const byte EscapedEnd = 220;
-        const byte EscapedEscape = 221;
+        internal const byte FrameEnd = 192;
+        internal const byte FrameEscape = 219;
+        internal const byte EscapedEnd = 220;
+        internal const byte EscapedEscape = 221;
         const int MaxFrameLength = 4096;
 
         /// <summary>
