@@ -118,7 +118,7 @@ namespace SOLNOTEC.SDK.RensaNo.Platform
                         ThreadPool.QueueUserWorkItem(new WaitCallback(this.execApplyConfigurationItems));
                     }
                     else
-                        linkTheAssfans();
+                        linkStaticAddresses();
                 }
             }
             catch (Exception exc)
@@ -136,10 +136,10 @@ namespace SOLNOTEC.SDK.RensaNo.Platform
 
             try
             {
-                linkTheAssfans();
+                linkStaticAddresses();
 
                 rensaNo.Link(3);
-                getAssFans();
+                checkLinksDone();
 
                 if (!event_LinksDone.WaitOne(10000))
                     onConsole?.Invoke(String.Format("Platform.startLinks() WaitOne() {0}:times out after {1} secs", DRIVER_ID, 10));
@@ -156,12 +156,12 @@ namespace SOLNOTEC.SDK.RensaNo.Platform
             }
         }
 
-        private void linkTheAssfans()
+        private void linkStaticAddresses()
         {
-            onConsole?.Invoke("Platform.linkTheAssfans()");
+            onConsole?.Invoke("Platform.linkStaticAddresses()");
 
             foreach (String ip in configurationManager().getString("Static IP Addresses").Split(new char[] { ',', ';', ' ' }, StringSplitOptions.RemoveEmptyEntries))
-                rensaNo.Link(ip.Trim(), 31415);
+                rensaNo.Link(ip.Trim(), SOLNOTECRensaNo.defaultPort);
         }
 
         //
@@ -178,30 +178,30 @@ namespace SOLNOTEC.SDK.RensaNo.Platform
                     if (filterPairedDevice(device))
                         return;
 
-                    IPlatformExtension t = null;
+                    IPlatformExtension paired = null;
                     RensaNoConnection connection = null;
 
                     if(device is RensaNoFan fan)
                     {
-                        t = new CPLLCSDKPairedFan(this, fan, isDebugging());
+                        paired = new CPLLCSDKPairedFan(this, fan, isDebugging());
                         connection = fan.Owner;
                     }
                     else if(device is RensaNoLight light)
                     {
-                        t = new CPLLCSDKPairedLight(this, light, isDebugging());
+                        paired = new CPLLCSDKPairedLight(this, light, isDebugging());
                         connection = light.Owner;
                     }
 
-                    if (t is null)
+                    if (paired is null)
                         return;
 
-                    establishPairedDevice(t, device, t.UxCategory);
+                    establishPairedDevice(paired, device, paired.UxCategory);
 
-                    if (bLinksTerminated && debugAll(connection))
+                    if (bLinksTerminated && isLinkComplete(connection))
                         onEnd();
                 }
 
-                getAssFans();
+                checkLinksDone();
             }
             catch (Exception exc)
             {
@@ -209,20 +209,20 @@ namespace SOLNOTEC.SDK.RensaNo.Platform
             }
         }
 
-        private void getAssFans()
+        private void checkLinksDone()
         {
-            onConsole?.Invoke("Platform.getAssFans()");
+            onConsole?.Invoke("Platform.checkLinksDone()");
 
             if(rensaNo.Connections.All(delegate(RensaNoConnection c)
             {
-                return debugAll(c);
+                return isLinkComplete(c);
             }))
             {
                 event_LinksDone.Set();
             }
         }
 
-        private static Boolean debugAll(RensaNoConnection c)
+        private static Boolean isLinkComplete(RensaNoConnection c)
         {
             if (c?.Fan is null)
                 return false;
