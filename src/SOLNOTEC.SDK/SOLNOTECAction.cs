@@ -15,10 +15,10 @@ namespace SOLNOTEC.SDK
         public string Name { get => _name; set => _name = value; }             private string _name;
         public string Friendly { get => _friendly; set => _friendly = value; } private string _friendly;
 
-        internal ReflectedAttributeDriverEntity _entity                { get => _ref__entity;     set => _ref__entity = value; }      private ReflectedAttributeDriverEntity _ref__entity;
-        internal ICPLLCOwner _device                                   { get => _ref__device;     set => _ref__device = value; }      private ICPLLCOwner _ref__device;
-        internal DelegateCommandInstance _commandInstance              { get => _ref__commandInst; set => _ref__commandInst = value; } private DelegateCommandInstance _ref__commandInst;
-        public List<KeyValuePair<string, DriverEntityParameterDefinition>> _parameters { get => _ref__params;     set => _ref__params = value; } private List<KeyValuePair<string, DriverEntityParameterDefinition>> _ref__params;
+        internal ReflectedAttributeDriverEntity _entity                { get; set; }
+        internal ICPLLCOwner _device                                   { get; set; }
+        internal DelegateCommandInstance _commandInstance              { get; set; }
+        public List<KeyValuePair<string, DriverEntityParameterDefinition>> _parameters { get; set; }
 
         public SOLNOTECAction()
         { }
@@ -41,24 +41,23 @@ namespace SOLNOTEC.SDK
             if (_parameters == null)
                 _parameters = new List<KeyValuePair<string, DriverEntityParameterDefinition>>();
 
-            string paramId = name;
-            DriverEntityLocalizedString paramName_ = default(DriverEntityLocalizedString);
-            DriverEntityValueType _valType, paramHld; string paramTypeRef, paramItemRef; DriverEntityTypeDefinition paramType;
+            DriverEntityLocalizedString paramName = default(DriverEntityLocalizedString);
+            DriverEntityValueType _valType, paramItemType; string paramTypeRef, paramItemRef; DriverEntityTypeDefinition paramType;
             DriverEntityParameterDefinition param;
 
-            SOLNOTECEntityConvert.describe(typeof(T), out _valType, out paramHld, out paramTypeRef, out paramItemRef);
+            SOLNOTECEntityConvert.describe(typeof(T), out _valType, out paramItemType, out paramTypeRef, out paramItemRef);
 
             if ((typeRef == null) && (_device != null))
-                SOLNOTECTypeDefinition.FromType((ICPLLCOwner)_device, typeof(T), null);
+                SOLNOTECTypeDefinition.FromType(_device, typeof(T), null);
             paramTypeRef = (typeRef ?? paramTypeRef);
-            paramType = ((paramTypeRef == null) ? new DriverEntityTypeDefinition(_valType, paramHld, paramItemRef, null, units, null, null) : null);
+            paramType = ((paramTypeRef == null) ? new DriverEntityTypeDefinition(_valType, paramItemType, paramItemRef, null, units, null, null) : null);
 
-            param = new DriverEntityParameterDefinition(paramName_, paramTypeRef, paramType, rangeProperty, relativeRange, null, availableValues, optFeat, optParam);
-            _parameters.Add(new KeyValuePair<string, DriverEntityParameterDefinition>(paramId, param));
+            param = new DriverEntityParameterDefinition(paramName, paramTypeRef, paramType, rangeProperty, relativeRange, null, availableValues, optFeat, optParam);
+            _parameters.Add(new KeyValuePair<string, DriverEntityParameterDefinition>(name, param));
             onConsole?.Invoke(string.Format(
                 "Add Parameter {0} {1}[{2},{3}({4})]",
                 Name, name,
-                _valType, paramHld, paramTypeRef, paramItemRef));
+                _valType, paramItemType, paramTypeRef, paramItemRef));
         }
 
         bool _return { get; set; }
@@ -80,19 +79,19 @@ namespace SOLNOTEC.SDK
         }
         public static void returnDefinition(ICPLLCOwner owner, Type type, string typeRef, out string id, out DriverEntityTypeDefinition def)
         {
-            DriverEntityValueType _valType, _returnType;
-            string valHld, _returnTypeRef;
-            SOLNOTECEntityConvert.describe(type, out _valType, out _returnType, out valHld, out _returnTypeRef);
+            DriverEntityValueType _valType, itemValueType;
+            string valueTypeRef, itemTypeRef;
+            SOLNOTECEntityConvert.describe(type, out _valType, out itemValueType, out valueTypeRef, out itemTypeRef);
 
             if ((owner != null) && (typeRef == null))
                 SOLNOTECTypeDefinition.FromType(owner, type, null);
 
             id = null; def = null;
             if (_valType == DriverEntityValueType.List)
-                def = new DriverEntityTypeDefinition(_valType, _returnType, typeRef ?? _returnTypeRef);
+                def = new DriverEntityTypeDefinition(_valType, itemValueType, typeRef ?? itemTypeRef);
             else
             {
-                id = typeRef ?? valHld;
+                id = typeRef ?? valueTypeRef;
                 if (id == null)
                     def = new DriverEntityTypeDefinition(_valType);
             }
@@ -104,12 +103,12 @@ namespace SOLNOTEC.SDK
                 "Action:{0} Create:{1}->{2}",
                 Name, _returnId, _returnDef?.Type));
 
-            var friendlyName___ = new DriverEntityLocalizedString(Friendly, translate ? Name : null);
+            var friendlyName = new DriverEntityLocalizedString(Friendly, translate ? Name : null);
 
             var parameters = (_parameters == null || _parameters.Count == 0) ? null : (_parameters?.ToDictionary(p => p.Key, p => p.Value));
-            var command___ = new DriverEntityCommandDefinition(parameters, _returnDef, _returnId, friendlyName___);
+            var command = new DriverEntityCommandDefinition(parameters, _returnDef, _returnId, friendlyName);
             var commandInfo = new DriverEntityCommandMetadata(prog);
-            _commandInstance = new DelegateCommandInstance(Name, command___, commandInfo, _commandExecute, _parameters?.Select(p => p.Key));
+            _commandInstance = new DelegateCommandInstance(Name, command, commandInfo, _commandExecute, _parameters?.Select(p => p.Key));
 
             _entity?.AddCommand(_entity, Name, _commandInstance);
 
