@@ -16,23 +16,17 @@ namespace SOLNOTEC.SDK
         public string Name { get { return _name; } set { _name = value; } }
         private string _name;
 
-        private ReflectedAttributeDriverEntity _entity { get { return __entity; } set { __entity = value; } }
-        private ReflectedAttributeDriverEntity __entity;
+        private ReflectedAttributeDriverEntity _entity { get; set; }
 
-        private ICPLLCOwner _driver { get { return __driver; } set { __driver = value; } }
-        private ICPLLCOwner __driver;
+        private ICPLLCOwner _driver { get; set; }
 
-        private DelegateCommandInstance _definition { get { return __definition; } set { __definition = value; } }
-        private DelegateCommandInstance __definition;
+        private DelegateCommandInstance _definition { get; set; }
 
-        private Type _type { get { return __type; } set { __type = value; } }
-        private Type __type;
+        private Type _type { get; set; }
 
-        public List<KeyValuePair<string, DriverEntityPropertyDefinition>> _properties { get { return __properties; } set { __properties = value; } }
-        private List<KeyValuePair<string, DriverEntityPropertyDefinition>> __properties;
+        public List<KeyValuePair<string, DriverEntityPropertyDefinition>> _properties { get; set; }
 
-        public List<DriverEntityAvailableValue> _availableValues { get { return __availableValues; } set { __availableValues = value; } }
-        private List<DriverEntityAvailableValue> __availableValues;
+        public List<DriverEntityAvailableValue> _availableValues { get; set; }
       
 
         public SOLNOTECTypeDefinition() { }
@@ -68,10 +62,10 @@ namespace SOLNOTEC.SDK
         public void AddAvailableValues(List<string> availableValues)
         {
             onConsole?.Invoke("CPL -> Type " + Name + "> Adding Enum Values");
-            foreach (var area in availableValues)
+            foreach (var name in availableValues)
             {
-                var id = SOLNOTECEntityConvert.camelCase(area);
-                var localized = new DriverEntityLocalizedString(area);
+                var id = SOLNOTECEntityConvert.camelCase(name);
+                var localized = new DriverEntityLocalizedString(name);
                 var value = new DriverEntityAvailableValue(id, localized);
                 _availableValues.Add(value);
             }
@@ -133,9 +127,9 @@ namespace SOLNOTEC.SDK
             Dictionary<String, DriverEntityPropertyDefinition> properties = (_properties.Count == 0) ? null : (_properties?.ToDictionary(x => x.Key, x => x.Value));
             var availableValues = _availableValues.Count == 0 ? null : _availableValues?.ToList();
 
-            var value = SOLNOTECGetType.getPropertyType<T>();
+            var propertyType = SOLNOTECGetType.getPropertyType<T>();
             var vType = new DriverEntityValueType();
-            var typeDef = new CPLLCSDKEntityTypeInstance(new DriverEntityTypeDefinition(SOLNOTECGetType.getDriverEntityValueType<T>(_driver, value), vType, null, null, null, availableValues, properties), _type);
+            var typeDef = new CPLLCSDKEntityTypeInstance(new DriverEntityTypeDefinition(SOLNOTECGetType.getDriverEntityValueType<T>(_driver, propertyType), vType, null, null, null, availableValues, properties), _type);
             _entity.AddTypeReference(Name, typeDef);
 
             onConsole?.Invoke("CPL -> Type " + Name + "> Created Type");
