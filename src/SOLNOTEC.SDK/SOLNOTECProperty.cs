@@ -119,8 +119,8 @@ namespace SOLNOTEC.SDK
                 DriverEntityValueType valueSubType = DriverEntityValueType.Null;
                 string tref_ = typeref;
 
-                DriverEntityValueRange rmin_ = null;
-                ICollection<DriverEntityAvailableValue> navail_ = null;
+                DriverEntityValueRange rangeValue = null;
+                ICollection<DriverEntityAvailableValue> availableValues = null;
                 switch (Type)
                 {
                     case PropertyTypes.String:
@@ -198,11 +198,11 @@ namespace SOLNOTEC.SDK
 
                 if (Entity != null)
                 {
-                    if (!String.IsNullOrEmpty(range) && (Entity as BaseDriverEntity).GetState().PropertyValues.ContainsKey(range))
-                        rmin_ = (Entity as BaseDriverEntity).GetState().PropertyValues[range].GetValueAs<DriverEntityValueRange>();
+                    if (!String.IsNullOrEmpty(range) && Entity.GetState().PropertyValues.ContainsKey(range))
+                        rangeValue = Entity.GetState().PropertyValues[range].GetValueAs<DriverEntityValueRange>();
 
-                    if (!String.IsNullOrEmpty(avail) && (Entity as BaseDriverEntity).GetState().PropertyValues.ContainsKey(avail))
-                        navail_ = (Entity as BaseDriverEntity).GetState().PropertyValues[avail].GetValueAsList<DriverEntityAvailableValue>();
+                    if (!String.IsNullOrEmpty(avail) && Entity.GetState().PropertyValues.ContainsKey(avail))
+                        availableValues = Entity.GetState().PropertyValues[avail].GetValueAsList<DriverEntityAvailableValue>();
 
                 }
 
@@ -211,9 +211,9 @@ namespace SOLNOTEC.SDK
                         valueType,
                         valueSubType,
                         itemTypeRef,
-                        rmin_,
+                        rangeValue,
                         units,
-                        navail_,
+                        availableValues,
                         null) : null;
 
                 var p = new DriverEntityPropertyDefinition(
@@ -231,7 +231,7 @@ namespace SOLNOTEC.SDK
                         refreshOnSave: refresh) : null; // Refresh on save
 
                 Delegate = new DelegatePropertyInstance(p, dm, getValue);
-                (Entity as BaseDriverEntity)?.AddProperty(Entity, Name, Delegate);
+                Entity?.AddProperty(Entity, Name, Delegate);
 
             }
             catch (Exception e)
@@ -256,7 +256,7 @@ namespace SOLNOTEC.SDK
 
                     onConsole?.Invoke(String.Format("SOLNOTECProperty<{0}>.setValue:{1}", Name, ev));
 
-                    (Entity as BaseDriverEntity)?.NotifyPropertyChanged(Name, ev);
+                    Entity?.NotifyPropertyChanged(Name, ev);
 
                 }
                 catch (Exception e)
@@ -272,7 +272,7 @@ namespace SOLNOTEC.SDK
         }
 
         public void Remove()
-        { (Entity as BaseDriverEntity)?.RemoveProperty(Name); }
+        { Entity?.RemoveProperty(Name); }
     }
 }
 #endregion

@@ -91,7 +91,7 @@ namespace SOLNOTEC.SDK
                 var p = new DriverEntityPropertyDefinition(dl, null, td, null, null, null, null);
 
                 Delegate = new DelegatePropertyInstance(p, null, getValue);
-                (Entity as BaseDriverEntity)?.AddProperty(Entity, Name, Delegate);
+                Entity?.AddProperty(Entity, Name, Delegate);
 
             }
             catch (Exception e)
@@ -130,7 +130,7 @@ namespace SOLNOTEC.SDK
                         _internalValue.Clear();
                         if (value != null) _internalValue.AddRange(value);
                     }
-                    (Entity as BaseDriverEntity)?.NotifyPropertyChanged(this.Name, toValue());
+                    Entity?.NotifyPropertyChanged(this.Name, toValue());
                 }
                 catch (Exception e)
                 { onException?.Invoke(@"SOLNOTECPropertyList<" + Name + @">.setValue", e); }
@@ -192,7 +192,7 @@ namespace SOLNOTEC.SDK
         private void broadcast(DriverEntityValueUpdate update)
         {
             onConsole?.Invoke(@"SOLNOTECPropertyList<" + Name + @">.broadcast");
-            (Entity as BaseDriverEntity)?.NotifyPropertyChanged(Name, DriverEntityValueUpdate.Create(new DriverEntityValueUpdate[] { update }));
+            Entity?.NotifyPropertyChanged(Name, DriverEntityValueUpdate.Create(new DriverEntityValueUpdate[] { update }));
         }
 
         private DriverEntityValue toValue(T item)
@@ -216,7 +216,7 @@ namespace SOLNOTEC.SDK
         }
 
         public void Remove()
-        { (Entity as BaseDriverEntity)?.RemoveProperty(Name); }
+        { Entity?.RemoveProperty(Name); }
     }
 }
 #endregion
