@@ -71,9 +71,9 @@ namespace SOLNOTEC.SDK
         private static readonly string[] FlowMode = new string[] { "None", "External Flow Control (handled by driver)", "Internal Flow Control (leave to system)", "RS-485" };
         private static readonly string[] Timeout = new string[] { "None", "2000", "5000", "15000" };
 
-        private static string devBy__ = "Developed By Example Integrations";
-        private static string devLink__ = "https://vendor.example/";
-        private static List<ConfigurationItemDefinition> fillIns_ = null;
+        private static string developedBy = "Developed By Example Integrations";
+        private static string developedByLink = "https://vendor.example/";
+        private static List<ConfigurationItemDefinition> fillIns = null;
         /// <summary>
         /// Containers
         /// </summary>
@@ -670,7 +670,7 @@ namespace SOLNOTEC.SDK
 
         public void addDevelopedBy()
         {
-            addURL("Developed", "Developed by", devBy__, devLink__, "http");
+            addURL("Developed", "Developed by", developedBy, developedByLink, "http");
         }
 
         /// <summary>
@@ -939,7 +939,7 @@ namespace SOLNOTEC.SDK
             return CreateUIItem(item);
         }
 
-        private ConfigurationItemDefinition CreateUIItem(string id, string title, long value, string valtype, bool show, bool ro, string[] ct)
+        private ConfigurationItemDefinition CreateUIItem(string id, string title, long value, string usage, bool show, bool ro, string[] availableValues)
         {
             Attributes[id] = new SOLNOTECAttribute<long>(id);
             var item = new ConfigurationItemDefinition
@@ -952,14 +952,14 @@ namespace SOLNOTEC.SDK
                 DefaultValue = $"{value}",
                 CurrentValue = $"{value}",
                 ReadOnly = ro,
-                UsageContext = valtype,
+                UsageContext = usage,
                 ValueType = "Number",
-                AvailableValues = ct
+                AvailableValues = availableValues
             };
             return CreateUIItem(item);
         }
 
-        private ConfigurationItemDefinition CreateUIItem(string id, string title, string value, string valtype, bool show, bool ro, string[] ct)
+        private ConfigurationItemDefinition CreateUIItem(string id, string title, string value, string usage, bool show, bool ro, string[] availableValues)
         {
             Attributes[id] = new SOLNOTECAttribute<string>(id);
             var item = new ConfigurationItemDefinition
@@ -972,9 +972,9 @@ namespace SOLNOTEC.SDK
                 DefaultValue = value,
                 CurrentValue = value,
                 ReadOnly = ro,
-                UsageContext = valtype,
+                UsageContext = usage,
                 ValueType = "Text",
-                AvailableValues = ct
+                AvailableValues = availableValues
             };
             return CreateUIItem(item);
         }
@@ -995,7 +995,7 @@ namespace SOLNOTEC.SDK
         {
             try
             {
-                fillIns_ = items;
+                fillIns = items;
                 var me = Assembly.GetExecutingAssembly();
                 var fillin = new FillIns(me, string.Empty);
                 foreach (var item in items)
@@ -1127,7 +1127,7 @@ namespace SOLNOTEC.SDK
             {
                 return 0;
             }
-            return (long)((SOLNOTECAttribute<long>)Attributes[key]).Value;
+            return ((SOLNOTECAttribute<long>)Attributes[key]).Value;
         }
 
         /// <summary>
