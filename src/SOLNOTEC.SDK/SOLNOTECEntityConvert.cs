@@ -688,7 +688,7 @@ namespace SOLNOTEC.SDK
             T module = (T)Activator.CreateInstance(typeof(T), args, resources);
             return new DispatchingDeviceController(
                 new ConfigurableDriverEntity(module.ControllerId,
-                    module, ((ICPLLCConfigurable)module).ConfigurationController),
+                    module, module.ConfigurationController),
                 args, null);
         }
     }
