@@ -175,7 +175,7 @@ namespace SOLNOTEC.SDK.Device
 
                 this.Owner.beginExtension(false, false);
 
-                this.Owner.extension.addStep(StringTable.Get(1592914438));
+                this.Owner.nd.addStep(StringTable.Get(1592914438));
 
                 this.Owner.standardPromptsExtension();
 

@@ -364,7 +364,6 @@ namespace SOLNOTEC.SDK
 		bool isInitialized { get; set; }
 		bool initializing { get; set; }
 		CPLLCIO nd { get; set; }
-		CPLLCIO extension => nd;    // the configuration being built (CPLLCSDKDeviceLock)
 		bool isEnabled { get; set; }
 		Crestron.DeviceDrivers.EntityModel.DriverControllerCreationArgs Args { get; set; }
 		DriverImplementationResources Resources { get; set; }
