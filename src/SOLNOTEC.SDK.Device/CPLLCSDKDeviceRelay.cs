@@ -17,7 +17,7 @@ namespace SOLNOTEC.SDK.Device {
     /// </summary>
     private Action<string> _onConsole;
     public Action<string> onConsole {
-      get { return (base_?.isTesting ?? true) ? _onConsole : null; }
+      get { return (owner_?.isTesting ?? true) ? _onConsole : null; }
       set { _onConsole = value; }
     }
     /// <summary>
@@ -40,7 +40,7 @@ namespace SOLNOTEC.SDK.Device {
     /// <summary>
     /// Instance the ICPLLCOwner interface.
     /// </summary>
-    private ICPLLCOwner base_;
+    private ICPLLCOwner owner_;
 
     /// <summary>
     /// Instance the device settings class.
@@ -50,7 +50,7 @@ namespace SOLNOTEC.SDK.Device {
     /// <summary>
     /// The relay device.
     /// </summary>
-    internal SOLNOTECRelayDevice UIScreen {
+    internal SOLNOTECRelayDevice Device {
       get { return device_; }
       set { device_ = value; }
     }
@@ -59,8 +59,8 @@ namespace SOLNOTEC.SDK.Device {
     /// The owner interface.
     /// </summary>
     internal ICPLLCOwner Owner {
-      get { return base_; }
-      set { base_ = value; }
+      get { return owner_; }
+      set { owner_ = value; }
     }
 
     /// <summary>
@@ -116,8 +116,8 @@ namespace SOLNOTEC.SDK.Device {
       try {
 
         device_ = device;
-        base_ = owner;
-        settings_ = base_.Settings;
+        owner_ = owner;
+        settings_ = owner_.Settings;
 
         #region Implement or Remove per Implementation
 
@@ -126,12 +126,12 @@ namespace SOLNOTEC.SDK.Device {
 
         //! Check device requirements ///
         if (settings_.hasEnableDisable) {
-          uiEnable_ = new CPLLCSDKExtensionUIEnableDisable(base_, CPLLCSDKConstantsRequired.PROPERTY_NAME_ENABLE, 0);
+          uiEnable_ = new CPLLCSDKExtensionUIEnableDisable(owner_, CPLLCSDKConstantsRequired.PROPERTY_NAME_ENABLE, 0);
         }
 
-        uiScreen_ = new CPLLCSDKExtensionUIScreen(base_, UIScreen, settings_, 10);
-        uiPin_ = new CPLLCSDKExtensionUIPinCode(base_, UIScreen, settings_, 20);
-        uiToggle_ = new CPLLCSDKExtensionUIToggle(base_, UIScreen, settings_, 100, uiDisableButton_, uiEnableButton_, false);
+        uiScreen_ = new CPLLCSDKExtensionUIScreen(owner_, Device, settings_, 10);
+        uiPin_ = new CPLLCSDKExtensionUIPinCode(owner_, Device, settings_, 20);
+        uiToggle_ = new CPLLCSDKExtensionUIToggle(owner_, Device, settings_, 100, uiDisableButton_, uiEnableButton_, false);
 
         #endregion
 
@@ -140,7 +140,7 @@ namespace SOLNOTEC.SDK.Device {
       #region Catch statement
 
       catch (Exception e) {
-        onException?.Invoke("SDKDevice".Secure() + ": " + UIScreen.Name + " Exception.", e);
+        onException?.Invoke("SDKDevice".Secure() + ": " + Device.Name + " Exception.", e);
       }
 
       #endregion
@@ -162,7 +162,7 @@ namespace SOLNOTEC.SDK.Device {
     public void Link() {
       try {
 
-        onConsole?.Invoke("CPLLCSDKDevice".Secure() + ": " + UIScreen.Name + ": Linking. testing state " + settings_.isTesting + ".");
+        onConsole?.Invoke("CPLLCSDKDevice".Secure() + ": " + Device.Name + ": Linking. testing state " + settings_.isTesting + ".");
 
         if (uiEnable_ != null) {
           uiEnable_.onConsole = _onConsole;
@@ -190,43 +190,43 @@ namespace SOLNOTEC.SDK.Device {
         uiToggle_.Link(settings_.isTesting);
 
         //! Set initial values ///
-        uiToggle_.setValue(UIScreen.isOn);
+        uiToggle_.setValue(Device.isOn);
 
         //! Initialize UI ///
         updateUIInitialize();
         updateUI();
       }
       catch (Exception e) {
-        onException?.Invoke("SDKDevice".Secure() + ": " + UIScreen.Name + " Link.", e);
+        onException?.Invoke("SDKDevice".Secure() + ": " + Device.Name + " Link.", e);
       }
     }
     public void licenseStateChanged(bool state) {
-      (base_.Properties[CPLLCSDKConstantsRequired.PROPERTY_NAME_LICENSED] as SOLNOTECProperty<bool>).Value = state;
+      (owner_.Properties[CPLLCSDKConstantsRequired.PROPERTY_NAME_LICENSED] as SOLNOTECProperty<bool>).Value = state;
     }
     public void establishAttributes(DelegateDataDrivenConfigurationController.ApplyConfigurationItemValuesFunc func) {
       try {
 
         onConsole?.Invoke(string.Format("{0}: {1}: Establish attributes. is testing {2}, has UI {3}.", "CPLLCSDKDevice".Secure(),
-          UIScreen.Name, base_.isTesting, settings_.hasUi));
+          Device.Name, owner_.isTesting, settings_.hasUi));
 
-        base_.beginExtension(true, false);
+        owner_.beginExtension(true, false);
         uiScreen_.establishAttributes();
         uiPin_.establishAttributes();
         uiToggle_.establishAttributes();
         uiEnable_?.establishAttributes();
         
         if (settings_.promptPolling) {
-          base_.pollingExtension();
+          owner_.pollingExtension();
         }
         addAttributes?.Invoke();
-        base_.endExtension(func);
+        owner_.endExtension(func);
       }
       catch (Exception e) {
-        onException?.Invoke("SDKDevice".Secure() + ": " + UIScreen.Name + " Establish failed.", e);
+        onException?.Invoke("SDKDevice".Secure() + ": " + Device.Name + " Establish failed.", e);
       }
     }
     public void RetrieveAttributes() {
-      onConsole?.Invoke("SDKDevice".Secure() + ": " + UIScreen.Name + " Retrieve attributes.");
+      onConsole?.Invoke("SDKDevice".Secure() + ": " + Device.Name + " Retrieve attributes.");
       uiPin_?.retrieveAttributes();
       settings_.hasPin = uiPin_?.hasPinCode ?? false;
       uiScreen_?.retrieveAttributes();
@@ -238,12 +238,12 @@ namespace SOLNOTEC.SDK.Device {
     }
     public void establishProperties() {
       try {
-        onConsole?.Invoke("SDKDevice".Secure() + ": " + UIScreen.Name + ": Establish properties.");
-        base_.Base.establishPropertiesUI();
-        base_.Base.establishPropertiesMain();
+        onConsole?.Invoke("SDKDevice".Secure() + ": " + Device.Name + ": Establish properties.");
+        owner_.Base.establishPropertiesUI();
+        owner_.Base.establishPropertiesMain();
         foreach (string name in new[] { CPLLCSDKConstantsRequired.PROPERTY_NAME_UI, CPLLCSDKConstantsRequired.PROPERTY_NAME_ICON, CPLLCSDKConstantsRequired.PROPERTY_NAME_CONTROL_BUTTON_FEEDBACK, CPLLCSDKConstantsRequired.PROPERTY_NAME_FEEDBACK_BUTTON, CPLLCSDKConstantsRequired.PROPERTY_NAME_CONTROL_COVER_TYPE })
-          base_.Properties[name] = new SOLNOTECProperty<string>(base_, name, null, null, null, null, false, true, false, null, null);
-        base_.Properties[CPLLCSDKConstantsRequired.PROPERTY_NAME_LICENSED] = new SOLNOTECProperty<bool>(base_, CPLLCSDKConstantsRequired.PROPERTY_NAME_LICENSED, null, null, null, null, false, true, false, null, null) {
+          owner_.Properties[name] = new SOLNOTECProperty<string>(owner_, name, null, null, null, null, false, true, false, null, null);
+        owner_.Properties[CPLLCSDKConstantsRequired.PROPERTY_NAME_LICENSED] = new SOLNOTECProperty<bool>(owner_, CPLLCSDKConstantsRequired.PROPERTY_NAME_LICENSED, null, null, null, null, false, true, false, null, null) {
           Value = true
         };
         uiEnable_?.establishProperties();
@@ -251,18 +251,18 @@ namespace SOLNOTEC.SDK.Device {
         uiToggle_?.establishProperties();
       }
       catch (Exception e) {
-        onException?.Invoke("SDKDevice".Secure() + ": " + UIScreen.Name + ": Establish properties.", e);
+        onException?.Invoke("SDKDevice".Secure() + ": " + Device.Name + ": Establish properties.", e);
       }
     }
     public void establishActions() {
-      onConsole?.Invoke("SDKDevice".Secure() + ": " + UIScreen.Name + ": Establish actions.");
+      onConsole?.Invoke("SDKDevice".Secure() + ": " + Device.Name + ": Establish actions.");
       uiEnable_?.establishActions();
       uiPin_?.establishActions();
       uiToggle_?.establishActions();
     }
     public void establishEvents() {
       try {
-        onConsole?.Invoke("SDKDevice".Secure() + ": " + UIScreen.Name + ": Establish events.");
+        onConsole?.Invoke("SDKDevice".Secure() + ": " + Device.Name + ": Establish events.");
         uiEnable_?.establishEvents();
         uiPin_?.establishEvents();
         if (!settings_.hasEvents) {
@@ -271,35 +271,35 @@ namespace SOLNOTEC.SDK.Device {
         uiToggle_?.establishEvents();
       }
       catch (Exception e) {
-        onException?.Invoke("SDKDevice".Secure() + ": " + UIScreen.Name + ": Establish events.", e);
+        onException?.Invoke("SDKDevice".Secure() + ": " + Device.Name + ": Establish events.", e);
       }
     }
     public void handleInitialization() {
       try {
-        onConsole?.Invoke("SDKDevice".Secure() + ": " + UIScreen.Name + ": Handle Initialize.");
-        base_.startPolling();
+        onConsole?.Invoke("SDKDevice".Secure() + ": " + Device.Name + ": Handle Initialize.");
+        owner_.startPolling();
       }
       catch (Exception e) {
-        onException?.Invoke("SDKDevice".Secure() + ": " + UIScreen.Name + ": Handle Initialize.", e);
+        onException?.Invoke("SDKDevice".Secure() + ": " + Device.Name + ": Handle Initialize.", e);
       }
     }
     public void enableDisableUI(bool state) {
-      onConsole?.Invoke("SDKDevice".Secure() + ": " + UIScreen.Name + ": Enable/Disable UI.");
-      string uv = state ? uiHeader() : uiClosed();
+      onConsole?.Invoke("SDKDevice".Secure() + ": " + Device.Name + ": Enable/Disable UI.");
+      string ui = state ? uiHeader() : uiClosed();
       string icon = state ? string.Empty : CPLLCSDKConstantsRequired.PROPERTY_VALUE_OFF;
       string fb = state ? uiToggle_.getFB() : "Disabled";
-      using (base_.Base.PropertyChangeTracker.StartBatchedUpdate(false)) {
-        (base_.Properties[CPLLCSDKConstantsRequired.PROPERTY_NAME_UI] as SOLNOTECProperty<string>).Value = uv;
-        (base_.Properties[CPLLCSDKConstantsRequired.PROPERTY_NAME_ICON] as SOLNOTECProperty<string>).Value = icon;
-        (base_.Properties[CPLLCSDKConstantsRequired.PROPERTY_NAME_CONTROL_BUTTON_FEEDBACK] as SOLNOTECProperty<string>).Value = fb;
-        (base_.Properties[CPLLCSDKConstantsRequired.PROPERTY_NAME_FEEDBACK_BUTTON] as SOLNOTECProperty<string>).Value = fb;
+      using (owner_.Base.PropertyChangeTracker.StartBatchedUpdate(false)) {
+        (owner_.Properties[CPLLCSDKConstantsRequired.PROPERTY_NAME_UI] as SOLNOTECProperty<string>).Value = ui;
+        (owner_.Properties[CPLLCSDKConstantsRequired.PROPERTY_NAME_ICON] as SOLNOTECProperty<string>).Value = icon;
+        (owner_.Properties[CPLLCSDKConstantsRequired.PROPERTY_NAME_CONTROL_BUTTON_FEEDBACK] as SOLNOTECProperty<string>).Value = fb;
+        (owner_.Properties[CPLLCSDKConstantsRequired.PROPERTY_NAME_FEEDBACK_BUTTON] as SOLNOTECProperty<string>).Value = fb;
       }
 
-      onConsole?.Invoke("SDKDevice".Secure() + ": " + " UI: " + uv + ": End.");
+      onConsole?.Invoke("SDKDevice".Secure() + ": " + " UI: " + ui + ": End.");
     }
 
     private string uiHeader() {
-      onConsole?.Invoke(string.Format("{0}: {1} UI: {2}, {3}, {4}, {5}, {6}.", "CPLLCSDKDevice".Secure(), UIScreen.Name,
+      onConsole?.Invoke(string.Format("{0}: {1} UI: {2}, {3}, {4}, {5}, {6}.", "CPLLCSDKDevice".Secure(), Device.Name,
         settings_.hasHome, settings_.hasRoom, settings_.hasClick, settings_.hasTileOnly, settings_.hasPin));
       return CPLLCSDKUIX.uiHeader(settings_.hasHome, settings_.hasRoom, settings_.hasClick, settings_.hasTileOnly, settings_.hasPin) +
         CPLLCSDKUIX.uiPageBegin("pian_rel_control_page", true) +
@@ -312,7 +312,7 @@ namespace SOLNOTEC.SDK.Device {
     }
 
     private string uiClosed() {
-      onConsole?.Invoke("SDKDevice".Secure() + ": " + UIScreen.Name + " UI: Closed.");
+      onConsole?.Invoke("SDKDevice".Secure() + ": " + Device.Name + " UI: Closed.");
       return CPLLCSDKUIX.uiHeader(settings_.hasHome, settings_.hasRoom) +
         CPLLCSDKUIX.uiPageBegin("pian_rel_control_page", true) +
         CPLLCSDKUIX.uiPageEnd() +
@@ -321,12 +321,12 @@ namespace SOLNOTEC.SDK.Device {
 
     public void update() {
       try {
-        onConsole?.Invoke("SDKDevice".Secure() + ": " + UIScreen.Name + ": Update = " + UIScreen.isOn.ToString() + ".");
-        uiToggle_?.setValue(UIScreen.isOn);
+        onConsole?.Invoke("SDKDevice".Secure() + ": " + Device.Name + ": Update = " + Device.isOn.ToString() + ".");
+        uiToggle_?.setValue(Device.isOn);
         updateUI();
       }
       catch (Exception e) {
-        onException?.Invoke("SDKDevice".Secure() + ": " + UIScreen.Name + " Update failed.", e);
+        onException?.Invoke("SDKDevice".Secure() + ": " + Device.Name + " Update failed.", e);
       }
     }
 
@@ -335,39 +335,39 @@ namespace SOLNOTEC.SDK.Device {
     /// configuration restore is actually writing the properties prior to getting to this point.
     /// </summary>
     public void updateUIInitialize() {
-      onConsole?.Invoke("SDKDevice".Secure() + ": " + UIScreen.Name + " UI: icon = " + settings_.iconClose + "/" + settings_.uiClose);
-      onConsole?.Invoke("SDKDevice".Secure() + ": " + UIScreen.Name + " UI: icon = " + settings_.iconOpen + "/" + settings_.uiOpen);
-      using (base_.Base.PropertyChangeTracker.StartBatchedUpdate(false)) {
-        (base_.Properties[CPLLCSDKConstantsRequired.PROPERTY_NAME_CONTROL_COVER_TYPE] as SOLNOTECProperty<string>).Value = settings_.coverType;
+      onConsole?.Invoke("SDKDevice".Secure() + ": " + Device.Name + " UI: icon = " + settings_.iconClose + "/" + settings_.uiClose);
+      onConsole?.Invoke("SDKDevice".Secure() + ": " + Device.Name + " UI: icon = " + settings_.iconOpen + "/" + settings_.uiOpen);
+      using (owner_.Base.PropertyChangeTracker.StartBatchedUpdate(false)) {
+        (owner_.Properties[CPLLCSDKConstantsRequired.PROPERTY_NAME_CONTROL_COVER_TYPE] as SOLNOTECProperty<string>).Value = settings_.coverType;
         uiEnable_?.initializeUI();
         uiPin_?.initializeUI();
         uiToggle_?.initializeUI();
       }
-      base_.isInitialized = true;
+      owner_.isInitialized = true;
     }
     public void updateUI() {
       try {
         onConsole?.Invoke(string.Format("{0}: {1}: Update UI. has error = {2}, initializing = {3}, licensed = {4}, enabled = {5}, is on = {6}.",
-          "CPLLCSDKDevice".Secure(), UIScreen.Name, base_.Base._hasError, base_.initializing, base_.isLicensed, base_.isEnabled, UIScreen.isOn));
-        if (base_.Base._hasError || base_.initializing || !base_.isLicensed) {
+          "CPLLCSDKDevice".Secure(), Device.Name, owner_.Base._hasError, owner_.initializing, owner_.isLicensed, owner_.isEnabled, Device.isOn));
+        if (owner_.Base._hasError || owner_.initializing || !owner_.isLicensed) {
           return;
         }
-        if (!base_.isInitialized) {
+        if (!owner_.isInitialized) {
           updateUIInitialize();
         }
 
-        onConsole?.Invoke("SDKDevice".Secure() + ": " + UIScreen.Name + " UI: Close feedback = " + settings_.uiCloseFeedback + "/" + settings_.uiOpenFeedback);
-        using (base_.Base.PropertyChangeTracker.StartBatchedUpdate(false)) {
+        onConsole?.Invoke("SDKDevice".Secure() + ": " + Device.Name + " UI: Close feedback = " + settings_.uiCloseFeedback + "/" + settings_.uiOpenFeedback);
+        using (owner_.Base.PropertyChangeTracker.StartBatchedUpdate(false)) {
           uiPin_?.updateUI(true, true);
           uiToggle_?.updateUI(true, true);
         }
       }
       catch (Exception e) {
-        onException?.Invoke("SDKDevice".Secure() + ": " + UIScreen.Name + " Update UI failed.", e);
+        onException?.Invoke("SDKDevice".Secure() + ": " + Device.Name + " Update UI failed.", e);
       }
     }
     void onEnableValueChanged(bool b) {
-      onConsole?.Invoke("SDKDevice".Secure() + ": " + UIScreen.Name + ": Enable/Disable value changed, " + b + ".");
+      onConsole?.Invoke("SDKDevice".Secure() + ": " + Device.Name + ": Enable/Disable value changed, " + b + ".");
       enableDisableUI(b);
     }
 
@@ -376,7 +376,7 @@ namespace SOLNOTEC.SDK.Device {
      * @brief A simple PIN locked event back from UI PIN extension to update the UI
      */
     void onPinLocked() {
-      onConsole?.Invoke("SDKDevice".Secure() + ": " + UIScreen.Name + ": onPinLocked book me ;).");
+      onConsole?.Invoke("SDKDevice".Secure() + ": " + Device.Name + ": onPinLocked book me ;).");
       settings_.hasPin = uiPin_.hasPinCode;
       if (!settings_.hasClose && !settings_.hasOpen) {
         uiToggle_.Value = true;
@@ -389,8 +389,8 @@ namespace SOLNOTEC.SDK.Device {
      * @brief A simple PIN unlocked event back from UI PIN extension to update the UI
      */
     void onPinUnLocked() {
-      onConsole?.Invoke("SDKDevice".Secure() + ": " + UIScreen.Name + ": onPinUnLocked.");
-      (base_.Properties[CPLLCSDKConstantsRequired.PROPERTY_NAME_FEEDBACK_BUTTON] as SOLNOTECProperty<string>).Value = uiToggle_.getLabel();
+      onConsole?.Invoke("SDKDevice".Secure() + ": " + Device.Name + ": onPinUnLocked.");
+      (owner_.Properties[CPLLCSDKConstantsRequired.PROPERTY_NAME_FEEDBACK_BUTTON] as SOLNOTECProperty<string>).Value = uiToggle_.getLabel();
       settings_.hasPin = uiPin_.hasPinCode;
       if (!settings_.hasClose && !settings_.hasOpen) {
         uiToggle_.Value = false;
@@ -414,11 +414,11 @@ namespace SOLNOTEC.SDK.Device {
      * @param fb Feedback value
      */
     void onToggleStateChanged(string state, string fb) {
-      onConsole?.Invoke(string.Format("{0}: {1}: Toggle state changed, device is {2}.", "CPLLCSDKDevice".Secure(), UIScreen.Name, settings_.isDevice));
-      using (base_.Base.PropertyChangeTracker.StartBatchedUpdate(false)) {
-        (base_.Properties[CPLLCSDKConstantsRequired.PROPERTY_NAME_CONTROL_BUTTON] as SOLNOTECProperty<string>).Value = state;
-        (base_.Properties[CPLLCSDKConstantsRequired.PROPERTY_NAME_CONTROL_BUTTON_FEEDBACK] as SOLNOTECProperty<string>).Value = fb;
-        (base_.Properties[CPLLCSDKConstantsRequired.PROPERTY_NAME_FEEDBACK_BUTTON] as SOLNOTECProperty<string>).Value = fb;
+      onConsole?.Invoke(string.Format("{0}: {1}: Toggle state changed, device is {2}.", "CPLLCSDKDevice".Secure(), Device.Name, settings_.isDevice));
+      using (owner_.Base.PropertyChangeTracker.StartBatchedUpdate(false)) {
+        (owner_.Properties[CPLLCSDKConstantsRequired.PROPERTY_NAME_CONTROL_BUTTON] as SOLNOTECProperty<string>).Value = state;
+        (owner_.Properties[CPLLCSDKConstantsRequired.PROPERTY_NAME_CONTROL_BUTTON_FEEDBACK] as SOLNOTECProperty<string>).Value = fb;
+        (owner_.Properties[CPLLCSDKConstantsRequired.PROPERTY_NAME_FEEDBACK_BUTTON] as SOLNOTECProperty<string>).Value = fb;
       }
     }
 
@@ -428,15 +428,15 @@ namespace SOLNOTEC.SDK.Device {
      * @param b The value
      */
     void onToggleValueChanged(bool b) {
-      onConsole?.Invoke(string.Format("{0}: {1}: Toggle value changed {2}, device is {3}.", "CPLLCSDKDevice".Secure(), UIScreen.Name, b, settings_.isDevice));
+      onConsole?.Invoke(string.Format("{0}: {1}: Toggle value changed {2}, device is {3}.", "CPLLCSDKDevice".Secure(), Device.Name, b, settings_.isDevice));
       if (!settings_.isDevice) {
         return;
       }
       if (b) {
-        UIScreen.setClose();
+        Device.setClose();
       }
       else {
-        UIScreen.setOpen();
+        Device.setOpen();
       }
     }
   }
