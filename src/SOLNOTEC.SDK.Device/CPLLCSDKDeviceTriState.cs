@@ -55,7 +55,7 @@ namespace SOLNOTEC.SDK.Device {
 
         private Action<string> _onConsole;
         public Action<string> onConsole {
-            get { return (ownerEntity?.isTesting ?? true) ? _onConsole : (Action<string>)null; }
+            get { return (ownerEntity?.isTesting ?? true) ? _onConsole : null; }
             set { _onConsole = value; }
         }
         public Action<string, Exception> onException;
@@ -195,7 +195,7 @@ namespace SOLNOTEC.SDK.Device {
             string ui = (state) ? SOLNOTEC_UI() : SOLNOTEC_UI_disabled();
             string uiStatus = (state) ? string.Empty : SDKExtensionProperties._prop_UI_BODY_DISABLED;
             string uiFB = (state) ? extTriState.getFB() : SDKExtensionProperties._prop_UI_MOVE_START;
-            using (var c = ((BaseDriverEntity)ownerEntity.Base).PropertyChangeTracker.StartBatchedUpdate(false)) {
+            using (var c = ownerEntity.Base.PropertyChangeTracker.StartBatchedUpdate(false)) {
                 ((SOLNOTECProperty<string>)ownerEntity.Properties[SDKExtensionProperties._prop_UI]).Value = ui;
                 ((SOLNOTECProperty<string>)ownerEntity.Properties[SDKExtensionProperties._prop_UI_DISABLED]).Value = uiStatus;
                 ((SOLNOTECProperty<string>)ownerEntity.Properties[SDKExtensionProperties._prop_UI_FB]).Value = uiFB;
@@ -240,7 +240,7 @@ namespace SOLNOTEC.SDK.Device {
                 onConsole($"{_name} - updateUIInitialize - \r\nFB={settings.iconClose}, UI={settings.uiClose}");
                 onConsole($"{_name} - updateUIInitialize - \r\nFB={settings.iconOpen}, UI={settings.uiOpen}");
             }
-            using (var b = ((BaseDriverEntity)ownerEntity.Base).PropertyChangeTracker.StartBatchedUpdate(false)) {
+            using (var b = ownerEntity.Base.PropertyChangeTracker.StartBatchedUpdate(false)) {
                 ((SOLNOTECProperty<string>)ownerEntity.Properties[SDKExtensionProperties._prop_UI_CoverValue]).Value = settings.coverType;
                 extEnableDisable?.initializeUI();
                 extTriState?.initializeUI();
@@ -258,7 +258,7 @@ namespace SOLNOTEC.SDK.Device {
                     updateUIInitialize();
                 }
                 if (onConsole != null) { onConsole($"{_name} - updateUI - \r\nFB={settings.uiCloseFeedback}, UI={settings.uiOpenFeedback}"); }
-                using (var c = ((BaseDriverEntity)ownerEntity.Base).PropertyChangeTracker.StartBatchedUpdate(false)) {
+                using (var c = ownerEntity.Base.PropertyChangeTracker.StartBatchedUpdate(false)) {
                     extPinCode?.updateUI(true, true);
                     extTriState?.updateUI(true, true);
                 }
@@ -290,13 +290,13 @@ namespace SOLNOTEC.SDK.Device {
             if (!edTriState.hasStop) { return; }
             if (settings.isDevice) { edTriState?.setStop(); }
         }
-        private void wssRensaNo_StateChanged(string newValue, string oldValue) {
-            if (onConsole != null) { onConsole($"{Hdr} - {edTriState.Name} - wssRensaNo_StateChanged - new={newValue}, old={oldValue}, isDevice={settings.isDevice}, cValue={extTriState.Value}"); }
-            using (var b = ((BaseDriverEntity)ownerEntity.Base).PropertyChangeTracker.StartBatchedUpdate(false)) {
+        private void wssRensaNo_StateChanged(string icon, string fb) {
+            if (onConsole != null) { onConsole($"{Hdr} - {edTriState.Name} - wssRensaNo_StateChanged - new={icon}, old={fb}, isDevice={settings.isDevice}, cValue={extTriState.Value}"); }
+            using (var b = ownerEntity.Base.PropertyChangeTracker.StartBatchedUpdate(false)) {
 
-                ((SOLNOTECProperty<string>)ownerEntity.Properties[SDKExtensionProperties._prop_UI_MOVE]).Value = newValue;
-                ((SOLNOTECProperty<string>)ownerEntity.Properties[SDKExtensionProperties._prop_UI_FB]).Value = oldValue;
-                ((SOLNOTECProperty<string>)ownerEntity.Properties[SDKExtensionProperties._prop_FB]).Value = oldValue;
+                ((SOLNOTECProperty<string>)ownerEntity.Properties[SDKExtensionProperties._prop_UI_MOVE]).Value = icon;
+                ((SOLNOTECProperty<string>)ownerEntity.Properties[SDKExtensionProperties._prop_UI_FB]).Value = fb;
+                ((SOLNOTECProperty<string>)ownerEntity.Properties[SDKExtensionProperties._prop_FB]).Value = fb;
 
             }
         }
