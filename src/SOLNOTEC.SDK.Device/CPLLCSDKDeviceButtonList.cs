@@ -170,7 +170,7 @@ namespace SOLNOTEC.SDK.Device
           ICPLLCOwner owner,
           SOLNOTECListButtonsDevice device,
           string item,
-          int number = 10)
+          int number = CPLLCSDKExtensionUIButtonList.cMaximum)
         {
             if (string.IsNullOrWhiteSpace(item))
             {
@@ -453,24 +453,24 @@ namespace SOLNOTEC.SDK.Device
 
         private void processPlatformValues()
         {
-            string text1 = _list?.getIcon();
-            string text2 = _list?.getLabel();
-            if (string.IsNullOrEmpty(text1))
+            string icon = _list?.getIcon();
+            string label = _list?.getLabel();
+            if (string.IsNullOrEmpty(icon))
             {
-                text1 = Icon;
+                icon = Icon;
             }
 
-            if (string.IsNullOrEmpty(text2))
+            if (string.IsNullOrEmpty(label))
             {
-                text2 = Label;
+                label = Label;
             }
 
-            onConsole?.Invoke($"{"at"} {Device.Name} -> processPlatformValues -> {text1} {text2}");
+            onConsole?.Invoke($"{"at"} {Device.Name} -> processPlatformValues -> {icon} {label}");
             using (Owner.Base.PropertyChangeTracker.StartBatchedUpdate())
             {
-                ((SOLNOTECProperty<string>)Owner.Properties["icon"]).Value = text1;
-                ((SOLNOTECProperty<string>)Owner.Properties["_label"]).Value = text2;
-                ((SOLNOTECProperty<string>)Owner.Properties["Label"]).Value = text2;
+                ((SOLNOTECProperty<string>)Owner.Properties["icon"]).Value = icon;
+                ((SOLNOTECProperty<string>)Owner.Properties["_label"]).Value = label;
+                ((SOLNOTECProperty<string>)Owner.Properties["Label"]).Value = label;
                 ((SOLNOTECProperty<string>)Owner.Properties["Title"]).Value = getTitle();
             }
         }
@@ -483,15 +483,15 @@ namespace SOLNOTEC.SDK.Device
         public void enableDisableUI(bool state)
         {
             onConsole?.Invoke($"{"at"} {Device.Name} -> enableDisableUI ( {state} )");
-            string str1 = state ? enableUI() : disableUI();
-            string str2 = state ? string.Empty : "process enable";
-            string str3 = state ? Label : "Not Available";
+            string ui = state ? enableUI() : disableUI();
+            string process = state ? string.Empty : "process enable";
+            string label = state ? Label : "Not Available";
             using (Owner.Base.PropertyChangeTracker.StartBatchedUpdate())
             {
-                ((SOLNOTECProperty<string>)Owner.Properties["ui"]).Value = str1;
-                ((SOLNOTECProperty<string>)Owner.Properties["Process"]).Value = str2;
-                ((SOLNOTECProperty<string>)Owner.Properties["_label"]).Value = str3;
-                ((SOLNOTECProperty<string>)Owner.Properties["Label"]).Value = str3;
+                ((SOLNOTECProperty<string>)Owner.Properties["ui"]).Value = ui;
+                ((SOLNOTECProperty<string>)Owner.Properties["Process"]).Value = process;
+                ((SOLNOTECProperty<string>)Owner.Properties["_label"]).Value = label;
+                ((SOLNOTECProperty<string>)Owner.Properties["Label"]).Value = label;
             }
 
             if (!state)
@@ -582,26 +582,26 @@ namespace SOLNOTEC.SDK.Device
             processPlatformValues();
         }
 
-        private void Buttons_onButtonPressed(int b)
+        private void Buttons_onButtonPressed(int index)
         {
-            onConsole?.Invoke($"{"at"} {Device.Name} -> Buttons_onButtonPressed {b}");
+            onConsole?.Invoke($"{"at"} {Device.Name} -> Buttons_onButtonPressed {index}");
             PinCode?.timerExtend();
-            onButtonPressed?.Invoke(b);
+            onButtonPressed?.Invoke(index);
         }
 
-        private void Buttons_onButtonRepeat(int b, int g)
+        private void Buttons_onButtonRepeat(int index, int times)
         {
-            onConsole?.Invoke($"{"at"} {Device.Name} -> Buttons_onButtonRepeat {b} {g}");
-            onButtonRepeat?.Invoke(b, g);
+            onConsole?.Invoke($"{"at"} {Device.Name} -> Buttons_onButtonRepeat {index} {times}");
+            onButtonRepeat?.Invoke(index, times);
         }
 
-        private void Buttons_onStateChanged(string b, string g)
+        private void Buttons_onStateChanged(string icon, string text)
         {
-            onConsole?.Invoke($"{"at"} {Device.Name} -> Buttons_onStateChanged {b} {g}");
+            onConsole?.Invoke($"{"at"} {Device.Name} -> Buttons_onStateChanged {icon} {text}");
             processPlatformValues();
         }
 
-        private void Next_onExecuted(string b, IDictionary<string, DriverEntityValue> g)
+        private void Next_onExecuted(string action, IDictionary<string, DriverEntityValue> parameters)
         {
             onConsole?.Invoke($"{"at"} {Device.Name} -> next {Settings.hasClick}");
 
