@@ -234,7 +234,7 @@ namespace SOLNOTEC.SDK.Device
           string item,
           int number)
         {
-            onConsole?.Invoke($"{"at"} {Device.Name} -> newList( {item} , {number} )");
+            onConsole?.Invoke($"at {Device.Name} -> newList( {item} , {number} )");
             return new CPLLCSDKExtensionUIButtonList(Owner, Settings.coverType, 100, item, number);
         }
 
@@ -251,7 +251,7 @@ namespace SOLNOTEC.SDK.Device
         {
             try
             {
-                onConsole?.Invoke($"{"at"} {Device.Name} -> Link {Settings.isTesting}");
+                onConsole?.Invoke($"at {Device.Name} -> Link {Settings.isTesting}");
 
                 if (EnableDisable != null)
                 {
@@ -289,7 +289,7 @@ namespace SOLNOTEC.SDK.Device
 
         public void licenseStateChanged(bool state)
         {
-            onConsole?.Invoke($"{"at"} {Device.Name} -> licenseStateChanged {state}");
+            onConsole?.Invoke($"at {Device.Name} -> licenseStateChanged {state}");
             ((SOLNOTECProperty<bool>)Owner.Properties["IsLicensed"]).Value = state;
         }
 
@@ -298,7 +298,7 @@ namespace SOLNOTEC.SDK.Device
         {
             try
             {
-                onConsole?.Invoke($"{"at"} {Device.Name} {Owner.isTesting} establishAttributes {Settings.hasUi}");
+                onConsole?.Invoke($"at {Device.Name} {Owner.isTesting} establishAttributes {Settings.hasUi}");
                 Owner.beginExtension(true);
                 Screen.establishAttributes();
                 PinCode.establishAttributes();
@@ -322,7 +322,7 @@ namespace SOLNOTEC.SDK.Device
 
         public void RetrieveAttributes()
         {
-            onConsole?.Invoke($"{"at"} {Device.Name} -> RetrieveAttributes");
+            onConsole?.Invoke($"at {Device.Name} -> RetrieveAttributes");
             PinCode?.retrieveAttributes();
             Settings.hasPin = PinCode?.hasPinCode ?? false;
             Screen?.retrieveAttributes();
@@ -351,7 +351,7 @@ namespace SOLNOTEC.SDK.Device
         {
             try
             {
-                onConsole?.Invoke($"{"at"} {Device.Name} -> establishProperties");
+                onConsole?.Invoke($"at {Device.Name} -> establishProperties");
                 Owner.Base.establishPropertiesUI();
                 Owner.Base.establishPropertiesMain();
                 foreach (string name in new[] { "_label", "Label", "Title", "Process" })
@@ -372,7 +372,7 @@ namespace SOLNOTEC.SDK.Device
 
         public void establishActions()
         {
-            onConsole?.Invoke($"{"at"} {Device.Name} -> establishActions");
+            onConsole?.Invoke($"at {Device.Name} -> establishActions");
             EnableDisable?.establishActions();
             PinCode?.establishActions();
             _list?.establishActions();
@@ -381,19 +381,19 @@ namespace SOLNOTEC.SDK.Device
 
         public void setItems(IEnumerable<string[]> items)
         {
-            onConsole?.Invoke($"{"at"} {Device.Name} -> setItems");
+            onConsole?.Invoke($"at {Device.Name} -> setItems");
             _list?.setItems(items);
         }
 
         public void press(int index)
         {
-            onConsole?.Invoke($"{"at"} {Device.Name} -> press ({index})");
+            onConsole?.Invoke($"at {Device.Name} -> press ({index})");
             _list?.press(index);
         }
 
         public string[] getValues(int index)
         {
-            onConsole?.Invoke($"{"at"} {Device.Name} -> press ({index})");
+            onConsole?.Invoke($"at {Device.Name} -> press ({index})");
             List<string[]> values = _list?.Values;
             return values == null || index < 0 || index >= values.Count ? new string[0] : values[index];
         }
@@ -402,7 +402,7 @@ namespace SOLNOTEC.SDK.Device
         {
             try
             {
-                onConsole?.Invoke($"{"at"} {Device.Name} -> establishEvents");
+                onConsole?.Invoke($"at {Device.Name} -> establishEvents");
                 EnableDisable?.establishEvents();
                 PinCode?.establishEvents();
 
@@ -423,7 +423,7 @@ namespace SOLNOTEC.SDK.Device
         {
             try
             {
-                onConsole?.Invoke($"{"at"} {Device.Name} -> handleInitialization");
+                onConsole?.Invoke($"at {Device.Name} -> handleInitialization");
                 processPlatformValues();
                 handleRoomRestore();
             }
@@ -435,7 +435,7 @@ namespace SOLNOTEC.SDK.Device
 
         private void handleRoomRestore()
         {
-            onConsole?.Invoke($"{"at"} {Device.Name} -> handleRoomRestore -> {Settings.useSaveState} {RestoreStarted}");
+            onConsole?.Invoke($"at {Device.Name} -> handleRoomRestore -> {Settings.useSaveState} {RestoreStarted}");
             if (!Settings.useSaveState || RestoreStarted || _list == null)
             {
                 return;
@@ -447,7 +447,7 @@ namespace SOLNOTEC.SDK.Device
 
         private void handleRoomRestoreDelayed()
         {
-            onConsole?.Invoke($"{"at"} {Device.Name} -> handleRoomRestore2");
+            onConsole?.Invoke($"at {Device.Name} -> handleRoomRestore2");
             _list?.restore();
         }
 
@@ -465,7 +465,7 @@ namespace SOLNOTEC.SDK.Device
                 label = Label;
             }
 
-            onConsole?.Invoke($"{"at"} {Device.Name} -> processPlatformValues -> {icon} {label}");
+            onConsole?.Invoke($"at {Device.Name} -> processPlatformValues -> {icon} {label}");
             using (Owner.Base.PropertyChangeTracker.StartBatchedUpdate())
             {
                 ((SOLNOTECProperty<string>)Owner.Properties["icon"]).Value = icon;
@@ -482,7 +482,7 @@ namespace SOLNOTEC.SDK.Device
 
         public void enableDisableUI(bool state)
         {
-            onConsole?.Invoke($"{"at"} {Device.Name} -> enableDisableUI ( {state} )");
+            onConsole?.Invoke($"at {Device.Name} -> enableDisableUI ( {state} )");
             string ui = state ? enableUI() : disableUI();
             string process = state ? string.Empty : "process enable";
             string label = state ? Label : "Not Available";
@@ -504,25 +504,25 @@ namespace SOLNOTEC.SDK.Device
 
         private string enableUI()
         {
-            onConsole?.Invoke($"{"at"} {Device.Name} -> enableUI {Settings.hasHome} {Settings.hasRoom} {Settings.hasClick} {Settings.hasTileOnly} {Settings.hasPin}");
+            onConsole?.Invoke($"at {Device.Name} -> enableUI {Settings.hasHome} {Settings.hasRoom} {Settings.hasClick} {Settings.hasTileOnly} {Settings.hasPin}");
             return CPLLCSDKUIX.uiHeader(Settings.hasHome, Settings.hasRoom, Settings.hasClick, Settings.hasTileOnly, Settings.hasPin) + CPLLCSDKUIX.uiPageBegin("macroPower", true) + PinCode?.createUI(15) + CPLLCSDKUIX.uiControlGroupBegin("macroProcess", 12) + _list?.createUI(15) + CPLLCSDKUIX.uiControlGroupEnd(12) + CPLLCSDKUIX.uiPageEnd() + CPLLCSDKUIX.uiFooter();
         }
 
         private string disableUI()
         {
-            onConsole?.Invoke($"{"at"} {Device.Name} -> enableUI");
+            onConsole?.Invoke($"at {Device.Name} -> enableUI");
             return CPLLCSDKUIX.uiHeader(Settings.hasHome, Settings.hasRoom) + CPLLCSDKUIX.uiPageBegin("macroPower", true) + CPLLCSDKUIX.uiPageEnd() + CPLLCSDKUIX.uiFooter();
         }
 
         public void update()
         {
-            onConsole?.Invoke($"{"at"} {Device.Name} -> Update");
+            onConsole?.Invoke($"at {Device.Name} -> Update");
             updateUI();
         }
 
         public void updateUIInitialize()
         {
-            onConsole?.Invoke($"{"at"} {Device.Name} -> updateUIInitialize {Settings.uiTitle}");
+            onConsole?.Invoke($"at {Device.Name} -> updateUIInitialize {Settings.uiTitle}");
 
             using (Owner.Base.PropertyChangeTracker.StartBatchedUpdate())
             {
@@ -539,7 +539,7 @@ namespace SOLNOTEC.SDK.Device
         {
             try
             {
-                onConsole?.Invoke($"{"at"} {Device.Name} -> updateUI {Owner.Base._hasError} {Owner.initializing} {Owner.isLicensed} {Owner.isEnabled}");
+                onConsole?.Invoke($"at {Device.Name} -> updateUI {Owner.Base._hasError} {Owner.initializing} {Owner.isLicensed} {Owner.isEnabled}");
 
                 if (Owner.Base._hasError || Owner.initializing || !Owner.isLicensed)
                 {
@@ -564,46 +564,46 @@ namespace SOLNOTEC.SDK.Device
 
         private void EnableDisable_onValueChanged(bool b)
         {
-            onConsole?.Invoke($"{"at"} {Device.Name} -> enableDisable_onValueChanged {b}");
+            onConsole?.Invoke($"at {Device.Name} -> enableDisable_onValueChanged {b}");
             enableDisableUI(b);
         }
 
         private void PinCode_onPinLocked()
         {
-            onConsole?.Invoke($"{"at"} {Device.Name} -> CPLLCSDKDeviceButtonList_onPinLocked");
+            onConsole?.Invoke($"at {Device.Name} -> CPLLCSDKDeviceButtonList_onPinLocked");
             Settings.hasPin = PinCode.hasPinCode;
             processPlatformValues();
         }
 
         private void PinCode_onPinUnLocked()
         {
-            onConsole?.Invoke($"{"at"} {Device.Name} -> CPLLCSDKDeviceButtonList_onPinUnLocked");
+            onConsole?.Invoke($"at {Device.Name} -> CPLLCSDKDeviceButtonList_onPinUnLocked");
             Settings.hasPin = PinCode.hasPinCode;
             processPlatformValues();
         }
 
         private void Buttons_onButtonPressed(int index)
         {
-            onConsole?.Invoke($"{"at"} {Device.Name} -> Buttons_onButtonPressed {index}");
+            onConsole?.Invoke($"at {Device.Name} -> Buttons_onButtonPressed {index}");
             PinCode?.timerExtend();
             onButtonPressed?.Invoke(index);
         }
 
         private void Buttons_onButtonRepeat(int index, int times)
         {
-            onConsole?.Invoke($"{"at"} {Device.Name} -> Buttons_onButtonRepeat {index} {times}");
+            onConsole?.Invoke($"at {Device.Name} -> Buttons_onButtonRepeat {index} {times}");
             onButtonRepeat?.Invoke(index, times);
         }
 
         private void Buttons_onStateChanged(string icon, string text)
         {
-            onConsole?.Invoke($"{"at"} {Device.Name} -> Buttons_onStateChanged {icon} {text}");
+            onConsole?.Invoke($"at {Device.Name} -> Buttons_onStateChanged {icon} {text}");
             processPlatformValues();
         }
 
         private void Next_onExecuted(string action, IDictionary<string, DriverEntityValue> parameters)
         {
-            onConsole?.Invoke($"{"at"} {Device.Name} -> next {Settings.hasClick}");
+            onConsole?.Invoke($"at {Device.Name} -> next {Settings.hasClick}");
 
             if (!Settings.hasClick)
             {
