@@ -272,9 +272,7 @@ namespace SOLNOTEC.SDK.Device
 
             this.Owner.Actions[StringTable.Get(1592899679)] = new SOLNOTECAction(this.Owner, StringTable.Get(1592899679), null);
 
-            SOLNOTECAction sendActionSetLock = this.Owner.Actions[StringTable.Get(1592899679)];
-
-            sendActionSetLock.onConsole += this._onConsole;
+            this.Owner.Actions[StringTable.Get(1592899679)].onConsole += this._onConsole;
             this.Owner.Actions[StringTable.Get(1592899679)].onException += this.onException;
 
             this.Owner.Actions[StringTable.Get(1592899679)].AddReturn<LockErrorCode>(null);
@@ -285,9 +283,7 @@ namespace SOLNOTEC.SDK.Device
 
             this.Owner.Actions[StringTable.Get(1592899759)] = new SOLNOTECAction(this.Owner, StringTable.Get(1592899759), null);
 
-            SOLNOTECAction sendActionSetUnlock = this.Owner.Actions[StringTable.Get(1592899759)];
-
-            sendActionSetUnlock.onConsole += this._onConsole;
+            this.Owner.Actions[StringTable.Get(1592899759)].onConsole += this._onConsole;
             this.Owner.Actions[StringTable.Get(1592899759)].onException += this.onException;
 
             this.Owner.Actions[StringTable.Get(1592899759)].AddReturn<LockErrorCode>(null);
@@ -471,7 +467,7 @@ namespace SOLNOTEC.SDK.Device
             }
         }
 
-        private void OnLock(string a, IDictionary<string, DriverEntityValue> parameters)
+        private void OnLock(string action, IDictionary<string, DriverEntityValue> parameters)
         {
             this.onConsole?.Invoke(obj: StringTable.Get(1592899285) + this.Device.Name + StringTable.Get(1592900130));
 
@@ -482,7 +478,7 @@ namespace SOLNOTEC.SDK.Device
             this.StartMoveTimer();
         }
 
-        private void OnUnlock(string a, IDictionary<string, DriverEntityValue> parameters)
+        private void OnUnlock(string action, IDictionary<string, DriverEntityValue> parameters)
         {
             this.onConsole?.Invoke(obj: StringTable.Get(1592899285) + this.Device.Name + StringTable.Get(1592900144));
 
@@ -493,7 +489,7 @@ namespace SOLNOTEC.SDK.Device
             this.StartMoveTimer();
         }
 
-        private void OnSetAutoLock(string a, IDictionary<string, DriverEntityValue> parameters)
+        private void OnSetAutoLock(string action, IDictionary<string, DriverEntityValue> parameters)
         {
             this.onConsole?.Invoke(obj: StringTable.Get(1592899285) + this.Device.Name + StringTable.Get(1592900100));
 
@@ -504,7 +500,7 @@ namespace SOLNOTEC.SDK.Device
             this.Owner.Actions[StringTable.Get(1592899773)].returnedValue = LockErrorCode.None;
         }
 
-        private void OnSetAutoLockTime(string a, IDictionary<string, DriverEntityValue> parameters)
+        private void OnSetAutoLockTime(string action, IDictionary<string, DriverEntityValue> parameters)
         {
             this.onConsole?.Invoke(obj: StringTable.Get(1592899285) + this.Device.Name + StringTable.Get(1592900205));
 
@@ -515,7 +511,7 @@ namespace SOLNOTEC.SDK.Device
             this.Owner.Actions[StringTable.Get(1592899729)].returnedValue = LockErrorCode.None;
         }
 
-        private void OnSetPrivacyMode(string a, IDictionary<string, DriverEntityValue> parameters)
+        private void OnSetPrivacyMode(string action, IDictionary<string, DriverEntityValue> parameters)
         {
             this.onConsole?.Invoke(obj: StringTable.Get(1592899285) + this.Device.Name + StringTable.Get(1592900175));
 
@@ -526,7 +522,7 @@ namespace SOLNOTEC.SDK.Device
             this.Owner.Actions[StringTable.Get(1592899803)].returnedValue = LockErrorCode.None;
         }
 
-        private void OnSetPinCode(string a, IDictionary<string, DriverEntityValue> parameters)
+        private void OnSetPinCode(string action, IDictionary<string, DriverEntityValue> parameters)
         {
             this.onConsole?.Invoke(obj: StringTable.Get(1592899285) + this.Device.Name + StringTable.Get(1592900267));
 
@@ -537,7 +533,7 @@ namespace SOLNOTEC.SDK.Device
             this.Owner.Actions[StringTable.Get(1592899873)].returnedValue = LockErrorCode.None;
         }
 
-        private void OnSetVolume(string a, IDictionary<string, DriverEntityValue> parameters)
+        private void OnSetVolume(string action, IDictionary<string, DriverEntityValue> parameters)
         {
             this.onConsole?.Invoke(obj: StringTable.Get(1592899285) + this.Device.Name + StringTable.Get(1592900226));
 
