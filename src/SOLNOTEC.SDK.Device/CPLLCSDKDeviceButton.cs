@@ -316,14 +316,14 @@ namespace SOLNOTEC.SDK.Device
             }
         }
 
-        private void uiEnableDisable_onValueChanged(bool obj)
+        private void uiEnableDisable_onValueChanged(bool state)
         {
-            onConsole?.Invoke("CPLLCSDKDeviceButton(" + Device.Name + ") - " + $"{nameof(uiEnableDisable_onValueChanged)}(" + obj + ")");
+            onConsole?.Invoke("CPLLCSDKDeviceButton(" + Device.Name + ") - " + $"{nameof(uiEnableDisable_onValueChanged)}(" + state + ")");
 
-            enableDisableUI(obj);
+            enableDisableUI(state);
         }
 
-        private void TriggerUI_onExecuted(string arg1, IDictionary<string, DriverEntityValue> dictionary)
+        private void TriggerUI_onExecuted(string action, IDictionary<string, DriverEntityValue> parameters)
         {
             onConsole?.Invoke("CPLLCSDKDeviceButton(" + Device.Name + ") - " + $"{nameof(TriggerUI_onExecuted)}");
 
