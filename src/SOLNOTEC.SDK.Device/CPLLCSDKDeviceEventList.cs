@@ -382,14 +382,14 @@ namespace SOLNOTEC.SDK.Device
 
       void __customizeUI()
       {
-         string lST = string.IsNullOrEmpty(Last) ? SETTINGS().uiTitle : Last;      // Last State updated
+         string lastState = string.IsNullOrEmpty(Last) ? SETTINGS().uiTitle : Last;      // Last State updated
 
-         onConsole?.Invoke($"CPLLCSDKDeviceEventList::{DEVICE().Name}::__customizeUI() : UIChangeBoth='{UIChangeBoth}', Last='{lST}'");
+         onConsole?.Invoke($"CPLLCSDKDeviceEventList::{DEVICE().Name}::__customizeUI() : UIChangeBoth='{UIChangeBoth}', Last='{lastState}'");
          using (OWNER().Base.PropertyChangeTracker.StartBatchedUpdate())
          {
             OWNER().Properties[SOLNOTECDefinition.PropertyChangeIcon].Value = UIChangeBoth;
-            OWNER().Properties[SOLNOTECDefinition.PropertyChangeText].Value = lST;
-            OWNER().Properties[SOLNOTECDefinition.PropertyChangeLabel].Value = lST;
+            OWNER().Properties[SOLNOTECDefinition.PropertyChangeText].Value = lastState;
+            OWNER().Properties[SOLNOTECDefinition.PropertyChangeLabel].Value = lastState;
             OWNER().Properties[SOLNOTECDefinition.PropertyChangeSensorLabel].Value = SETTINGS().uiTitle;
          }
       }
@@ -398,16 +398,16 @@ namespace SOLNOTEC.SDK.Device
       {
          onConsole?.Invoke($"CPLLCSDKDeviceEventList::{DEVICE().Name}::enableDisableUI({state})");
 
-         string iXA = state ? this.__iconXA() : this.__iconXB();
-         string iQA = state ? string.Empty : "<b>Disabled</b>";
-         string iQB = state ? string.Empty : "Disabled";
+         string ui = state ? this.__iconXA() : this.__iconXB();
+         string footer = state ? string.Empty : "<b>Disabled</b>";
+         string text = state ? string.Empty : "Disabled";
 
          using (OWNER().Base.PropertyChangeTracker.StartBatchedUpdate())
          {
-            OWNER().Properties[SOLNOTECDefinition.PropertyChangeMainIcon].Value = iXA;
-            OWNER().Properties[SOLNOTECDefinition.PropertyChangeMainFooter].Value = iQA;
-            OWNER().Properties[SOLNOTECDefinition.PropertyChangeText].Value = iQB;
-            OWNER().Properties[SOLNOTECDefinition.PropertyChangeLabel].Value = iQB;
+            OWNER().Properties[SOLNOTECDefinition.PropertyChangeMainIcon].Value = ui;
+            OWNER().Properties[SOLNOTECDefinition.PropertyChangeMainFooter].Value = footer;
+            OWNER().Properties[SOLNOTECDefinition.PropertyChangeText].Value = text;
+            OWNER().Properties[SOLNOTECDefinition.PropertyChangeLabel].Value = text;
          }
 
          // Update the screen
