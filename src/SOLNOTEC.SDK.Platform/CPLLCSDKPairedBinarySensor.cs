@@ -93,7 +93,7 @@ namespace SOLNOTEC.SDK.Platform
         public override void updateDevice(SOLNOTECBaseDevice device)
         { // open updateDevice
             // capture the parent device
-            onConsole?.Invoke(kSEN + this.device.Name + kUPD);
+            onConsole?.Invoke(kTSSEN + this.device.Name + kUPD);
             this.device = (SOLNOTECRelayDevice)device;
         } // close updateDevice
 

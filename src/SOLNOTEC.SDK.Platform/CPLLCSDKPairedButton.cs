@@ -92,7 +92,7 @@ namespace SOLNOTEC.SDK.Platform
         public override void updateDevice(SOLNOTECBaseDevice device)
         { // open updateDevice
             // capture the parent device
-            onConsole?.Invoke(kDEV + this.device.Name + kUPD);
+            onConsole?.Invoke(kTSBUT + this.device.Name + kUPD);
             this.device = (SOLNOTECButtonDevice)device;
         } // close updateDevice
 
@@ -115,7 +115,7 @@ namespace SOLNOTEC.SDK.Platform
         public override void Trigger(string user)
         { // open Trigger
             // trigger the event source
-            onConsole?.Invoke(kDEV + device.Name + kTRIG + user);
+            onConsole?.Invoke(kTSBUT + device.Name + kTRIG + user);
             // update
             deviceButton.triggerEvent();
         } // close Trigger

@@ -94,7 +94,7 @@ namespace SOLNOTEC.SDK.Platform
         public override void updateDevice(SOLNOTECBaseDevice device)
         { // open updateDevice
             // capture the parent device
-            onConsole?.Invoke(kLST + this.device.Name + kUPD);
+            onConsole?.Invoke(kTSLST + this.device.Name + kUPD);
             this.device = (SOLNOTECListButtonsDevice)device;
         } // close updateDevice
 

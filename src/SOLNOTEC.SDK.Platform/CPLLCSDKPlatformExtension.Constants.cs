@@ -29,9 +29,6 @@ namespace SOLNOTEC.SDK.Platform
         protected const string kTSSEN = "BinarySensor: ";
         protected const string kTSBUT = "Button: ";
         protected const string kTSLST = "ButtonList: ";
-        protected const string kSEN = kTSSEN;
-        protected const string kDEV = kTSBUT;
-        protected const string kLST = kTSLST;
         protected const string kUPD = " updateDevice";
         protected const string kTRIG = " Trigger ";
 
