@@ -44,7 +44,7 @@ namespace SOLNOTEC.SDK.Platform
             Settings.coverType = kDEFSEN;
   
             Settings.uiTitle = kTTLSEN;
-            Settings.iconClose = kICN40;
+            Settings.iconClose = kICLSEN;
             Settings.textClose = kTCLSEN;
             Settings.uiClose = kTCLSEN;
             Settings.uiCloseFeedback = kTCLSEN;

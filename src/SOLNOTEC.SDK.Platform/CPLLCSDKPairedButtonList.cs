@@ -48,7 +48,7 @@ namespace SOLNOTEC.SDK.Platform
             Settings.ui = kDEFBTL;
             Settings.coverType = kDEFLST;
             Settings.uiTitle = kTTLLST;
-            Settings.iconClose = kICN16;
+            Settings.iconClose = kICNLST;
             Settings.isDevice = true;
             Settings.useSaveState = true;
             // default prompt screen

@@ -48,7 +48,7 @@ namespace SOLNOTEC.SDK.Platform
         protected const string kDEFCOL = "CoverShade";
         protected const string kDEFSEN = "BinarySensor";
         protected const string kTTLSEN = "Binary Sensor";
-        protected const string kICN40 = "circle";
+        protected const string kICLSEN = "circle";
         protected const string kICNSEN = "circle-dot";
         protected const string kTCLSEN = "Closed";
         protected const string kTOPSEN = "Open";
@@ -61,7 +61,7 @@ namespace SOLNOTEC.SDK.Platform
         protected const string kDEFBTL = "ButtonList";
         protected const string kDEFLST = "Buttons";
         protected const string kTTLLST = "Button List";
-        protected const string kICN16 = "list";
+        protected const string kICNLST = "list";
 
         #endregion
     }
