@@ -47,7 +47,7 @@ namespace SOLNOTEC.SDK.Platform
         /// <summary>
         /// Configurations the IO Handler keeps
         /// </summary>
-        protected Dictionary<string, ICPLLCAttribute> maxLogs()
+        protected Dictionary<string, ICPLLCAttribute> getConfigurations()
         {
             return _cplconfigs;
         }
@@ -55,7 +55,7 @@ namespace SOLNOTEC.SDK.Platform
         /// <summary>
         /// Configuration Arguments the IO Handler builds on
         /// </summary>
-        protected DataDrivenConfigurationControllerArgs maxLogLines()
+        protected DataDrivenConfigurationControllerArgs getConfigurationArgs()
         {
             return _dataArgs;
         }

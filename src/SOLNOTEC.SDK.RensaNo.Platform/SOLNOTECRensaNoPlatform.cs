@@ -66,7 +66,7 @@ namespace SOLNOTEC.SDK.RensaNo.Platform
         {
             onConsole?.Invoke("Platform.setDDC()");
 
-            configurationManager(new CPLLCIO(maxLogs(), maxLogLines()));
+            configurationManager(new CPLLCIO(getConfigurations(), getConfigurationArgs()));
 
             if (isDebugging())
                 configurationManager().onConsole = toConsole;
