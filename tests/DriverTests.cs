@@ -112,8 +112,8 @@ namespace SOLNOTEC.SDK.RensaNo.Tests
         {
             using (DriverRun run = new DriverRun("fan..local"))
             {
-                Assert.True(DriverHost.WaitFor(() => run.Platform._configs.ContainsKey("IPAddress"), 20000));
-                Assert.Equal("Invalid Machine/Hostname", run.Platform._configs["IPAddress"]);
+                Assert.True(DriverHost.WaitFor(() => run.Platform._configErrors.ContainsKey("IPAddress"), 20000));
+                Assert.Equal("Invalid Machine/Hostname", run.Platform._configErrors["IPAddress"]);
                 Assert.Empty(run.Platform.ManagedDevices);
             }
         }

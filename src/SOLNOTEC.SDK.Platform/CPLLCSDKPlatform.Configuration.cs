@@ -41,7 +41,7 @@ namespace SOLNOTEC.SDK.Platform
         /// </summary>
         protected Dictionary<string, string> getErrors()
         {
-            return _configs;
+            return _configErrors;
         }
 
         /// <summary>

@@ -119,9 +119,9 @@ namespace SOLNOTEC.SDK.Platform
         internal CPLLCIO _config { get; set; }
 
         /// <summary>
-        /// Stored configs
+        /// Configuration Errors
         /// </summary>
-        internal Dictionary<string, string> _configs { get; set; } = new Dictionary<string, string>();
+        internal Dictionary<string, string> _configErrors { get; set; } = new Dictionary<string, string>();
 
         /// <summary>
         /// Debugging File
@@ -416,7 +416,7 @@ namespace SOLNOTEC.SDK.Platform
             onConsole?.Invoke("[solnotec][Platform] " + stepId + ":" + action);
 
             // Store Configs
-            _configs = new Dictionary<string, string>();
+            _configErrors = new Dictionary<string, string>();
 
             // Skip Step
             if (stepId == "transport")
@@ -667,11 +667,11 @@ namespace SOLNOTEC.SDK.Platform
             onConsole?.Invoke("[solnotec][platform][config][error] IP");
 
             // Check
-            if (_configs.ContainsKey("IPAddress") == true)
+            if (_configErrors.ContainsKey("IPAddress") == true)
                 return;
 
             // Add Error
-            _configs.Add("IPAddress", "Invalid Machine/Hostname");
+            _configErrors.Add("IPAddress", "Invalid Machine/Hostname");
         }
 
         /// <summary>
@@ -683,11 +683,11 @@ namespace SOLNOTEC.SDK.Platform
             onConsole?.Invoke("[solnotec][platform][config][error] Username/Password");
 
             // Check
-            if (_configs.ContainsKey("Username") == true)
+            if (_configErrors.ContainsKey("Username") == true)
                 return;
 
             // Add Error
-            _configs.Add("Username", "Invalid Username/Password");
+            _configErrors.Add("Username", "Invalid Username/Password");
         }
 
         /// <summary>
@@ -699,11 +699,11 @@ namespace SOLNOTEC.SDK.Platform
             onConsole?.Invoke("[solnotec][platform][config][error] Token");
 
             // Check
-            if (_configs.ContainsKey("HouseholdToken") == true)
+            if (_configErrors.ContainsKey("HouseholdToken") == true)
                 return;
 
             // Add Error
-            _configs.Add("HouseholdToken", "Invalid Token");
+            _configErrors.Add("HouseholdToken", "Invalid Token");
         }
 
         /// <summary>
@@ -715,11 +715,11 @@ namespace SOLNOTEC.SDK.Platform
             onConsole?.Invoke("[solnotec][platform][config][error] URL");
 
             // Check
-            if (_configs.ContainsKey("URL") == true)
+            if (_configErrors.ContainsKey("URL") == true)
                 return;
 
             // Add Error
-            _configs.Add("URL", "Invalid URL");
+            _configErrors.Add("URL", "Invalid URL");
         }
 
         /// <summary>
@@ -728,14 +728,14 @@ namespace SOLNOTEC.SDK.Platform
         protected ConfigurationItemErrors handleApplyConfigurationItemsReturn()
         {
             // Notification
-            onConsole?.Invoke("[solnotec][platform][config][errors] " + _configs.Count);
+            onConsole?.Invoke("[solnotec][platform][config][errors] " + _configErrors.Count);
 
             // Check
-            if (_configs.Count <= 0)
+            if (_configErrors.Count <= 0)
                 return null;
 
             // Return Error
-            return new ConfigurationItemErrors(_configs, _configs.Values.ToList()[0]);
+            return new ConfigurationItemErrors(_configErrors, _configErrors.Values.ToList()[0]);
         }
 
         #endregion
