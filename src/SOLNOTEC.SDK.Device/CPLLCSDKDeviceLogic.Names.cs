@@ -16,7 +16,7 @@ namespace SOLNOTEC.SDK.Device
         private const String _errorControllerClassNameST = _platformClassNameST;
 
         // the enable / disable extension's type and the licence flag (true until the licence changes)
-        private const String _nameSettingProperty = CPLLCSDKConstantsRequired.PROPERTY_NAME_ENABLE;
+        private const String _nameEnableProperty = CPLLCSDKConstantsRequired.PROPERTY_NAME_ENABLE;
         private const String _nameInitializedProperty = CPLLCSDKConstantsRequired.PROPERTY_NAME_LICENSED;
 
         // configuration items: the icons of the active / inactive output (the settings' iconOpen / iconClose by default)
@@ -31,11 +31,11 @@ namespace SOLNOTEC.SDK.Device
         private const String _NameEventFalseEvent = "outputFalse";
 
         // properties: the tile's markup, icon, status and feedback texts, the title and the hiding flag
-        private const String _nameAssetClassProperty = CPLLCSDKConstantsRequired.PROPERTY_NAME_UI;
+        private const String _nameUIProperty = CPLLCSDKConstantsRequired.PROPERTY_NAME_UI;
         private const String _nameIconProperty = CPLLCSDKConstantsRequired.PROPERTY_NAME_ICON;
-        private const String _nameStatusIconVisibleProperty = CPLLCSDKConstantsRequired.PROPERTY_NAME_FEEDBACK_BUTTON;
-        private const String _nameNotificationIconVisibleProperty = CPLLCSDKConstantsRequired.PROPERTY_NAME_CONTROL_BUTTON_FEEDBACK;
-        private const String _nameUIProperty = "Title";
+        private const String _nameStatusProperty = CPLLCSDKConstantsRequired.PROPERTY_NAME_FEEDBACK_BUTTON;
+        private const String _nameFeedbackProperty = CPLLCSDKConstantsRequired.PROPERTY_NAME_CONTROL_BUTTON_FEEDBACK;
+        private const String _nameTitleProperty = "Title";
         private const String _nameHideProperty = "Hide";
 
         // the status text of the output
@@ -43,7 +43,7 @@ namespace SOLNOTEC.SDK.Device
         private const String _valueInactiveState = "Inactive";
 
         // the page and the (visible) property of its signal group
-        private const String _resourceShowPopup = "home";
-        private const String _resourceTitleSecuritySensors = "SecuritySensors";
+        private const String _resourceHomePage = "home";
+        private const String _resourceSignalGroupVisible = "SecuritySensors";
     }
 }

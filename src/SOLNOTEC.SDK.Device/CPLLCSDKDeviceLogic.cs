@@ -43,7 +43,7 @@ namespace SOLNOTEC.SDK.Device
 
                 if (_settingsSDKDevice.hasEnableDisable)
                 {
-                    enableUI = new CPLLCSDKExtensionUIEnableDisable(ownerBySOLNOTECOwner, _nameSettingProperty, 0);
+                    enableUI = new CPLLCSDKExtensionUIEnableDisable(ownerBySOLNOTECOwner, _nameEnableProperty, 0);
                 }
 
                 screenUI = new CPLLCSDKExtensionUIScreen(ownerBySOLNOTECOwner, _baseDevice, _settingsSDKDevice, 10);
@@ -178,7 +178,7 @@ namespace SOLNOTEC.SDK.Device
                 ownerBySOLNOTECOwner.Base.establishPropertiesMain();
 
                 ownerBySOLNOTECOwner.Properties[_nameInitializedProperty] = new SOLNOTECProperty<Boolean>(ownerBySOLNOTECOwner, _nameInitializedProperty, null, null, null, null, false, true, false, null, null) { Value = true };
-                foreach (String name in new[] { _nameAssetClassProperty, _nameIconProperty, _nameStatusIconVisibleProperty, _nameNotificationIconVisibleProperty, _nameUIProperty, _nameHideProperty })
+                foreach (String name in new[] { _nameUIProperty, _nameIconProperty, _nameStatusProperty, _nameFeedbackProperty, _nameTitleProperty, _nameHideProperty })
                     ownerBySOLNOTECOwner.Properties[name] = new SOLNOTECProperty<String>(ownerBySOLNOTECOwner, name, null, null, null, null, false, true, false, null, null);
 
                 enableUI?.establishProperties();
@@ -314,9 +314,9 @@ namespace SOLNOTEC.SDK.Device
             using (((BaseDriverEntity)ownerBySOLNOTECOwner.Base).PropertyChangeTracker.StartBatchedUpdate())
             {
                 ((SOLNOTECProperty<String>)ownerBySOLNOTECOwner.Properties[_nameIconProperty]).Value = icon;
-                ((SOLNOTECProperty<String>)ownerBySOLNOTECOwner.Properties[_nameNotificationIconVisibleProperty]).Value = activeState;
-                ((SOLNOTECProperty<String>)ownerBySOLNOTECOwner.Properties[_nameStatusIconVisibleProperty]).Value = activeState;
-                ((SOLNOTECProperty<String>)ownerBySOLNOTECOwner.Properties[_nameUIProperty]).Value = _settingsSDKDevice.uiTitle;
+                ((SOLNOTECProperty<String>)ownerBySOLNOTECOwner.Properties[_nameFeedbackProperty]).Value = activeState;
+                ((SOLNOTECProperty<String>)ownerBySOLNOTECOwner.Properties[_nameStatusProperty]).Value = activeState;
+                ((SOLNOTECProperty<String>)ownerBySOLNOTECOwner.Properties[_nameTitleProperty]).Value = _settingsSDKDevice.uiTitle;
             }
         }
 
@@ -332,7 +332,7 @@ namespace SOLNOTEC.SDK.Device
 
             using (((BaseDriverEntity)ownerBySOLNOTECOwner.Base).PropertyChangeTracker.StartBatchedUpdate())
             {
-                ((SOLNOTECProperty<String>)ownerBySOLNOTECOwner.Properties[_nameUIProperty]).Value = _settingsSDKDevice.uiTitle;
+                ((SOLNOTECProperty<String>)ownerBySOLNOTECOwner.Properties[_nameTitleProperty]).Value = _settingsSDKDevice.uiTitle;
 
                 enableUI?.initializeUI();
                 pinUI?.initializeUI();
@@ -407,10 +407,10 @@ namespace SOLNOTEC.SDK.Device
             String showDevice = state == true ? String.Empty : "false";
             using (((BaseDriverEntity)ownerBySOLNOTECOwner.Base).PropertyChangeTracker.StartBatchedUpdate())
             {
-                ((SOLNOTECProperty<String>)ownerBySOLNOTECOwner.Properties[_nameAssetClassProperty]).Value = enableDisable;
+                ((SOLNOTECProperty<String>)ownerBySOLNOTECOwner.Properties[_nameUIProperty]).Value = enableDisable;
                 ((SOLNOTECProperty<String>)ownerBySOLNOTECOwner.Properties[_nameHideProperty]).Value = hideDevice;
-                ((SOLNOTECProperty<String>)ownerBySOLNOTECOwner.Properties[_nameNotificationIconVisibleProperty]).Value = showDevice;
-                ((SOLNOTECProperty<String>)ownerBySOLNOTECOwner.Properties[_nameStatusIconVisibleProperty]).Value = showDevice;
+                ((SOLNOTECProperty<String>)ownerBySOLNOTECOwner.Properties[_nameFeedbackProperty]).Value = showDevice;
+                ((SOLNOTECProperty<String>)ownerBySOLNOTECOwner.Properties[_nameStatusProperty]).Value = showDevice;
             }
             if (state)
                 updateActiveUI();
@@ -419,9 +419,9 @@ namespace SOLNOTEC.SDK.Device
         private String enableDevice()
         {
             onConsole?.Invoke(_platformClassNameST + " - " + _baseDevice.Name + " CPLLCSDKDeviceLogic>>" + nameof(enableDevice) + "(enable NONCLASSPROP)" + " " + nameof(_settingsSDKDevice.hasHome) + "=" + _settingsSDKDevice.hasHome + " " + nameof(_settingsSDKDevice.hasRoom) + "=" + _settingsSDKDevice.hasRoom + " " + nameof(_settingsSDKDevice.hasClick) + "=" + _settingsSDKDevice.hasClick + " " + nameof(_settingsSDKDevice.hasTileOnly) + "=" + _settingsSDKDevice.hasTileOnly + " " + nameof(_settingsSDKDevice.hasPin) + "=" + _settingsSDKDevice.hasPin);
-            Boolean truncate = _settingsSDKDevice.hasTileOnly;
-            return CPLLCSDKUIX.uiHeader(_settingsSDKDevice.hasHome, _settingsSDKDevice.hasRoom, _settingsSDKDevice.hasClick | truncate, truncate, _settingsSDKDevice.hasPin)
-                + CPLLCSDKUIX.uiPageBegin(_resourceShowPopup, true)
+            Boolean tileOnly = _settingsSDKDevice.hasTileOnly;
+            return CPLLCSDKUIX.uiHeader(_settingsSDKDevice.hasHome, _settingsSDKDevice.hasRoom, _settingsSDKDevice.hasClick | tileOnly, tileOnly, _settingsSDKDevice.hasPin)
+                + CPLLCSDKUIX.uiPageBegin(_resourceHomePage, true)
                 + pinUI?.createUI(15)
                 + createUIControls()
                 + CPLLCSDKUIX.uiPageEnd()
@@ -435,7 +435,7 @@ namespace SOLNOTEC.SDK.Device
             if (count == 1)
                 return signalListUI.createUI(12);
             else if (count > 1)
-                return CPLLCSDKUIX.uiControlGroupBegin(_resourceTitleSecuritySensors, 12) + signalListUI.createUI(15) + CPLLCSDKUIX.uiControlGroupEnd(12);
+                return CPLLCSDKUIX.uiControlGroupBegin(_resourceSignalGroupVisible, 12) + signalListUI.createUI(15) + CPLLCSDKUIX.uiControlGroupEnd(12);
             return String.Empty;
         }
 
@@ -443,7 +443,7 @@ namespace SOLNOTEC.SDK.Device
         {
             onConsole?.Invoke(_errorControllerClassNameST + " - " + _baseDevice.Name + " Device>> " + nameof(disableDevice) + "(disable NONCLASSPROP)");
             return CPLLCSDKUIX.uiHeader(_settingsSDKDevice.hasHome, _settingsSDKDevice.hasRoom)
-                + CPLLCSDKUIX.uiPageBegin(_resourceShowPopup, true)
+                + CPLLCSDKUIX.uiPageBegin(_resourceHomePage, true)
                 + CPLLCSDKUIX.uiPageEnd()
                 + CPLLCSDKUIX.uiFooter(String.Empty);
         }
