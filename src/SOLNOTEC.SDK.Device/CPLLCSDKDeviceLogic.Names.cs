@@ -12,8 +12,7 @@ namespace SOLNOTEC.SDK.Device
     public partial class CPLLCSDKDeviceLogic
     {
         // notes
-        private const String _platformClassNameST = nameof(CPLLCSDKDeviceLogic);
-        private const String _errorControllerClassNameST = _platformClassNameST;
+        private const String _className = nameof(CPLLCSDKDeviceLogic);
 
         // the enable / disable extension's type and the licence flag (true until the licence changes)
         private const String _nameEnableProperty = CPLLCSDKConstantsRequired.PROPERTY_NAME_ENABLE;

@@ -53,7 +53,7 @@ namespace SOLNOTEC.SDK.Device
             }
             catch (Exception ex)
             {
-                onException?.Invoke(_errorControllerClassNameST + " - " + _baseDevice.Name + " CPLLCSDKDeviceLogic failed!", ex);
+                onException?.Invoke(_className + " - " + _baseDevice.Name + " CPLLCSDKDeviceLogic failed!", ex);
             }
         }
 
@@ -71,7 +71,7 @@ namespace SOLNOTEC.SDK.Device
         {
             try
             {
-                onConsole?.Invoke(_platformClassNameST + " - " + _baseDevice.Name + " Device>> Link() " + nameof(ownerBySOLNOTECOwner.isTesting) + "=" + _settingsSDKDevice.isTesting);
+                onConsole?.Invoke(_className + " - " + _baseDevice.Name + " Device>> Link() " + nameof(ownerBySOLNOTECOwner.isTesting) + "=" + _settingsSDKDevice.isTesting);
                 if (enableUI != null)
                 {
                     enableUI.onConsole = _onConsole;
@@ -104,13 +104,13 @@ namespace SOLNOTEC.SDK.Device
             }
             catch (Exception ex)
             {
-                onException?.Invoke(_errorControllerClassNameST + " - " + _baseDevice.Name + " CPLLCSDKDeviceLogic.Link() failed!", ex);
+                onException?.Invoke(_className + " - " + _baseDevice.Name + " CPLLCSDKDeviceLogic.Link() failed!", ex);
             }
         }
 
         public void licenseStateChanged(Boolean state)
         {
-            onConsole?.Invoke(_platformClassNameST + " - " + _baseDevice.Name + " Device>> licenseStateChanged(" + state + ")");
+            onConsole?.Invoke(_className + " - " + _baseDevice.Name + " Device>> licenseStateChanged(" + state + ")");
 
             ((SOLNOTECProperty<Boolean>)ownerBySOLNOTECOwner.Properties[_nameInitializedProperty]).Value = state;// on license change, re-run the Device>> initialized logic
         }
@@ -119,7 +119,7 @@ namespace SOLNOTEC.SDK.Device
         {
             try
             {
-                onConsole?.Invoke(_platformClassNameST + " -" + _baseDevice.Name + " Device>> " + nameof(establishAttributes) + "(function) " + nameof(_settingsSDKDevice.isTesting) + "=" + ownerBySOLNOTECOwner.isTesting + " " + nameof(_settingsSDKDevice.hasUi) + "=" + _settingsSDKDevice.hasUi);
+                onConsole?.Invoke(_className + " -" + _baseDevice.Name + " Device>> " + nameof(establishAttributes) + "(function) " + nameof(_settingsSDKDevice.isTesting) + "=" + ownerBySOLNOTECOwner.isTesting + " " + nameof(_settingsSDKDevice.hasUi) + "=" + _settingsSDKDevice.hasUi);
 
                 ownerBySOLNOTECOwner.beginExtension(true);
 
@@ -140,13 +140,13 @@ namespace SOLNOTEC.SDK.Device
             }
             catch (Exception ex)
             {
-                onException?.Invoke(_errorControllerClassNameST + " - " + _baseDevice.Name + " CPLLCSDKDeviceLogic.establishAttributes() failed!", ex);
+                onException?.Invoke(_className + " - " + _baseDevice.Name + " CPLLCSDKDeviceLogic.establishAttributes() failed!", ex);
             }
         }
 
         public void RetrieveAttributes()
         {
-            onConsole?.Invoke(_errorControllerClassNameST + " - " + _baseDevice.Name + " CPLLCSDKDeviceLogic.RetrieveAttributes()");
+            onConsole?.Invoke(_className + " - " + _baseDevice.Name + " CPLLCSDKDeviceLogic.RetrieveAttributes()");
 
             pinUI?.retrieveAttributes();
             _settingsSDKDevice.hasPin = pinUI?.hasPinCode == true;
@@ -172,7 +172,7 @@ namespace SOLNOTEC.SDK.Device
         {
             try
             {
-                onConsole?.Invoke(_errorControllerClassNameST + " - " + _baseDevice.Name + " CPLLCSDKDeviceLogic.establishProperties()");
+                onConsole?.Invoke(_className + " - " + _baseDevice.Name + " CPLLCSDKDeviceLogic.establishProperties()");
 
                 ownerBySOLNOTECOwner.Base.establishPropertiesUI();
                 ownerBySOLNOTECOwner.Base.establishPropertiesMain();
@@ -189,13 +189,13 @@ namespace SOLNOTEC.SDK.Device
             }
             catch (Exception ex)
             {
-                onException?.Invoke(_errorControllerClassNameST + " - " + _baseDevice.Name + " CPLLCSDKDeviceLogic.establishProperties()", ex);
+                onException?.Invoke(_className + " - " + _baseDevice.Name + " CPLLCSDKDeviceLogic.establishProperties()", ex);
             }
         }
 
         public void establishActions()
         {
-            onConsole?.Invoke(_errorControllerClassNameST + " - " + _baseDevice.Name + " CPLLCSDKDeviceLogic.?establishActions()");
+            onConsole?.Invoke(_className + " - " + _baseDevice.Name + " CPLLCSDKDeviceLogic.?establishActions()");
 
             enableUI?.establishActions();
             pinUI?.establishActions();
@@ -206,7 +206,7 @@ namespace SOLNOTEC.SDK.Device
 
         public void setSignal(Int32 index, Boolean state)
         {
-            onConsole?.Invoke(_platformClassNameST + " - " + _baseDevice.Name + " Device>> " + nameof(setSignal) + "(" + index + "," + state + ")");
+            onConsole?.Invoke(_className + " - " + _baseDevice.Name + " Device>> " + nameof(setSignal) + "(" + index + "," + state + ")");
 
             if (index < 0 || index >= signalListUI.Signals.Count) return;
             if (state)
@@ -219,7 +219,7 @@ namespace SOLNOTEC.SDK.Device
         {
             try
             {
-                onConsole?.Invoke(_errorControllerClassNameST + " - " + _baseDevice.Name + " CPLLCSDKDeviceLogic.establishEvents()");
+                onConsole?.Invoke(_className + " - " + _baseDevice.Name + " CPLLCSDKDeviceLogic.establishEvents()");
 
                 enableUI?.establishEvents();
 
@@ -232,14 +232,14 @@ namespace SOLNOTEC.SDK.Device
             }
             catch (Exception ex)
             {
-                onException?.Invoke(_errorControllerClassNameST + " - " + _baseDevice.Name + " CPLLCSDKDeviceLogic.establishEvents()", ex);
+                onException?.Invoke(_className + " - " + _baseDevice.Name + " CPLLCSDKDeviceLogic.establishEvents()", ex);
             }
         }
 
         private void triggerFinalEvents()
         {
             String eventName = Active == true ? _NameEventTrueEvent : _NameEventFalseEvent;
-            onConsole?.Invoke(_errorControllerClassNameST + " - " + _baseDevice.Name + "CPLLCSDKDeviceLogic.triggerFinalEvents() Event - " + eventName);
+            onConsole?.Invoke(_className + " - " + _baseDevice.Name + "CPLLCSDKDeviceLogic.triggerFinalEvents() Event - " + eventName);
             if (ownerBySOLNOTECOwner.Events.ContainsKey(eventName))
                 ownerBySOLNOTECOwner.Events[eventName].Trigger();
         }
@@ -263,7 +263,7 @@ namespace SOLNOTEC.SDK.Device
                 }
             Boolean foundChanged = (newActive != Active);
             Active = newActive;
-            onConsole?.Invoke(_platformClassNameST + " - " + _baseDevice.Name + "CPLLCSDKDeviceLogic.triggerFinalSignal() Logic=" + Logic + ",Count=" + internalStates.Count + ",Active=" + Active + ",Changed=" + foundChanged +",trigger=" + trigger);
+            onConsole?.Invoke(_className + " - " + _baseDevice.Name + "CPLLCSDKDeviceLogic.triggerFinalSignal() Logic=" + Logic + ",Count=" + internalStates.Count + ",Active=" + Active + ",Changed=" + foundChanged +",trigger=" + trigger);
             updateActiveUI();
             if (foundChanged && trigger)
             {
@@ -276,7 +276,7 @@ namespace SOLNOTEC.SDK.Device
         {
             try
             {
-                onConsole?.Invoke(_errorControllerClassNameST + " - " + _baseDevice.Name + " CPLLCSDKDeviceLogic.handleInitialization()");
+                onConsole?.Invoke(_className + " - " + _baseDevice.Name + " CPLLCSDKDeviceLogic.handleInitialization()");
 
                 updateActiveUI();
 
@@ -284,13 +284,13 @@ namespace SOLNOTEC.SDK.Device
             }
             catch (Exception ex)
             {
-                onException?.Invoke(_errorControllerClassNameST + " - " + _baseDevice.Name + " CPLLCSDKDeviceLogic.handleInitialization()", ex);
+                onException?.Invoke(_className + " - " + _baseDevice.Name + " CPLLCSDKDeviceLogic.handleInitialization()", ex);
             }
         }
 
         private void restoreSavestate()
         {
-            onConsole?.Invoke(_platformClassNameST + " - " + _baseDevice.Name + " Device>> " + nameof(restoreSavestate) + "(function) " + nameof(_settingsSDKDevice.useSaveState) + "=" + _settingsSDKDevice.useSaveState + " " + nameof(isRestored) + "=" + isRestored);
+            onConsole?.Invoke(_className + " - " + _baseDevice.Name + " Device>> " + nameof(restoreSavestate) + "(function) " + nameof(_settingsSDKDevice.useSaveState) + "=" + _settingsSDKDevice.useSaveState + " " + nameof(isRestored) + "=" + isRestored);
             if (!_settingsSDKDevice.useSaveState || isRestored) return;
 
             isRestored = true;
@@ -299,7 +299,7 @@ namespace SOLNOTEC.SDK.Device
 
         private void savestateCallback()
         {
-            onConsole?.Invoke(_platformClassNameST + " - " + _baseDevice.Name + " Device>> " + nameof(savestateCallback) + "(function) " + nameof(ownerBySOLNOTECOwner.isLicensed) + "=" + ownerBySOLNOTECOwner.isLicensed + " " + nameof(ownerBySOLNOTECOwner.isEnabled) + "=" + ownerBySOLNOTECOwner.isEnabled);
+            onConsole?.Invoke(_className + " - " + _baseDevice.Name + " Device>> " + nameof(savestateCallback) + "(function) " + nameof(ownerBySOLNOTECOwner.isLicensed) + "=" + ownerBySOLNOTECOwner.isLicensed + " " + nameof(ownerBySOLNOTECOwner.isEnabled) + "=" + ownerBySOLNOTECOwner.isEnabled);
 
             if (!ownerBySOLNOTECOwner.isLicensed || !ownerBySOLNOTECOwner.isEnabled) return;
 
@@ -310,7 +310,7 @@ namespace SOLNOTEC.SDK.Device
         {
             String icon = Active == true ? _uiIconOpen : _uiIconClose;
             String activeState = Active == true ? _valueActiveState : _valueInactiveState;
-            onConsole?.Invoke(_errorControllerClassNameST + " - " + _baseDevice.Name + " CPLLCSDKDeviceLogic.updateActiveUI() icon=" + icon + " state=" + activeState);
+            onConsole?.Invoke(_className + " - " + _baseDevice.Name + " CPLLCSDKDeviceLogic.updateActiveUI() icon=" + icon + " state=" + activeState);
             using (((BaseDriverEntity)ownerBySOLNOTECOwner.Base).PropertyChangeTracker.StartBatchedUpdate())
             {
                 ((SOLNOTECProperty<String>)ownerBySOLNOTECOwner.Properties[_nameIconProperty]).Value = icon;
@@ -322,13 +322,13 @@ namespace SOLNOTEC.SDK.Device
 
         public void update()
         {
-            onConsole?.Invoke(_errorControllerClassNameST + " - " + _baseDevice.Name + " CPLLCSDKDeviceLogic.update()");
+            onConsole?.Invoke(_className + " - " + _baseDevice.Name + " CPLLCSDKDeviceLogic.update()");
             updateUI();
         }
 
         public void updateUIInitialize()
         {
-            onConsole?.Invoke(_errorControllerClassNameST + " - " + _baseDevice.Name + " Device>> " + nameof(updateUIInitialize) + "(function) " + nameof(_settingsSDKDevice.uiTitle) + " = " + _settingsSDKDevice.uiTitle);
+            onConsole?.Invoke(_className + " - " + _baseDevice.Name + " Device>> " + nameof(updateUIInitialize) + "(function) " + nameof(_settingsSDKDevice.uiTitle) + " = " + _settingsSDKDevice.uiTitle);
 
             using (((BaseDriverEntity)ownerBySOLNOTECOwner.Base).PropertyChangeTracker.StartBatchedUpdate())
             {
@@ -348,7 +348,7 @@ namespace SOLNOTEC.SDK.Device
         {
             try
             {
-                onConsole?.Invoke(_platformClassNameST + " - " + _baseDevice.Name + " Device>> " + nameof(updateUI) + "(function) " + nameof(ownerBySOLNOTECOwner.Base._hasError) + "=" + ownerBySOLNOTECOwner.Base._hasError + " " + nameof(ownerBySOLNOTECOwner.initializing) + "=" + ownerBySOLNOTECOwner.initializing + " " + nameof(ownerBySOLNOTECOwner.isLicensed) + "=" + ownerBySOLNOTECOwner.isLicensed + " " + nameof(ownerBySOLNOTECOwner.isEnabled) + "=" + ownerBySOLNOTECOwner.isEnabled);
+                onConsole?.Invoke(_className + " - " + _baseDevice.Name + " Device>> " + nameof(updateUI) + "(function) " + nameof(ownerBySOLNOTECOwner.Base._hasError) + "=" + ownerBySOLNOTECOwner.Base._hasError + " " + nameof(ownerBySOLNOTECOwner.initializing) + "=" + ownerBySOLNOTECOwner.initializing + " " + nameof(ownerBySOLNOTECOwner.isLicensed) + "=" + ownerBySOLNOTECOwner.isLicensed + " " + nameof(ownerBySOLNOTECOwner.isEnabled) + "=" + ownerBySOLNOTECOwner.isEnabled);
 
                 if (ownerBySOLNOTECOwner.Base._hasError || ownerBySOLNOTECOwner.initializing || !ownerBySOLNOTECOwner.isLicensed) return;
 
@@ -362,33 +362,33 @@ namespace SOLNOTEC.SDK.Device
             }
             catch (Exception ex)
             {
-                onException?.Invoke(_errorControllerClassNameST + " - " + _baseDevice.Name + " CPLLCSDKDeviceLogic.updateUI() failed!", ex);
+                onException?.Invoke(_className + " - " + _baseDevice.Name + " CPLLCSDKDeviceLogic.updateUI() failed!", ex);
             }
         }
 
         private void enableDisableCallback(Boolean state)
         {
-            onConsole?.Invoke(_platformClassNameST + " - " + _baseDevice.Name + " Device>> " + nameof(enableDisableCallback) + "(" + state + ") - full-enable/disable");
+            onConsole?.Invoke(_className + " - " + _baseDevice.Name + " Device>> " + nameof(enableDisableCallback) + "(" + state + ") - full-enable/disable");
             enableDisableUI(state);
         }
 
         private void pinLockedCallback()
         {
-            onConsole?.Invoke(_errorControllerClassNameST + " - " + _baseDevice.Name + " Device>> " + nameof(pinLockedCallback) + "(function)");
+            onConsole?.Invoke(_className + " - " + _baseDevice.Name + " Device>> " + nameof(pinLockedCallback) + "(function)");
             _settingsSDKDevice.hasPin = pinUI.hasPinCode;
             updateActiveUI();
         }
 
         private void pinUnLockedCallback()
         {
-            onConsole?.Invoke(_errorControllerClassNameST + " - " + _baseDevice.Name + " Device>> " + nameof(pinUnLockedCallback) + "(function)");
+            onConsole?.Invoke(_className + " - " + _baseDevice.Name + " Device>> " + nameof(pinUnLockedCallback) + "(function)");
             _settingsSDKDevice.hasPin = pinUI.hasPinCode;
             updateActiveUI();
         }
 
         private void signalStateChangedCallback(Int32 index, Boolean state)
         {
-            onConsole?.Invoke(_platformClassNameST + " - " + _baseDevice.Name + " Device>> " + nameof(signalStateChangedCallback) + "(" + index + "," + state + ")");
+            onConsole?.Invoke(_className + " - " + _baseDevice.Name + " Device>> " + nameof(signalStateChangedCallback) + "(" + index + "," + state + ")");
             pinUI?.timerExtend();
             onSignalChanged?.Invoke(index, state);
             triggerFinalSignal(true);
@@ -396,12 +396,12 @@ namespace SOLNOTEC.SDK.Device
 
         private void screenActionCallback(String id, IDictionary<String, DriverEntityValue> args)
         {
-            onConsole?.Invoke(_platformClassNameST + " - " + _baseDevice.Name + " Device>> action " + nameof(screenActionCallback) + "(" + nameof(_settingsSDKDevice.hasClick) + "=" + _settingsSDKDevice.hasClick + ")");
+            onConsole?.Invoke(_className + " - " + _baseDevice.Name + " Device>> action " + nameof(screenActionCallback) + "(" + nameof(_settingsSDKDevice.hasClick) + "=" + _settingsSDKDevice.hasClick + ")");
         }
 
         public void enableDisableUI(Boolean state)
         {
-            onConsole?.Invoke(_platformClassNameST + " - " + _baseDevice.Name + " Device>>" + nameof(enableDisableUI) + "(" + state + ")");
+            onConsole?.Invoke(_className + " - " + _baseDevice.Name + " Device>>" + nameof(enableDisableUI) + "(" + state + ")");
             String enableDisable = state == true ? enableDevice() : disableDevice();
             String hideDevice = state == true ? String.Empty : "true";
             String showDevice = state == true ? String.Empty : "false";
@@ -418,7 +418,7 @@ namespace SOLNOTEC.SDK.Device
 
         private String enableDevice()
         {
-            onConsole?.Invoke(_platformClassNameST + " - " + _baseDevice.Name + " CPLLCSDKDeviceLogic>>" + nameof(enableDevice) + "(enable NONCLASSPROP)" + " " + nameof(_settingsSDKDevice.hasHome) + "=" + _settingsSDKDevice.hasHome + " " + nameof(_settingsSDKDevice.hasRoom) + "=" + _settingsSDKDevice.hasRoom + " " + nameof(_settingsSDKDevice.hasClick) + "=" + _settingsSDKDevice.hasClick + " " + nameof(_settingsSDKDevice.hasTileOnly) + "=" + _settingsSDKDevice.hasTileOnly + " " + nameof(_settingsSDKDevice.hasPin) + "=" + _settingsSDKDevice.hasPin);
+            onConsole?.Invoke(_className + " - " + _baseDevice.Name + " CPLLCSDKDeviceLogic>>" + nameof(enableDevice) + "(enable NONCLASSPROP)" + " " + nameof(_settingsSDKDevice.hasHome) + "=" + _settingsSDKDevice.hasHome + " " + nameof(_settingsSDKDevice.hasRoom) + "=" + _settingsSDKDevice.hasRoom + " " + nameof(_settingsSDKDevice.hasClick) + "=" + _settingsSDKDevice.hasClick + " " + nameof(_settingsSDKDevice.hasTileOnly) + "=" + _settingsSDKDevice.hasTileOnly + " " + nameof(_settingsSDKDevice.hasPin) + "=" + _settingsSDKDevice.hasPin);
             Boolean tileOnly = _settingsSDKDevice.hasTileOnly;
             return CPLLCSDKUIX.uiHeader(_settingsSDKDevice.hasHome, _settingsSDKDevice.hasRoom, _settingsSDKDevice.hasClick | tileOnly, tileOnly, _settingsSDKDevice.hasPin)
                 + CPLLCSDKUIX.uiPageBegin(_resourceHomePage, true)
@@ -431,7 +431,7 @@ namespace SOLNOTEC.SDK.Device
         private String createUIControls()
         {
             Int32 count = (signalListUI?.Count).GetValueOrDefault(0);
-            onConsole?.Invoke(_platformClassNameST + " - " + _baseDevice.Name + " CPLLCSDKDeviceLogic.createUIControls() count=" + count);
+            onConsole?.Invoke(_className + " - " + _baseDevice.Name + " CPLLCSDKDeviceLogic.createUIControls() count=" + count);
             if (count == 1)
                 return signalListUI.createUI(12);
             else if (count > 1)
@@ -441,7 +441,7 @@ namespace SOLNOTEC.SDK.Device
 
         private String disableDevice()
         {
-            onConsole?.Invoke(_errorControllerClassNameST + " - " + _baseDevice.Name + " Device>> " + nameof(disableDevice) + "(disable NONCLASSPROP)");
+            onConsole?.Invoke(_className + " - " + _baseDevice.Name + " Device>> " + nameof(disableDevice) + "(disable NONCLASSPROP)");
             return CPLLCSDKUIX.uiHeader(_settingsSDKDevice.hasHome, _settingsSDKDevice.hasRoom)
                 + CPLLCSDKUIX.uiPageBegin(_resourceHomePage, true)
                 + CPLLCSDKUIX.uiPageEnd()
