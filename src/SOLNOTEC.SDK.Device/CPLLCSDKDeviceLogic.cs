@@ -11,7 +11,7 @@ namespace SOLNOTEC.SDK.Device
 {
     public partial class CPLLCSDKDeviceLogic : ICPLLCDevice, ICPLLCDeviceExtension, IDisposable
     {
-        public Action<String> onConsole { get { return (ownerBySOLNOTECOwner?.isTesting ?? true) ? _onConsole : null; } set { _onConsole = value; } } private Action<String> _onConsole;
+        public Action<String> onConsole { get { return (_owner?.isTesting ?? true) ? _onConsole : null; } set { _onConsole = value; } } private Action<String> _onConsole;
         public Action<String, Exception> onException;
         public Action addAttributes;
         public Action<Boolean> onOutputChanged;
@@ -19,7 +19,7 @@ namespace SOLNOTEC.SDK.Device
         public SOLNOTECLogicType Logic { get { return _logic; } private set { _logic = value; } } private SOLNOTECLogicType _logic = SOLNOTECLogicType.Or;
         public Boolean Active { get { return _active; } private set { _active = value; } } private Boolean _active = false;
         internal SOLNOTECBaseDevice _baseDevice { get { return _sourceDevice; } set { _sourceDevice = value; } } private SOLNOTECBaseDevice _sourceDevice;
-        internal ICPLLCOwner ownerBySOLNOTECOwner   { get { return _ownerBySOLNOTECOwner; } set { _ownerBySOLNOTECOwner = value; } } private ICPLLCOwner _ownerBySOLNOTECOwner;
+        internal ICPLLCOwner _owner   { get { return _ownerBySOLNOTECOwner; } set { _ownerBySOLNOTECOwner = value; } } private ICPLLCOwner _ownerBySOLNOTECOwner;
         internal CPLLCSDKDeviceSettings _settingsSDKDevice { get { return _mySettingsSDKDevice; } set { _mySettingsSDKDevice = value; } } private CPLLCSDKDeviceSettings _mySettingsSDKDevice;
         private CPLLCSDKExtensionUIScreen screenUI { get; set; } = null;
         private CPLLCSDKExtensionUIEnableDisable enableUI { get; set; } = null;
@@ -36,20 +36,20 @@ namespace SOLNOTEC.SDK.Device
             try
             {
                 _baseDevice = device;
-                ownerBySOLNOTECOwner = owner;
+                _owner = owner;
 
                 _settingsSDKDevice = owner.Settings;
                 Logic = logic;
 
                 if (_settingsSDKDevice.hasEnableDisable)
                 {
-                    enableUI = new CPLLCSDKExtensionUIEnableDisable(ownerBySOLNOTECOwner, _nameEnableProperty, 0);
+                    enableUI = new CPLLCSDKExtensionUIEnableDisable(_owner, _nameEnableProperty, 0);
                 }
 
-                screenUI = new CPLLCSDKExtensionUIScreen(ownerBySOLNOTECOwner, _baseDevice, _settingsSDKDevice, 10);
-                pinUI = new CPLLCSDKExtensionUIPinCode(ownerBySOLNOTECOwner, _baseDevice, _settingsSDKDevice, 20);
-                promptsUI = new CPLLCSDKExtensionUIPrompts(ownerBySOLNOTECOwner, _baseDevice, _settingsSDKDevice, 30, false);
-                signalListUI = new CPLLCSDKExtensionUISignalList(ownerBySOLNOTECOwner, _settingsSDKDevice.coverType, 100, number);
+                screenUI = new CPLLCSDKExtensionUIScreen(_owner, _baseDevice, _settingsSDKDevice, 10);
+                pinUI = new CPLLCSDKExtensionUIPinCode(_owner, _baseDevice, _settingsSDKDevice, 20);
+                promptsUI = new CPLLCSDKExtensionUIPrompts(_owner, _baseDevice, _settingsSDKDevice, 30, false);
+                signalListUI = new CPLLCSDKExtensionUISignalList(_owner, _settingsSDKDevice.coverType, 100, number);
             }
             catch (Exception ex)
             {
@@ -71,7 +71,7 @@ namespace SOLNOTEC.SDK.Device
         {
             try
             {
-                onConsole?.Invoke(_className + " - " + _baseDevice.Name + " Device>> Link() " + nameof(ownerBySOLNOTECOwner.isTesting) + "=" + _settingsSDKDevice.isTesting);
+                onConsole?.Invoke(_className + " - " + _baseDevice.Name + " Device>> Link() " + nameof(_owner.isTesting) + "=" + _settingsSDKDevice.isTesting);
                 if (enableUI != null)
                 {
                     enableUI.onConsole = _onConsole;
@@ -112,23 +112,23 @@ namespace SOLNOTEC.SDK.Device
         {
             onConsole?.Invoke(_className + " - " + _baseDevice.Name + " Device>> licenseStateChanged(" + state + ")");
 
-            ((SOLNOTECProperty<Boolean>)ownerBySOLNOTECOwner.Properties[_nameInitializedProperty]).Value = state;// on license change, re-run the Device>> initialized logic
+            ((SOLNOTECProperty<Boolean>)_owner.Properties[_nameInitializedProperty]).Value = state;// on license change, re-run the Device>> initialized logic
         }
 
         public void establishAttributes(DelegateDataDrivenConfigurationController.ApplyConfigurationItemValuesFunc func)
         {
             try
             {
-                onConsole?.Invoke(_className + " -" + _baseDevice.Name + " Device>> " + nameof(establishAttributes) + "(function) " + nameof(_settingsSDKDevice.isTesting) + "=" + ownerBySOLNOTECOwner.isTesting + " " + nameof(_settingsSDKDevice.hasUi) + "=" + _settingsSDKDevice.hasUi);
+                onConsole?.Invoke(_className + " -" + _baseDevice.Name + " Device>> " + nameof(establishAttributes) + "(function) " + nameof(_settingsSDKDevice.isTesting) + "=" + _owner.isTesting + " " + nameof(_settingsSDKDevice.hasUi) + "=" + _settingsSDKDevice.hasUi);
 
-                ownerBySOLNOTECOwner.beginExtension(true);
+                _owner.beginExtension(true);
 
                 screenUI.establishAttributes();
                 pinUI.establishAttributes();
                 promptsUI.establishAttributes();
 
-                ownerBySOLNOTECOwner.nd.addString(_nameOpenIconProperty, "", "Optional:(default)=\"user-\" + Logic the user can override it to any NOUN property list " + Logic, _settingsSDKDevice.iconOpen, false, false);
-                ownerBySOLNOTECOwner.nd.addString(_nameCloseIconProperty, "", "Optional:(default)=\"-user\" + Logic the user can override it to any NOUN property list " + Logic, _settingsSDKDevice.iconClose, false, false);
+                _owner.nd.addString(_nameOpenIconProperty, "", "Optional:(default)=\"user-\" + Logic the user can override it to any NOUN property list " + Logic, _settingsSDKDevice.iconOpen, false, false);
+                _owner.nd.addString(_nameCloseIconProperty, "", "Optional:(default)=\"-user\" + Logic the user can override it to any NOUN property list " + Logic, _settingsSDKDevice.iconClose, false, false);
 
                 signalListUI.establishAttributes();
 
@@ -136,7 +136,7 @@ namespace SOLNOTEC.SDK.Device
 
                 // Code to establish any subclass attributes
                 addAttributes?.Invoke();
-                ownerBySOLNOTECOwner.endExtension(func);
+                _owner.endExtension(func);
             }
             catch (Exception ex)
             {
@@ -153,8 +153,8 @@ namespace SOLNOTEC.SDK.Device
             screenUI?.retrieveAttributes();
             promptsUI?.retrieveAttributes();
 
-            _uiIconOpen = ownerBySOLNOTECOwner.nd.getString(_nameOpenIconProperty);
-            _uiIconClose = ownerBySOLNOTECOwner.nd.getString(_nameCloseIconProperty);
+            _uiIconOpen = _owner.nd.getString(_nameOpenIconProperty);
+            _uiIconClose = _owner.nd.getString(_nameCloseIconProperty);
             if (String.IsNullOrEmpty(_uiIconOpen)) _uiIconOpen = _settingsSDKDevice.iconOpen;
             if (String.IsNullOrEmpty(_uiIconClose)) _uiIconClose = _settingsSDKDevice.iconClose;
 
@@ -174,12 +174,12 @@ namespace SOLNOTEC.SDK.Device
             {
                 onConsole?.Invoke(_className + " - " + _baseDevice.Name + " CPLLCSDKDeviceLogic.establishProperties()");
 
-                ownerBySOLNOTECOwner.Base.establishPropertiesUI();
-                ownerBySOLNOTECOwner.Base.establishPropertiesMain();
+                _owner.Base.establishPropertiesUI();
+                _owner.Base.establishPropertiesMain();
 
-                ownerBySOLNOTECOwner.Properties[_nameInitializedProperty] = new SOLNOTECProperty<Boolean>(ownerBySOLNOTECOwner, _nameInitializedProperty, null, null, null, null, false, true, false, null, null) { Value = true };
+                _owner.Properties[_nameInitializedProperty] = new SOLNOTECProperty<Boolean>(_owner, _nameInitializedProperty, null, null, null, null, false, true, false, null, null) { Value = true };
                 foreach (String name in new[] { _nameUIProperty, _nameIconProperty, _nameStatusProperty, _nameFeedbackProperty, _nameTitleProperty, _nameHideProperty })
-                    ownerBySOLNOTECOwner.Properties[name] = new SOLNOTECProperty<String>(ownerBySOLNOTECOwner, name, null, null, null, null, false, true, false, null, null);
+                    _owner.Properties[name] = new SOLNOTECProperty<String>(_owner, name, null, null, null, null, false, true, false, null, null);
 
                 enableUI?.establishProperties();
 
@@ -201,7 +201,7 @@ namespace SOLNOTEC.SDK.Device
             pinUI?.establishActions();
             signalListUI?.establishActions();
 
-            SOLNOTECAction.UI(ownerBySOLNOTECOwner, _nameSetShowScreenAction).onExecuted += screenActionCallback;
+            SOLNOTECAction.UI(_owner, _nameSetShowScreenAction).onExecuted += screenActionCallback;
         }
 
         public void setSignal(Int32 index, Boolean state)
@@ -225,10 +225,10 @@ namespace SOLNOTEC.SDK.Device
 
                 pinUI?.establishEvents();
 
-                SOLNOTECEvent.Remove(ownerBySOLNOTECOwner, _NameEventTrueEvent);
-                SOLNOTECEvent.Remove(ownerBySOLNOTECOwner, _NameEventFalseEvent);
-                ownerBySOLNOTECOwner.Events[_NameEventTrueEvent] = new SOLNOTECEvent(ownerBySOLNOTECOwner, _NameEventTrueEvent, "To sense change in device Signals{true}, In Device Proxy, connect a logic change (change:13) to an event start (fb:XX)", true);
-                ownerBySOLNOTECOwner.Events[_NameEventFalseEvent] = new SOLNOTECEvent(ownerBySOLNOTECOwner, _NameEventFalseEvent, "To sense change in device Signals{false}, In Device Proxy, connect a logic change (change:13) to an event start (fb:XX)", true);
+                SOLNOTECEvent.Remove(_owner, _NameEventTrueEvent);
+                SOLNOTECEvent.Remove(_owner, _NameEventFalseEvent);
+                _owner.Events[_NameEventTrueEvent] = new SOLNOTECEvent(_owner, _NameEventTrueEvent, "To sense change in device Signals{true}, In Device Proxy, connect a logic change (change:13) to an event start (fb:XX)", true);
+                _owner.Events[_NameEventFalseEvent] = new SOLNOTECEvent(_owner, _NameEventFalseEvent, "To sense change in device Signals{false}, In Device Proxy, connect a logic change (change:13) to an event start (fb:XX)", true);
             }
             catch (Exception ex)
             {
@@ -240,8 +240,8 @@ namespace SOLNOTEC.SDK.Device
         {
             String eventName = Active == true ? _NameEventTrueEvent : _NameEventFalseEvent;
             onConsole?.Invoke(_className + " - " + _baseDevice.Name + "CPLLCSDKDeviceLogic.triggerFinalEvents() Event - " + eventName);
-            if (ownerBySOLNOTECOwner.Events.ContainsKey(eventName))
-                ownerBySOLNOTECOwner.Events[eventName].Trigger();
+            if (_owner.Events.ContainsKey(eventName))
+                _owner.Events[eventName].Trigger();
         }
 
         private void triggerFinalSignal(Boolean trigger)
@@ -299,9 +299,9 @@ namespace SOLNOTEC.SDK.Device
 
         private void savestateCallback()
         {
-            onConsole?.Invoke(_className + " - " + _baseDevice.Name + " Device>> " + nameof(savestateCallback) + "(function) " + nameof(ownerBySOLNOTECOwner.isLicensed) + "=" + ownerBySOLNOTECOwner.isLicensed + " " + nameof(ownerBySOLNOTECOwner.isEnabled) + "=" + ownerBySOLNOTECOwner.isEnabled);
+            onConsole?.Invoke(_className + " - " + _baseDevice.Name + " Device>> " + nameof(savestateCallback) + "(function) " + nameof(_owner.isLicensed) + "=" + _owner.isLicensed + " " + nameof(_owner.isEnabled) + "=" + _owner.isEnabled);
 
-            if (!ownerBySOLNOTECOwner.isLicensed || !ownerBySOLNOTECOwner.isEnabled) return;
+            if (!_owner.isLicensed || !_owner.isEnabled) return;
 
             triggerFinalEvents();
         }
@@ -311,12 +311,12 @@ namespace SOLNOTEC.SDK.Device
             String icon = Active == true ? _uiIconOpen : _uiIconClose;
             String activeState = Active == true ? _valueActiveState : _valueInactiveState;
             onConsole?.Invoke(_className + " - " + _baseDevice.Name + " CPLLCSDKDeviceLogic.updateActiveUI() icon=" + icon + " state=" + activeState);
-            using (((BaseDriverEntity)ownerBySOLNOTECOwner.Base).PropertyChangeTracker.StartBatchedUpdate())
+            using (((BaseDriverEntity)_owner.Base).PropertyChangeTracker.StartBatchedUpdate())
             {
-                ((SOLNOTECProperty<String>)ownerBySOLNOTECOwner.Properties[_nameIconProperty]).Value = icon;
-                ((SOLNOTECProperty<String>)ownerBySOLNOTECOwner.Properties[_nameFeedbackProperty]).Value = activeState;
-                ((SOLNOTECProperty<String>)ownerBySOLNOTECOwner.Properties[_nameStatusProperty]).Value = activeState;
-                ((SOLNOTECProperty<String>)ownerBySOLNOTECOwner.Properties[_nameTitleProperty]).Value = _settingsSDKDevice.uiTitle;
+                ((SOLNOTECProperty<String>)_owner.Properties[_nameIconProperty]).Value = icon;
+                ((SOLNOTECProperty<String>)_owner.Properties[_nameFeedbackProperty]).Value = activeState;
+                ((SOLNOTECProperty<String>)_owner.Properties[_nameStatusProperty]).Value = activeState;
+                ((SOLNOTECProperty<String>)_owner.Properties[_nameTitleProperty]).Value = _settingsSDKDevice.uiTitle;
             }
         }
 
@@ -330,9 +330,9 @@ namespace SOLNOTEC.SDK.Device
         {
             onConsole?.Invoke(_className + " - " + _baseDevice.Name + " Device>> " + nameof(updateUIInitialize) + "(function) " + nameof(_settingsSDKDevice.uiTitle) + " = " + _settingsSDKDevice.uiTitle);
 
-            using (((BaseDriverEntity)ownerBySOLNOTECOwner.Base).PropertyChangeTracker.StartBatchedUpdate())
+            using (((BaseDriverEntity)_owner.Base).PropertyChangeTracker.StartBatchedUpdate())
             {
-                ((SOLNOTECProperty<String>)ownerBySOLNOTECOwner.Properties[_nameTitleProperty]).Value = _settingsSDKDevice.uiTitle;
+                ((SOLNOTECProperty<String>)_owner.Properties[_nameTitleProperty]).Value = _settingsSDKDevice.uiTitle;
 
                 enableUI?.initializeUI();
                 pinUI?.initializeUI();
@@ -341,21 +341,21 @@ namespace SOLNOTEC.SDK.Device
 
             updateActiveUI();
 
-            ownerBySOLNOTECOwner.isInitialized = true;
+            _owner.isInitialized = true;
         }
 
         public void updateUI()
         {
             try
             {
-                onConsole?.Invoke(_className + " - " + _baseDevice.Name + " Device>> " + nameof(updateUI) + "(function) " + nameof(ownerBySOLNOTECOwner.Base._hasError) + "=" + ownerBySOLNOTECOwner.Base._hasError + " " + nameof(ownerBySOLNOTECOwner.initializing) + "=" + ownerBySOLNOTECOwner.initializing + " " + nameof(ownerBySOLNOTECOwner.isLicensed) + "=" + ownerBySOLNOTECOwner.isLicensed + " " + nameof(ownerBySOLNOTECOwner.isEnabled) + "=" + ownerBySOLNOTECOwner.isEnabled);
+                onConsole?.Invoke(_className + " - " + _baseDevice.Name + " Device>> " + nameof(updateUI) + "(function) " + nameof(_owner.Base._hasError) + "=" + _owner.Base._hasError + " " + nameof(_owner.initializing) + "=" + _owner.initializing + " " + nameof(_owner.isLicensed) + "=" + _owner.isLicensed + " " + nameof(_owner.isEnabled) + "=" + _owner.isEnabled);
 
-                if (ownerBySOLNOTECOwner.Base._hasError || ownerBySOLNOTECOwner.initializing || !ownerBySOLNOTECOwner.isLicensed) return;
+                if (_owner.Base._hasError || _owner.initializing || !_owner.isLicensed) return;
 
-                if (!ownerBySOLNOTECOwner.isInitialized)
+                if (!_owner.isInitialized)
                     updateUIInitialize();
 
-                using (((BaseDriverEntity)ownerBySOLNOTECOwner.Base).PropertyChangeTracker.StartBatchedUpdate())
+                using (((BaseDriverEntity)_owner.Base).PropertyChangeTracker.StartBatchedUpdate())
                 {
                     pinUI?.updateUI(true);
                 }
@@ -405,12 +405,12 @@ namespace SOLNOTEC.SDK.Device
             String enableDisable = state == true ? enableDevice() : disableDevice();
             String hideDevice = state == true ? String.Empty : "true";
             String showDevice = state == true ? String.Empty : "false";
-            using (((BaseDriverEntity)ownerBySOLNOTECOwner.Base).PropertyChangeTracker.StartBatchedUpdate())
+            using (((BaseDriverEntity)_owner.Base).PropertyChangeTracker.StartBatchedUpdate())
             {
-                ((SOLNOTECProperty<String>)ownerBySOLNOTECOwner.Properties[_nameUIProperty]).Value = enableDisable;
-                ((SOLNOTECProperty<String>)ownerBySOLNOTECOwner.Properties[_nameHideProperty]).Value = hideDevice;
-                ((SOLNOTECProperty<String>)ownerBySOLNOTECOwner.Properties[_nameFeedbackProperty]).Value = showDevice;
-                ((SOLNOTECProperty<String>)ownerBySOLNOTECOwner.Properties[_nameStatusProperty]).Value = showDevice;
+                ((SOLNOTECProperty<String>)_owner.Properties[_nameUIProperty]).Value = enableDisable;
+                ((SOLNOTECProperty<String>)_owner.Properties[_nameHideProperty]).Value = hideDevice;
+                ((SOLNOTECProperty<String>)_owner.Properties[_nameFeedbackProperty]).Value = showDevice;
+                ((SOLNOTECProperty<String>)_owner.Properties[_nameStatusProperty]).Value = showDevice;
             }
             if (state)
                 updateActiveUI();
