@@ -16,19 +16,19 @@ namespace SOLNOTEC.SDK.Device
         public Action addAttributes;
         public Action<Boolean> onOutputChanged;
         public Action<Int32, Boolean> onSignalChanged;
-        public SOLNOTECLogicType Logic { get { return _logic; } private set { _logic = value; } } private SOLNOTECLogicType _logic = SOLNOTECLogicType.Or;
-        public Boolean Active { get { return _active; } private set { _active = value; } } private Boolean _active = false;
-        internal SOLNOTECBaseDevice _baseDevice { get { return _sourceDevice; } set { _sourceDevice = value; } } private SOLNOTECBaseDevice _sourceDevice;
-        internal ICPLLCOwner _owner   { get { return _ownerBySOLNOTECOwner; } set { _ownerBySOLNOTECOwner = value; } } private ICPLLCOwner _ownerBySOLNOTECOwner;
-        internal CPLLCSDKDeviceSettings _settingsSDKDevice { get { return _mySettingsSDKDevice; } set { _mySettingsSDKDevice = value; } } private CPLLCSDKDeviceSettings _mySettingsSDKDevice;
+        public SOLNOTECLogicType Logic { get; private set; } = SOLNOTECLogicType.Or;
+        public Boolean Active { get; private set; } = false;
+        internal SOLNOTECBaseDevice _baseDevice { get; set; }
+        internal ICPLLCOwner _owner { get; set; }
+        internal CPLLCSDKDeviceSettings _settingsSDKDevice { get; set; }
         private CPLLCSDKExtensionUIScreen screenUI { get; set; } = null;
         private CPLLCSDKExtensionUIEnableDisable enableUI { get; set; } = null;
         private CPLLCSDKExtensionUIPinCode pinUI { get; set; } = null;
         private CPLLCSDKExtensionUIPrompts promptsUI { get; set; } = null;
         private CPLLCSDKExtensionUISignalList signalListUI { get; set; } = null;
-        private String _uiIconOpen { get { return _myUiIconOpen; } set { _myUiIconOpen = value; } } private String _myUiIconOpen = String.Empty;
-        private String _uiIconClose { get { return _myUiIconClose; } set { _myUiIconClose = value; } } private String _myUiIconClose = String.Empty;
-        private Boolean isRestored { get { return _isRestored; } set { _isRestored = value; } } private Boolean _isRestored = false;
+        private String _uiIconOpen { get; set; } = String.Empty;
+        private String _uiIconClose { get; set; } = String.Empty;
+        private Boolean isRestored { get; set; } = false;
         private SOLNOTECTimer savestateTimer { get; set; } = null;
 
         public CPLLCSDKDeviceLogic(ICPLLCOwner owner, SOLNOTECBaseDevice device, SOLNOTECLogicType logic, Int32 number = 20)
