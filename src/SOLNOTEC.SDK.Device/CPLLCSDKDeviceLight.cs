@@ -101,7 +101,7 @@ namespace SOLNOTEC.SDK.Device
                     setupColorSet();
                 }
 
-                ((BaseDriverEntity) getOwner().Entity).RaiseDefinitionChangedEvent();
+                getOwner().Entity.RaiseDefinitionChangedEvent();
 
                 Update();
                 getOwner().startPolling();
@@ -245,7 +245,7 @@ namespace SOLNOTEC.SDK.Device
 
             try
             {
-                using (((BaseDriverEntity) getOwner().Entity).PropertyChangeTracker.StartBatchedUpdate())
+                using (getOwner().Entity.PropertyChangeTracker.StartBatchedUpdate())
                 {
                     ((SOLNOTECProperty<bool>) getOwner().Properties[SOLNOTECProperties.propAvailable]).Value = getDevice().isAvailable;
 
@@ -506,7 +506,7 @@ namespace SOLNOTEC.SDK.Device
                 if (transition == 0 && intensity == 0 && !getDevice().isOn)
                     return;
 
-                using (((BaseDriverEntity) getOwner().Entity).PropertyChangeTracker.StartBatchedUpdate())
+                using (getOwner().Entity.PropertyChangeTracker.StartBatchedUpdate())
                 {
                     getDevice().TT = transition ?? 0L;
                     getDevice().I = intensity ?? getDevice().I;
@@ -880,7 +880,7 @@ namespace SOLNOTEC.SDK.Device
 
             if (getDevice().isOn)
                 ((SOLNOTECProperty<long>) getOwner().Properties[SOLNOTECProperties.propTemperatureRamping]).Value = getDevice().T;
-            setCurrentTemperature((long) getDevice().T);
+            setCurrentTemperature(getDevice().T);
             ((SOLNOTECProperty<LightTunableTuningMode>) getOwner().Properties[SOLNOTECProperties.propTuningMode]).Value = LightTunableTuningMode.White;
         }
 

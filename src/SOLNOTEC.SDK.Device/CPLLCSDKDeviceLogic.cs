@@ -311,7 +311,7 @@ namespace SOLNOTEC.SDK.Device
             String icon = Active == true ? _uiIconOpen : _uiIconClose;
             String activeState = Active == true ? _valueActiveState : _valueInactiveState;
             onConsole?.Invoke(_className + " - " + _baseDevice.Name + " CPLLCSDKDeviceLogic.updateActiveUI() icon=" + icon + " state=" + activeState);
-            using (((BaseDriverEntity)_owner.Base).PropertyChangeTracker.StartBatchedUpdate())
+            using (_owner.Base.PropertyChangeTracker.StartBatchedUpdate())
             {
                 ((SOLNOTECProperty<String>)_owner.Properties[_nameIconProperty]).Value = icon;
                 ((SOLNOTECProperty<String>)_owner.Properties[_nameFeedbackProperty]).Value = activeState;
@@ -330,7 +330,7 @@ namespace SOLNOTEC.SDK.Device
         {
             onConsole?.Invoke(_className + " - " + _baseDevice.Name + " Device>> " + nameof(updateUIInitialize) + "(function) " + nameof(_settingsSDKDevice.uiTitle) + " = " + _settingsSDKDevice.uiTitle);
 
-            using (((BaseDriverEntity)_owner.Base).PropertyChangeTracker.StartBatchedUpdate())
+            using (_owner.Base.PropertyChangeTracker.StartBatchedUpdate())
             {
                 ((SOLNOTECProperty<String>)_owner.Properties[_nameTitleProperty]).Value = _settingsSDKDevice.uiTitle;
 
@@ -355,7 +355,7 @@ namespace SOLNOTEC.SDK.Device
                 if (!_owner.isInitialized)
                     updateUIInitialize();
 
-                using (((BaseDriverEntity)_owner.Base).PropertyChangeTracker.StartBatchedUpdate())
+                using (_owner.Base.PropertyChangeTracker.StartBatchedUpdate())
                 {
                     pinUI?.updateUI(true);
                 }
@@ -405,7 +405,7 @@ namespace SOLNOTEC.SDK.Device
             String enableDisable = state == true ? enableDevice() : disableDevice();
             String hideDevice = state == true ? String.Empty : "true";
             String showDevice = state == true ? String.Empty : "false";
-            using (((BaseDriverEntity)_owner.Base).PropertyChangeTracker.StartBatchedUpdate())
+            using (_owner.Base.PropertyChangeTracker.StartBatchedUpdate())
             {
                 ((SOLNOTECProperty<String>)_owner.Properties[_nameUIProperty]).Value = enableDisable;
                 ((SOLNOTECProperty<String>)_owner.Properties[_nameHideProperty]).Value = hideDevice;
