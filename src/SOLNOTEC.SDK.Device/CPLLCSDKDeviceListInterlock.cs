@@ -4,7 +4,7 @@ namespace SOLNOTEC.SDK.Device
 {
     public class CPLLCSDKDeviceListInterlock : CPLLCSDKDeviceButtonList
     {
-        public CPLLCSDKDeviceListInterlock(ICPLLCOwner owner, SOLNOTEC.BaseClass.SOLNOTECListButtonsDevice device, string item, int number = 10)
+        public CPLLCSDKDeviceListInterlock(ICPLLCOwner owner, SOLNOTEC.BaseClass.SOLNOTECListButtonsDevice device, string item, int number = CPLLCSDKExtensionUIButtonList.cMaximum)
             : base(owner, device, item, number)
         {
         }

@@ -69,7 +69,7 @@ namespace SOLNOTEC.SDK.Device
 
         private SOLNOTECTimer _timer;
 
-        public CPLLCSDKDeviceListRelays(ICPLLCOwner owner, SOLNOTECBaseDevice device, string item, int number = 48, CPLLCHVACDevice sensor = null)
+        public CPLLCSDKDeviceListRelays(ICPLLCOwner owner, SOLNOTECBaseDevice device, string item, int number = CPLLCSDKExtensionUIListRelays.cMaximum, CPLLCHVACDevice sensor = null)
         {
             if (String.IsNullOrWhiteSpace(item))
                 throw new ArgumentException("CPLLCSDKDeviceListRelays: item is missing!", nameof(item));
@@ -85,7 +85,7 @@ namespace SOLNOTEC.SDK.Device
                 this.ui_pinCode = new CPLLCSDKExtensionUIPinCode(this.owner, this.device, this.settings, 20);
                 this.ui_prompts = new CPLLCSDKExtensionUIPrompts(this.owner, this.device, this.settings, 30, false);
                 this.ui_list = new CPLLCSDKExtensionUIListRelays(this.owner, this.settings.coverType, 100, item, number);
-                this._relays = new SOLNOTECRelayDevice[Math.Max(0, Math.Min(number, 50))];
+                this._relays = new SOLNOTECRelayDevice[Math.Max(0, Math.Min(number, CPLLCSDKExtensionUIListRelays.cLimit))];
                 this._timers = new SOLNOTECTimer[this._relays.Length];
                 if (this._hvac != null)
                     this.ui_hvac = new CPLLCSDKExtensionUIHVAC(this.owner, this._hvac, this.settings, 40, false);

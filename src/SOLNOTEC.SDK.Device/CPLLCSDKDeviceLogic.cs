@@ -31,7 +31,7 @@ namespace SOLNOTEC.SDK.Device
         private Boolean isRestored { get; set; } = false;
         private SOLNOTECTimer savestateTimer { get; set; } = null;
 
-        public CPLLCSDKDeviceLogic(ICPLLCOwner owner, SOLNOTECBaseDevice device, SOLNOTECLogicType logic, Int32 number = 20)
+        public CPLLCSDKDeviceLogic(ICPLLCOwner owner, SOLNOTECBaseDevice device, SOLNOTECLogicType logic, Int32 number = CPLLCSDKExtensionUISignalList.cMaximum)
         {
             try
             {
