@@ -256,9 +256,9 @@ namespace SOLNOTEC.SDK.Device
         private int getRelayIndex(string item)
         {
             this.onConsole?.Invoke($"CPLLCSDKDeviceListRelays: '{this.device.Name}' is in getRelayIndex({item})");
-            int inner = (int)this.owner.nd.getLong(item);
-            if (inner >= 1 && inner <= this._relays.Length)
-                return inner;
+            int index = (int)this.owner.nd.getLong(item);
+            if (index >= 1 && index <= this._relays.Length)
+                return index;
             else
                 return 0;
         }
@@ -316,7 +316,7 @@ namespace SOLNOTEC.SDK.Device
             SOLNOTECRelayDevice control = (index >= 0 && index < this._relays.Length) ? this._relays[index] : null;
             if (control == null || !this.settings.isDevice)
                 return;
-            ThreadPool.QueueUserWorkItem((WaitCallback)delegate
+            ThreadPool.QueueUserWorkItem(delegate
             {
                 this.executeCommand(index, control, item);
             });
@@ -536,14 +536,14 @@ namespace SOLNOTEC.SDK.Device
         {
             this.onConsole?.Invoke($"CPLLCSDKDeviceListRelays: '{this.device.Name}' is in enableDisableUI({state})");
             string ui = state ? this.UXInnerEnabled() : this.UXInnerDisabled();
-            string lirH = state ? String.Empty : "@TXT_NOT_CONFIGURED_EMPTY_@";
-            string icoT = state ? String.Empty : "@ICO_Exclamation_yel@ ";
+            string subheader = state ? String.Empty : "@TXT_NOT_CONFIGURED_EMPTY_@";
+            string status = state ? String.Empty : "@ICO_Exclamation_yel@ ";
             using (this.owner.Base.PropertyChangeTracker.StartBatchedUpdate(false))
             {
                 ((SOLNOTECProperty<string>)this.owner.Properties[CPLLCIDs.propertyUx]).Value = ui;
-                ((SOLNOTECProperty<string>)this.owner.Properties[CPLLCIDs.propertySubheaderText]).Value = lirH;
-                ((SOLNOTECProperty<string>)this.owner.Properties[CPLLCIDs.propertyStatus]).Value = icoT;
-                ((SOLNOTECProperty<string>)this.owner.Properties[CPLLCIDs.propertyText]).Value = icoT;
+                ((SOLNOTECProperty<string>)this.owner.Properties[CPLLCIDs.propertySubheaderText]).Value = subheader;
+                ((SOLNOTECProperty<string>)this.owner.Properties[CPLLCIDs.propertyStatus]).Value = status;
+                ((SOLNOTECProperty<string>)this.owner.Properties[CPLLCIDs.propertyText]).Value = status;
             }
             if (state)
                 this.updateStatus();
