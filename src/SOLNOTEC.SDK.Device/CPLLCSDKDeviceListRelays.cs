@@ -421,7 +421,7 @@ namespace SOLNOTEC.SDK.Device
             lock (this._timerLock)
             {
                 this._timer?.Dispose();
-                this._timer = new SOLNOTECTimer(updateRelays, 1, false);
+                this._timer = new SOLNOTECTimer(update, 1, false);
             }
         }
 
@@ -646,11 +646,6 @@ namespace SOLNOTEC.SDK.Device
         {
             this.ui_pinCode?.timerExtend();
             this.refreshTimer();
-        }
-
-        private void updateRelays()
-        {
-            this.update();
         }
     }
 }
