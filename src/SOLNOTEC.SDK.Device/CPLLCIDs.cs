@@ -24,7 +24,7 @@ namespace SOLNOTEC.SDK.Device
         public const string propertyText = CPLLCSDKConstantsRequired.PROPERTY_NAME_CONTROL_BUTTON_FEEDBACK;
 
         /// <summary>The title (the settings' uiTitle), as CPLLCSDKDeviceButtonList names it.</summary>
-        public const string propertyTextServe = "Title";
+        public const string propertyTitle = "Title";
 
         /// <summary>The page's sub header text: the not configured note while disabled.</summary>
         public const string propertySubheaderText = "SubheaderText";

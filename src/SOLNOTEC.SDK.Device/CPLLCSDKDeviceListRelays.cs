@@ -276,7 +276,7 @@ namespace SOLNOTEC.SDK.Device
                     range: null, avail: null, units: null, typeref: null,
                     prog: false, ui: true, refresh: false, itemTypeRef: null)
                 { Value = true };
-                foreach (string name in new[] { CPLLCIDs.propertyUx, CPLLCIDs.propertyIconStatus, CPLLCIDs.propertyStatus, CPLLCIDs.propertyText, CPLLCIDs.propertyTextServe, CPLLCIDs.propertySubheaderText })
+                foreach (string name in new[] { CPLLCIDs.propertyUx, CPLLCIDs.propertyIconStatus, CPLLCIDs.propertyStatus, CPLLCIDs.propertyText, CPLLCIDs.propertyTitle, CPLLCIDs.propertySubheaderText })
                     this.owner.Properties[name] = new SOLNOTECProperty<string>(this.owner, name, null, null, null, null, false, true, false, null, null);
                 this.ui_enableDisable?.establishProperties();
                 this.ui_pinCode?.establishProperties();
@@ -528,7 +528,7 @@ namespace SOLNOTEC.SDK.Device
                 ((SOLNOTECProperty<string>)this.owner.Properties[CPLLCIDs.propertyIconStatus]).Value = icon;
                 ((SOLNOTECProperty<string>)this.owner.Properties[CPLLCIDs.propertyStatus]).Value = label;
                 ((SOLNOTECProperty<string>)this.owner.Properties[CPLLCIDs.propertyText]).Value = label;
-                ((SOLNOTECProperty<string>)this.owner.Properties[CPLLCIDs.propertyTextServe]).Value = this.settings.uiTitle;
+                ((SOLNOTECProperty<string>)this.owner.Properties[CPLLCIDs.propertyTitle]).Value = this.settings.uiTitle;
             }
         }
 
@@ -588,7 +588,7 @@ namespace SOLNOTEC.SDK.Device
             this.onConsole?.Invoke($"CPLLCSDKDeviceListRelays: '{this.device.Name}' is in updateUIInitialize() title=" + this.settings.uiTitle);
             using (this.owner.Base.PropertyChangeTracker.StartBatchedUpdate(false))
             {
-                ((SOLNOTECProperty<string>)this.owner.Properties[CPLLCIDs.propertyTextServe]).Value = this.settings.uiTitle;
+                ((SOLNOTECProperty<string>)this.owner.Properties[CPLLCIDs.propertyTitle]).Value = this.settings.uiTitle;
                 this.ui_enableDisable?.initializeUI();
                 this.ui_pinCode?.initializeUI();
                 this.ui_list?.initializeUI();
