@@ -489,14 +489,14 @@ namespace SOLNOTEC.SDK.Device
                 long? temperature = SOLNOTECAction.getLongNull(parameters, SOLNOTECProperties.propTemperatureName);
                 long? transition = SOLNOTECAction.getLongNull(parameters, SOLNOTECProperties.propTime);
 
-                string mesg1 = "";
+                string message = "";
                 if (getOwner().isTesting)
                 {
-                    mesg1 =
+                    message =
                         $", hue='{SOLNOTECAction.getDoubleDisplay(hue)}', saturation='{SOLNOTECAction.getDoubleDisplay(saturation)}', intensity='{SOLNOTECAction.getDoubleDisplay(intensity)}', Kelvins='{SOLNOTECAction.getLongDisplay(temperature)}', T2L='{SOLNOTECAction.getLongDisplay(transition)}'" +
                         $", licensed='{getOwner().isLicensed}'";
                     onConsole?.Invoke(
-                        $"{nameof(CPLLCSDKDeviceLight)}.{nameof(event_FullColorPropertyUpdate)}: {getDevice().Name} - parameters='{mesg1}'");
+                        $"{nameof(CPLLCSDKDeviceLight)}.{nameof(event_FullColorPropertyUpdate)}: {getDevice().Name} - parameters='{message}'");
                 }
 
                 if (!getOwner().isLicensed)
@@ -559,13 +559,13 @@ namespace SOLNOTEC.SDK.Device
                 if (!getOwner().isLicensed)
                     return;
 
-                double newS = SOLNOTECAction.getDouble(parameters, SOLNOTECProperties.propNewLevel);
+                double hue = SOLNOTECAction.getDouble(parameters, SOLNOTECProperties.propNewLevel);
                 long? transition = SOLNOTECAction.getLongNull(parameters, SOLNOTECProperties.propTime);
 
                 onConsole?.Invoke(
-                    $"{nameof(CPLLCSDKDeviceLight)}: {getDevice().Name} - ActionName='{SOLNOTECAction.actActionHueSet}', GUID='{SOLNOTECAction.getDoubleDisplay(newS)}', T2L='{SOLNOTECAction.getLongDisplay(transition)}', isLicensed='{getOwner().isLicensed}'");
-                RampAction(SOLNOTECProperties.propHueTransition, newS, transition, getDevice().H);
-                getDevice().H = newS;
+                    $"{nameof(CPLLCSDKDeviceLight)}: {getDevice().Name} - ActionName='{SOLNOTECAction.actActionHueSet}', GUID='{SOLNOTECAction.getDoubleDisplay(hue)}', T2L='{SOLNOTECAction.getLongDisplay(transition)}', isLicensed='{getOwner().isLicensed}'");
+                RampAction(SOLNOTECProperties.propHueTransition, hue, transition, getDevice().H);
+                getDevice().H = hue;
                 getDevice().TT = transition ?? 0;
 
                 updateHue();
@@ -584,13 +584,13 @@ namespace SOLNOTEC.SDK.Device
                 if (!getOwner().isLicensed)
                     return;
 
-                double newL = SOLNOTECAction.getDouble(parameters, SOLNOTECProperties.propNewLevel);
+                double saturation = SOLNOTECAction.getDouble(parameters, SOLNOTECProperties.propNewLevel);
                 long? transition = SOLNOTECAction.getLongNull(parameters, SOLNOTECProperties.propTime);
 
                 onConsole?.Invoke(
-                    $"{nameof(CPLLCSDKDeviceLight)}.{nameof(SOLNOTECAction.actActionSaturationSet)}: {getDevice().Name} - ActionName='{SOLNOTECAction.actActionSaturationSet}', Saturation='{SOLNOTECAction.getDoubleDisplay(newL)}', T2L='{SOLNOTECAction.getLongDisplay(transition)}', isLicensed='{getOwner().isLicensed}'");
-                RampAction(SOLNOTECProperties.propSaturationTransition, newL, transition, getDevice().S);
-                getDevice().S = newL;
+                    $"{nameof(CPLLCSDKDeviceLight)}.{nameof(SOLNOTECAction.actActionSaturationSet)}: {getDevice().Name} - ActionName='{SOLNOTECAction.actActionSaturationSet}', Saturation='{SOLNOTECAction.getDoubleDisplay(saturation)}', T2L='{SOLNOTECAction.getLongDisplay(transition)}', isLicensed='{getOwner().isLicensed}'");
+                RampAction(SOLNOTECProperties.propSaturationTransition, saturation, transition, getDevice().S);
+                getDevice().S = saturation;
                 getDevice().TT = transition ?? 0;
                 updateSaturation();
 
@@ -628,14 +628,14 @@ namespace SOLNOTEC.SDK.Device
             if (!getOwner().isLicensed)
                 return;
 
-            string s1 = parameters[SOLNOTECProperties.propCommand].ToString();
-            if (s1 == SOLNOTECAction.valIncrease)
+            string command = parameters[SOLNOTECProperties.propCommand].ToString();
+            if (command == SOLNOTECAction.valIncrease)
             {
                 setIntensity(Math.Min(1, getCurrentLevel() + 0.01));
                 return;
             }
 
-            if (s1 == SOLNOTECAction.valStart)
+            if (command == SOLNOTECAction.valStart)
             {
                 if (getDevice().hasIntRamp)
                 {
@@ -648,7 +648,7 @@ namespace SOLNOTEC.SDK.Device
                 return;
             }
 
-            if (s1 != SOLNOTECAction.valStop)
+            if (command != SOLNOTECAction.valStop)
                 return;
             if (getDevice().hasIntRamp)
             {
@@ -672,14 +672,14 @@ namespace SOLNOTEC.SDK.Device
             if (!getOwner().isLicensed)
                 return;
 
-            string s1 = parameters[SOLNOTECProperties.propCommand].ToString();
-            if (s1 == SOLNOTECAction.valIncrease)
+            string command = parameters[SOLNOTECProperties.propCommand].ToString();
+            if (command == SOLNOTECAction.valIncrease)
             {
                 setIntensity(Math.Max(0, getCurrentLevel() - 0.01));
                 return;
             }
 
-            if (s1 == SOLNOTECAction.valStart)
+            if (command == SOLNOTECAction.valStart)
             {
                 if (getDevice().hasIntRamp)
                 {
@@ -692,7 +692,7 @@ namespace SOLNOTEC.SDK.Device
                 return;
             }
 
-            if (s1 != SOLNOTECAction.valStop)
+            if (command != SOLNOTECAction.valStop)
                 return;
             if (getDevice().hasIntRamp)
             {
@@ -726,10 +726,10 @@ namespace SOLNOTEC.SDK.Device
             if (!getOwner().isLicensed)
                 return;
 
-            long lql = SOLNOTECAction.getLong(parameters, SOLNOTECProperties.propNewLevel);
+            long temperature = SOLNOTECAction.getLong(parameters, SOLNOTECProperties.propNewLevel);
             long? time = SOLNOTECAction.getLongNull(parameters, SOLNOTECProperties.propTime);
 
-            setTemperature(lql, time);
+            setTemperature(temperature, time);
         }
 
         private void event_KelvinUp(string actionName, IDictionary<string, DriverEntityValue> parameters)
@@ -737,9 +737,9 @@ namespace SOLNOTEC.SDK.Device
             if (!getOwner().isLicensed)
                 return;
 
-            string s1 = parameters[SOLNOTECProperties.propCommand].ToString();
+            string command = parameters[SOLNOTECProperties.propCommand].ToString();
 
-            if (s1 == SOLNOTECAction.valIncrease)
+            if (command == SOLNOTECAction.valIncrease)
             {
                 if (getCurrentTemperature() < (getTemperatureRange().Maximum ?? 1000))
                     setTemperature(getCurrentTemperature() + ((long) (getTemperatureRange().StepSize ?? 1000)));
@@ -747,7 +747,7 @@ namespace SOLNOTEC.SDK.Device
                 return;
             }
 
-            if (s1 == SOLNOTECAction.valStart)
+            if (command == SOLNOTECAction.valStart)
             {
                 if (getDevice().hasCCTRamp)
                 {
@@ -760,7 +760,7 @@ namespace SOLNOTEC.SDK.Device
                 return;
             }
 
-            if (s1 == SOLNOTECAction.valStop)
+            if (command == SOLNOTECAction.valStop)
             {
                 if (getDevice().hasCCTRamp)
                 {
@@ -785,9 +785,9 @@ namespace SOLNOTEC.SDK.Device
             if (!getOwner().isLicensed)
                 return;
 
-            string s1 = parameters[SOLNOTECProperties.propCommand].ToString();
+            string command = parameters[SOLNOTECProperties.propCommand].ToString();
 
-            if (s1 == SOLNOTECAction.valIncrease)
+            if (command == SOLNOTECAction.valIncrease)
             {
                 if (getCurrentTemperature() > (getTemperatureRange().Minimum ?? 500))
                     setTemperature(getCurrentTemperature() - ((long) (getTemperatureRange().StepSize ?? 1000)));
@@ -795,7 +795,7 @@ namespace SOLNOTEC.SDK.Device
                 return;
             }
 
-            if (s1 == SOLNOTECAction.valStart)
+            if (command == SOLNOTECAction.valStart)
             {
                 if (getDevice().hasCCTRamp)
                 {
@@ -808,7 +808,7 @@ namespace SOLNOTEC.SDK.Device
                 return;
             }
 
-            if (s1 != SOLNOTECAction.valStop)
+            if (command != SOLNOTECAction.valStop)
                 return;
             if (getDevice().hasCCTRamp)
             {
