@@ -289,7 +289,7 @@ namespace SOLNOTEC.SDK.Device
 			action.AddParameter<string>("Relay", null, null, "Relays", false, false);
 			if (hasSeconds == true) action.AddParameter<double>("Seconds", null, null, null, false, false);
 			action.Create(true);
-			action.onExecuted += (method_, args) =>
+			action.onExecuted += (actionId, args) =>
 			{
 				String relayName = SOLNOTECAction.getString(args, "Relay");
 				SOLNOTECRelayDevice relay = this.relays.FirstOrDefault(r => r.Name == relayName);
@@ -505,11 +505,11 @@ namespace SOLNOTEC.SDK.Device
 
 		#region Friends suporting UI classes
 
-		private void UISystemValueChanged(bool hvac)
+		private void UISystemValueChanged(bool state)
 		{
-			this.onConsole?.Invoke(string.Format("{0}({1}).UISystemValueChanged(state:{2})", "CPLLCSDKDeviceHVAC", this.device.Name, hvac));
+			this.onConsole?.Invoke(string.Format("{0}({1}).UISystemValueChanged(state:{2})", "CPLLCSDKDeviceHVAC", this.device.Name, state));
 
-			this.enableDisableUI(hvac);
+			this.enableDisableUI(state);
 		}
 
 		private void UIPinLocked()
