@@ -365,12 +365,12 @@ namespace SOLNOTEC
 			public static void HSVtoRGB(SOLNOTECLightDevice light)
 			{
 				light.onConsole?.Invoke(light.Name + " -> HSVtoRGB");
-				double c = (double)light.I * (double)light.S;
-				double hp = (double)light.H * 360 % 360;
-				double hppp = hp / 60 % 2;
-				double hpppp = Math.Abs(hppp - 1);
-				double x = (double)((double)c * (1 - hpppp));
-				double m = (double)light.I - c;
+				double c = light.I * light.S;
+				double hp = light.H * 360 % 360;
+				double hpMod2 = hp / 60 % 2;
+				double hpDist = Math.Abs(hpMod2 - 1);
+				double x = c * (1 - hpDist);
+				double m = light.I - c;
 				double r, g, b;
 				if (hp < 60)
 				{
@@ -460,7 +460,7 @@ namespace SOLNOTEC
 					H = H + 360;
 				}
 				light.H = H / 360;
-				light.S = V == 0 ? 0 : (double)((double)C / (double)V);
+				light.S = V == 0 ? 0 : C / V;
 				light.I = V;
 			}
 			public static void extractRGB(SOLNOTECLightDevice light, long color)
