@@ -478,8 +478,7 @@ namespace SOLNOTEC
 			public static long createRGB(SOLNOTECLightDevice light)
 			{
 				light.onConsole?.Invoke(light.Name + " -> createRGB()");
-				long rgb = ((long)light.R << 16) + ((long)light.G << 8) + (long)light.B;
-				return rgb;
+				return ((long)light.R << 16) + ((long)light.G << 8) + light.B;
 			}
 		}
 
@@ -668,8 +667,7 @@ namespace SOLNOTEC
 				{
 					value = 1;
 				}
-				var result = Math.Round(deviceMin + (value * (deviceMax - deviceMin)), MidpointRounding.AwayFromZero);
-				return (long)result;
+				return (long)Math.Round(deviceMin + (value * (deviceMax - deviceMin)), MidpointRounding.AwayFromZero);
 			}
 		}
 
