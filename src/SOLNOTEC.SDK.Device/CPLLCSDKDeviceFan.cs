@@ -37,7 +37,7 @@ namespace SOLNOTEC.SDK.Device
 
         public Action addAttributes;
 
-        private static readonly Dictionary<string, long> breezeSpeeds = new Dictionary<string, long>()
+        private static readonly Dictionary<string, long> sleepTimes = new Dictionary<string, long>()
         {
             {"Off", 0 },
             {"15 MIN", 15*60 },
@@ -349,7 +349,7 @@ namespace SOLNOTEC.SDK.Device
             }
             else
             {
-                return breezeSpeeds.Where(x => x.Value >= value).Select(x => x.Key).FirstOrDefault() ?? breezeSpeeds.Keys.Last();
+                return sleepTimes.Where(x => x.Value >= value).Select(x => x.Key).FirstOrDefault() ?? sleepTimes.Keys.Last();
             }
         }
 
@@ -504,7 +504,7 @@ namespace SOLNOTEC.SDK.Device
 
                 ExtensionUIOscillateSwitch_?.establishProperties();
 
-                ExtensionUISleepTime_?.setAvailable(breezeSpeeds.Keys);
+                ExtensionUISleepTime_?.setAvailable(sleepTimes.Keys);
                 ExtensionUISleepTime_?.establishProperties();
 
                 ExtensionUIPreset_?.setAvailable(device.presets);
@@ -958,7 +958,7 @@ namespace SOLNOTEC.SDK.Device
 
             if (!deviceSettings.isDevice) { return; }
 
-            device.setFanSleepTimer(breezeSpeeds.TryGetValue(value ?? string.Empty, out long seconds) ? seconds : 0);
+            device.setFanSleepTimer(sleepTimes.TryGetValue(value ?? string.Empty, out long seconds) ? seconds : 0);
         }
 
         private void onFanPresetsValueChanged(string value)
