@@ -126,7 +126,7 @@ namespace SOLNOTEC.SDK.Device
       get
       {
         bool? isTesting = this.getOwner()?.isTesting;
-        return isTesting.HasValue && !isTesting.Value ? (Action<string>) null : this.consoleAction;
+        return isTesting.HasValue && !isTesting.Value ? null : this.consoleAction;
       }
       set => this.consoleAction = value;
     }
@@ -377,7 +377,7 @@ namespace SOLNOTEC.SDK.Device
       {
         Action<string> onConsole = this.onConsole;
         if (onConsole != null)
-          onConsole(string.Format("({0}) {1}(isTesting: {2}) {3} #{4}({5})", (object) nameof (CPLLCSDKDeviceFirePlace), (object) this.getDevice().Name, (object) this.getOwner().isTesting, (object) this.getDevice().Model, (object) this.getDevice().ID, (object) this.getOwner()));
+          onConsole(string.Format("({0}) {1}(isTesting: {2}) {3} #{4}({5})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, this.getOwner().isTesting, this.getDevice().Model, this.getDevice().ID, this.getOwner()));
         this.getOwner().beginExtension(true);
         this.getScreen()?.establishAttributes();
         this.getPinCode()?.establishAttributes();
@@ -585,8 +585,8 @@ namespace SOLNOTEC.SDK.Device
     {
       Action<string> onConsole = this.onConsole;
       if (onConsole != null)
-        onConsole(string.Format("({0}) {1} settingsDevice.home({2}) settingsDevice.room({3}) settingsDevice.click({4}) settingsDevice.tileOnly({5}) settingsDevice.pin({6})", (object) nameof (CPLLCSDKDeviceFirePlace), (object) this.getDevice().Name, (object) this.getSettings().hasHome, (object) this.getSettings().hasRoom, (object) this.getSettings().hasClick, (object) this.getSettings().hasTileOnly, (object) this.getSettings().hasPin));
-      return CPLLCSDKUIX.uiHeader(this.getSettings().hasHome, this.getSettings().hasRoom, this.getSettings().hasClick, this.getSettings().hasTileOnly, this.getSettings().hasPin) + CPLLCSDKUIX.uiPageBegin("defaultpage", true) + this.getPinCode()?.createUI(15) + CPLLCSDKUIX.uiControlGroupBegin("FULL_Power", (byte) 12) + this.getToggle()?.createUI(15) + this.getFlameSlider()?.createUI(12) + this.getFanRelay()?.createUI(15) + this.getFanSpeedSlider()?.createUI(12) + this.getAccentLightSlider()?.createUI(12) + this.getAccentLightSwitch()?.createUI(12) + this.getUpLightSlider()?.createUI(12) + this.getUpLightSwitch()?.createUI(12) + this.getDownLightSlider()?.createUI(12) + this.getDownLightSwitch()?.createUI(12) + CPLLCSDKUIX.uiControlGroupEnd((byte) 12) + CPLLCSDKUIX.uiPageEnd() + CPLLCSDKUIX.uiFooter(string.Empty);
+        onConsole(string.Format("({0}) {1} settingsDevice.home({2}) settingsDevice.room({3}) settingsDevice.click({4}) settingsDevice.tileOnly({5}) settingsDevice.pin({6})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, this.getSettings().hasHome, this.getSettings().hasRoom, this.getSettings().hasClick, this.getSettings().hasTileOnly, this.getSettings().hasPin));
+      return CPLLCSDKUIX.uiHeader(this.getSettings().hasHome, this.getSettings().hasRoom, this.getSettings().hasClick, this.getSettings().hasTileOnly, this.getSettings().hasPin) + CPLLCSDKUIX.uiPageBegin("defaultpage", true) + this.getPinCode()?.createUI(15) + CPLLCSDKUIX.uiControlGroupBegin("FULL_Power", 12) + this.getToggle()?.createUI(15) + this.getFlameSlider()?.createUI(12) + this.getFanRelay()?.createUI(15) + this.getFanSpeedSlider()?.createUI(12) + this.getAccentLightSlider()?.createUI(12) + this.getAccentLightSwitch()?.createUI(12) + this.getUpLightSlider()?.createUI(12) + this.getUpLightSwitch()?.createUI(12) + this.getDownLightSlider()?.createUI(12) + this.getDownLightSwitch()?.createUI(12) + CPLLCSDKUIX.uiControlGroupEnd(12) + CPLLCSDKUIX.uiPageEnd() + CPLLCSDKUIX.uiFooter(string.Empty);
     }
 
     private string uiDisabled()
@@ -603,7 +603,7 @@ namespace SOLNOTEC.SDK.Device
       {
         Action<string> onConsole1 = this.onConsole;
         if (onConsole1 != null)
-          onConsole1(string.Format("({0}) {1} {2}", (object) nameof (CPLLCSDKDeviceFirePlace), (object) this.getDevice().Name, (object) this.getDevice().isOn));
+          onConsole1(string.Format("({0}) {1} {2}", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, this.getDevice().isOn));
         this.getToggle()?.setValue(this.getDevice().isOn);
         this.getFlameSlider()?.setValue((long) this.getDevice().flame.value);
         this.getFanRelay()?.setValue(this.getDevice().fanIsOn);
@@ -660,7 +660,7 @@ namespace SOLNOTEC.SDK.Device
       {
         Action<string> onConsole1 = this.onConsole;
         if (onConsole1 != null)
-          onConsole1(string.Format("({0}) {1} edvce.HasError({2}) spxc.Initializing({3}) spxc.IsLicensed({4}) spxc.Enabled({5}) device.IsOn({6})", (object) nameof (CPLLCSDKDeviceFirePlace), (object) this.getDevice().Name, (object) this.getOwner().Base._hasError, (object) this.getOwner().initializing, (object) this.getOwner().isLicensed, (object) this.getOwner().isEnabled, (object) this.getDevice().isOn));
+          onConsole1(string.Format("({0}) {1} edvce.HasError({2}) spxc.Initializing({3}) spxc.IsLicensed({4}) spxc.Enabled({5}) device.IsOn({6})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, this.getOwner().Base._hasError, this.getOwner().initializing, this.getOwner().isLicensed, this.getOwner().isEnabled, this.getDevice().isOn));
         if (this.getOwner().Base._hasError || this.getOwner().initializing || !this.getOwner().isLicensed)
           return;
         if (!this.getOwner().isInitialized)
@@ -696,7 +696,7 @@ namespace SOLNOTEC.SDK.Device
     {
       Action<string> onConsole = this.onConsole;
       if (onConsole != null)
-        onConsole(string.Format("({0}) {1} state({2})", (object) nameof (CPLLCSDKDeviceFirePlace), (object) this.getDevice().Name, (object) b));
+        onConsole(string.Format("({0}) {1} state({2})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, b));
       this.enableDisableUI(b);
     }
 
@@ -729,7 +729,7 @@ namespace SOLNOTEC.SDK.Device
     {
       Action<string> onConsole = this.onConsole;
       if (onConsole != null)
-        onConsole(string.Format("({0}) {1} uiSupported({2}) state({3})", (object) nameof (CPLLCSDKDeviceFirePlace), (object) this.getDevice().Name, (object) this.getSettings().isDevice, (object) this.getToggle().Value));
+        onConsole(string.Format("({0}) {1} uiSupported({2}) state({3})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, this.getSettings().isDevice, this.getToggle().Value));
       using (this.getOwner().Base.PropertyChangeTracker.StartBatchedUpdate(false))
       {
         this.getOwner().Properties["/Device/WebXPanel/UI/Buttons/Extra/UI"].Value = b;
@@ -742,7 +742,7 @@ namespace SOLNOTEC.SDK.Device
     {
       Action<string> onConsole = this.onConsole;
       if (onConsole != null)
-        onConsole(string.Format("({0}) {1} Open({2}) uiSupported({3})", (object) nameof (CPLLCSDKDeviceFirePlace), (object) this.getDevice().Name, (object) b, (object) this.getSettings().isDevice));
+        onConsole(string.Format("({0}) {1} Open({2}) uiSupported({3})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, b, this.getSettings().isDevice));
       if (!this.getSettings().isDevice)
         return;
       if (b)
@@ -755,7 +755,7 @@ namespace SOLNOTEC.SDK.Device
     {
       Action<string> onConsole = this.onConsole;
       if (onConsole != null)
-        onConsole(string.Format("({0}) {1} Type({2}) uiSupported({3})", (object) nameof (CPLLCSDKDeviceFirePlace), (object) this.getDevice().Name, (object) b, (object) this.getSettings().isDevice));
+        onConsole(string.Format("({0}) {1} Type({2}) uiSupported({3})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, b, this.getSettings().isDevice));
       if (!this.getSettings().isDevice)
         return;
       this.getDevice().setFlame(b);
@@ -765,7 +765,7 @@ namespace SOLNOTEC.SDK.Device
     {
       Action<string> onConsole = this.onConsole;
       if (onConsole != null)
-        onConsole(string.Format("({0}) {1} Open({2}) uiSupported({3})", (object) nameof (CPLLCSDKDeviceFirePlace), (object) this.getDevice().Name, (object) b, (object) this.getSettings().isDevice));
+        onConsole(string.Format("({0}) {1} Open({2}) uiSupported({3})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, b, this.getSettings().isDevice));
       if (!this.getSettings().isDevice)
         return;
       if (b)
@@ -778,7 +778,7 @@ namespace SOLNOTEC.SDK.Device
     {
       Action<string> onConsole = this.onConsole;
       if (onConsole != null)
-        onConsole(string.Format("({0}) {1} Level({2}) uiSupported({3})", (object) nameof (CPLLCSDKDeviceFirePlace), (object) this.getDevice().Name, (object) b, (object) this.getSettings().isDevice));
+        onConsole(string.Format("({0}) {1} Level({2}) uiSupported({3})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, b, this.getSettings().isDevice));
       if (!this.getSettings().isDevice)
         return;
       this.getDevice().setFanSpeed(b);
@@ -788,21 +788,21 @@ namespace SOLNOTEC.SDK.Device
     {
       Action<string> onConsole = this.onConsole;
       if (onConsole != null)
-        onConsole(string.Format("({0}) {1} Type({2})", (object) nameof (CPLLCSDKDeviceFirePlace), (object) this.getDevice().Name, (object) b));
+        onConsole(string.Format("({0}) {1} Type({2})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, b));
       if (!this.getSettings().isDevice)
         return;
       if (b != 0L)
         this.getDevice().setLightOn(this.getDevice().light);
       else
         this.getDevice().setLightOff(this.getDevice().light);
-      this.getDevice().setLightLevel(this.getDevice().light, (double) b / 100.0);
+      this.getDevice().setLightLevel(this.getDevice().light, b / 100.0);
     }
 
     private void accentLightChanged(bool b)
     {
       Action<string> onConsole = this.onConsole;
       if (onConsole != null)
-        onConsole(string.Format("({0}) {1} Type({2})", (object) nameof (CPLLCSDKDeviceFirePlace), (object) this.getDevice().Name, (object) b));
+        onConsole(string.Format("({0}) {1} Type({2})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, b));
       if (!this.getSettings().isDevice)
         return;
       if (b)
@@ -815,21 +815,21 @@ namespace SOLNOTEC.SDK.Device
     {
       Action<string> onConsole = this.onConsole;
       if (onConsole != null)
-        onConsole(string.Format("({0}) {1} Type({2})", (object) nameof (CPLLCSDKDeviceFirePlace), (object) this.getDevice().Name, (object) b));
+        onConsole(string.Format("({0}) {1} Type({2})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, b));
       if (!this.getSettings().isDevice)
         return;
       if (b != 0L)
         this.getDevice().setLightOn(this.getDevice().upLight);
       else
         this.getDevice().setLightOff(this.getDevice().upLight);
-      this.getDevice().setLightLevel(this.getDevice().upLight, (double) b / 100.0);
+      this.getDevice().setLightLevel(this.getDevice().upLight, b / 100.0);
     }
 
     private void upLightChanged(bool b)
     {
       Action<string> onConsole = this.onConsole;
       if (onConsole != null)
-        onConsole(string.Format("({0}) {1} Type({2})", (object) nameof (CPLLCSDKDeviceFirePlace), (object) this.getDevice().Name, (object) b));
+        onConsole(string.Format("({0}) {1} Type({2})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, b));
       if (!this.getSettings().isDevice)
         return;
       if (b)
@@ -842,21 +842,21 @@ namespace SOLNOTEC.SDK.Device
     {
       Action<string> onConsole = this.onConsole;
       if (onConsole != null)
-        onConsole(string.Format("({0}) {1} Type({2})", (object) nameof (CPLLCSDKDeviceFirePlace), (object) this.getDevice().Name, (object) b));
+        onConsole(string.Format("({0}) {1} Type({2})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, b));
       if (!this.getSettings().isDevice)
         return;
       if (b != 0L)
         this.getDevice().setLightOn(this.getDevice().downLight);
       else
         this.getDevice().setLightOff(this.getDevice().downLight);
-      this.getDevice().setLightLevel(this.getDevice().downLight, (double) b / 100.0);
+      this.getDevice().setLightLevel(this.getDevice().downLight, b / 100.0);
     }
 
     private void downLightChanged(bool b)
     {
       Action<string> onConsole = this.onConsole;
       if (onConsole != null)
-        onConsole(string.Format("({0}) {1} Type({2})", (object) nameof (CPLLCSDKDeviceFirePlace), (object) this.getDevice().Name, (object) b));
+        onConsole(string.Format("({0}) {1} Type({2})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, b));
       if (!this.getSettings().isDevice)
         return;
       if (b)
