@@ -249,24 +249,20 @@ namespace SOLNOTEC.SDK.Device
         if (this.getEnableDisable() != null)
         {
           this.getEnableDisable().onConsole = this.consoleAction;
-          SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIEnableDisable enableDisable = this.getEnableDisable();
-          enableDisable.onException = (Action<string, Exception>) Delegate.Combine((Delegate) enableDisable.onException, (Delegate) this.onException);
+          this.getEnableDisable().onException += this.onException;
           this.getEnableDisable().onValueChanged += new Action<bool>(this.onEnableDisableChanged);
         }
         else
           this.enableDisableUI(true);
         this.getScreen().onConsole = this.consoleAction;
-        SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIScreen screen = this.getScreen();
-        screen.onException = (Action<string, Exception>) Delegate.Combine((Delegate) screen.onException, (Delegate) this.onException);
+        this.getScreen().onException += this.onException;
         this.getPinCode().onConsole = this.consoleAction;
-        SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIPinCode pinCode = this.getPinCode();
-        pinCode.onException = (Action<string, Exception>) Delegate.Combine((Delegate) pinCode.onException, (Delegate) this.onException);
+        this.getPinCode().onException += this.onException;
         this.getPinCode().Link(this.getSettings().isTesting);
         this.getPinCode().onPinLocked += new Action(this.pinLocked);
         this.getPinCode().onPinUnLocked += new Action(this.pinUnLocked);
         this.getToggle().onConsole = this.consoleAction;
-        SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggle toggle = this.getToggle();
-        toggle.onException = (Action<string, Exception>) Delegate.Combine((Delegate) toggle.onException, (Delegate) this.onException);
+        this.getToggle().onException += this.onException;
         this.getToggle().onButtonPressed += new Action(this.toggleButtonPressed);
         this.getToggle().onStateChanged += new Action<string, string>(this.toggleStateChanged);
         this.getToggle().onValueChanged += new Action<bool>(this.powerChanged);
@@ -275,24 +271,21 @@ namespace SOLNOTEC.SDK.Device
         if (this.getDevice().hasSetFlame)
         {
           this.getFlameSlider().onConsole = this.consoleAction;
-          SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUISlider<long> flame = this.getFlameSlider();
-          flame.onException = (Action<string, Exception>) Delegate.Combine((Delegate) flame.onException, (Delegate) this.onException);
+          this.getFlameSlider().onException += this.onException;
           this.getFlameSlider().onValueChanged += new Action<long>(this.flameChanged);
           this.getFlameSlider().setValue((long) this.getDevice().flame.value);
         }
         if (this.getDevice().hasFan)
         {
           this.getFanRelay().onConsole = this.consoleAction;
-          SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIRelay relay = this.getFanRelay();
-          relay.onException = (Action<string, Exception>) Delegate.Combine((Delegate) relay.onException, (Delegate) this.onException);
+          this.getFanRelay().onException += this.onException;
           this.getFanRelay().onValueChanged += new Action<bool>(this.fanChanged);
           this.getFanRelay().Link(this.getOwner().isTesting);
           this.getFanRelay().setValue(this.getDevice().fanIsOn);
           if (this.getDevice().hasSetFan)
           {
             this.getFanSpeedSlider().onConsole = this.consoleAction;
-            SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUISlider<long> fanSpeed = this.getFanSpeedSlider();
-            fanSpeed.onException = (Action<string, Exception>) Delegate.Combine((Delegate) fanSpeed.onException, (Delegate) this.onException);
+            this.getFanSpeedSlider().onException += this.onException;
             this.getFanSpeedSlider().onValueChanged += new Action<long>(this.fanSpeedChanged);
             this.getFanSpeedSlider().setValue((long) this.getDevice().fanSpeed.value);
           }
@@ -302,16 +295,14 @@ namespace SOLNOTEC.SDK.Device
           if (this.getDevice().light.hasLevel)
           {
             this.getAccentLightSlider().onConsole = this.consoleAction;
-            SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggleSlider<long> accentSlider = this.getAccentLightSlider();
-            accentSlider.onException = (Action<string, Exception>) Delegate.Combine((Delegate) accentSlider.onException, (Delegate) this.onException);
+            this.getAccentLightSlider().onException += this.onException;
             this.getAccentLightSlider().onValueChanged += new Action<long>(this.accentLightLevelChanged);
             this.getAccentLightSlider().setValue((long) Math.Round(this.getDevice().light.level * 100.0));
           }
           else
           {
             this.getAccentLightSwitch().onConsole = this.consoleAction;
-            SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggleSwitch accentSwitch = this.getAccentLightSwitch();
-            accentSwitch.onException = (Action<string, Exception>) Delegate.Combine((Delegate) accentSwitch.onException, (Delegate) this.onException);
+            this.getAccentLightSwitch().onException += this.onException;
             this.getAccentLightSwitch().onValueChanged += new Action<bool>(this.accentLightChanged);
             this.getAccentLightSwitch().setValue(this.getDevice().light.isOn);
           }
@@ -321,16 +312,14 @@ namespace SOLNOTEC.SDK.Device
           if (this.getDevice().upLight.hasLevel)
           {
             this.getUpLightSlider().onConsole = this.consoleAction;
-            SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggleSlider<long> upSlider = this.getUpLightSlider();
-            upSlider.onException = (Action<string, Exception>) Delegate.Combine((Delegate) upSlider.onException, (Delegate) this.onException);
+            this.getUpLightSlider().onException += this.onException;
             this.getUpLightSlider().onValueChanged += new Action<long>(this.upLightLevelChanged);
             this.getUpLightSlider().setValue((long) Math.Round(this.getDevice().upLight.level * 100.0));
           }
           else
           {
             this.getUpLightSwitch().onConsole = this.consoleAction;
-            SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggleSwitch upSwitch = this.getUpLightSwitch();
-            upSwitch.onException = (Action<string, Exception>) Delegate.Combine((Delegate) upSwitch.onException, (Delegate) this.onException);
+            this.getUpLightSwitch().onException += this.onException;
             this.getUpLightSwitch().onValueChanged += new Action<bool>(this.upLightChanged);
             this.getUpLightSwitch().setValue(this.getDevice().upLight.isOn);
           }
@@ -340,8 +329,7 @@ namespace SOLNOTEC.SDK.Device
           if (this.getDevice().downLight.hasLevel)
           {
             this.getDownLightSlider().onConsole = this.consoleAction;
-            SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggleSlider<long> downSlider = this.getDownLightSlider();
-            downSlider.onException = (Action<string, Exception>) Delegate.Combine((Delegate) downSlider.onException, (Delegate) this.onException);
+            this.getDownLightSlider().onException += this.onException;
             this.getDownLightSlider().onValueChanged += new Action<long>(this.downLightLevelChanged);
             if (this.getDevice().downLight.isOn)
               this.getDownLightSlider().setValue(100L);
@@ -349,8 +337,7 @@ namespace SOLNOTEC.SDK.Device
           else
           {
             this.getDownLightSwitch().onConsole = this.consoleAction;
-            SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggleSwitch downSwitch = this.getDownLightSwitch();
-            downSwitch.onException = (Action<string, Exception>) Delegate.Combine((Delegate) downSwitch.onException, (Delegate) this.onException);
+            this.getDownLightSwitch().onException += this.onException;
             this.getDownLightSwitch().onValueChanged += new Action<bool>(this.downLightChanged);
             this.getDownLightSwitch().setValue(this.getDevice().downLight.isOn);
           }
