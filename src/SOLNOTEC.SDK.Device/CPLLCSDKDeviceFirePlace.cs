@@ -114,10 +114,7 @@ namespace SOLNOTEC.SDK.Device
       }
       catch (Exception ex)
       {
-        Action<string, Exception> onException = this.onException;
-        if (onException == null)
-          return;
-        onException("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ")", ex);
+        this.onException?.Invoke("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ")", ex);
       }
     }
 
@@ -243,9 +240,7 @@ namespace SOLNOTEC.SDK.Device
     {
       try
       {
-        Action<string> onConsole1 = this.onConsole;
-        if (onConsole1 != null)
-          onConsole1("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ",Link)");
+        this.onConsole?.Invoke("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ",Link)");
         if (this.getEnableDisable() != null)
         {
           this.getEnableDisable().onConsole = this.consoleAction;
@@ -347,10 +342,7 @@ namespace SOLNOTEC.SDK.Device
       }
       catch (Exception ex)
       {
-        Action<string, Exception> onException = this.onException;
-        if (onException == null)
-          return;
-        onException("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ",Link)", ex);
+        this.onException?.Invoke("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ",Link)", ex);
       }
     }
 
@@ -362,9 +354,7 @@ namespace SOLNOTEC.SDK.Device
     {
       try
       {
-        Action<string> onConsole = this.onConsole;
-        if (onConsole != null)
-          onConsole(string.Format("({0}) {1}(isTesting: {2}) {3} #{4}({5})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, this.getOwner().isTesting, this.getDevice().Model, this.getDevice().ID, this.getOwner()));
+        this.onConsole?.Invoke(string.Format("({0}) {1}(isTesting: {2}) {3} #{4}({5})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, this.getOwner().isTesting, this.getDevice().Model, this.getDevice().ID, this.getOwner()));
         this.getOwner().beginExtension(true);
         this.getScreen()?.establishAttributes();
         this.getPinCode()?.establishAttributes();
@@ -383,25 +373,18 @@ namespace SOLNOTEC.SDK.Device
         this.getUpLightSwitch()?.establishAttributes();
         this.getDownLightSlider()?.establishAttributes();
         this.getDownLightSwitch()?.establishAttributes();
-        Action addAttributes = this.addAttributes;
-        if (addAttributes != null)
-          addAttributes();
+        this.addAttributes?.Invoke();
         this.getOwner().endExtension(func);
       }
       catch (Exception ex)
       {
-        Action<string, Exception> onException = this.onException;
-        if (onException == null)
-          return;
-        onException("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ",establishAttributes)", ex);
+        this.onException?.Invoke("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ",establishAttributes)", ex);
       }
     }
 
     public void RetrieveAttributes()
     {
-      Action<string> onConsole = this.onConsole;
-      if (onConsole != null)
-        onConsole("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ",RetrieveAttributes)");
+      this.onConsole?.Invoke("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ",RetrieveAttributes)");
       this.getPinCode()?.retrieveAttributes();
       this.getSettings().hasPin = this.getPinCode()?.hasPinCode ?? false;
       this.getScreen()?.retrieveAttributes();
@@ -424,9 +407,7 @@ namespace SOLNOTEC.SDK.Device
     {
       try
       {
-        Action<string> onConsole = this.onConsole;
-        if (onConsole != null)
-          onConsole("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ",establishProperties)");
+        this.onConsole?.Invoke("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ",establishProperties)");
         this.getOwner().Base.establishPropertiesUI();
         this.getOwner().Base.establishPropertiesMain();
         foreach (string name in new[] { "/Device/WebXPanel/UI/Base", "/Device/WebXPanel/UI/Buttons/AccentLight/CssStyle", "/Device/WebXPanel/UI/Buttons/Extra/Icon", "/Device/WebXPanel/UI/Buttons/Extra/UI", "/Device/WebXPanel/UI/Buttons/Extra/UnOn/Icon", "/Device/WebXPanel/UI/Buttons/Extra/UnOn/StyleIcon" })
@@ -461,10 +442,7 @@ namespace SOLNOTEC.SDK.Device
       }
       catch (Exception ex)
       {
-        Action<string, Exception> onException = this.onException;
-        if (onException == null)
-          return;
-        onException("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ",establishProperties)", ex);
+        this.onException?.Invoke("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ",establishProperties)", ex);
       }
     }
 
@@ -472,9 +450,7 @@ namespace SOLNOTEC.SDK.Device
     {
       try
       {
-        Action<string> onConsole = this.onConsole;
-        if (onConsole != null)
-          onConsole("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ",establishActions)");
+        this.onConsole?.Invoke("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ",establishActions)");
         this.getOwner().beginActions();
         this.getEnableDisable()?.establishActions();
         this.getPinCode()?.establishActions();
@@ -491,10 +467,7 @@ namespace SOLNOTEC.SDK.Device
       }
       catch (Exception ex)
       {
-        Action<string, Exception> onException = this.onException;
-        if (onException == null)
-          return;
-        onException("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ",establishActions)", ex);
+        this.onException?.Invoke("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ",establishActions)", ex);
       }
     }
 
@@ -502,9 +475,7 @@ namespace SOLNOTEC.SDK.Device
     {
       try
       {
-        Action<string> onConsole = this.onConsole;
-        if (onConsole != null)
-          onConsole("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ",establishEvents)");
+        this.onConsole?.Invoke("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ",establishEvents)");
         this.getOwner().beginEvents();
         this.getEnableDisable()?.establishEvents();
         this.getPinCode()?.establishEvents();
@@ -521,10 +492,7 @@ namespace SOLNOTEC.SDK.Device
       }
       catch (Exception ex)
       {
-        Action<string, Exception> onException = this.onException;
-        if (onException == null)
-          return;
-        onException("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ",establishEvents)", ex);
+        this.onException?.Invoke("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ",establishEvents)", ex);
       }
     }
 
@@ -532,26 +500,19 @@ namespace SOLNOTEC.SDK.Device
     {
       try
       {
-        Action<string> onConsole = this.onConsole;
-        if (onConsole != null)
-          onConsole("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ",handleInitialization)");
+        this.onConsole?.Invoke("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ",handleInitialization)");
         this.getOwner().updateState();
         this.getOwner().startPolling();
       }
       catch (Exception ex)
       {
-        Action<string, Exception> onException = this.onException;
-        if (onException == null)
-          return;
-        onException("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ",handleInitialization)", ex);
+        this.onException?.Invoke("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ",handleInitialization)", ex);
       }
     }
 
     public void enableDisableUI(bool state)
     {
-      Action<string> onConsole = this.onConsole;
-      if (onConsole != null)
-        onConsole("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ",enableDisableUI)");
+      this.onConsole?.Invoke("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ",enableDisableUI)");
       string val = state ? this.uiEnabled() : this.uiDisabled();
       string val2 = state ? string.Empty : "defaultslider";
       string val3 = state ? this.getToggle().getFB() : "fa-ban";
@@ -562,25 +523,18 @@ namespace SOLNOTEC.SDK.Device
         this.getOwner().Properties["/Device/WebXPanel/UI/Buttons/Extra/UnOn/Icon"].Value = val3;
         this.getOwner().Properties["/Device/WebXPanel/UI/Buttons/Extra/UnOn/StyleIcon"].Value = val3;
       }
-      Action<string> onConsole1 = this.onConsole;
-      if (onConsole1 == null)
-        return;
-      onConsole1("UI = " + val + " (" + nameof (enableDisableUI) + ")");
+      this.onConsole?.Invoke("UI = " + val + " (" + nameof (enableDisableUI) + ")");
     }
 
     private string uiEnabled()
     {
-      Action<string> onConsole = this.onConsole;
-      if (onConsole != null)
-        onConsole(string.Format("({0}) {1} settingsDevice.home({2}) settingsDevice.room({3}) settingsDevice.click({4}) settingsDevice.tileOnly({5}) settingsDevice.pin({6})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, this.getSettings().hasHome, this.getSettings().hasRoom, this.getSettings().hasClick, this.getSettings().hasTileOnly, this.getSettings().hasPin));
+      this.onConsole?.Invoke(string.Format("({0}) {1} settingsDevice.home({2}) settingsDevice.room({3}) settingsDevice.click({4}) settingsDevice.tileOnly({5}) settingsDevice.pin({6})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, this.getSettings().hasHome, this.getSettings().hasRoom, this.getSettings().hasClick, this.getSettings().hasTileOnly, this.getSettings().hasPin));
       return CPLLCSDKUIX.uiHeader(this.getSettings().hasHome, this.getSettings().hasRoom, this.getSettings().hasClick, this.getSettings().hasTileOnly, this.getSettings().hasPin) + CPLLCSDKUIX.uiPageBegin("defaultpage", true) + this.getPinCode()?.createUI(15) + CPLLCSDKUIX.uiControlGroupBegin("FULL_Power", 12) + this.getToggle()?.createUI(15) + this.getFlameSlider()?.createUI(12) + this.getFanRelay()?.createUI(15) + this.getFanSpeedSlider()?.createUI(12) + this.getAccentLightSlider()?.createUI(12) + this.getAccentLightSwitch()?.createUI(12) + this.getUpLightSlider()?.createUI(12) + this.getUpLightSwitch()?.createUI(12) + this.getDownLightSlider()?.createUI(12) + this.getDownLightSwitch()?.createUI(12) + CPLLCSDKUIX.uiControlGroupEnd(12) + CPLLCSDKUIX.uiPageEnd() + CPLLCSDKUIX.uiFooter(string.Empty);
     }
 
     private string uiDisabled()
     {
-      Action<string> onConsole = this.onConsole;
-      if (onConsole != null)
-        onConsole("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ",uiDisabled)");
+      this.onConsole?.Invoke("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ",uiDisabled)");
       return CPLLCSDKUIX.uiHeader(this.getSettings().hasHome, this.getSettings().hasRoom) + CPLLCSDKUIX.uiPageBegin("defaultpage", true) + CPLLCSDKUIX.uiPageEnd() + CPLLCSDKUIX.uiFooter(string.Empty);
     }
 
@@ -588,9 +542,7 @@ namespace SOLNOTEC.SDK.Device
     {
       try
       {
-        Action<string> onConsole1 = this.onConsole;
-        if (onConsole1 != null)
-          onConsole1(string.Format("({0}) {1} {2}", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, this.getDevice().isOn));
+        this.onConsole?.Invoke(string.Format("({0}) {1} {2}", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, this.getDevice().isOn));
         this.getToggle()?.setValue(this.getDevice().isOn);
         this.getFlameSlider()?.setValue((long) this.getDevice().flame.value);
         this.getFanRelay()?.setValue(this.getDevice().fanIsOn);
@@ -605,21 +557,14 @@ namespace SOLNOTEC.SDK.Device
       }
       catch (Exception ex)
       {
-        Action<string, Exception> onException = this.onException;
-        if (onException == null)
-          return;
-        onException("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ",update)", ex);
+        this.onException?.Invoke("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ",update)", ex);
       }
     }
 
     public void updateUIInitialize()
     {
-      Action<string> onConsole1 = this.onConsole;
-      if (onConsole1 != null)
-        onConsole1("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ",icon : " + this.getSettings().iconClose + ",ui : " + this.getSettings().uiClose);
-      Action<string> onConsole2 = this.onConsole;
-      if (onConsole2 != null)
-        onConsole2("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ",icon : " + this.getSettings().iconOpen + ",ui : " + this.getSettings().uiOpen);
+      this.onConsole?.Invoke("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ",icon : " + this.getSettings().iconClose + ",ui : " + this.getSettings().uiClose);
+      this.onConsole?.Invoke("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ",icon : " + this.getSettings().iconOpen + ",ui : " + this.getSettings().uiOpen);
       using (this.getOwner().Base.PropertyChangeTracker.StartBatchedUpdate(false))
       {
         this.getOwner().Properties["/Device/WebXPanel/UI/Buttons/Extra/Icon"].Value = this.getSettings().coverType;
@@ -645,16 +590,12 @@ namespace SOLNOTEC.SDK.Device
     {
       try
       {
-        Action<string> onConsole1 = this.onConsole;
-        if (onConsole1 != null)
-          onConsole1(string.Format("({0}) {1} edvce.HasError({2}) spxc.Initializing({3}) spxc.IsLicensed({4}) spxc.Enabled({5}) device.IsOn({6})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, this.getOwner().Base._hasError, this.getOwner().initializing, this.getOwner().isLicensed, this.getOwner().isEnabled, this.getDevice().isOn));
+        this.onConsole?.Invoke(string.Format("({0}) {1} edvce.HasError({2}) spxc.Initializing({3}) spxc.IsLicensed({4}) spxc.Enabled({5}) device.IsOn({6})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, this.getOwner().Base._hasError, this.getOwner().initializing, this.getOwner().isLicensed, this.getOwner().isEnabled, this.getDevice().isOn));
         if (this.getOwner().Base._hasError || this.getOwner().initializing || !this.getOwner().isLicensed)
           return;
         if (!this.getOwner().isInitialized)
           this.updateUIInitialize();
-        Action<string> onConsole2 = this.onConsole;
-        if (onConsole2 != null)
-          onConsole2("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ") settingsDevice.uiCloseFeedback : " + this.getSettings().uiCloseFeedback + ",ui : " + this.getSettings().uiOpenFeedback);
+        this.onConsole?.Invoke("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ") settingsDevice.uiCloseFeedback : " + this.getSettings().uiCloseFeedback + ",ui : " + this.getSettings().uiOpenFeedback);
         using (this.getOwner().Base.PropertyChangeTracker.StartBatchedUpdate(false))
         {
           this.getPinCode()?.updateUI(true, true);
@@ -672,26 +613,19 @@ namespace SOLNOTEC.SDK.Device
       }
       catch (Exception ex)
       {
-        Action<string, Exception> onException = this.onException;
-        if (onException == null)
-          return;
-        onException("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ",updateUI)", ex);
+        this.onException?.Invoke("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ",updateUI)", ex);
       }
     }
 
     private void onEnableDisableChanged(bool b)
     {
-      Action<string> onConsole = this.onConsole;
-      if (onConsole != null)
-        onConsole(string.Format("({0}) {1} state({2})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, b));
+      this.onConsole?.Invoke(string.Format("({0}) {1} state({2})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, b));
       this.enableDisableUI(b);
     }
 
     private void pinLocked()
     {
-      Action<string> onConsole = this.onConsole;
-      if (onConsole != null)
-        onConsole("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ",pinLocked)");
+      this.onConsole?.Invoke("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ",pinLocked)");
       this.getSettings().hasPin = this.getPinCode().hasPinCode;
       if (!this.getSettings().hasClose && !this.getSettings().hasOpen)
         this.getToggle().Value = true;
@@ -700,9 +634,7 @@ namespace SOLNOTEC.SDK.Device
 
     private void pinUnLocked()
     {
-      Action<string> onConsole = this.onConsole;
-      if (onConsole != null)
-        onConsole("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ",pinUnLocked)");
+      this.onConsole?.Invoke("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ",pinUnLocked)");
       this.getOwner().Properties["/Device/WebXPanel/UI/Buttons/Extra/UnOn/StyleIcon"].Value = this.getToggle().getLabel();
       this.getSettings().hasPin = this.getPinCode().hasPinCode;
       if (!this.getSettings().hasClose && !this.getSettings().hasOpen)
@@ -714,9 +646,7 @@ namespace SOLNOTEC.SDK.Device
 
     private void toggleStateChanged(string b, string c)
     {
-      Action<string> onConsole = this.onConsole;
-      if (onConsole != null)
-        onConsole(string.Format("({0}) {1} uiSupported({2}) state({3})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, this.getSettings().isDevice, this.getToggle().Value));
+      this.onConsole?.Invoke(string.Format("({0}) {1} uiSupported({2}) state({3})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, this.getSettings().isDevice, this.getToggle().Value));
       using (this.getOwner().Base.PropertyChangeTracker.StartBatchedUpdate(false))
       {
         this.getOwner().Properties["/Device/WebXPanel/UI/Buttons/Extra/UI"].Value = b;
@@ -727,9 +657,7 @@ namespace SOLNOTEC.SDK.Device
 
     private void powerChanged(bool b)
     {
-      Action<string> onConsole = this.onConsole;
-      if (onConsole != null)
-        onConsole(string.Format("({0}) {1} Open({2}) uiSupported({3})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, b, this.getSettings().isDevice));
+      this.onConsole?.Invoke(string.Format("({0}) {1} Open({2}) uiSupported({3})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, b, this.getSettings().isDevice));
       if (!this.getSettings().isDevice)
         return;
       if (b)
@@ -740,9 +668,7 @@ namespace SOLNOTEC.SDK.Device
 
     private void flameChanged(long b)
     {
-      Action<string> onConsole = this.onConsole;
-      if (onConsole != null)
-        onConsole(string.Format("({0}) {1} Type({2}) uiSupported({3})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, b, this.getSettings().isDevice));
+      this.onConsole?.Invoke(string.Format("({0}) {1} Type({2}) uiSupported({3})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, b, this.getSettings().isDevice));
       if (!this.getSettings().isDevice)
         return;
       this.getDevice().setFlame(b);
@@ -750,9 +676,7 @@ namespace SOLNOTEC.SDK.Device
 
     private void fanChanged(bool b)
     {
-      Action<string> onConsole = this.onConsole;
-      if (onConsole != null)
-        onConsole(string.Format("({0}) {1} Open({2}) uiSupported({3})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, b, this.getSettings().isDevice));
+      this.onConsole?.Invoke(string.Format("({0}) {1} Open({2}) uiSupported({3})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, b, this.getSettings().isDevice));
       if (!this.getSettings().isDevice)
         return;
       if (b)
@@ -763,9 +687,7 @@ namespace SOLNOTEC.SDK.Device
 
     private void fanSpeedChanged(long b)
     {
-      Action<string> onConsole = this.onConsole;
-      if (onConsole != null)
-        onConsole(string.Format("({0}) {1} Level({2}) uiSupported({3})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, b, this.getSettings().isDevice));
+      this.onConsole?.Invoke(string.Format("({0}) {1} Level({2}) uiSupported({3})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, b, this.getSettings().isDevice));
       if (!this.getSettings().isDevice)
         return;
       this.getDevice().setFanSpeed(b);
@@ -773,9 +695,7 @@ namespace SOLNOTEC.SDK.Device
 
     private void accentLightLevelChanged(long b)
     {
-      Action<string> onConsole = this.onConsole;
-      if (onConsole != null)
-        onConsole(string.Format("({0}) {1} Type({2})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, b));
+      this.onConsole?.Invoke(string.Format("({0}) {1} Type({2})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, b));
       if (!this.getSettings().isDevice)
         return;
       if (b != 0L)
@@ -787,9 +707,7 @@ namespace SOLNOTEC.SDK.Device
 
     private void accentLightChanged(bool b)
     {
-      Action<string> onConsole = this.onConsole;
-      if (onConsole != null)
-        onConsole(string.Format("({0}) {1} Type({2})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, b));
+      this.onConsole?.Invoke(string.Format("({0}) {1} Type({2})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, b));
       if (!this.getSettings().isDevice)
         return;
       if (b)
@@ -800,9 +718,7 @@ namespace SOLNOTEC.SDK.Device
 
     private void upLightLevelChanged(long b)
     {
-      Action<string> onConsole = this.onConsole;
-      if (onConsole != null)
-        onConsole(string.Format("({0}) {1} Type({2})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, b));
+      this.onConsole?.Invoke(string.Format("({0}) {1} Type({2})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, b));
       if (!this.getSettings().isDevice)
         return;
       if (b != 0L)
@@ -814,9 +730,7 @@ namespace SOLNOTEC.SDK.Device
 
     private void upLightChanged(bool b)
     {
-      Action<string> onConsole = this.onConsole;
-      if (onConsole != null)
-        onConsole(string.Format("({0}) {1} Type({2})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, b));
+      this.onConsole?.Invoke(string.Format("({0}) {1} Type({2})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, b));
       if (!this.getSettings().isDevice)
         return;
       if (b)
@@ -827,9 +741,7 @@ namespace SOLNOTEC.SDK.Device
 
     private void downLightLevelChanged(long b)
     {
-      Action<string> onConsole = this.onConsole;
-      if (onConsole != null)
-        onConsole(string.Format("({0}) {1} Type({2})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, b));
+      this.onConsole?.Invoke(string.Format("({0}) {1} Type({2})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, b));
       if (!this.getSettings().isDevice)
         return;
       if (b != 0L)
@@ -841,9 +753,7 @@ namespace SOLNOTEC.SDK.Device
 
     private void downLightChanged(bool b)
     {
-      Action<string> onConsole = this.onConsole;
-      if (onConsole != null)
-        onConsole(string.Format("({0}) {1} Type({2})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, b));
+      this.onConsole?.Invoke(string.Format("({0}) {1} Type({2})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, b));
       if (!this.getSettings().isDevice)
         return;
       if (b)
