@@ -194,46 +194,19 @@ namespace SOLNOTEC.SDK.Device
 
     public void Dispose()
     {
-      SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIEnableDisable enableDisable = this.getEnableDisable();
-      if (enableDisable != null)
-        enableDisable.Dispose();
-      SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIScreen screen = this.getScreen();
-      if (screen != null)
-        screen.Dispose();
-      SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIPinCode pinCode = this.getPinCode();
-      if (pinCode != null)
-        pinCode.Dispose();
-      SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggle toggle = this.getToggle();
-      if (toggle != null)
-        toggle.Dispose();
-      SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUISlider<long> flame = this.getFlameSlider();
-      if (flame != null)
-        flame.Dispose();
-      SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIRelay relay = this.getFanRelay();
-      if (relay != null)
-        relay.Dispose();
-      SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUISlider<long> fanSpeed = this.getFanSpeedSlider();
-      if (fanSpeed != null)
-        fanSpeed.Dispose();
-      SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggleSlider<long> accentSlider = this.getAccentLightSlider();
-      if (accentSlider != null)
-        accentSlider.Dispose();
-      SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggleSwitch accentSwitch = this.getAccentLightSwitch();
-      if (accentSwitch != null)
-        accentSwitch.Dispose();
-      SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggleSlider<long> upSlider = this.getUpLightSlider();
-      if (upSlider != null)
-        upSlider.Dispose();
-      SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggleSwitch upSwitch = this.getUpLightSwitch();
-      if (upSwitch != null)
-        upSwitch.Dispose();
-      SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggleSlider<long> downSlider = this.getDownLightSlider();
-      if (downSlider != null)
-        downSlider.Dispose();
-      SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggleSwitch downSwitch = this.getDownLightSwitch();
-      if (downSwitch == null)
-        return;
-      downSwitch.Dispose();
+      this.getEnableDisable()?.Dispose();
+      this.getScreen()?.Dispose();
+      this.getPinCode()?.Dispose();
+      this.getToggle()?.Dispose();
+      this.getFlameSlider()?.Dispose();
+      this.getFanRelay()?.Dispose();
+      this.getFanSpeedSlider()?.Dispose();
+      this.getAccentLightSlider()?.Dispose();
+      this.getAccentLightSwitch()?.Dispose();
+      this.getUpLightSlider()?.Dispose();
+      this.getUpLightSwitch()?.Dispose();
+      this.getDownLightSlider()?.Dispose();
+      this.getDownLightSwitch()?.Dispose();
     }
 
     public void Link()
@@ -360,13 +333,9 @@ namespace SOLNOTEC.SDK.Device
         this.getPinCode()?.establishAttributes();
         this.getToggle()?.establishAttributes();
         this.getEnableDisable()?.establishAttributes();
-        SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUISlider<long> flame = this.getFlameSlider();
-        if (flame != null)
-          flame.establishAttributes((long) this.getDevice().flame.min);
+        this.getFlameSlider()?.establishAttributes((long) this.getDevice().flame.min);
         this.getFanRelay()?.establishAttributes();
-        SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUISlider<long> fanSpeed = this.getFanSpeedSlider();
-        if (fanSpeed != null)
-          fanSpeed.establishAttributes((long) this.getDevice().fanSpeed.min);
+        this.getFanSpeedSlider()?.establishAttributes((long) this.getDevice().fanSpeed.min);
         this.getAccentLightSlider()?.establishAttributes();
         this.getAccentLightSwitch()?.establishAttributes();
         this.getUpLightSlider()?.establishAttributes();
@@ -415,28 +384,18 @@ namespace SOLNOTEC.SDK.Device
         this.getEnableDisable()?.establishProperties();
         this.getPinCode()?.establishProperties();
         this.getToggle()?.establishProperties();
-        SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUISlider<long> flame = this.getFlameSlider();
-        if (flame != null)
-          flame.setRange((long) this.getDevice().flame.min, (long) this.getDevice().flame.max, (long) this.getDevice().flame.step);
+        this.getFlameSlider()?.setRange((long) this.getDevice().flame.min, (long) this.getDevice().flame.max, (long) this.getDevice().flame.step);
         this.getFlameSlider()?.establishProperties();
         this.getFanRelay()?.establishProperties();
-        SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUISlider<long> fanSpeed = this.getFanSpeedSlider();
-        if (fanSpeed != null)
-          fanSpeed.setRange((long) this.getDevice().fanSpeed.min, (long) this.getDevice().fanSpeed.max, (long) this.getDevice().fanSpeed.step);
+        this.getFanSpeedSlider()?.setRange((long) this.getDevice().fanSpeed.min, (long) this.getDevice().fanSpeed.max, (long) this.getDevice().fanSpeed.step);
         this.getFanSpeedSlider()?.establishProperties();
-        SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggleSlider<long> accentSlider = this.getAccentLightSlider();
-        if (accentSlider != null)
-          accentSlider.setRange(0L, 100L, 1L);
+        this.getAccentLightSlider()?.setRange(0L, 100L, 1L);
         this.getAccentLightSlider()?.establishProperties();
         this.getAccentLightSwitch()?.establishProperties();
-        SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggleSlider<long> upSlider = this.getUpLightSlider();
-        if (upSlider != null)
-          upSlider.setRange(0L, 100L, 1L);
+        this.getUpLightSlider()?.setRange(0L, 100L, 1L);
         this.getUpLightSlider()?.establishProperties();
         this.getUpLightSwitch()?.establishProperties();
-        SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggleSlider<long> downSlider = this.getDownLightSlider();
-        if (downSlider != null)
-          downSlider.setRange(0L, 100L, 1L);
+        this.getDownLightSlider()?.setRange(0L, 100L, 1L);
         this.getDownLightSlider()?.establishProperties();
         this.getDownLightSwitch()?.establishProperties();
       }
@@ -579,9 +538,7 @@ namespace SOLNOTEC.SDK.Device
         this.getUpLightSlider()?.initializeUI("Up Light");
         this.getUpLightSwitch()?.initializeUI("Up Light");
         this.getDownLightSlider()?.initializeUI("Down Light");
-        SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIToggleSwitch downSwitch = this.getDownLightSwitch();
-        if (downSwitch != null)
-          downSwitch.initializeUI("Down Light");
+        this.getDownLightSwitch()?.initializeUI("Down Light");
       }
       this.getOwner().isInitialized = true;
     }
