@@ -47,26 +47,26 @@ namespace SOLNOTEC.SDK.Device
           });
         if (this.getDevice().hasFan)
         {
-          SOLNOTEC.SDK.Extension.CPLLCSDKUIXButton closeButton1 = CPLLCSDKUIX.closeButton(this.getSettings());
-          closeButton1.icon = "Fan";
-          closeButton1.text = "Fan Off";
-          closeButton1.uiText = "Fan Off";
-          closeButton1.active = true;
-          closeButton1.hasAction = true;
-          SOLNOTEC.SDK.Extension.CPLLCSDKUIXButton openButton1 = CPLLCSDKUIX.openButton(this.getSettings());
-          openButton1.icon = "Power";
-          openButton1.text = "Fan On";
-          openButton1.active = true;
-          openButton1.hasAction = true;
-          openButton1.uiText = "Fan On";
-          CPLLCSDKDeviceSettings cpllcsdkDeviceSettings = new CPLLCSDKDeviceSettings()
+          SOLNOTEC.SDK.Extension.CPLLCSDKUIXButton fanOffButton = CPLLCSDKUIX.closeButton(this.getSettings());
+          fanOffButton.icon = "Fan";
+          fanOffButton.text = "Fan Off";
+          fanOffButton.uiText = "Fan Off";
+          fanOffButton.active = true;
+          fanOffButton.hasAction = true;
+          SOLNOTEC.SDK.Extension.CPLLCSDKUIXButton fanOnButton = CPLLCSDKUIX.openButton(this.getSettings());
+          fanOnButton.icon = "Power";
+          fanOnButton.text = "Fan On";
+          fanOnButton.active = true;
+          fanOnButton.hasAction = true;
+          fanOnButton.uiText = "Fan On";
+          CPLLCSDKDeviceSettings fanSettings = new CPLLCSDKDeviceSettings()
           {
             coverType = "Fan",
             uiTitle = "Fan",
             hasActions = true,
             promptFields = false
           };
-          this.setFanRelay(new SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIRelay(this.getOwner(), new SOLNOTEC.BaseClass.SOLNOTECRelayDevice(), cpllcsdkDeviceSettings, 40, openButton1, closeButton1));
+          this.setFanRelay(new SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUIRelay(this.getOwner(), new SOLNOTEC.BaseClass.SOLNOTECRelayDevice(), fanSettings, 40, fanOnButton, fanOffButton));
           if (this.getDevice().hasSetFan)
             this.setFanSpeedSlider(new SOLNOTEC.SDK.Extension.CPLLCSDKExtensionUISlider<long>(this.getOwner(), "Fan Speed", 45, string.Empty)
             {
@@ -472,17 +472,17 @@ namespace SOLNOTEC.SDK.Device
     public void enableDisableUI(bool state)
     {
       this.onConsole?.Invoke("CPLLCSDKDeviceFirePlace(" + this.getDevice().Name + ",enableDisableUI)");
-      string val = state ? this.uiEnabled() : this.uiDisabled();
-      string val2 = state ? string.Empty : "defaultslider";
-      string val3 = state ? this.getToggle().getFB() : "fa-ban";
+      string ui = state ? this.uiEnabled() : this.uiDisabled();
+      string accentStyle = state ? string.Empty : "defaultslider";
+      string feedback = state ? this.getToggle().getFB() : "fa-ban";
       using (this.getOwner().Base.PropertyChangeTracker.StartBatchedUpdate(false))
       {
-        this.getOwner().Properties["/Device/WebXPanel/UI/Base"].Value = val;
-        this.getOwner().Properties["/Device/WebXPanel/UI/Buttons/AccentLight/CssStyle"].Value = val2;
-        this.getOwner().Properties["/Device/WebXPanel/UI/Buttons/Extra/UnOn/Icon"].Value = val3;
-        this.getOwner().Properties["/Device/WebXPanel/UI/Buttons/Extra/UnOn/StyleIcon"].Value = val3;
+        this.getOwner().Properties["/Device/WebXPanel/UI/Base"].Value = ui;
+        this.getOwner().Properties["/Device/WebXPanel/UI/Buttons/AccentLight/CssStyle"].Value = accentStyle;
+        this.getOwner().Properties["/Device/WebXPanel/UI/Buttons/Extra/UnOn/Icon"].Value = feedback;
+        this.getOwner().Properties["/Device/WebXPanel/UI/Buttons/Extra/UnOn/StyleIcon"].Value = feedback;
       }
-      this.onConsole?.Invoke("UI = " + val + " (" + nameof (enableDisableUI) + ")");
+      this.onConsole?.Invoke("UI = " + ui + " (" + nameof (enableDisableUI) + ")");
     }
 
     private string uiEnabled()
@@ -574,10 +574,10 @@ namespace SOLNOTEC.SDK.Device
       }
     }
 
-    private void onEnableDisableChanged(bool b)
+    private void onEnableDisableChanged(bool state)
     {
-      this.onConsole?.Invoke(string.Format("({0}) {1} state({2})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, b));
-      this.enableDisableUI(b);
+      this.onConsole?.Invoke(string.Format("({0}) {1} state({2})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, state));
+      this.enableDisableUI(state);
     }
 
     private void pinLocked()
@@ -601,119 +601,119 @@ namespace SOLNOTEC.SDK.Device
 
     private void toggleButtonPressed() => this.getPinCode()?.timerExtend();
 
-    private void toggleStateChanged(string b, string c)
+    private void toggleStateChanged(string icon, string feedback)
     {
       this.onConsole?.Invoke(string.Format("({0}) {1} uiSupported({2}) state({3})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, this.getSettings().isDevice, this.getToggle().Value));
       using (this.getOwner().Base.PropertyChangeTracker.StartBatchedUpdate(false))
       {
-        this.getOwner().Properties["/Device/WebXPanel/UI/Buttons/Extra/UI"].Value = b;
-        this.getOwner().Properties["/Device/WebXPanel/UI/Buttons/Extra/UnOn/Icon"].Value = c;
-        this.getOwner().Properties["/Device/WebXPanel/UI/Buttons/Extra/UnOn/StyleIcon"].Value = c;
+        this.getOwner().Properties["/Device/WebXPanel/UI/Buttons/Extra/UI"].Value = icon;
+        this.getOwner().Properties["/Device/WebXPanel/UI/Buttons/Extra/UnOn/Icon"].Value = feedback;
+        this.getOwner().Properties["/Device/WebXPanel/UI/Buttons/Extra/UnOn/StyleIcon"].Value = feedback;
       }
     }
 
-    private void powerChanged(bool b)
+    private void powerChanged(bool value)
     {
-      this.onConsole?.Invoke(string.Format("({0}) {1} Open({2}) uiSupported({3})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, b, this.getSettings().isDevice));
+      this.onConsole?.Invoke(string.Format("({0}) {1} Open({2}) uiSupported({3})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, value, this.getSettings().isDevice));
       if (!this.getSettings().isDevice)
         return;
-      if (b)
+      if (value)
         this.getDevice().setOn();
       else
         this.getDevice().setOff();
     }
 
-    private void flameChanged(long b)
+    private void flameChanged(long value)
     {
-      this.onConsole?.Invoke(string.Format("({0}) {1} Type({2}) uiSupported({3})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, b, this.getSettings().isDevice));
+      this.onConsole?.Invoke(string.Format("({0}) {1} Type({2}) uiSupported({3})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, value, this.getSettings().isDevice));
       if (!this.getSettings().isDevice)
         return;
-      this.getDevice().setFlame(b);
+      this.getDevice().setFlame(value);
     }
 
-    private void fanChanged(bool b)
+    private void fanChanged(bool value)
     {
-      this.onConsole?.Invoke(string.Format("({0}) {1} Open({2}) uiSupported({3})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, b, this.getSettings().isDevice));
+      this.onConsole?.Invoke(string.Format("({0}) {1} Open({2}) uiSupported({3})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, value, this.getSettings().isDevice));
       if (!this.getSettings().isDevice)
         return;
-      if (b)
+      if (value)
         this.getDevice().setFanOn();
       else
         this.getDevice().setFanOff();
     }
 
-    private void fanSpeedChanged(long b)
+    private void fanSpeedChanged(long value)
     {
-      this.onConsole?.Invoke(string.Format("({0}) {1} Level({2}) uiSupported({3})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, b, this.getSettings().isDevice));
+      this.onConsole?.Invoke(string.Format("({0}) {1} Level({2}) uiSupported({3})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, value, this.getSettings().isDevice));
       if (!this.getSettings().isDevice)
         return;
-      this.getDevice().setFanSpeed(b);
+      this.getDevice().setFanSpeed(value);
     }
 
-    private void accentLightLevelChanged(long b)
+    private void accentLightLevelChanged(long value)
     {
-      this.onConsole?.Invoke(string.Format("({0}) {1} Type({2})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, b));
+      this.onConsole?.Invoke(string.Format("({0}) {1} Type({2})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, value));
       if (!this.getSettings().isDevice)
         return;
-      if (b != 0L)
+      if (value != 0L)
         this.getDevice().setLightOn(this.getDevice().light);
       else
         this.getDevice().setLightOff(this.getDevice().light);
-      this.getDevice().setLightLevel(this.getDevice().light, b / 100.0);
+      this.getDevice().setLightLevel(this.getDevice().light, value / 100.0);
     }
 
-    private void accentLightChanged(bool b)
+    private void accentLightChanged(bool value)
     {
-      this.onConsole?.Invoke(string.Format("({0}) {1} Type({2})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, b));
+      this.onConsole?.Invoke(string.Format("({0}) {1} Type({2})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, value));
       if (!this.getSettings().isDevice)
         return;
-      if (b)
+      if (value)
         this.getDevice().setLightOn(this.getDevice().light);
       else
         this.getDevice().setLightOff(this.getDevice().light);
     }
 
-    private void upLightLevelChanged(long b)
+    private void upLightLevelChanged(long value)
     {
-      this.onConsole?.Invoke(string.Format("({0}) {1} Type({2})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, b));
+      this.onConsole?.Invoke(string.Format("({0}) {1} Type({2})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, value));
       if (!this.getSettings().isDevice)
         return;
-      if (b != 0L)
+      if (value != 0L)
         this.getDevice().setLightOn(this.getDevice().upLight);
       else
         this.getDevice().setLightOff(this.getDevice().upLight);
-      this.getDevice().setLightLevel(this.getDevice().upLight, b / 100.0);
+      this.getDevice().setLightLevel(this.getDevice().upLight, value / 100.0);
     }
 
-    private void upLightChanged(bool b)
+    private void upLightChanged(bool value)
     {
-      this.onConsole?.Invoke(string.Format("({0}) {1} Type({2})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, b));
+      this.onConsole?.Invoke(string.Format("({0}) {1} Type({2})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, value));
       if (!this.getSettings().isDevice)
         return;
-      if (b)
+      if (value)
         this.getDevice().setLightOn(this.getDevice().upLight);
       else
         this.getDevice().setLightOff(this.getDevice().upLight);
     }
 
-    private void downLightLevelChanged(long b)
+    private void downLightLevelChanged(long value)
     {
-      this.onConsole?.Invoke(string.Format("({0}) {1} Type({2})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, b));
+      this.onConsole?.Invoke(string.Format("({0}) {1} Type({2})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, value));
       if (!this.getSettings().isDevice)
         return;
-      if (b != 0L)
+      if (value != 0L)
         this.getDevice().setLightOn(this.getDevice().downLight);
       else
         this.getDevice().setLightOff(this.getDevice().downLight);
-      this.getDevice().setLightLevel(this.getDevice().downLight, b / 100.0);
+      this.getDevice().setLightLevel(this.getDevice().downLight, value / 100.0);
     }
 
-    private void downLightChanged(bool b)
+    private void downLightChanged(bool value)
     {
-      this.onConsole?.Invoke(string.Format("({0}) {1} Type({2})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, b));
+      this.onConsole?.Invoke(string.Format("({0}) {1} Type({2})", nameof (CPLLCSDKDeviceFirePlace), this.getDevice().Name, value));
       if (!this.getSettings().isDevice)
         return;
-      if (b)
+      if (value)
         this.getDevice().setLightOn(this.getDevice().downLight);
       else
         this.getDevice().setLightOff(this.getDevice().downLight);
