@@ -89,8 +89,8 @@ namespace SOLNOTEC.SDK.Extension
 		public string Show { get { return "show" + Id; } }
 		#endregion
 		#region Profile
-		private string __show(int index) { return string.Format("{0}-ex-actionSelector-{1}", Id, index); }
-		private string _show(int index) { return __show(index) + "-label"; }
+		private string _choiceId(int index) { return string.Format("{0}-ex-actionSelector-{1}", Id, index); }
+		private string _choiceLabel(int index) { return _choiceId(index) + "-label"; }
 		#endregion
 
 		#region Methods
@@ -133,7 +133,7 @@ namespace SOLNOTEC.SDK.Extension
 			addProperty<string>(prTitle);
 			for (int index = 0; index < Choices.Count; index++)
 			{
-				addProperty<string>(_show(index));
+				addProperty<string>(_choiceLabel(index));
 			}
 		}
 
@@ -148,7 +148,7 @@ namespace SOLNOTEC.SDK.Extension
 			{
 				int n = index;
 
-				addUIAction(__show(n), () => { handleChoice(n); });
+				addUIAction(_choiceId(n), () => { handleChoice(n); });
 			}
 		}
 
@@ -180,9 +180,9 @@ namespace SOLNOTEC.SDK.Extension
 				CPLLCSDKUIXButton b = Choices[index];
 
 				_ux += CPLLCSDKUIX.uiBeginOfLine("button", indent + 3) +
-					CPLLCSDKUIX.uiId(__show(index)) +
-					CPLLCSDKUIX.uiLabel(_show(index)) +
-					CPLLCSDKUIX.uiAction(__show(index)) +
+					CPLLCSDKUIX.uiId(_choiceId(index)) +
+					CPLLCSDKUIX.uiLabel(_choiceLabel(index)) +
+					CPLLCSDKUIX.uiAction(_choiceId(index)) +
 					(b.hasNavigation ? CPLLCSDKUIX.uiNavigation(b.navigation) : string.Empty) +
 					(b.hasNavigation ? CPLLCSDKUIX.uiNavigationParameters(b.navigationParameters) : string.Empty) +
 					CPLLCSDKUIX.uiEndofLine(true);
@@ -203,7 +203,7 @@ namespace SOLNOTEC.SDK.Extension
 			setProperty(prTitle, Title);
 			for (int index = 0; index < Choices.Count; index++)
 			{
-				setProperty(_show(index), Choices[index].uiText);
+				setProperty(_choiceLabel(index), Choices[index].uiText);
 			}
 		}
 
@@ -231,7 +231,7 @@ namespace SOLNOTEC.SDK.Extension
 			}
 
 			Choices[index].uiText = text;
-			setProperty(_show(index), text);
+			setProperty(_choiceLabel(index), text);
 		}
 		#endregion
 	}
