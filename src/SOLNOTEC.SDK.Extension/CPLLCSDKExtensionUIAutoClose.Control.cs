@@ -10,12 +10,5 @@ namespace SOLNOTEC.SDK.Extension
 			return _control(); }
 		}
 		#endregion
-
-		#region Accessors
-		/// <summary>The owner, settings and name under the names this class calls them (they hide the base's members of the same names).</summary>
-		new ICPLLCOwner _owner() { return getOwner(); }
-		new CPLLCSDKDeviceSettings _settings() { return getSettings(); }
-		new string _name() { return name(); }
-		#endregion
 	}
 }

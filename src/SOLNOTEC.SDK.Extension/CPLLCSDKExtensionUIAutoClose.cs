@@ -48,7 +48,7 @@ namespace SOLNOTEC.SDK.Extension
 			_notNull(owner);
 			_notNull(device);
 			_notNull(settings);
-			_notNull(_settings().coverType);
+			_notNull(Settings.coverType);
 			_notNull(id);
 			Prefix = "autoClose";
 
@@ -72,7 +72,7 @@ namespace SOLNOTEC.SDK.Extension
 
 			_buildButtonText();
 
-			_control(new CPLLCSDKExtensionUIButton(_owner(), null, id + 1, _button())
+			_control(new CPLLCSDKExtensionUIButton(Owner, null, id + 1, _button())
 			{
 				usePress = false,
 				hasSequence = false,
@@ -142,7 +142,7 @@ namespace SOLNOTEC.SDK.Extension
 		public override string Name
 		{
 			get {
-			return _name(); }
+			return base.Name; }
 			set {
 				_notNull(value);
 				_control().Name = value;
@@ -152,7 +152,7 @@ namespace SOLNOTEC.SDK.Extension
 		private void _buildButtonText()
 		{
 			_button().uiMoving = _turnOff().uiMoving;
-			_button().text = (_on() ? $"{_name()}: {_turnOn().text} - Timed: {_turnOff().text}" : $"{_name()}: {_turnOff().text} - Timed: {_turnOn().text}");
+			_button().text = (_on() ? $"{Name}: {_turnOn().text} - Timed: {_turnOff().text}" : $"{Name}: {_turnOff().text} - Timed: {_turnOn().text}");
 			_button().uiText = _button().text;
 		}
 		#endregion
@@ -201,10 +201,10 @@ namespace SOLNOTEC.SDK.Extension
 		}
 		private void _checkRange()
 		{
-			onConsole?.Invoke($"{Id}.{Name}: _checkRange: {_settings().promptAutoSeconds}, {_settings().hasAutoSeconds}, {_settings().max}, {Value}");
-			_relSeconds(_settings().promptAutoSeconds && _settings().hasAutoSeconds);
+			onConsole?.Invoke($"{Id}.{Name}: _checkRange: {Settings.promptAutoSeconds}, {Settings.hasAutoSeconds}, {Settings.max}, {Value}");
+			_relSeconds(Settings.promptAutoSeconds && Settings.hasAutoSeconds);
 
-			long r = Math.Max(1, _settings().max);
+			long r = Math.Max(1, Settings.max);
 
 			_slider().isMinutes = !_relSeconds();
 			_slider().updateRange(1,  r, 1);
@@ -218,7 +218,7 @@ namespace SOLNOTEC.SDK.Extension
 		}
 		public override void establishProperties()
 		{
-			establishProperties(_settings().max);
+			establishProperties(Settings.max);
 		}
 		public void establishProperties(long maxTime)
 		{
@@ -234,19 +234,19 @@ namespace SOLNOTEC.SDK.Extension
 
 		public override void establishActions()
 		{
-			onConsole?.Invoke($"{Id}.{Name}: establishActions: {_settings().hasActions}, {_settings().promptAutoSeconds}, {_relSeconds()}");
+			onConsole?.Invoke($"{Id}.{Name}: establishActions: {Settings.hasActions}, {Settings.promptAutoSeconds}, {_relSeconds()}");
 
 			removeAction(_Start());
 			removeAction(_StartSecond());
 
-			if (!_settings().hasActions)
+			if (!Settings.hasActions)
 			{
 				return;
 			}
 
 			string _desc = _button().text + @" for a set amount of time";
 
-			if (_settings().promptAutoSeconds)
+			if (Settings.promptAutoSeconds)
 			{
 				if (_relSeconds())
 				{
