@@ -7,10 +7,6 @@ namespace SOLNOTEC.SDK.Extension
     /// </summary>
     public class CPLLCSDKExtensionUIDropDown : CPLLCSDKExtensionUIValue<string>
     {
-        public CPLLCSDKDeviceSettings Settings {
-            get { return bxw(); }
-            set { ane(value); }
-        }
         public CPLLCSDKExtensionUIDropDown(ICPLLCOwner owner, string type, int id, CPLLCSDKDeviceSettings settings = null) : base(owner, type, id, StringTable.Get(1592890211)) { ane(settings ?? owner?.Settings); Value = string.Empty; }
         ///<summary> Creates the parameters. </summary>
         public override void establishAttributes() {
