@@ -192,7 +192,7 @@ namespace SOLNOTEC.SDK.Extension
                 thermo.onException = onException;
                 thermo.onHeatSetpointChanged = handleHeat;
                 thermo.onCoolSetpointChanged = handleCool;
-                thermo.onAutoSetpointChanged = handleOff;
+                thermo.onAutoSetpointChanged = handleAuto;
             }
 
             var dh = displayHumidity;
@@ -215,7 +215,7 @@ namespace SOLNOTEC.SDK.Extension
             }
         }
 
-        void hookEvent(CPLLCSDKExtensionUIDropDown ui, Action<string> b)
+        void hookEvent(CPLLCSDKExtensionUIDropDown ui, Action<string> handler)
         {
             if (ui == null)
             {
@@ -224,7 +224,7 @@ namespace SOLNOTEC.SDK.Extension
 
             ui.onConsole = onConsoleAdmin;
             ui.onException = onException;
-            ui.onValueChanged = b;
+            ui.onValueChanged = handler;
         }
 
         private void sendTemp(Action<double> action)
@@ -458,7 +458,7 @@ namespace SOLNOTEC.SDK.Extension
             sendTemp(hvac.setCoolTemp);
         }
 
-        void handleOff()
+        void handleAuto()
         {
             sendTemp(hvac.setAutoTemp);
         }
