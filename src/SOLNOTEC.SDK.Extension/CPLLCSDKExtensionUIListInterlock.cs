@@ -23,7 +23,7 @@ namespace SOLNOTEC.SDK.Extension
         #region Properties
 
         private int lastPressed() { return _last; }
-        private void lastPressed(int _) { _last = _; }
+        private void lastPressed(int index) { _last = index; }
 
         #endregion
 

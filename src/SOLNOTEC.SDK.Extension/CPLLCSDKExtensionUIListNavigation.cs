@@ -71,9 +71,9 @@ namespace SOLNOTEC.SDK.Extension
             get { return _buttons; }
         }
 
-        private void setButtons(List<CPLLCSDKExtensionUIButton> _)
+        private void setButtons(List<CPLLCSDKExtensionUIButton> buttons)
         {
-            _buttons = _;
+            _buttons = buttons;
         }
 
         #endregion

@@ -72,9 +72,9 @@ namespace SOLNOTEC.SDK.Extension
             get { return _item; }
         }
 
-        private void setItem(string _)
+        private void setItem(string item)
         {
-            _item = _;
+            _item = item;
         }
 
         /// <summary>

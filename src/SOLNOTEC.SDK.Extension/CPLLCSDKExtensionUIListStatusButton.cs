@@ -59,9 +59,9 @@ namespace SOLNOTEC.SDK.Extension
             get { return _buttons; }
         }
 
-        private void setButtons(List<CPLLCSDKExtensionUIStatusButton> _)
+        private void setButtons(List<CPLLCSDKExtensionUIStatusButton> buttons)
         {
-            _buttons = _;
+            _buttons = buttons;
         }
 
 
@@ -74,9 +74,9 @@ namespace SOLNOTEC.SDK.Extension
             get { return _count; }
         }
 
-        private void assignCount(int _)
+        private void assignCount(int count)
         {
-            _count = _;
+            _count = count;
         }
 
         private int _maximum;
@@ -88,9 +88,9 @@ namespace SOLNOTEC.SDK.Extension
             get { return _maximum; }
         }
 
-        private void setMaximum(int _)
+        private void setMaximum(int maximum)
         {
-            _maximum = _;
+            _maximum = maximum;
         }
 
         #endregion
