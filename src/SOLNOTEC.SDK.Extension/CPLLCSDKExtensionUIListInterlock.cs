@@ -12,7 +12,7 @@ namespace SOLNOTEC.SDK.Extension
 
         #region Constructors
 
-        public CPLLCSDKExtensionUIListInterlock(ICPLLCOwner owner, string type, int id, string item, int number = 10) : base(owner, type, id, item, number)
+        public CPLLCSDKExtensionUIListInterlock(ICPLLCOwner owner, string type, int id, string item, int number = cMaximum) : base(owner, type, id, item, number)
         {
             Prefix = "interlock";
             Example = "\"interlock\" : { \"item\" : \"HDMI_\", \"example\" : \"1\" }";
