@@ -23,15 +23,15 @@ namespace SOLNOTEC.SDK.Extension
             setNumber(Math.Max(0, Math.Min(number, cLimit)));
             setItem(item.Trim());
 
-            _itemCamel = CPLLCSDKUIX.uiRemoveSpaces(Item);
-            _itemCamelCap = string.Format("{0}{1}", Char.ToLowerInvariant(_itemCamel[0]), _itemCamel.Substring(1));
+            _itemCompact = CPLLCSDKUIX.uiRemoveSpaces(Item);
+            _itemCamel = string.Format("{0}{1}", Char.ToLowerInvariant(_itemCompact[0]), _itemCompact.Substring(1));
 
             Prefix = "relays";
 
             hasVisible = false;
             hasEnable = false;
 
-            _ss = new System.Nullable<bool>[totalNumber()];
+            _states = new System.Nullable<bool>[totalNumber()];
             _available = Enumerable.Repeat(true, totalNumber()).ToArray();
 
 
@@ -92,7 +92,7 @@ namespace SOLNOTEC.SDK.Extension
         /// <returns></returns>
         public string ioText(int index)
         {
-            return string.Format("{0}{1}", _itemCamelCap, (index + 1));
+            return string.Format("{0}{1}", _itemCamel, (index + 1));
         }
         /// <summary>
         /// I/O label for one relay ID.
@@ -108,7 +108,7 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         public string prValues
         {
-            get { return _itemCamelCap + "Values"; }
+            get { return _itemCamel + "Values"; }
         }
         /// <summary>
         /// SIMPL command for button type.
@@ -117,7 +117,7 @@ namespace SOLNOTEC.SDK.Extension
         /// <returns></returns>
         public string caCommand(string command)
         {
-            return string.Format("{0}{1}{2}", _itemCamelCap, Char.ToUpperInvariant(command[0]), command.Substring(1));
+            return string.Format("{0}{1}{2}", _itemCamel, Char.ToUpperInvariant(command[0]), command.Substring(1));
         }
         /// <summary>
         /// Button name for button type items. (String  "item" extension.)
@@ -338,7 +338,7 @@ namespace SOLNOTEC.SDK.Extension
 
                 if (Count == 0) continue;
 
-                addSequenceAction<string>(caCommand(command), caName(command), _itemCamelCap, delegate (string name) { command_raise(command, name); }, available: prValues);
+                addSequenceAction<string>(caCommand(command), caName(command), _itemCamel, delegate (string name) { command_raise(command, name); }, available: prValues);
             }
         }
 
@@ -457,9 +457,9 @@ namespace SOLNOTEC.SDK.Extension
 
             if ((index < 0) || (index >= totalNumber())) return;
 
-            System.Nullable<bool> last = _ss[index];
+            System.Nullable<bool> last = _states[index];
 
-            _ss[index] = on;
+            _states[index] = on;
             _available[index] = available;
 
             int id = _added.IndexOf(index);
@@ -477,9 +477,9 @@ namespace SOLNOTEC.SDK.Extension
 
         private void initializeButtonID(int id)
         {
-            int menu = _added[id];
+            int relay = _added[id];
 
-            _status.setItem(id, _names[menu], _available[menu] ? (isOn(menu) ? "On" : (isOff(menu) ? "Off" : string.Empty)) : "Unavailable", "Alert", (_available[menu] ? (isOn(menu) ? "device-on" : (isOff(menu) ? "device-off" : string.Empty)) : "device-alert"));
+            _status.setItem(id, _names[relay], _available[relay] ? (isOn(relay) ? "On" : (isOff(relay) ? "Off" : string.Empty)) : "Unavailable", "Alert", (_available[relay] ? (isOn(relay) ? "device-on" : (isOff(relay) ? "device-off" : string.Empty)) : "device-alert"));
         }
 
         #region Internals
@@ -487,13 +487,13 @@ namespace SOLNOTEC.SDK.Extension
         private readonly List<string> _names = new List<string>();
         private readonly List<int> _added = new List<int>();
         private readonly Dictionary<int, string> _default = new Dictionary<int, string>();
-        private System.Nullable<bool>[] _ss;
+        private System.Nullable<bool>[] _states;
         private int _selection = -1;
         private bool[] _available;
         private CPLLCSDKExtensionUIListStatusButton _status;
         private CPLLCSDKExtensionUIActionSelector _alerts;
+        private string _itemCompact;
         private string _itemCamel;
-        private string _itemCamelCap;
 
         /// <summary>
         /// Maximum discussed for API.
@@ -510,9 +510,9 @@ namespace SOLNOTEC.SDK.Extension
         public const string cmdToggle = "toggle";
         public const string cmdCycle = "cycle";
 
-        private bool isOn(int b) { return _ss[b].GetValueOrDefault(false) && _available[b]; }
+        private bool isOn(int index) { return _states[index].GetValueOrDefault(false) && _available[index]; }
 
-        private bool isOff(int b) { return (_ss[b] == false) && _available[b]; }
+        private bool isOff(int index) { return (_states[index] == false) && _available[index]; }
         #endregion
     }
 }
