@@ -161,12 +161,12 @@ namespace SOLNOTEC.SDK.Extension
 
             _status.onConsole = feedback;
             _status.onException = onException;
-            _status.onButtonPressed = new Action<int>(handleSelect);
+            _status.onButtonPressed = handleSelect;
             _status.Link(isTesting);
 
             _alerts.onConsole = feedback;
             _alerts.onException = onException;
-            _alerts.onButtonPressed = new Action<int>(handleAlert);
+            _alerts.onButtonPressed = handleAlert;
             _alerts.Link(isTesting);
         }
 
@@ -381,7 +381,7 @@ namespace SOLNOTEC.SDK.Extension
 
             if (!isActive || !isNamed(index)) return;
 
-            onCommand?.Invoke(index, cmd); return;
+            onCommand?.Invoke(index, cmd);
         }
 
         public Action<int, string> onCommand = null;
