@@ -183,7 +183,7 @@ namespace SOLNOTEC.SDK.Extension
 
             bool isNavigation = !string.IsNullOrEmpty(Navigation);
 
-            string result =
+            return
                 CPLLCSDKUIX.uiBeginOfLine("button", indent) +
                 CPLLCSDKUIX.uiId(Id) +
                 CPLLCSDKUIX.uiLabel(prLabel) +
@@ -195,8 +195,6 @@ namespace SOLNOTEC.SDK.Extension
                 (isNavigation ? CPLLCSDKUIX.uiNavigationParameters(NavigationParameters) : string.Empty) +
                 uiCommon() +
                 CPLLCSDKUIX.uiEndofLine();
-
-            return result;
         }
 
         /// <summary>

@@ -34,7 +34,7 @@ namespace SOLNOTEC.SDK.Extension
 			onConsole?.Invoke(String.Format(@"createUI(Id={0} MemberName={1} indent={2} hasAction={3} hasNavigation={4}) ENTER", Id, MemberName, indent, Value.hasAction, Value.hasNavigation));
 
 			// Form the StatusButton spec
-			String status = CPLLCSDKUIX.uiBeginOfLine(CPLLCSDKUIX.constUIElementStatusButton, indent) +
+			return CPLLCSDKUIX.uiBeginOfLine(CPLLCSDKUIX.constUIElementStatusButton, indent) +
 				CPLLCSDKUIX.uiId(Id) +
 				CPLLCSDKUIX.uiLabel(prLabel) +
 				CPLLCSDKUIX.uiStatus(prStatus) +
@@ -48,8 +48,6 @@ namespace SOLNOTEC.SDK.Extension
 				CPLLCSDKUIX.uiBeginOfLine(46) +
 				uiCommon() +
 				CPLLCSDKUIX.uiEndofLine(true);
-
-			return status;
 		}
 		public override void initializeUI()
 		{

@@ -83,7 +83,7 @@ namespace SOLNOTEC.SDK.Extension
 				  CPLLCSDKUIX.uiNavigationParameters(Value.navigationParameters) : string.Empty;
 
 			// Form the Status spec
-			String status = CPLLCSDKUIX.uiBeginOfLine(CPLLCSDKUIX.constUIElementStatusNavigation, indent) +
+			return CPLLCSDKUIX.uiBeginOfLine(CPLLCSDKUIX.constUIElementStatusNavigation, indent) +
 				CPLLCSDKUIX.uiId(Id) +
 				CPLLCSDKUIX.uiLabel(prLabel) +
 				CPLLCSDKUIX.uiStatus(prStatus) +
@@ -91,8 +91,6 @@ namespace SOLNOTEC.SDK.Extension
 				navigation +
 				uiCommon() +
 				CPLLCSDKUIX.uiEndofLine(true);
-
-			return status;
 		}
 		public override void initializeUI()
 		{

@@ -70,13 +70,11 @@ namespace SOLNOTEC.SDK.Extension
 			onConsole?.Invoke(String.Format(@"createUI(Id={0} MemberName={1} indent={2}) ENTER", Id, MemberName, indent));
 
 			// Form the Section Header element 
-			String subheader = CPLLCSDKUIX.uiBeginOfLine(CPLLCSDKUIX.constUIElementSelectHeader, indent) +
+			return CPLLCSDKUIX.uiBeginOfLine(CPLLCSDKUIX.constUIElementSelectHeader, indent) +
 				CPLLCSDKUIX.uiId(Id) +
 				CPLLCSDKUIX.uiLabel(prLabel) +
 				uiCommon() +
 				CPLLCSDKUIX.uiEndofLine(true);
-
-			return subheader;
 		}
 		public override void initializeUI()
 		{

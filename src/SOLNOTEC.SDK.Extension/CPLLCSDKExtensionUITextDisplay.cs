@@ -83,7 +83,7 @@ namespace SOLNOTEC.SDK.Extension
 			onConsole?.Invoke(String.Format(@"createUI(Id={0} MemberName={1} indent={2} lines={3}) ENTER", Id, MemberName, indent, Lines));
 
 			// Form the TextDisplay spec
-			String textDisplay = CPLLCSDKUIX.uiBeginOfLine(CPLLCSDKUIX.constUIElementTextDisplay, indent) +
+			return CPLLCSDKUIX.uiBeginOfLine(CPLLCSDKUIX.constUIElementTextDisplay, indent) +
 				CPLLCSDKUIX.uiId(Id) +
 				CPLLCSDKUIX.uiTitle(prTitle) +
 				(Lines > 0 ? CPLLCSDKUIX.uiLine1Label(prLine1) : string.Empty) +
@@ -91,8 +91,6 @@ namespace SOLNOTEC.SDK.Extension
 				(Lines > 2 ? CPLLCSDKUIX.uiLine3Label(prLine3) : string.Empty) +
 				uiCommon() +
 				CPLLCSDKUIX.uiEndofLine(true);
-
-			return textDisplay;
 		}
 		public override void initializeUI()
 		{

@@ -66,7 +66,7 @@ namespace SOLNOTEC.SDK.Extension
 			onConsole?.Invoke(String.Format(@"createUI(Id={0} MemberName={1} indent={2} obscure={3} numeric={4}) ENTER", Id, MemberName, indent, obscureInput, numericInputOnly));
 
 			// Form the TextEntry spec
-			String textEntry = CPLLCSDKUIX.uiBeginOfLine(CPLLCSDKUIX.constUIElementTextEntry, indent) +
+			return CPLLCSDKUIX.uiBeginOfLine(CPLLCSDKUIX.constUIElementTextEntry, indent) +
 			CPLLCSDKUIX.uiId(Id) +
 			CPLLCSDKUIX.uiLabel(prLabel) +
 			CPLLCSDKUIX.uiValue(prValue) +
@@ -75,8 +75,6 @@ namespace SOLNOTEC.SDK.Extension
 			CPLLCSDKUIX.uiFixedBool(CPLLCSDKUIX.constUIAttributeTextEntryNumericOnly, numericInputOnly) +
 			uiCommon() +
 			CPLLCSDKUIX.uiEndofLine(true);
-
-			return textEntry;
 		}
 
 		/// <summary>
