@@ -198,7 +198,7 @@ namespace SOLNOTEC.SDK.Extension
             // Re-establish the repeat property because validation for repeat has passed.
             removeProperty(repeatProperty());
             if (Repeat > 0)
-                addProperty<Crestron.DeviceDrivers.EntityModel.Data.DriverEntityValueRange>(repeatProperty()).Value = new Crestron.DeviceDrivers.EntityModel.Data.DriverEntityValueRange(1d, (long)Repeat, 1);
+                addProperty<Crestron.DeviceDrivers.EntityModel.Data.DriverEntityValueRange>(repeatProperty()).Value = new Crestron.DeviceDrivers.EntityModel.Data.DriverEntityValueRange(1d, Repeat, 1);
         }
         public override void establishActions() {
             onConsole?.Invoke(string.Format(StringTable.Get(1592898506), Id, bxy(), Count));

@@ -305,7 +305,7 @@ namespace SOLNOTEC.SDK.Extension
             this.onConsole?.Invoke(this.Id + this.uiDevice() + " UI _uiButtonViewPressed.");
             if (!this.pinCodeIsValid()) { return; }
 
-            using (((BaseDriverEntity)this.Owner.Base).PropertyChangeTracker.StartBatchedUpdate(false))
+            using (this.Owner.Base.PropertyChangeTracker.StartBatchedUpdate(false))
             {
                 this.setProperty<bool>(this.prPCCVisible, false);
                 this.setProperty<bool>(this.prPCUVisible, true);
@@ -324,7 +324,7 @@ namespace SOLNOTEC.SDK.Extension
         {
             this.onConsole?.Invoke(this.Id + this.uiDevice() + " UI _uiButtonUpdatePressed.");
 
-            using (((BaseDriverEntity)this.Owner.Base).PropertyChangeTracker.StartBatchedUpdate(false))
+            using (this.Owner.Base.PropertyChangeTracker.StartBatchedUpdate(false))
             {
                 this.setProperty<bool>(this.prPCCVisible, true);
                 this.setProperty<bool>(this.prPCUVisible, false);
@@ -355,7 +355,7 @@ namespace SOLNOTEC.SDK.Extension
 
             this._Keypad().setValue(this._PinCodeOld());
 
-            using (((BaseDriverEntity)this.Owner.Base).PropertyChangeTracker.StartBatchedUpdate(false))
+            using (this.Owner.Base.PropertyChangeTracker.StartBatchedUpdate(false))
             {
                 this.setProperty<string>("RootPropertyUIPCVisible", this._PinCodeOld());
                 this.setProperty<bool>(this.prPCVisible, true);
@@ -378,7 +378,7 @@ namespace SOLNOTEC.SDK.Extension
 
             this._Keypad().setValue(this._PinCodeOld());
 
-            using (((BaseDriverEntity)this.Owner.Base).PropertyChangeTracker.StartBatchedUpdate(false))
+            using (this.Owner.Base.PropertyChangeTracker.StartBatchedUpdate(false))
             {
                 this.setProperty<string>("RootPropertyUIPCVisible", this._PinCodeOld());
                 this.setProperty<bool>(this.prPCVisible, false);
@@ -402,7 +402,7 @@ namespace SOLNOTEC.SDK.Extension
             if (!this.hasPinCode) { return; }
 
             this._TimerPC()?.Dispose();
-            this._TimerPC(new SOLNOTECTimer(this.timerStop, (double)((int)this._PinCodeSeconds()), false, false));
+            this._TimerPC(new SOLNOTECTimer(this.timerStop, (int)this._PinCodeSeconds(), false, false));
             this._PantryCheckPCEnabled(true);
         }
 
@@ -414,7 +414,7 @@ namespace SOLNOTEC.SDK.Extension
             if (!this.hasPinCode || !this._PantryCheckPCEnabled()) { return; }
 
             this._TimerPC()?.Dispose();
-            this._TimerPC(new SOLNOTECTimer(this.timerStop, (double)((int)this._PinCodeSeconds()), false, false));
+            this._TimerPC(new SOLNOTECTimer(this.timerStop, (int)this._PinCodeSeconds(), false, false));
         }
 
         // Called by timer initiated elapsed cycle for enable Pantry Check PIN Code visible.

@@ -413,7 +413,7 @@ isActive: {isActive}");
             Value = value;
             device.heat.value = getDouble();
             this.storeSaved(heatString, heat);
-            using (((BaseDriverEntity) owner.Base).PropertyChangeTracker.StartBatchedUpdate(false))
+            using (owner.Base.PropertyChangeTracker.StartBatchedUpdate(false))
             {
                 this.setProperty(heatSetpointString, heat);
                 onSetpointChanged?.Invoke();
@@ -432,7 +432,7 @@ isActive: {isActive}");
             Value = value;
             device.cool.value = getDouble();
             this.storeSaved(coolString, cool);
-            using (((BaseDriverEntity) owner.Base).PropertyChangeTracker.StartBatchedUpdate(false))
+            using (owner.Base.PropertyChangeTracker.StartBatchedUpdate(false))
             {
                 this.setProperty(coolSetpointString, cool);
                 onSetpointChanged?.Invoke();
@@ -451,7 +451,7 @@ isActive: {isActive}");
             Value = value;
             device.auto.value = getDouble();
             this.storeSaved(autoString, auto);
-            using (((BaseDriverEntity) owner.Base).PropertyChangeTracker.StartBatchedUpdate(false))
+            using (owner.Base.PropertyChangeTracker.StartBatchedUpdate(false))
             {
                 this.setProperty(autoSetpointString, auto);
                 onSetpointChanged?.Invoke();
@@ -648,7 +648,7 @@ cool: {cool}
 auto: {auto}");
             var single = device.useSingleSetPoint;
             var showAuto = (heat || cool || auto) && (auto || single);
-            using (((BaseDriverEntity) owner.Base).PropertyChangeTracker.StartBatchedUpdate(false))
+            using (owner.Base.PropertyChangeTracker.StartBatchedUpdate(false))
             {
                 this.setProperty(heatVisibleString, heat && !single);
                 this.setProperty(coolVisibleString, cool && !single);
