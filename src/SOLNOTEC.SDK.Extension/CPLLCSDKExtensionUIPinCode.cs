@@ -157,12 +157,12 @@ namespace SOLNOTEC.SDK.Extension
         }
         void _PinCode(string b) { this._pinCode = b; }
 
-        string _pinCodeOld;
-        string _PinCodeOld()
+        string _pinCodeEntry;
+        string _PinCodeEntry()
         {
-            return this._pinCodeOld;
+            return this._pinCodeEntry;
         }
-        void _PinCodeOld(string b) { this._pinCodeOld = b; }
+        void _PinCodeEntry(string b) { this._pinCodeEntry = b; }
 
         string _pinCodeDef;
         string _PinCodeDef()
@@ -290,13 +290,13 @@ namespace SOLNOTEC.SDK.Extension
         {
             this.onConsole?.Invoke(this.Id + this.uiDevice() + " UI _uiPinCodeChanged.");
 
-            this._PinCodeOld(s);
-            this.setProperty<string>("RootPropertyUIPCVisible", this._PinCodeOld());
+            this._PinCodeEntry(s);
+            this.setProperty<string>("RootPropertyUIPCVisible", this._PinCodeEntry());
         }
 
         bool pinCodeIsValid()
         {
-            return string.Equals(this._PinCodeOld(), this._PinCode(), StringComparison.CurrentCultureIgnoreCase);
+            return string.Equals(this._PinCodeEntry(), this._PinCode(), StringComparison.CurrentCultureIgnoreCase);
         }
 
         // Called by panel notification of join being pressed form the user.
@@ -336,9 +336,9 @@ namespace SOLNOTEC.SDK.Extension
         {
             this.onConsole?.Invoke(this.Id + this.uiDevice() + " UI _uiButtonClearPressed.");
 
-            if (string.IsNullOrEmpty(this._PinCodeOld())) { return; }
+            if (string.IsNullOrEmpty(this._PinCodeEntry())) { return; }
 
-            this._PinCode(this._PinCodeOld());
+            this._PinCode(this._PinCodeEntry());
 
             this.storeSaved<string>(this.attrPC(), this._PinCode());
             this.storeSaved<string>(this.attrPPC(), this._PinCodeDef() == null ? string.Empty : this._PinCodeDef());
@@ -351,13 +351,13 @@ namespace SOLNOTEC.SDK.Extension
         {
             this.onConsole?.Invoke(this.Id + this.uiDevice() + " UI showPinCode.");
 
-            this._PinCodeOld(string.Empty);
+            this._PinCodeEntry(string.Empty);
 
-            this._Keypad().setValue(this._PinCodeOld());
+            this._Keypad().setValue(this._PinCodeEntry());
 
             using (this.Owner.Base.PropertyChangeTracker.StartBatchedUpdate(false))
             {
-                this.setProperty<string>("RootPropertyUIPCVisible", this._PinCodeOld());
+                this.setProperty<string>("RootPropertyUIPCVisible", this._PinCodeEntry());
                 this.setProperty<bool>(this.prPCVisible, true);
                 this.setProperty<bool>(this.prPCCVisible, true);
                 this.setProperty<bool>(this.prPCUVisible, false);
@@ -374,13 +374,13 @@ namespace SOLNOTEC.SDK.Extension
         {
             this.onConsole?.Invoke(this.Id + this.uiDevice() + " UI hidePinCode.");
 
-            this._PinCodeOld(string.Empty);
+            this._PinCodeEntry(string.Empty);
 
-            this._Keypad().setValue(this._PinCodeOld());
+            this._Keypad().setValue(this._PinCodeEntry());
 
             using (this.Owner.Base.PropertyChangeTracker.StartBatchedUpdate(false))
             {
-                this.setProperty<string>("RootPropertyUIPCVisible", this._PinCodeOld());
+                this.setProperty<string>("RootPropertyUIPCVisible", this._PinCodeEntry());
                 this.setProperty<bool>(this.prPCVisible, false);
                 this.setProperty<bool>(this.prPCCVisible, false);
                 this.setProperty<bool>(this.prPCUVisible, false);
