@@ -18,14 +18,14 @@ namespace SOLNOTEC.SDK.Extension
         private Action _onAutoSetpointChanged;
         private Action _onSetpointChanged;
         private Action<string> _onModeChanged;
-        private int _SingleIDs = 1;
+        private int _totalIDs = 1;
         private T _Min;
         private T _Max;
         private T _Step;
         private T _Value;
         private T _currentTemp;
         private CPLLCHVACDevice _device;
-        private string _ICON;
+        private string _valueType;
         private string _icon;
         private string _label;
         private T _heat;
@@ -80,8 +80,8 @@ namespace SOLNOTEC.SDK.Extension
 
         public int totalIDs
         {
-            get => _SingleIDs;
-            set => _SingleIDs = value;
+            get => _totalIDs;
+            set => _totalIDs = value;
         }
 
         public T Min
@@ -121,11 +121,11 @@ namespace SOLNOTEC.SDK.Extension
             _device = b;
         }
 
-        private string ICON => _ICON;
+        private string valueType => _valueType;
 
-        private void SetICON(string b)
+        private void SetValueType(string b)
         {
-            _ICON = b;
+            _valueType = b;
         }
 
         private string icon => _icon;
@@ -369,13 +369,13 @@ cool: {cool}");
                     new DriverEntityValueRange((long) heat.min, (long) heat.max, (long) heat.step));
                 this.setProperty(coolChanged,
                     new DriverEntityValueRange((long) cool.min, (long) cool.max, (long) cool.step));
-                SetICON("integer");
+                SetValueType("integer");
             }
             else
             {
                 this.setProperty(heatChanged, new DriverEntityValueRange(heat.min, heat.max, heat.step));
                 this.setProperty(coolChanged, new DriverEntityValueRange(cool.min, cool.max, cool.step));
-                SetICON("floating-point");
+                SetValueType("floating-point");
             }
         }
 
@@ -384,19 +384,19 @@ cool: {cool}");
             onConsole?.Invoke(
                 $@"{Id}:{Key} is establishing actions ...
 useSingleSetPoint: {device.useSingleSetPoint}");
-            var auto = device.useSingleSetPoint;
+            var single = device.useSingleSetPoint;
             removeAction(heatActionString);
-            if (device.modes.ContainsKey("heat") && !auto)
-                this.addSequenceAction<T>(heatActionString, "set_heat_setpoint", "set_heat_setpoint", handleHeatSetpoint, ICON,
+            if (device.modes.ContainsKey("heat") && !single)
+                this.addSequenceAction<T>(heatActionString, "set_heat_setpoint", "set_heat_setpoint", handleHeatSetpoint, valueType,
                     heatChanged);
             removeAction(coolActionString);
-            if (device.modes.ContainsKey("cool") && !auto)
-                this.addSequenceAction<T>(coolActionString, "set_cool_setpoint", "set_cool_setpoint", handleCoolSetpoint, ICON,
+            if (device.modes.ContainsKey("cool") && !single)
+                this.addSequenceAction<T>(coolActionString, "set_cool_setpoint", "set_cool_setpoint", handleCoolSetpoint, valueType,
                     coolChanged);
             removeAction(autoChanged);
-            if (device.modes.ContainsKey("auto") || auto)
-                this.addSequenceAction<T>(autoChanged, $"set_{(auto ? string.Empty : "auto_")}setpoint", "set_auto_setpoint",
-                    handleAutoSetpoint, ICON, heatChanged);
+            if (device.modes.ContainsKey("auto") || single)
+                this.addSequenceAction<T>(autoChanged, $"set_{(single ? string.Empty : "auto_")}setpoint", "set_auto_setpoint",
+                    handleAutoSetpoint, valueType, heatChanged);
             this.addSetAction<T>(heatSetpointString, handleHeatSetpoint);
             this.addSetAction<T>(coolSetpointString, handleCoolSetpoint);
             this.addSetAction<T>(autoSetpointString, handleAutoSetpoint);
@@ -530,7 +530,7 @@ hasCurrentTemp: {device.hasCurrentTemp}");
             onConsole?.Invoke(
                 $@"{Id}:{Key} is creating UI:
 indent: {indent}
-type: {ICON}");
+type: {valueType}");
             return CPLLCSDKUIX.uiBeginOfLine("Thermostat", indent) +
                    CPLLCSDKUIX.uiId(Id) +
                    CPLLCSDKUIX.uiBound("Icon", iconString) +
@@ -660,10 +660,10 @@ auto: {auto}");
         {
             onConsole?.Invoke(
                 $@"{Id}:{Key} is initializing UI:
-type: {ICON}
+type: {valueType}
 value: {Value}");
-            this.setProperty(currentModeString, ICON);
-            this.setProperty(valueTypeString, ICON);
+            this.setProperty(currentModeString, valueType);
+            this.setProperty(valueTypeString, valueType);
             this.setProperty(currentTempChanged, Value);
             this.setProperty(heatSetpointString, heat);
             this.setProperty(coolSetpointString, cool);
