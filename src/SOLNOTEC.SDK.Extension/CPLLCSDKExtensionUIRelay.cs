@@ -248,19 +248,19 @@ namespace SOLNOTEC.SDK.Extension {
       _lastSegmentId = state ? 1 : 2;                                    // a state read at start, or unchanged, is no change: no event for it
     }
 
-    void localSet(bool state, bool vf = false) {
+    void localSet(bool state, bool isFeedback = false) {
       try {
         onConsole?.Invoke(string.Format("{0}: {1} localSet. state={2} vf={3} isFB? {4}",
-            Id, _name, state, vf, _settings.useOnlyFeedback
+            Id, _name, state, isFeedback, _settings.useOnlyFeedback
           )
         );
         if (!isActive) return;
         using (_owner.Base.PropertyChangeTracker.StartBatchedUpdate()) {
-          isWaiting = _settings.useOnlyFeedback && !vf;
+          isWaiting = _settings.useOnlyFeedback && !isFeedback;
           if (!isWaiting) saveState(state);
           updateUI();
           onStateChanged?.Invoke(getIcon(), getFB());
-          if (!vf) onValueChanged?.Invoke(state);
+          if (!isFeedback) onValueChanged?.Invoke(state);
         }
         if (state) onFirst(); else onSecond();
       } catch (Exception e) {
