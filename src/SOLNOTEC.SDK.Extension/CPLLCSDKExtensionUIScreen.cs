@@ -43,9 +43,9 @@ namespace SOLNOTEC.SDK.Extension {
 
     public override void retrieveAttributes() {
       onConsole?.Invoke(Id + ": " + _name + " retrieveAttributes.");
-      bool fromNT = _settings.hasUi && _settings.promptScreen ;
-      _settings.hasHome = fromNT ? _owner.nd.getBool(pnHome) : _settings.defHome;
-      _settings.hasRoom = fromNT ? _owner.nd.getBool(pnRoom) : _settings.defRoom;
+      bool prompted = _settings.hasUi && _settings.promptScreen ;
+      _settings.hasHome = prompted ? _owner.nd.getBool(pnHome) : _settings.defHome;
+      _settings.hasRoom = prompted ? _owner.nd.getBool(pnRoom) : _settings.defRoom;
     }
 
     // Properties
