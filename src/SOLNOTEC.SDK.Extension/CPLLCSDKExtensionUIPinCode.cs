@@ -50,7 +50,7 @@ namespace SOLNOTEC.SDK.Extension
                 return this._hasPinCode;
             }
         }
-        void setPinCode(bool b) { this._hasPinCode = b; }
+        void setHasPinCode(bool b) { this._hasPinCode = b; }
         public string prPCVisible
         {
             // Root UI
@@ -261,7 +261,7 @@ namespace SOLNOTEC.SDK.Extension
             this._PinCodeDef(this.Owner.nd.getString(this.attrMPC()));
             this._PinCodeSeconds(this.Owner.nd.getLong(this.attrUN()));
 
-            this.setPinCode(!string.IsNullOrEmpty(this._PinCodeDef()));
+            this.setHasPinCode(!string.IsNullOrEmpty(this._PinCodeDef()));
             if (this._PinCodeSeconds() <= 0) { this._PinCodeSeconds(10); }
 
             string oldDefPinCode = this.getSaved<string>(this.attrPPC(), string.Empty);
