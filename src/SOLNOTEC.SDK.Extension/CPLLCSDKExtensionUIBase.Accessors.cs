@@ -45,13 +45,9 @@ namespace SOLNOTEC.SDK.Extension
         protected ICPLLCOwner getOwner() { return owner; }
         protected void setOwner(ICPLLCOwner value) { owner = value; }
         protected void SetOwner(ICPLLCOwner value) { owner = value; }
-        protected void ane(ICPLLCOwner value) { owner = value; }
-        protected ICPLLCOwner ane() { return owner; }
         protected void establish(ICPLLCOwner value) { owner = value; }
         protected ICPLLCOwner establish() { return owner; }
         protected void _notNull(ICPLLCOwner value) { if (value != null) owner = value; }
-
-        protected CPLLCIO cd() { return owner?.nd; }
 
         // =================================================================================
         // Device
@@ -91,11 +87,9 @@ namespace SOLNOTEC.SDK.Extension
 
         protected CPLLCSDKDeviceSettings getSettings() { return settings; }
         protected CPLLCSDKDeviceSettings loadConfiguration() { return settings; }
-        protected CPLLCSDKDeviceSettings bxw() { return settings; }
         protected void setSettings(CPLLCSDKDeviceSettings value) { settings = value; }
         protected void SetSettings(CPLLCSDKDeviceSettings value) { settings = value; }
         protected void setOwner(CPLLCSDKDeviceSettings value) { settings = value; }
-        protected void ane(CPLLCSDKDeviceSettings value) { settings = value; }
         protected void establish(CPLLCSDKDeviceSettings value) { settings = value; }
         protected void _notNull(CPLLCSDKDeviceSettings value) { if (value != null) settings = value; }
 
@@ -155,7 +149,6 @@ namespace SOLNOTEC.SDK.Extension
         protected string subType(string sub) { return friendlyName(instanceType, sub); }
         protected void setCoverType(string value) { setType(value); }
         protected void SetControlType(string value) { setType(value); }
-        protected void ane(string value) { setType(value); }
         protected void establish(string value) { setType(value); }
         protected void _notNull(string value) { if (value != null) setType(value); }
 
@@ -183,7 +176,6 @@ namespace SOLNOTEC.SDK.Extension
         protected string uiDevice() { return instanceName; }
         protected string getDeviceName() { return instanceName; }
         protected string propertiesId() { return instanceName; }
-        protected string bxy() { return instanceName; }
 
         // =================================================================================
         // Id: the index is the number, Id the prefixed name of it.
@@ -195,10 +187,8 @@ namespace SOLNOTEC.SDK.Extension
         }
 
         protected int _id() { return instanceIndex; }
-        protected int bxx() { return instanceIndex; }
         protected void setId(int value) { instanceIndex = value; }
         protected void SetId(int value) { instanceIndex = value; }
-        protected void ane(int value) { instanceIndex = value; }
         protected void establish(int value) { instanceIndex = value; }
         protected void _notNull(int value) { instanceIndex = value; }
 
@@ -248,9 +238,7 @@ namespace SOLNOTEC.SDK.Extension
         }
 
         protected int totalNumber() { return instanceCount; }
-        protected int anf() { return instanceCount; }
         protected void setNumber(int value) { instanceCount = value; }
-        protected void anf(int value) { instanceCount = value; }
 
         // =================================================================================
         // Actions and events
@@ -265,8 +253,6 @@ namespace SOLNOTEC.SDK.Extension
         protected void setHasLongEvents(bool value) { hasEvent = value; }
         protected bool isTransitionalEvents() { return hasEvent; }
         protected void setTransitionalEvents(bool value) { hasEvent = value; }
-        protected bool ang() { return hasEvent; }
-        protected void ang(bool value) { hasEvent = value; }
 
         // =================================================================================
         // UI initialized
@@ -303,7 +289,6 @@ namespace SOLNOTEC.SDK.Extension
         protected Action<string> parentConsole { get { return forwardConsole; } }
         protected Action<string> onConsoleAdmin { get { return forwardConsole; } }
         protected Action<string> _console { get { return forwardConsole; } }
-        protected Action<string> amm { get { return forwardConsole; } }
         protected Action<string> feedback { get { return forwardConsole; } }
     }
 }

@@ -73,11 +73,11 @@ namespace SOLNOTEC.SDK.Extension
         private readonly System.Collections.Generic.List<string[]>  deviceItems = new System.Collections.Generic.List<string[]>();
         public CPLLCSDKExtensionUIButtonList(ICPLLCOwner owner, string type, int id, string item, int number = cMaximum) {
             if (string.IsNullOrWhiteSpace(item)) throw new System.ArgumentException(StringTable.Get(1592907664), StringTable.Get(1592889369));
-            ane(owner);
-            ane(owner?.Settings);
-            ane(type);
-            ane(id);
-            anf(System.Math.Max(0, System.Math.Min(number, cLimit)));
+            setOwner(owner);
+            setSettings(owner?.Settings);
+            setType(type);
+            setId(id);
+            setNumber(System.Math.Max(0, System.Math.Min(number, cLimit)));
             Item = item.Trim();
             compactItem = CPLLCSDKUIX.uiRemoveSpaces(Item);
             camelItem = string.Format(StringTable.Get(1592889364), char.ToLowerInvariant(compactItem[0]), compactItem.Substring(1));
@@ -85,8 +85,8 @@ namespace SOLNOTEC.SDK.Extension
             Prefix = StringTable.Get(1592889416);
             hasVisible = false;
             hasEnable = false;
-            for (int i = 0; i < anf(); i++)
-                Buttons.Add(new CPLLCSDKExtensionUIButton(ane(), ioText(i), id + i, new CPLLCSDKUIXButton() { index = i }) { hasSequence = false, hasEvent = false, triggerOnPress = false });
+            for (int i = 0; i < totalNumber(); i++)
+                Buttons.Add(new CPLLCSDKExtensionUIButton(getOwner(), ioText(i), id + i, new CPLLCSDKUIXButton() { index = i }) { hasSequence = false, hasEvent = false, triggerOnPress = false });
         }
         public System.Collections.Generic.List<CPLLCSDKExtensionUIButton> Buttons {
             get { return buttons; }
@@ -109,17 +109,17 @@ namespace SOLNOTEC.SDK.Extension
         private string         compactItem;
         private string         camelItem;
         public override void Dispose() {
-            onConsole?.Invoke(Id + StringTable.Get(1592887116) + bxy() + StringTable.Get(1592899379));
+            onConsole?.Invoke(Id + StringTable.Get(1592887116) + instanceName + StringTable.Get(1592899379));
             foreach (var button in Buttons)
                 button.Dispose();
         }
         ///<summary> Links the callbacks of the buttons to this list. </summary>
         public override void Link(bool isTesting = false) {
-            onConsole?.Invoke(string.Format(StringTable.Get(1592899277), Id, bxy(), isTesting));
+            onConsole?.Invoke(string.Format(StringTable.Get(1592899277), Id, instanceName, isTesting));
             base.Link(isTesting);
             foreach (var button in Buttons) {
                 int index = button.Value.index;
-                button.onConsole = amm;
+                button.onConsole = relayConsole;
                 button.onException = onException;
                 button.onButtonPressed = () => handlePress(index);
             }
@@ -135,10 +135,10 @@ namespace SOLNOTEC.SDK.Extension
             return Buttons.Find((x) => x.Value.active && x.Value.text == text);
         }
         public void setItems(System.Collections.Generic.IEnumerable<string[]> items) {
-            onConsole?.Invoke(Id + StringTable.Get(1592887116) + bxy() + StringTable.Get(1592908082));
+            onConsole?.Invoke(Id + StringTable.Get(1592887116) + instanceName + StringTable.Get(1592908082));
             deviceItems.Clear();
             if (items == null) return;
-            foreach (var item in items.Take(anf()))
+            foreach (var item in items.Take(totalNumber()))
                 deviceItems.Add(item ?? new string[0]);
         }
         private string[] deviceParameters (int index, int cols) {
@@ -159,14 +159,14 @@ namespace SOLNOTEC.SDK.Extension
             return button != null ? button.Value.icon : string.Empty;
         }
         public override void establishAttributes() {
-            onConsole?.Invoke(Id + StringTable.Get(1592887116) + bxy() + StringTable.Get(1592906967));
+            onConsole?.Invoke(Id + StringTable.Get(1592887116) + instanceName + StringTable.Get(1592906967));
             if (!fromDevice)
-                for (int i = 0; i < anf(); i++)
+                for (int i = 0; i < totalNumber(); i++)
                 addParameters(ioText(i), ioLabel(i), Parameters, Example, string.Empty, false);
             addSaved<long>(ioSave, 0);
         }
         public override void retrieveAttributes() {
-            onConsole?.Invoke(Id + StringTable.Get(1592887116) + bxy() + StringTable.Get(1592887707));
+            onConsole?.Invoke(Id + StringTable.Get(1592887116) + instanceName + StringTable.Get(1592887707));
             int requiredParameters = System.Math.Max(2, Parameters?.Length ?? 0);
             Values.Clear();
             var entities = new System.Collections.Generic.List<Crestron.DeviceDrivers.EntityModel.Data.DriverEntityAvailableValue>();
@@ -192,7 +192,7 @@ namespace SOLNOTEC.SDK.Extension
             initializeUI();
         }
         public override void establishProperties() {            
-            onConsole?.Invoke(Id + StringTable.Get(1592887116) + bxy() + StringTable.Get(1592907036));
+            onConsole?.Invoke(Id + StringTable.Get(1592887116) + instanceName + StringTable.Get(1592907036));
             foreach (var button in Buttons)
                 button.establishProperties();
             // Re-establish the repeat property because validation for repeat has passed.
@@ -201,7 +201,7 @@ namespace SOLNOTEC.SDK.Extension
                 addProperty<Crestron.DeviceDrivers.EntityModel.Data.DriverEntityValueRange>(repeatProperty()).Value = new Crestron.DeviceDrivers.EntityModel.Data.DriverEntityValueRange(1d, Repeat, 1);
         }
         public override void establishActions() {
-            onConsole?.Invoke(string.Format(StringTable.Get(1592898506), Id, bxy(), Count));
+            onConsole?.Invoke(string.Format(StringTable.Get(1592898506), Id, instanceName, Count));
             foreach (var button in Buttons)
                 button.establishActions();
             removeAction(selectAction);
@@ -212,17 +212,17 @@ namespace SOLNOTEC.SDK.Extension
                 addSequenceAction<string>(selectAction, selectName, selectParameter, handleSelect, null, null, StringTable.Get(1592889572));
         }
         private void handleSelect (string uitext) {
-            onConsole?.Invoke(Id + StringTable.Get(1592887116) + bxy() + StringTable.Get(1592889544) + uitext);
+            onConsole?.Invoke(Id + StringTable.Get(1592887116) + instanceName + StringTable.Get(1592889544) + uitext);
             handleSelectRepeat(uitext, 1L);
         }
         private void handleSelectRepeat (string uitext, long times) {
-            onConsole?.Invoke(string.Format(StringTable.Get(1592889554), Id, bxy(), uitext, times));
+            onConsole?.Invoke(string.Format(StringTable.Get(1592889554), Id, instanceName, uitext, times));
             var button = find(uitext);
             if (button != null) handlePress(button.Value.index, (int)System.Math.Max(1L, System.Math.Min(System.Math.Max(1, Repeat), times)));
         }
         ///<summary> Handles press to update button state. </summary>
         protected virtual void handlePress(int index, int times = 1) {
-            onConsole?.Invoke(string.Format(StringTable.Get(1592889654), Id, bxy(), index, times, isActive));
+            onConsole?.Invoke(string.Format(StringTable.Get(1592889654), Id, instanceName, index, times, isActive));
     	    if (!isActive) return;
             var button = find(index);
             if (button == null) return;
@@ -234,37 +234,37 @@ namespace SOLNOTEC.SDK.Extension
     	}
         ///<summary> Selects the button and newly updates state. Saves index. </summary>
         protected void select(CPLLCSDKExtensionUIButton button) {
-            onConsole?.Invoke(string.Format(StringTable.Get(1592889705), Id, bxy(), button.Value.index, ang()));
+            onConsole?.Invoke(string.Format(StringTable.Get(1592889705), Id, instanceName, button.Value.index, hasEvents()));
             Last = button.Value.index;
             storeSaved<long>(ioSave, Last + 1);
-            if (ang())
+            if (hasEvents())
                 raisePressed(Last);
             onStateChanged?.Invoke(button.Value.icon, button.Value.text);
         }
  	    protected virtual void raisePressed(int index) {
-            onConsole?.Invoke(string.Format(StringTable.Get(1592889675), Id, bxy(), index));
+            onConsole?.Invoke(string.Format(StringTable.Get(1592889675), Id, instanceName, index));
             raiseEvent(eventName(index));
         }
         ///<summary> Uses index of the list to press a button. </summary>
         public void press (int index) {
-            onConsole?.Invoke(string.Format(StringTable.Get(1592908035), Id, bxy(), index));
+            onConsole?.Invoke(string.Format(StringTable.Get(1592908035), Id, instanceName, index));
             handlePress(index);
         }
         ///<summary> Resets the buttons to its last state, but doesn't create new events. </summary>
         public virtual void restore() {
-            onConsole?.Invoke(string.Format(StringTable.Get(1592889771), Id, bxy(), Last, isActive));
+            onConsole?.Invoke(string.Format(StringTable.Get(1592889771), Id, instanceName, Last, isActive));
             if (find(Last) != null) pressAsNow(Last);
  	    }
         ///<summary> Presses the button as the device is now: its state follows, no event is raised. </summary>
         protected void pressAsNow(int index) {
-            bool events = ang();
-            ang(false);
+            bool events = hasEvents();
+            setEvents(false);
             handlePress(index);
-            ang(events);
+            setEvents(events);
         }
         ///<summary> Moves to the next button not disabled or the first button not blocked. </summary>
         public void next() {
-            onConsole?.Invoke(string.Format(StringTable.Get(1592889738), Id, bxy(), Last));
+            onConsole?.Invoke(string.Format(StringTable.Get(1592889738), Id, instanceName, Last));
             var live = Buttons.Where((x) => x.Value.active).ToList();
             if (live.Count == 0) return;
             var button = live.FirstOrDefault(isAfterLast) ?? live[0];
@@ -274,7 +274,7 @@ namespace SOLNOTEC.SDK.Extension
             return button.Value.index > Last;
         }
         public override void establishEvents() {
-            onConsole?.Invoke(Id + StringTable.Get(1592887116) + bxy() + StringTable.Get(1592907197));
+            onConsole?.Invoke(Id + StringTable.Get(1592887116) + instanceName + StringTable.Get(1592907197));
             foreach (var button in Buttons) {
                 var index = button.Value.index;
                 removeEvent(eventName(index));
@@ -282,17 +282,17 @@ namespace SOLNOTEC.SDK.Extension
                     addEvent(eventName(index), button.Value.text + StringTable.Get(1592889091));
             }
             // Allow events to be raised again.
-            ang(true);
+            setEvents(true);
         }
         public override string createUI(int indent = 15) {
-            onConsole?.Invoke(string.Format(StringTable.Get(1592887548), Id, bxy(), indent));
+            onConsole?.Invoke(string.Format(StringTable.Get(1592887548), Id, instanceName, indent));
             var sb = new System.Text.StringBuilder();
             foreach (var button in Buttons.Where((x) => x.Value.active))
                 sb.Append(button.createUI(indent));
             return sb.ToString();
         }
         public override void initializeUI() {
-            onConsole?.Invoke(Id + StringTable.Get(1592887116) + bxy() + StringTable.Get(1592887259));
+            onConsole?.Invoke(Id + StringTable.Get(1592887116) + instanceName + StringTable.Get(1592887259));
             foreach (var button in Buttons) {
                 button.initializeUI();
                 button.updateUI(button.Value.active, button.Value.active);

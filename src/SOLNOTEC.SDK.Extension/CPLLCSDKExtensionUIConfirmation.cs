@@ -53,9 +53,9 @@ namespace SOLNOTEC.SDK.Extension
             set { inputParameters = value; }
         }
         public CPLLCSDKExtensionUIConfirmation(ICPLLCOwner owner, string type, int id, string message) {
-            ane(owner);
-            ane(type);
-            ane(id);
+            setOwner(owner);
+            setType(type);
+            setId(id);
             Prefix = StringTable.Get(1592889900);
             Message = message;
             hasVisible = false;
@@ -69,27 +69,27 @@ namespace SOLNOTEC.SDK.Extension
         private string navigationParameters;
         private string inputParameters;
         public override void Dispose() {
-            onConsole?.Invoke(Id + StringTable.Get(1592887116) + bxy() + StringTable.Get(1592899379));
+            onConsole?.Invoke(Id + StringTable.Get(1592887116) + instanceName + StringTable.Get(1592899379));
         }
         public override void establishProperties() {
-            onConsole?.Invoke(Id + StringTable.Get(1592887116) + bxy() + StringTable.Get(1592907036));
+            onConsole?.Invoke(Id + StringTable.Get(1592887116) + instanceName + StringTable.Get(1592907036));
             addProperty<string>(prMessage);
             addProperty<string>(prProceed);
             addProperty<string>(prCancel);
         }
         public override void establishActions() {
-            onConsole?.Invoke(Id + StringTable.Get(1592887116) + bxy() + StringTable.Get(1592907099));
+            onConsole?.Invoke(Id + StringTable.Get(1592887116) + instanceName + StringTable.Get(1592907099));
             addUIArgsAction(caCommand, handleProceed);
         }
         ///<summary> Handles proceed from UI. </summary>
         protected virtual void handleProceed (System.Collections.Generic.List<string> args) {
-            onConsole?.Invoke(string.Format(StringTable.Get(1592889867), Id, bxy(), isActive));
+            onConsole?.Invoke(string.Format(StringTable.Get(1592889867), Id, instanceName, isActive));
             if (!isActive) return;
             onButtonPressed?.Invoke();
             onButtonArgs?.Invoke(args);
         }
         public override string createUI(int indent = 6) {
-            onConsole?.Invoke(string.Format(StringTable.Get(1592887548), Id, bxy(), indent));
+            onConsole?.Invoke(string.Format(StringTable.Get(1592887548), Id, instanceName, indent));
             var hasForward = !string.IsNullOrEmpty(Navigation);
             return CPLLCSDKUIX.uiBeginOfLine(StringTable.Get(1592889960), indent)
                 + CPLLCSDKUIX.uiId(Id)
@@ -104,14 +104,14 @@ namespace SOLNOTEC.SDK.Extension
                 + CPLLCSDKUIX.uiEndofLine(true);
         }
         public override void initializeUI() {
-            onConsole?.Invoke(Id + StringTable.Get(1592887116) + bxy() + StringTable.Get(1592887604) + Message + StringTable.Get(1592913795) + ProceedLabel + StringTable.Get(1592913795) + CancelLabel); 
+            onConsole?.Invoke(Id + StringTable.Get(1592887116) + instanceName + StringTable.Get(1592887604) + Message + StringTable.Get(1592913795) + ProceedLabel + StringTable.Get(1592913795) + CancelLabel); 
             setProperty<string>(prMessage, Message);
             setProperty<string>(prProceed, ProceedLabel);
             setProperty<string>(prCancel, CancelLabel);
         }
         ///<summary> Sets the message. Doesn't update UI. Use updateUI to show it on UI. </summary>
         public void setMessage(string message) {
-            onConsole?.Invoke(Id + StringTable.Get(1592887116) + bxy() + StringTable.Get(1592889983) + message); 
+            onConsole?.Invoke(Id + StringTable.Get(1592887116) + instanceName + StringTable.Get(1592889983) + message); 
             Message = message;
             setProperty<string>(prMessage, Message);
         }

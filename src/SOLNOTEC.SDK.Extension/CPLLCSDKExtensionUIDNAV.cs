@@ -38,19 +38,19 @@ namespace SOLNOTEC.SDK.Extension
         ///<summary> The command name to press the ok action. </summary>
         public string caOKCommand   { get { return commandName(keyOK); } }
         private string commandName (long id) {
-            return string.Format(StringTable.Get(1592888360), Prefix, bxx() + id);
+            return string.Format(StringTable.Get(1592888360), Prefix, instanceIndex + id);
         }
         public CPLLCSDKExtensionUIDNAV(ICPLLCOwner owner, string type, int id) {
-            ane(owner);
-            ane(type);
-            ane(id);
+            setOwner(owner);
+            setType(type);
+            setId(id);
             Prefix = StringTable.Get(1592889923);
         }
         public override void Dispose() {
-            onConsole?.Invoke(Id + StringTable.Get(1592887116) + bxy() + StringTable.Get(1592899379));
+            onConsole?.Invoke(Id + StringTable.Get(1592887116) + instanceName + StringTable.Get(1592899379));
         }
         public override void establishActions() {
-            onConsole?.Invoke(string.Format(StringTable.Get(1592898506), Id, bxy(), hasSequence));
+            onConsole?.Invoke(string.Format(StringTable.Get(1592898506), Id, instanceName, hasSequence));
             addKey(caUpCommand, StringTable.Get(1592889944), keyUp);
             addKey(caDownCommand, StringTable.Get(1592889937), keyDown);
             addKey(caLeftCommand, StringTable.Get(1592890028), keyLeft);
@@ -58,19 +58,19 @@ namespace SOLNOTEC.SDK.Extension
             addKey(caOKCommand, StringTable.Get(1592889818), keyOK);
         }  
         private void addKey (string action, string name, long key) {
-            onConsole?.Invoke(Id + StringTable.Get(1592887116) + bxy() + StringTable.Get(1592890039) + action + StringTable.Get(1592913795) + name); 
+            onConsole?.Invoke(Id + StringTable.Get(1592887116) + instanceName + StringTable.Get(1592890039) + action + StringTable.Get(1592913795) + name); 
             removeAction(CPLLCSDKExtensionUIBase.setCommand(action));
-            if (hasSequence) addSequenceAction(CPLLCSDKExtensionUIBase.setCommand(action), bxy() + StringTable.Get(1592911394) + name + StringTable.Get(1592888980), () => handleKey(key));
+            if (hasSequence) addSequenceAction(CPLLCSDKExtensionUIBase.setCommand(action), instanceName + StringTable.Get(1592911394) + name + StringTable.Get(1592888980), () => handleKey(key));
             addUIAction(action, () => handleKey(key));
         }
         ///<summary> Handles a key press from a UI. </summary>
         protected virtual void handleKey (long key) {
-            onConsole?.Invoke(string.Format(StringTable.Get(1592890009), Id, bxy(), key, isActive));
+            onConsole?.Invoke(string.Format(StringTable.Get(1592890009), Id, instanceName, key, isActive));
             if (!isActive) return;
             onKeyPressed?.Invoke(key);
         }
         public override string createUI(int indent = 15) {
-            onConsole?.Invoke(string.Format(StringTable.Get(1592887548), Id, bxy(), indent));
+            onConsole?.Invoke(string.Format(StringTable.Get(1592887548), Id, instanceName, indent));
             return CPLLCSDKUIX.uiBeginOfLine(StringTable.Get(1592890110), indent) + CPLLCSDKUIX.uiId(Id)
                 + CPLLCSDKUIX.uiCommand(StringTable.Get(1592890101), caUpCommand)
                 + CPLLCSDKUIX.uiCommand(StringTable.Get(1592890072), caDownCommand)

@@ -258,7 +258,7 @@ namespace SOLNOTEC.SDK.Extension
 
             for (int index = 0; index < totalNumber(); index++)
             {
-                cd().addString(ioText(index), ioLabel(index), "Entered Name for Ouput Relay ID.", string.Empty, false, false);
+                getOwner().nd.addString(ioText(index), ioLabel(index), "Entered Name for Ouput Relay ID.", string.Empty, false, false);
             }
         }
 
@@ -278,7 +278,7 @@ namespace SOLNOTEC.SDK.Extension
 
             for (int index = 0; index < totalNumber(); index++)
             {
-                string name = cd().getString(ioText(index))?.Trim() ?? string.Empty;
+                string name = getOwner().nd.getString(ioText(index))?.Trim() ?? string.Empty;
 
 
                 //  Use Defaults for Empty Strings

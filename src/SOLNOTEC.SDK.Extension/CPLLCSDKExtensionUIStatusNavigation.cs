@@ -26,10 +26,10 @@ namespace SOLNOTEC.SDK.Extension
 		///<param name="button">The CPLLCSDKUIXButton that respresents the navigation</param>
 		public CPLLCSDKExtensionUIStatusNavigation(ICPLLCOwner owner, String type, int id, CPLLCSDKUIXButton button)
 		{
-			ane(owner);
-			ane(owner?.Settings);
-			ane(type ?? owner?.Settings?.coverType);
-			ane(id);
+			setOwner(owner);
+			setSettings(owner?.Settings);
+			setType(type ?? owner?.Settings?.coverType);
+			setId(id);
 
 			Prefix = CPLLCSDKUIX.constStatusNavigationPrefix;
 

@@ -27,9 +27,9 @@ namespace SOLNOTEC.SDK.Extension
 		/// <param name="label">Label of the Subheader - specifies type if none is provided</param>
 		public CPLLCSDKExtensionUISubheader(ICPLLCOwner owner, String type, int id, string label = null)
 		{
-			ane(owner);
-			ane(type);
-			ane(id);
+			setOwner(owner);
+			setType(type);
+			setId(id);
 
 			Prefix = CPLLCSDKUIX.constSubheaderPrefix;
 

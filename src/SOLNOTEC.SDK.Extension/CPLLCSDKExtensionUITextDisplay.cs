@@ -26,9 +26,9 @@ namespace SOLNOTEC.SDK.Extension
 		/// <param name="lines">Number of text lines to support 0-3 is the displayable range - 0 is just the title line</param>
 		public CPLLCSDKExtensionUITextDisplay(ICPLLCOwner owner, String type, int id, int lines = 0)
 		{
-			ane(owner);
-			ane(type);
-			ane(id);
+			setOwner(owner);
+			setType(type);
+			setId(id);
 
 			Prefix = CPLLCSDKUIX.constTextDisplayPrefix;
 
