@@ -89,7 +89,6 @@ namespace SOLNOTEC.SDK.Extension
         protected CPLLCSDKDeviceSettings loadConfiguration() { return settings; }
         protected void setSettings(CPLLCSDKDeviceSettings value) { settings = value; }
         protected void SetSettings(CPLLCSDKDeviceSettings value) { settings = value; }
-        protected void setOwner(CPLLCSDKDeviceSettings value) { settings = value; }
         protected void establish(CPLLCSDKDeviceSettings value) { settings = value; }
         protected void _notNull(CPLLCSDKDeviceSettings value) { if (value != null) settings = value; }
 
@@ -272,7 +271,6 @@ namespace SOLNOTEC.SDK.Extension
         protected bool getIsUIInitialized() { return hasBeenInitialized; }
         protected void setIsUIInitialized(bool value) { hasBeenInitialized = value; }
         protected bool isInitialized() { return hasBeenInitialized; }
-        protected void setInitilaized(bool value) { hasBeenInitialized = value; }
         protected bool isInitialize() { return hasBeenInitialized; }
         protected void setInitialize(bool value) { hasBeenInitialized = value; }
         protected void setActive(bool value) { hasBeenInitialized = value; }

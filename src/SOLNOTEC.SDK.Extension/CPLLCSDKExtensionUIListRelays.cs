@@ -17,7 +17,7 @@ namespace SOLNOTEC.SDK.Extension
         {
             if (string.IsNullOrWhiteSpace(item)) throw new ArgumentException("Item reference is undefined (empty string).", "Item");
             setOwner(owner);
-            setOwner(owner?.Settings);
+            setSettings(owner?.Settings);
             setType(type);
             setId(id);
             setNumber(Math.Max(0, Math.Min(number, cLimit)));

@@ -509,7 +509,7 @@ namespace SOLNOTEC.SDK.Extension
             this._ButtonUpdate().setButton("Clear", "Mode");
             this._ButtonClear().setButton("Delete", "Delete");
 
-            this.setInitilaized(true);
+            this.setIsUIInitialized(true);
         }
 
         // Called from panelCommmonSigChange to update join value with initialized variable when a change occures.  Reset flag after all devices call ui sigInitialized has changed.
