@@ -22,9 +22,9 @@ namespace SOLNOTEC.SDK.Extension
 		public System.Action onButtonPressed;
 		
 		private CPLLCSDKExtensionUIButton _Button;
-		private CPLLCSDKUIXButton _ok;
-		private CPLLCSDKUIXButton _cancel;
-		private CPLLCSDKUIXButton _pause;
+		private CPLLCSDKUIXButton _open;
+		private CPLLCSDKUIXButton _close;
+		private CPLLCSDKUIXButton _stop;
 		private CPLLCSDKExtensionUIPrompts _prompts;
 		private CPLLCSDKExtensionUITransitions _transitions;
 		private CPLLCSDKExtensionUIOCS _ocs;
@@ -50,7 +50,7 @@ namespace SOLNOTEC.SDK.Extension
 			
 			setOpen(open);
 			setClose(close);
-			setPause(stop);
+			setStop(stop);
 			
 			set_hasStop(getSettings().hasAuto || getSettings().promptAuto);
 
@@ -63,13 +63,13 @@ namespace SOLNOTEC.SDK.Extension
 			id += 2;
 			setFeedback(new CPLLCSDKExtensionUIFeedback(getOwner(), getDevice(), getSettings(), id, getClose(), getOpen()));
 			
-			SOLNOTECTriStateDevice device2 = (SOLNOTECTriStateDevice)getDevice();
-			if (device2.hasOpenTilt)
+			SOLNOTECTriStateDevice triStateDevice = (SOLNOTECTriStateDevice)getDevice();
+			if (triStateDevice.hasOpenTilt)
 			{
 				setTiltOpenButton(new CPLLCSDKExtensionUIButton(getOwner(), getPrefix(), id, createButton("extOpenTilt", "Open", "Open")));
 				id += 1;
 			}
-			if (device2.hasCloseTilt)
+			if (triStateDevice.hasCloseTilt)
 			{
 				setTiltCloseButton(new CPLLCSDKExtensionUIButton(getOwner(), getPrefix(), id, createButton("extCloseTilt", "Close", "Close")));
 				id += 1;
@@ -114,36 +114,36 @@ namespace SOLNOTEC.SDK.Extension
 		
 		private CPLLCSDKUIXButton getOpen()
 		{
-			return _ok;
+			return _open;
 		}
 		
 		private void setOpen(CPLLCSDKUIXButton b)
 		{
-			_ok = b;
+			_open = b;
 		}
 		
 		// ============================================================ //
 		
 		private CPLLCSDKUIXButton getClose()
 		{
-			return _cancel;
+			return _close;
 		}
 		
 		private void setClose(CPLLCSDKUIXButton b)
 		{
-			_cancel = b;
+			_close = b;
 		}
 		
 		// ============================================================ //
 		
 		private CPLLCSDKUIXButton getStop()
 		{
-			return _pause;
+			return _stop;
 		}
 		
-		private void setPause(CPLLCSDKUIXButton b)
+		private void setStop(CPLLCSDKUIXButton b)
 		{
-			_pause = b;
+			_stop = b;
 		}
 		
 		// ============================================================ //
@@ -336,41 +336,41 @@ namespace SOLNOTEC.SDK.Extension
 				
 				getOCS().onConsole = forwardConsole;
 				getOCS().onException = onException;
-				getOCS().onButtonPressed = get_onButtonPressed;
-				getOCS().onStopPressed = get_onStopPressed;
-				getOCS().onStateChanged = get_onStateChanged;
-				getOCS().onValueChanged = get_onValueChanged;
-				getOCS().onTransitionStarted = get_onTransitionStarted;
-				getOCS().onTransitionStoppedOpening = get_onTransitionStoppedOpening;
-				getOCS().onTransitionStoppedClosing = get_onTransitionStoppedClosing;
+				getOCS().onButtonPressed = handleButtonPressed;
+				getOCS().onStopPressed = handleStopPressed;
+				getOCS().onStateChanged = handleStateChanged;
+				getOCS().onValueChanged = handleValueChanged;
+				getOCS().onTransitionStarted = handleTransitionStarted;
+				getOCS().onTransitionStoppedOpening = handleTransitionStoppedOpening;
+				getOCS().onTransitionStoppedClosing = handleTransitionStoppedClosing;
 				getOCS().Link(isTesting);
 				getOCS().setValue(getDevice().isOn);
 				
 				getAutoClose().onConsole = forwardConsole;
 				getAutoClose().onException = onException;
-				getAutoClose().onButtonPressed = get_onButtonOCS;
-				getAutoClose().onValueChanged = get_onAutoClose;
-				getAutoClose().onTimerExpiration = get_onAutoCloseExpiration;
-				getAutoClose().onCountDown = get_onCountDown;
+				getAutoClose().onButtonPressed = handleButtonOCS;
+				getAutoClose().onValueChanged = handleAutoClose;
+				getAutoClose().onTimerExpiration = handleAutoCloseExpiration;
+				getAutoClose().onCountDown = handleCountDown;
 				getAutoClose().Link(isTesting);
 				
 				getFeedback().onConsole = forwardConsole;
 				getFeedback().onException = onException;
-				getFeedback().onValueChanged = get_onFeedback;
+				getFeedback().onValueChanged = handleFeedback;
 				getFeedback().Link(isTesting);
 				
 				if (getTiltOpenButton() != null)
 				{
 					getTiltOpenButton().onConsole = forwardConsole;
 					getTiltOpenButton().onException = onException;
-					getTiltOpenButton().onButtonPressed = get_onTiltOpen;
+					getTiltOpenButton().onButtonPressed = handleTiltOpen;
 					getTiltOpenButton().Link(isTesting);
 				}
 				if (getTiltCloseButton() != null)
 				{
 					getTiltCloseButton().onConsole = forwardConsole;
 					getTiltCloseButton().onException = onException;
-					getTiltCloseButton().onButtonPressed = get_onTiltClose;
+					getTiltCloseButton().onButtonPressed = handleTiltClose;
 					getTiltCloseButton().Link(isTesting);
 				}
 				
@@ -383,7 +383,7 @@ namespace SOLNOTEC.SDK.Extension
 		
 		// ============================================================ //
 		
-		private void get_onButtonPressed()
+		private void handleButtonPressed()
 		{
 			onConsole?.Invoke(Id + " - " + getPrefix() + " - onButtonPressed");
 			set_isEmpty(true);
@@ -394,7 +394,7 @@ namespace SOLNOTEC.SDK.Extension
 			onButtonPressed?.Invoke();
 		}
 		
-		private void get_onStopPressed()
+		private void handleStopPressed()
 		{
 			onConsole?.Invoke(Id + " - " + getPrefix() + " - onStopPressed");
 			set_isEmpty(true);
@@ -405,7 +405,7 @@ namespace SOLNOTEC.SDK.Extension
 			onStopPressed?.Invoke();
 		}
 		
-		private void get_onTransitionStoppedOpening()
+		private void handleTransitionStoppedOpening()
 		{
 			onConsole?.Invoke(string.Format(" - {0} - {1} - onTransitionStoppedOpening hasAutoClose:{2} isEmpty:{3} hasAutoClose:{4} isWaiting:{5}", Id, getPrefix(), getSettings().hasAuto, get_isEmpty(), get_hasAutoClose(), getOCS().isWaiting));
 			
@@ -424,14 +424,14 @@ namespace SOLNOTEC.SDK.Extension
 			}
 		}
 		
-		private void get_onTransitionStoppedClosing()
+		private void handleTransitionStoppedClosing()
 		{
 			onConsole?.Invoke(Id + " - " + getPrefix() + " - onTransitionStoppedClosing");
 			set_hasAutoClose(false);
 			getAutoClose().cancelTimer();
 		}
 		
-		private void get_onStateChanged(string icon, string fb)
+		private void handleStateChanged(string icon, string fb)
 		{
 			onConsole?.Invoke(string.Format(" - {0} - {1} - get_onStateChanged isMoving:{2} Value:{3}", Id, getPrefix(), getOCS().isMoving, getOCS().Value));
 			
@@ -440,7 +440,7 @@ namespace SOLNOTEC.SDK.Extension
 			onStateChanged?.Invoke(icon, fb);
 		}
 		
-		private void get_onButtonOCS()
+		private void handleButtonOCS()
 		{
 			onConsole?.Invoke(Id + " - " + getPrefix() + " - get_onButtonOCS ");
 			
@@ -453,12 +453,12 @@ namespace SOLNOTEC.SDK.Extension
 
 			if (get_hasAutoClose() && !getOCS().isMoving && !getOCS().isWaiting && !getOCS().Value)
 			{
-				get_onTransitionStoppedOpening();
+				handleTransitionStoppedOpening();
 			}
 			
 		}
 		
-		private void get_onCountDown(string count)
+		private void handleCountDown(string count)
 		{
 			using (getOwner().Base.PropertyChangeTracker.StartBatchedUpdate())
 			{
@@ -485,39 +485,39 @@ namespace SOLNOTEC.SDK.Extension
 			onTiltPressed?.Invoke(open);
 		}
 		
-		private void get_onValueChanged(bool b)
+		private void handleValueChanged(bool b)
 		{
 			onValueChanged?.Invoke(b);
 		}
 		
-		private void get_onTransitionStarted()
+		private void handleTransitionStarted()
 		{
 			getAutoClose().updateUI(getSettings().hasAuto, false);
 		}
 		
-		private void get_onAutoClose(long num)
+		private void handleAutoClose(long num)
 		{
 			onButtonPressed?.Invoke();
 		}
 		
-		private void get_onAutoCloseExpiration()
+		private void handleAutoCloseExpiration()
 		{
 			getOCS().command(true);
 		}
 		
-		private void get_onFeedback(bool b)
+		private void handleFeedback(bool b)
 		{
 			
 			getOCS().setFeedback(b);
 			
 		}
 		
-		private void get_onTiltOpen()
+		private void handleTiltOpen()
 		{
 			handleTilt(true);
 		}
 		
-		private void get_onTiltClose()
+		private void handleTiltClose()
 		{
 			handleTilt(false);
 		}
