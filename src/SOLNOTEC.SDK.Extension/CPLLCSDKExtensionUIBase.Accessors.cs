@@ -46,7 +46,6 @@ namespace SOLNOTEC.SDK.Extension
         protected void setOwner(ICPLLCOwner value) { owner = value; }
         protected void SetOwner(ICPLLCOwner value) { owner = value; }
         protected void establish(ICPLLCOwner value) { owner = value; }
-        protected ICPLLCOwner establish() { return owner; }
         protected void _notNull(ICPLLCOwner value) { if (value != null) owner = value; }
 
         // =================================================================================

@@ -97,24 +97,23 @@ namespace SOLNOTEC.SDK.Extension
                 navigation = string.Format("/device/shadeGroupSetTimes/{0};undefined", uniqueId()),
             };
 
-            ButtonDevice = new CPLLCSDKExtensionUIButton( establish(), null, id, autoDefinition )
+            ButtonDevice = new CPLLCSDKExtensionUIButton( getOwner(), null, id, autoDefinition )
             {
                 hasVisible = false,
                 hasEnable = false
             };
 
             id++;
-            promptsDevice = new CPLLCSDKExtensionUIPrompts( establish(), Device, Settings, id, false );
+            promptsDevice = new CPLLCSDKExtensionUIPrompts( getOwner(), Device, Settings, id, false );
 
 
-            id = id;
-            relayDevice = new CPLLCSDKExtensionUIRelay( establish(), Device, Settings, id, onDefinition, offDefinition, false, false );
-
-            id += 2;
-            autoCloseDevice = new CPLLCSDKExtensionUIAutoClose( establish(), Device, Settings, id, onDefinition, offDefinition, true );
+            relayDevice = new CPLLCSDKExtensionUIRelay( getOwner(), Device, Settings, id, onDefinition, offDefinition, false, false );
 
             id += 2;
-            feedbackDevice = new CPLLCSDKExtensionUIFeedback( establish(), Device, Settings, id, onDefinition, offDefinition );
+            autoCloseDevice = new CPLLCSDKExtensionUIAutoClose( getOwner(), Device, Settings, id, onDefinition, offDefinition, true );
+
+            id += 2;
+            feedbackDevice = new CPLLCSDKExtensionUIFeedback( getOwner(), Device, Settings, id, onDefinition, offDefinition );
         }
 
         public string getLabel()

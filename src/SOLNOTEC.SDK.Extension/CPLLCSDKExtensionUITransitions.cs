@@ -57,8 +57,8 @@ namespace SOLNOTEC.SDK.Extension
 
             SOLNOTECBaseDeviceOpenCloseStop openCloseStop = Device as SOLNOTECBaseDeviceOpenCloseStop;
 
-            establish().nd.addNumber( acBackupTimeUp, string.Empty, "Up transitions to Stop", (int)(openCloseStop.transitionOpen / 1000) );
-            establish().nd.addNumber( acBackupTimeDown, string.Empty, "Down transitions to Stop", (int)(openCloseStop.transitionClose / 1000) );
+            getOwner().nd.addNumber( acBackupTimeUp, string.Empty, "Up transitions to Stop", (int)(openCloseStop.transitionOpen / 1000) );
+            getOwner().nd.addNumber( acBackupTimeDown, string.Empty, "Down transitions to Stop", (int)(openCloseStop.transitionClose / 1000) );
         }
 
         public override void retrieveAttributes()
@@ -73,8 +73,8 @@ namespace SOLNOTEC.SDK.Extension
                       
             SOLNOTECBaseDeviceOpenCloseStop openCloseStop = Device as SOLNOTECBaseDeviceOpenCloseStop;
 
-            openCloseStop.transitionOpen = establish().nd.getLong( acBackupTimeUp ) * 1000;
-            openCloseStop.transitionClose = establish().nd.getLong( acBackupTimeDown ) * 1000;          
+            openCloseStop.transitionOpen = getOwner().nd.getLong( acBackupTimeUp ) * 1000;
+            openCloseStop.transitionClose = getOwner().nd.getLong( acBackupTimeDown ) * 1000;          
         }
 
         public override void establishProperties()
