@@ -493,7 +493,7 @@ namespace SOLNOTEC.SDK.Extension
                 if (!isActive) return;
                 if (isMoving && !eval) return;
                 timerstopped?.Dispose();
-                using (((BaseDriverEntity)getOwner().Base).PropertyChangeTracker.StartBatchedUpdate(false))
+                using (getOwner().Base.PropertyChangeTracker.StartBatchedUpdate(false))
                 {
                     if (eval) {
                         setWaiting(false); 
@@ -550,7 +550,7 @@ namespace SOLNOTEC.SDK.Extension
             onConsole?.Invoke($"{Id}:{getDeviceName()}:transitionElapsed(useOnlyFeedback={getSettings().useOnlyFeedback},isWaiting={isWaiting})");
             timerstopped?.Dispose();
             setMoving(false);
-            using (((BaseDriverEntity)getOwner().Base).PropertyChangeTracker.StartBatchedUpdate(false))
+            using (getOwner().Base.PropertyChangeTracker.StartBatchedUpdate(false))
             {
                 onTransitionStopped?.Invoke();
                 if (feedbackclosed) onTransitionStoppedClosing?.Invoke();

@@ -165,7 +165,7 @@ namespace SOLNOTEC.SDK.Extension
             {
                 onConsole?.Invoke($"{Id}:{getDeviceName()}:handleState({state})");
                 if (!isActive) return;
-                using (((BaseDriverEntity)getOwner().Base).PropertyChangeTracker.StartBatchedUpdate(false))
+                using (getOwner().Base.PropertyChangeTracker.StartBatchedUpdate(false))
                 {
                     storeValue(state);
                     updateUI(true, true);

@@ -238,7 +238,7 @@ namespace SOLNOTEC.SDK.Extension
 
         void hmiButtonUIFeedback(string value)
         {
-            using (((BaseDriverEntity)establish().Base).PropertyChangeTracker.StartBatchedUpdate(false))
+            using (getOwner().Base.PropertyChangeTracker.StartBatchedUpdate(false))
             {
                 if (hasUi)
                 {
