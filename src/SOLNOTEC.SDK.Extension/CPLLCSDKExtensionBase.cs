@@ -59,10 +59,8 @@ namespace SOLNOTEC.SDK.Extension
                 Resources = resources;
                 onConsole?.Invoke(string.Format("isTesting {0}", isTesting));
                 cfgArgs = DataDrivenConfigurationControllerArgs.FromResources(args, resources, base.ControllerId);
-                ExtensionDoCommandExecutor extensionDoCommandExecutor = new ExtensionDoCommandExecutor(base.GetCommand, resources.Logger);
-                base.AddCommand(this, "DO", (CommandInstance)extensionDoCommandExecutor);
-                ExtensionSetPropertyValueExecutor extensionSetPropertyValueExecutor = new ExtensionSetPropertyValueExecutor(base.GetCommand, resources.Logger);
-                base.AddCommand(this, "SETPROP", (CommandInstance)extensionSetPropertyValueExecutor);
+                base.AddCommand(this, "DO", new ExtensionDoCommandExecutor(base.GetCommand, resources.Logger));
+                base.AddCommand(this, "SETPROP", new ExtensionSetPropertyValueExecutor(base.GetCommand, resources.Logger));
             }
             catch (Exception ex)
             {
@@ -560,13 +558,13 @@ namespace SOLNOTEC.SDK.Extension
         public void updateTransition()
         {
             onConsole?.Invoke("updateTransition");
-            SOLNOTECBaseDeviceOpenCloseStop cpllcbaseDeviceOpenCloseStop = Device as SOLNOTECBaseDeviceOpenCloseStop;
-            if (cpllcbaseDeviceOpenCloseStop == null)
+            SOLNOTECBaseDeviceOpenCloseStop openCloseStop = Device as SOLNOTECBaseDeviceOpenCloseStop;
+            if (openCloseStop == null)
             {
                 return;
             }
-            cpllcbaseDeviceOpenCloseStop.transitionOpen = nd.getLong("OpenTime") * 1000L;
-            cpllcbaseDeviceOpenCloseStop.transitionClose = nd.getLong("CloseTime") * 1000L;
+            openCloseStop.transitionOpen = nd.getLong("OpenTime") * 1000L;
+            openCloseStop.transitionClose = nd.getLong("CloseTime") * 1000L;
         }
 
         public void standardPromptsExtension()
@@ -654,7 +652,7 @@ namespace SOLNOTEC.SDK.Extension
             {
                 return;
             }
-            pollingTimer = new SOLNOTECTimer((double)_pollingSeconds, true, false);
+            pollingTimer = new SOLNOTECTimer(_pollingSeconds, true, false);
             pollingTimer.onTimedout += Device.pollingUpdate;
         }
 
