@@ -144,12 +144,8 @@ namespace SOLNOTEC.SDK.Extension
         // {0} esc, {1} home, {2} room, {3} eol
         public const string UHEADER_OPEN_3 = kIndent6 + UHEADER_LIST_HOME + kEQT + "{1}" + UHEADER_ATTRIB +
                                              UHEADER_LIST_ROOM + kEQT + "{2}" + UHEADER_ATTRIB + UHEADER_LINE_END + "{3}";
-        // the same with click and tile
-        public const string UHEADER_OPEN_4 = UHEADER_OPEN_;
-        public const string UHEADER_OPEN_5 = UHEADER_OPEN_1;
         // {0} esc, {1} tile (navigation), {2} click (action), {3} eol
         public const string UHEADER_OPEN_6 = kIndent6 + kTileBinding + "{1}{2}{3}";
-        public const string UHEADER_OPEN_7 = UHEADER_OPEN_3;
         // {0} esc, {1} eol
         public const string UHEADER_OPEN_9 = kIndent3 + "<layouts>{1}";
 

@@ -82,10 +82,10 @@ namespace SOLNOTEC.SDK.Extension
             if (!tile && !click) { _tile = UHEADER_NOTILE; }
             string _click = click ? UHEADER_CLICK : string.Empty;
             // do the stuff
-            return cHDR + string.Format(UHEADER_OPEN_4, cESC, cEOL) +
-                             string.Format(UHEADER_OPEN_5, cESC, cEOL) +
+            return cHDR + string.Format(UHEADER_OPEN_, cESC, cEOL) +
+                             string.Format(UHEADER_OPEN_1, cESC, cEOL) +
                              string.Format(UHEADER_OPEN_6, cESC, _tile, _click, cEOL) +
-                             string.Format(UHEADER_OPEN_7, cESC, _home, _room, cEOL) +
+                             string.Format(UHEADER_OPEN_3, cESC, _home, _room, cEOL) +
                              string.Format(UHEADER_OPEN_9, cESC, cEOL);
         } // close uiHeader
 
