@@ -58,7 +58,7 @@ namespace SOLNOTEC.SDK.Extension
         public const string kIAT = " title" + kEQT;
         public const string kDN = "\" subtitle" + kEQT + cDSO;
         public const string kCUA = cDSC + "\"";
-        public const string kIAP = " " + UHEADERED_PAGE_INPARM + kEQT;
+        public const string kIAP = " " + UHEADER_PAGE_INPARM + kEQT;
         public const string kCPP = "\"";
         #endregion
 
@@ -115,7 +115,7 @@ namespace SOLNOTEC.SDK.Extension
         public const string UHEADER_LIST_PRESS = "buttonpressaction";
         public const string UHEADER_LIST_ACTPARM = "actionparameters";
         public const string UHEADER_LIST_NAVPARM = "navigationparameters";
-        public const string UHEADERED_PAGE_INPARM = "inputparameters";
+        public const string UHEADER_PAGE_INPARM = "inputparameters";
         public const string UHEADER_LED_TITLE = "title";
         public const string UHEADER_LIND_GAUGE = "gaugefillcolor";
         public const string UHEADER_LIND_ERROR = "errortext";

@@ -290,7 +290,7 @@ namespace SOLNOTEC.SDK.Extension
         public static string uiNavigationParameters(string parameters) => uiAttribute(UHEADER_LIST_NAVPARM, parameters);
 
         // put out input parameters
-        public static string uiInputParameters(string parameters) => uiAttribute(UHEADERED_PAGE_INPARM, parameters);
+        public static string uiInputParameters(string parameters) => uiAttribute(UHEADER_PAGE_INPARM, parameters);
         #endregion
 
         // clean it for the input parameters we output
