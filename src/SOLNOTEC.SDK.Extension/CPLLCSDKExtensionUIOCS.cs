@@ -100,36 +100,6 @@ namespace SOLNOTEC.SDK.Extension
         private void pstop(CPLLCSDKExtensionUIButton b) => bStop = b;
         private CPLLCSDKExtensionUIButton pclose() => bClose;
         private void pclose(CPLLCSDKExtensionUIButton b) => bClose = b;
-        private SOLNOTECTimer timerstopped
-        {
-            get => timerStopped;
-            set => timerStopped = value;
-        }
-        private bool alwaystrigger
-        {
-            get => mAlwaysTrigger;
-            set => mAlwaysTrigger = value;
-        }
-        private bool feedbackclosed
-        {
-            get => mFeedbackClosed;
-            set => mFeedbackClosed = value;
-        }
-        private int eventspressed
-        {
-            get => eventsPressed;
-            set => eventsPressed = value;
-        }
-        private bool? position
-        {
-            get => mPosition;
-            set => mPosition = value;
-        }
-        private bool? saved
-        {
-            get => mSaved;
-            set => mSaved = value;
-        }
         
         /// <summary>
         /// Supporting UI Cover Open/Close/Stop with standard feedback in ECS
@@ -151,7 +121,7 @@ namespace SOLNOTEC.SDK.Extension
             setType(getSettings().coverType);
             setId(id);
             setIsList(isList);
-            alwaystrigger = alwaysTrigger;
+            mAlwaysTrigger = alwaysTrigger;
             
             Prefix = "cover";
             Open = open;
@@ -240,7 +210,7 @@ namespace SOLNOTEC.SDK.Extension
         {
             if (isMoving)
             {
-                return (feedbackclosed ? Open.uiMoving : Close.uiMoving);
+                return (mFeedbackClosed ? Open.uiMoving : Close.uiMoving);
             }
             else if (isWaiting)
             {
@@ -268,7 +238,7 @@ namespace SOLNOTEC.SDK.Extension
             }
             else if (isMoving)
             {
-                return (feedbackclosed ? eTriStateType.Closing : eTriStateType.Opening);
+                return (mFeedbackClosed ? eTriStateType.Closing : eTriStateType.Opening);
             }
             else
             {
@@ -288,7 +258,7 @@ namespace SOLNOTEC.SDK.Extension
         public override void Dispose()
         {
             onConsole?.Invoke($"{Id}:{getDeviceName()}:Dispose");
-            timerstopped?.Dispose();
+            timerStopped?.Dispose();
             popen()?.Dispose();
             pstop()?.Dispose();
             pclose()?.Dispose();
@@ -423,12 +393,12 @@ namespace SOLNOTEC.SDK.Extension
         {
             onConsole?.Invoke($"{Id}:{getDeviceName()}:handleStop()");
             if (!isActive) return;
-            bool resolving = (isMoving ? feedbackclosed : Value);
-            timerstopped?.Dispose();
+            bool resolving = (isMoving ? mFeedbackClosed : Value);
+            timerStopped?.Dispose();
             setMoving(false);
             setStopped(true);
-            saved = position;
-            eventspressed = 0;
+            mSaved = mPosition;
+            eventsPressed = 0;
             assignValue(false);
             setPosition(Value, false, true);
             onStopPressed?.Invoke();
@@ -453,7 +423,7 @@ namespace SOLNOTEC.SDK.Extension
         public void command(bool closed)
         {
             onConsole?.Invoke($"{Id}:{getDeviceName()}:command({closed})");
-            timerstopped?.Dispose();
+            timerStopped?.Dispose();
             setStopped(false);
             setPosition(closed, false, false);
         }
@@ -465,7 +435,7 @@ namespace SOLNOTEC.SDK.Extension
         public void setFeedback(bool closed)
         {
             onConsole?.Invoke($"{Id}:{getDeviceName()}:setFeedback({closed})");
-            timerstopped?.Dispose();
+            timerStopped?.Dispose();
             setPosition(closed, true, false);
         }
         
@@ -475,10 +445,10 @@ namespace SOLNOTEC.SDK.Extension
         /// <param name="closed">The UI Position to show, closed being true</param>
         public void setValue(bool closed)
         {
-            onConsole?.Invoke($"{Id}:{getDeviceName()}:setValue({closed},isMoving={isMoving},wasStopped={wasStopped},saved={saved})");
-            position = closed;
+            onConsole?.Invoke($"{Id}:{getDeviceName()}:setValue({closed},isMoving={isMoving},wasStopped={wasStopped},saved={mSaved})");
+            mPosition = closed;
             if (isMoving) return;
-            if (wasStopped && closed == saved.GetValueOrDefault() && saved.HasValue) return;
+            if (wasStopped && closed == mSaved.GetValueOrDefault() && mSaved.HasValue) return;
             setPosition(closed, true, false);
         }
         
@@ -492,7 +462,7 @@ namespace SOLNOTEC.SDK.Extension
                 onConsole?.Invoke($"{Id}:{getDeviceName()}:setPosition(b={b},isMoving={isMoving},eval={eval},useOnlyFeedback={getSettings().useOnlyFeedback},stop={stop})");
                 if (!isActive) return;
                 if (isMoving && !eval) return;
-                timerstopped?.Dispose();
+                timerStopped?.Dispose();
                 using (getOwner().Base.PropertyChangeTracker.StartBatchedUpdate(false))
                 {
                     if (eval) {
@@ -539,21 +509,21 @@ namespace SOLNOTEC.SDK.Extension
             if (device == null) return;
             long timeout = b ? device.transitionClose : device.transitionOpen;
             if (timeout == 0) return;
-            timerstopped?.Dispose();
-            timerstopped = new SOLNOTECTimer(new SOLNOTECTimer.onElapsed(transitionElapsed), timeout, false, true);
-            feedbackclosed = b;
+            timerStopped?.Dispose();
+            timerStopped = new SOLNOTECTimer(new SOLNOTECTimer.onElapsed(transitionElapsed), timeout, false, true);
+            mFeedbackClosed = b;
             setMoving(true);
         }
         
         private void transitionElapsed()
         {
             onConsole?.Invoke($"{Id}:{getDeviceName()}:transitionElapsed(useOnlyFeedback={getSettings().useOnlyFeedback},isWaiting={isWaiting})");
-            timerstopped?.Dispose();
+            timerStopped?.Dispose();
             setMoving(false);
             using (getOwner().Base.PropertyChangeTracker.StartBatchedUpdate(false))
             {
                 onTransitionStopped?.Invoke();
-                if (feedbackclosed) onTransitionStoppedClosing?.Invoke();
+                if (mFeedbackClosed) onTransitionStoppedClosing?.Invoke();
                 else onTransitionStoppedOpening?.Invoke();
                 onStateChanged?.Invoke(getIcon(), getFB());
                 if (getSettings().useOnlyFeedback && isWaiting) { updateUI(true, true); return; }
@@ -593,8 +563,8 @@ namespace SOLNOTEC.SDK.Extension
 
         private bool setEventKey(int i)
         {
-            bool updated = isTransitionalEvents() && (eventspressed != i || alwaystrigger);
-            eventspressed = i;
+            bool updated = isTransitionalEvents() && (eventsPressed != i || mAlwaysTrigger);
+            eventsPressed = i;
             return updated;
         }
         
