@@ -85,7 +85,6 @@ namespace SOLNOTEC.SDK.Extension
         }
 
         protected CPLLCSDKDeviceSettings getSettings() { return settings; }
-        protected CPLLCSDKDeviceSettings loadConfiguration() { return settings; }
         protected void setSettings(CPLLCSDKDeviceSettings value) { settings = value; }
         protected void SetSettings(CPLLCSDKDeviceSettings value) { settings = value; }
         protected void establish(CPLLCSDKDeviceSettings value) { settings = value; }
@@ -222,7 +221,6 @@ namespace SOLNOTEC.SDK.Extension
             set { instanceList = value; }
         }
 
-        protected bool isDefault() { return instanceList; }
         protected void setIsList(bool value) { instanceList = value; }
         protected void establish(bool value) { instanceList = value; }
 
@@ -255,12 +253,6 @@ namespace SOLNOTEC.SDK.Extension
         // =================================================================================
         // UI initialized
 
-        protected bool hasUI
-        {
-            get { return hasBeenInitialized; }
-            set { hasBeenInitialized = value; }
-        }
-
         protected bool uiInitialized
         {
             get { return hasBeenInitialized; }
@@ -272,7 +264,6 @@ namespace SOLNOTEC.SDK.Extension
         protected bool isInitialized() { return hasBeenInitialized; }
         protected bool isInitialize() { return hasBeenInitialized; }
         protected void setInitialize(bool value) { hasBeenInitialized = value; }
-        protected void setActive(bool value) { hasBeenInitialized = value; }
 
         // =================================================================================
         // Console handed on to the child extensions

@@ -293,7 +293,7 @@ namespace SOLNOTEC.SDK.Extension
             addSaved<string>(attributeIO(), "false");
             if (getSettings().promptStop && !getSettings().forceStop) getOwner().nd.addBoolean(attributeStop(), "Show Stop Button", "UISTOP", getSettings().defStop, true, false);
             if (!getSettings().promptFields) return;
-            if (!isDefault()) getOwner().nd.addString(attributeTitle(), "UI Text for Cover", "UITEXT", CPLLCIO.checkTranslation(getSettings().uiTitle), true, false);
+            if (!isList) getOwner().nd.addString(attributeTitle(), "UI Text for Cover", "UITEXT", CPLLCIO.checkTranslation(getSettings().uiTitle), true, false);
             getOwner().nd.addString(attributeIcon("Close"), string.Format("{0} - {1} Icon", getDeviceName(), Close.uiText), string.Format("EIPJOIN:1=Icon:{0}", Close.uiText), Close.icon, true, false);
             getOwner().nd.addString(attributeText("Close"), string.Format("{0} - {1} Text", getDeviceName(), Close.uiText), string.Format("EIPJOIN:1={0}:SERIAL", Close.uiText), Close.uiText, true, false);
             getOwner().nd.addString(attributeFB("Close"), string.Format("{0} - {1} Feedback", getDeviceName(), Close.uiText), string.Format("EIPJOIN:1=ClosedText:{0}", Close.uiText), Close.uiFeedback, true, false);
@@ -318,7 +318,7 @@ namespace SOLNOTEC.SDK.Extension
                 if (stopDevice != null) stopDevice.hasStop = true;
             }
             if (!getSettings().promptFields) return;
-            if (!isDefault()) { getSettings().uiTitle = getOwner().nd.getString(attributeTitle()); getSettings().coverType = getSettings().uiTitle; }
+            if (!isList) { getSettings().uiTitle = getOwner().nd.getString(attributeTitle()); getSettings().coverType = getSettings().uiTitle; }
             Close.icon = getOwner().nd.getString(attributeIcon("Close"));
             Close.uiText = getOwner().nd.getString(attributeText("Close"));
             Close.uiFeedback = getOwner().nd.getString(attributeFB("Close"));
@@ -639,7 +639,7 @@ namespace SOLNOTEC.SDK.Extension
             pclose().updateUI(Close.active, ((!Value || wasStopped) && !isMoving));
             pstop().updateUI(Stop.active, isMoving);
             popen().updateUI(Open.active, ((Value || wasStopped) && !isMoving));
-            if (!isDefault()) this.setProperty<string>("UITEXT", getSettings().uiTitle);
+            if (!isList) this.setProperty<string>("UITEXT", getSettings().uiTitle);
             this.setProperty<string>("Icon", getIcon());
             this.setProperty<string>("PositionFB", getFB());
             this.setProperty<string>("FB", getFB());

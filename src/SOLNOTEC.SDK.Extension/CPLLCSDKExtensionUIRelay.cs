@@ -243,7 +243,7 @@ namespace SOLNOTEC.SDK.Extension {
 
     public void setValue(bool state) {
       onConsole?.Invoke(string.Format("{0}: {1} setValue {2}", Id, _name, state));
-      if (hasUI && state != Value) { setFeedback(state); return; }     // once the UI is up, a change the device reports shows as feedback
+      if (uiInitialized && state != Value) { setFeedback(state); return; }     // once the UI is up, a change the device reports shows as feedback
       saveState(state);
       _lastSegmentId = state ? 1 : 2;                                    // a state read at start, or unchanged, is no change: no event for it
     }
@@ -314,12 +314,12 @@ namespace SOLNOTEC.SDK.Extension {
       _on.initializeUI();
       _off.initializeUI();
       if (_useUIWaiting) setProperty(_uiPath, getFB());
-      hasUI = true;
+      uiInitialized = true;
     }
 
     public override void updateUI(bool visible = true, bool enabled = true) {
       onConsole?.Invoke(string.Format("{0}: {1} updateUI.  Value={2} title={3}", Id, _name, Value, _settings.uiTitle));
-      if (!hasUI) initializeUI();
+      if (!uiInitialized) initializeUI();
       _on.updateUI(On.active, !isWaiting && !Value);
       _off.updateUI(Off.active, !isWaiting && Value);
       if (_isList) {

@@ -301,7 +301,7 @@ mode: {mode}");
 
         public override void retrieveAttributes()
         {
-            var useSaveState = loadConfiguration().useSaveState;
+            var useSaveState = getSettings().useSaveState;
             var mode = useSaveState ? getSaved(modeString, string.Empty) : device.currentMode;
             onConsole?.Invoke(
                 $@"{Id}:{Key} is retrieving attributes:
