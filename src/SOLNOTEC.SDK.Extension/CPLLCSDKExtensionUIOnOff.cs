@@ -11,10 +11,10 @@ namespace SOLNOTEC.SDK.Extension
         public Action<bool> onValueChanged;
         
         private bool mValue { get; set; }
-        private CPLLCSDKUIXButton mOn { get; set; }
-        private CPLLCSDKUIXButton mOff { get; set; }
-        private CPLLCSDKExtensionUIButton mBOn { get; set; }
-        private CPLLCSDKExtensionUIButton mBOff { get; set; }
+        private CPLLCSDKUIXButton On { get; set; }
+        private CPLLCSDKUIXButton Off { get; set; }
+        private CPLLCSDKExtensionUIButton bOn { get; set; }
+        private CPLLCSDKExtensionUIButton bOff { get; set; }
 
         /// <summary>
         /// The UI On/Off state `(false=Off, true=On)`
@@ -24,26 +24,6 @@ namespace SOLNOTEC.SDK.Extension
             get => mValue;
         }
         private void assignValue(bool b) => mValue = b;
-        private CPLLCSDKUIXButton On
-        {
-            get => mOn;
-            set => mOn = value;
-        }
-        private CPLLCSDKUIXButton Off
-        {
-            get => mOff;
-            set => mOff = value;
-        }
-        private CPLLCSDKExtensionUIButton bOn
-        {
-            get => mBOn;
-            set => mBOn = value;
-        }
-        private CPLLCSDKExtensionUIButton bOff
-        {
-            get => mBOff;
-            set => mBOff = value;
-        }
         
         /// <summary>
         /// Supporting UI On/Off with standard feedback in ECS
