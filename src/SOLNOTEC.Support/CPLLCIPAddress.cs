@@ -8,6 +8,6 @@ namespace SOLNOTEC.Support
         /// <summary>
         /// mDNS group: the query destination and the group the listener joins
         /// </summary>
-        public const string cIPAddressNONE = "224.0.0.251";
+        public const string cIPAddressMDNS = "224.0.0.251";
     }
 }

@@ -65,12 +65,12 @@ namespace SOLNOTEC.Support {
                 byte[] packet = MakeQuery(this.service);
 
                 // Common addresses...
-                IPEndPoint      multicast = new IPEndPoint(IPAddress.Parse(CPLLCIPAddress.cIPAddressNONE),5353);
+                IPEndPoint      multicast = new IPEndPoint(IPAddress.Parse(CPLLCIPAddress.cIPAddressMDNS),5353);
 
                 // Prepare unicast responder...
-                udp         = new SOLNOTECUdp(CPLLCIPAddress.cIPAddressNONE,0,false,false,true,true);
+                udp         = new SOLNOTECUdp(CPLLCIPAddress.cIPAddressMDNS,0,false,false,true,true);
                 try {
-                    unicast     = new SOLNOTECUdp(CPLLCIPAddress.cIPAddressNONE,5353,true,false,true,true);
+                    unicast     = new SOLNOTECUdp(CPLLCIPAddress.cIPAddressMDNS,5353,true,false,true,true);
                     try {
                         udp.traceRx         = false;
                         udp.onException     = onException;
