@@ -406,15 +406,15 @@ namespace SOLNOTEC.Support
         /// <summary>
         /// Convert a crestron 16-bit analog value to a percentage
         /// </summary>
-        /// <param name="percentage"></param>
+        /// <param name="analog"></param>
         /// <returns></returns>
-        public static ushort FromCrestron(ushort percentage)
+        public static ushort FromCrestron(ushort analog)
         {
-            if (percentage == Crestron100Percent)
+            if (analog == Crestron100Percent)
             {
                 return 100;
             }
-            return (ushort)(percentage / 658f + 0.5f);
+            return (ushort)(analog / (float)Crestron1Percent + 0.5f);
         }
 
         #endregion
@@ -536,10 +536,10 @@ namespace SOLNOTEC.Support
         /// <summary>
         /// Sets a value quietly
         /// </summary>
-        /// <param name="b"></param>
-        private void Set(ushort b)
+        /// <param name="value"></param>
+        private void Set(ushort value)
         {
-            m_uShortValue = b;
+            m_uShortValue = value;
             _updated++;
         }
 
