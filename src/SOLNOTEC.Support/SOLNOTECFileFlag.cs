@@ -116,8 +116,8 @@ namespace SOLNOTEC.Support
 
                 _watcher = new SOLNOTECFileWatcher(_directory, _fileName, false)
                 {
-                    onConsole = (s) => { Set(s); },
-                    onException = (s, e) => { Set(s, e); },
+                    onConsole = (s) => { HandleConsole(s); },
+                    onException = (s, e) => { HandleException(s, e); },
                     onCreated = Created,
                     onDeleted = Deleted,
                     onLost = () => Set()
@@ -170,12 +170,12 @@ namespace SOLNOTEC.Support
             }
         }
 
-        private void Set(string s)
+        private void HandleConsole(string s)
         {
             onConsole?.Invoke(s);
         }
 
-        private void Set(string s, Exception e)
+        private void HandleException(string s, Exception e)
         {
             onException?.Invoke(s, e);
         }
