@@ -57,7 +57,7 @@ namespace SOLNOTEC.Support {
 
                 // Initiate logging to file...
                 string name = Assembly.GetExecutingAssembly().GetName().Name;
-                info        = new FileInfo($@"{@"User/log"}/{name}-{DateTime.Now:yyyyMMddHHmmss}.log");
+                info        = new FileInfo($@"User/log/{name}-{DateTime.Now:yyyyMMddHHmmss}.log");
             }
             catch ( Exception ) {
                 info = null;
