@@ -285,19 +285,19 @@ namespace SOLNOTEC.Support
             }
         }
 
-        private void _fire(SOLNOTECScheduleEvent sender)
+        private void _fire(SOLNOTECScheduleEvent e)
         {
-            if (onConsole != null) { onConsole(String.Format("Schedule: Firing '{0}' @ {1:HH:mm}", sender.name, sender.datetime)); }
+            if (onConsole != null) { onConsole(String.Format("Schedule: Firing '{0}' @ {1:HH:mm}", e.name, e.datetime)); }
 
             // Truncate the event's time to the minute for the reported event,
             // preserving its Kind (local or UTC) - the seconds are meaningless
             // at this granularity
-            DateTime l = sender.datetime;
-            try { onEventTriggered?.Invoke(new DateTime(l.Year, l.Month, l.Day, l.Hour, l.Minute, 0, l.Kind)); }
-            catch (Exception ex) { if (onException != null) { onException("Schedule: onEventTriggered: " + sender.name, ex); } }
+            DateTime time = e.datetime;
+            try { onEventTriggered?.Invoke(new DateTime(time.Year, time.Month, time.Day, time.Hour, time.Minute, 0, time.Kind)); }
+            catch (Exception ex) { if (onException != null) { onException("Schedule: onEventTriggered: " + e.name, ex); } }
 
-            try { onEventFired?.Invoke(sender); }
-            catch (Exception ex) { if (onException != null) { onException("Schedule: onEventFired: " + sender.name, ex); } }
+            try { onEventFired?.Invoke(e); }
+            catch (Exception ex) { if (onException != null) { onException("Schedule: onEventFired: " + e.name, ex); } }
         }
 
         // Keeps the given list ordered by event time (stable for ties)
