@@ -36,16 +36,6 @@ namespace SOLNOTEC.SDK.Extension
             set { owner = value; }
         }
 
-        protected ICPLLCOwner _owner
-        {
-            get { return owner; }
-            set { owner = value; }
-        }
-
-        protected ICPLLCOwner getOwner() { return owner; }
-        protected void setOwner(ICPLLCOwner value) { owner = value; }
-        protected void SetOwner(ICPLLCOwner value) { owner = value; }
-        protected void establish(ICPLLCOwner value) { owner = value; }
         protected void _notNull(ICPLLCOwner value) { if (value != null) owner = value; }
 
         // =================================================================================

@@ -73,7 +73,7 @@ namespace SOLNOTEC.SDK.Extension
         private readonly System.Collections.Generic.List<string[]>  deviceItems = new System.Collections.Generic.List<string[]>();
         public CPLLCSDKExtensionUIButtonList(ICPLLCOwner owner, string type, int id, string item, int number = cMaximum) {
             if (string.IsNullOrWhiteSpace(item)) throw new System.ArgumentException(StringTable.Get(1592907664), StringTable.Get(1592889369));
-            setOwner(owner);
+            Owner = owner;
             setSettings(owner?.Settings);
             setType(type);
             setId(id);
@@ -86,7 +86,7 @@ namespace SOLNOTEC.SDK.Extension
             hasVisible = false;
             hasEnable = false;
             for (int i = 0; i < totalNumber(); i++)
-                Buttons.Add(new CPLLCSDKExtensionUIButton(getOwner(), ioText(i), id + i, new CPLLCSDKUIXButton() { index = i }) { hasSequence = false, hasEvent = false, triggerOnPress = false });
+                Buttons.Add(new CPLLCSDKExtensionUIButton(Owner, ioText(i), id + i, new CPLLCSDKUIXButton() { index = i }) { hasSequence = false, hasEvent = false, triggerOnPress = false });
         }
         public System.Collections.Generic.List<CPLLCSDKExtensionUIButton> Buttons {
             get { return buttons; }

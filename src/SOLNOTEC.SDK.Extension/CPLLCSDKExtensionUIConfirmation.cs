@@ -53,7 +53,7 @@ namespace SOLNOTEC.SDK.Extension
             set { inputParameters = value; }
         }
         public CPLLCSDKExtensionUIConfirmation(ICPLLCOwner owner, string type, int id, string message) {
-            setOwner(owner);
+            Owner = owner;
             setType(type);
             setId(id);
             Prefix = StringTable.Get(1592889900);

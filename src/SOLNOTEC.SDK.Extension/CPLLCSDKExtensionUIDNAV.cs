@@ -41,7 +41,7 @@ namespace SOLNOTEC.SDK.Extension
             return string.Format(StringTable.Get(1592888360), Prefix, instanceIndex + id);
         }
         public CPLLCSDKExtensionUIDNAV(ICPLLCOwner owner, string type, int id) {
-            setOwner(owner);
+            Owner = owner;
             setType(type);
             setId(id);
             Prefix = StringTable.Get(1592889923);

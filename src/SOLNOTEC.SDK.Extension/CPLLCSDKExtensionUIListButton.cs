@@ -28,7 +28,7 @@ namespace SOLNOTEC.SDK.Extension
 
         public CPLLCSDKExtensionUIListButton(ICPLLCOwner owner, string type, int id, string source, string itemLabel) : base()
         {
-            setOwner(owner);
+            Owner = owner;
             setType(type);
             setId(id);
             Prefix = "button";

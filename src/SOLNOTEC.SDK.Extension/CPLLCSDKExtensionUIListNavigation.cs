@@ -29,7 +29,7 @@ namespace SOLNOTEC.SDK.Extension
 
         public CPLLCSDKExtensionUIListNavigation(ICPLLCOwner owner, string type, int id, int number = cMaximum) : base()
         {
-            setOwner(owner);
+            Owner = owner;
             setType(type);
             setId(id);
             setNumber(Math.Max(0, number));
@@ -50,7 +50,7 @@ namespace SOLNOTEC.SDK.Extension
                 ux.hasNavigation = true;
                 ux.navigation = string.Format("list{0}", i + 1);
 
-                CPLLCSDKExtensionUIButton item = new CPLLCSDKExtensionUIButton(getOwner(), string.Format("Button {0}", i + 1), id + i, ux);
+                CPLLCSDKExtensionUIButton item = new CPLLCSDKExtensionUIButton(Owner, string.Format("Button {0}", i + 1), id + i, ux);
                 item.usePress = false;
                 item.hasSequence = false;
                 item.hasVisible = false;

@@ -16,7 +16,7 @@ namespace SOLNOTEC.SDK.Extension
         public CPLLCSDKExtensionUIListRelays(ICPLLCOwner owner, string type, int id, string item, int number = cMaximum) : base()
         {
             if (string.IsNullOrWhiteSpace(item)) throw new ArgumentException("Item reference is undefined (empty string).", "Item");
-            setOwner(owner);
+            Owner = owner;
             setSettings(owner?.Settings);
             setType(type);
             setId(id);
@@ -258,7 +258,7 @@ namespace SOLNOTEC.SDK.Extension
 
             for (int index = 0; index < totalNumber(); index++)
             {
-                getOwner().nd.addString(ioText(index), ioLabel(index), "Entered Name for Ouput Relay ID.", string.Empty, false, false);
+                Owner.nd.addString(ioText(index), ioLabel(index), "Entered Name for Ouput Relay ID.", string.Empty, false, false);
             }
         }
 
@@ -278,7 +278,7 @@ namespace SOLNOTEC.SDK.Extension
 
             for (int index = 0; index < totalNumber(); index++)
             {
-                string name = getOwner().nd.getString(ioText(index))?.Trim() ?? string.Empty;
+                string name = Owner.nd.getString(ioText(index))?.Trim() ?? string.Empty;
 
 
                 //  Use Defaults for Empty Strings

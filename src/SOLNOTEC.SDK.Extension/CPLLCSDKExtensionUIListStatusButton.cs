@@ -17,7 +17,7 @@ namespace SOLNOTEC.SDK.Extension
 
         public CPLLCSDKExtensionUIListStatusButton(ICPLLCOwner owner, string type, int id, int maximum = cMaximum, bool hasAction = false, bool hasStatusIcon = false) : base()
         {
-            setOwner(owner);
+            Owner = owner;
             setSettings(owner?.Settings);
             setType(type);
             setId(id);

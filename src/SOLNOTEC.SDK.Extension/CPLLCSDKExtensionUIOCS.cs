@@ -115,7 +115,7 @@ namespace SOLNOTEC.SDK.Extension
         /// <param name="alwaysTrigger">Always trigger events with SIMPL</param>
         public CPLLCSDKExtensionUIOCS(ICPLLCOwner owner, SOLNOTECBaseDevice device, CPLLCSDKDeviceSettings settings, int id, CPLLCSDKUIXButton close, CPLLCSDKUIXButton open, CPLLCSDKUIXButton stop, bool isList = false, bool alwaysTrigger = false) : base()
         {
-            setOwner(owner);
+            Owner = owner;
             setDevice(device);
             setSettings(settings);
             setType(getSettings().coverType);
@@ -128,9 +128,9 @@ namespace SOLNOTEC.SDK.Extension
             Close = close;
             Stop = stop;
             assignValue(getDevice().isOn);
-            popen(new CPLLCSDKExtensionUIButton(getOwner(), getDeviceName(), id, Open));
-            pstop(new CPLLCSDKExtensionUIButton(getOwner(), getDeviceName(), (id + 1), Stop));
-            pclose(new CPLLCSDKExtensionUIButton(getOwner(), getDeviceName(), (id + 2), Close));
+            popen(new CPLLCSDKExtensionUIButton(Owner, getDeviceName(), id, Open));
+            pstop(new CPLLCSDKExtensionUIButton(Owner, getDeviceName(), (id + 1), Stop));
+            pclose(new CPLLCSDKExtensionUIButton(Owner, getDeviceName(), (id + 2), Close));
         }
 
         private string attributeIO()
@@ -291,17 +291,17 @@ namespace SOLNOTEC.SDK.Extension
         {
             onConsole?.Invoke($"{Id}:{getDeviceName()}:establishAttributes:promptFields={getSettings().promptFields}");
             addSaved<string>(attributeIO(), "false");
-            if (getSettings().promptStop && !getSettings().forceStop) getOwner().nd.addBoolean(attributeStop(), "Show Stop Button", "UISTOP", getSettings().defStop, true, false);
+            if (getSettings().promptStop && !getSettings().forceStop) Owner.nd.addBoolean(attributeStop(), "Show Stop Button", "UISTOP", getSettings().defStop, true, false);
             if (!getSettings().promptFields) return;
-            if (!isList) getOwner().nd.addString(attributeTitle(), "UI Text for Cover", "UITEXT", CPLLCIO.checkTranslation(getSettings().uiTitle), true, false);
-            getOwner().nd.addString(attributeIcon("Close"), string.Format("{0} - {1} Icon", getDeviceName(), Close.uiText), string.Format("EIPJOIN:1=Icon:{0}", Close.uiText), Close.icon, true, false);
-            getOwner().nd.addString(attributeText("Close"), string.Format("{0} - {1} Text", getDeviceName(), Close.uiText), string.Format("EIPJOIN:1={0}:SERIAL", Close.uiText), Close.uiText, true, false);
-            getOwner().nd.addString(attributeFB("Close"), string.Format("{0} - {1} Feedback", getDeviceName(), Close.uiText), string.Format("EIPJOIN:1=ClosedText:{0}", Close.uiText), Close.uiFeedback, true, false);
-            getOwner().nd.addString(attributeMoving("Close"), string.Format("{0} - {1} Moving {2}", getDeviceName(), Close.uiText, Open.uiText), string.Format("EIPJOIN:1=Moving:{0}", Open.uiText), Close.uiMoving, true, false);
-            getOwner().nd.addString(attributeIcon("Open"), string.Format("{0} - {1} Icon", getDeviceName(), Open.uiText), string.Format("EIPJOIN:1=Icon:{0}", Open.uiText), Open.icon, true, false);
-            getOwner().nd.addString(attributeText("Open"), string.Format("{0} - {1} Text", getDeviceName(), Open.uiText), string.Format("EIPJOIN:1={0}:SERIAL", Open.uiText), Open.uiText, true, false);
-            getOwner().nd.addString(attributeFB("Open"), string.Format("{0} - {1} Feedback", getDeviceName(), Open.uiText), string.Format("EIPJOIN:1=OpenText:{0}", Open.uiText), Open.uiFeedback, true, false);
-            getOwner().nd.addString(attributeMoving("Open"), string.Format("{0} - {1} Moving {2}", getDeviceName(), Open.uiText, Close.uiText), string.Format("EIPJOIN:1=Moving:{0}", Close.uiText), Open.uiMoving, true, false);
+            if (!isList) Owner.nd.addString(attributeTitle(), "UI Text for Cover", "UITEXT", CPLLCIO.checkTranslation(getSettings().uiTitle), true, false);
+            Owner.nd.addString(attributeIcon("Close"), string.Format("{0} - {1} Icon", getDeviceName(), Close.uiText), string.Format("EIPJOIN:1=Icon:{0}", Close.uiText), Close.icon, true, false);
+            Owner.nd.addString(attributeText("Close"), string.Format("{0} - {1} Text", getDeviceName(), Close.uiText), string.Format("EIPJOIN:1={0}:SERIAL", Close.uiText), Close.uiText, true, false);
+            Owner.nd.addString(attributeFB("Close"), string.Format("{0} - {1} Feedback", getDeviceName(), Close.uiText), string.Format("EIPJOIN:1=ClosedText:{0}", Close.uiText), Close.uiFeedback, true, false);
+            Owner.nd.addString(attributeMoving("Close"), string.Format("{0} - {1} Moving {2}", getDeviceName(), Close.uiText, Open.uiText), string.Format("EIPJOIN:1=Moving:{0}", Open.uiText), Close.uiMoving, true, false);
+            Owner.nd.addString(attributeIcon("Open"), string.Format("{0} - {1} Icon", getDeviceName(), Open.uiText), string.Format("EIPJOIN:1=Icon:{0}", Open.uiText), Open.icon, true, false);
+            Owner.nd.addString(attributeText("Open"), string.Format("{0} - {1} Text", getDeviceName(), Open.uiText), string.Format("EIPJOIN:1={0}:SERIAL", Open.uiText), Open.uiText, true, false);
+            Owner.nd.addString(attributeFB("Open"), string.Format("{0} - {1} Feedback", getDeviceName(), Open.uiText), string.Format("EIPJOIN:1=OpenText:{0}", Open.uiText), Open.uiFeedback, true, false);
+            Owner.nd.addString(attributeMoving("Open"), string.Format("{0} - {1} Moving {2}", getDeviceName(), Open.uiText, Close.uiText), string.Format("EIPJOIN:1=Moving:{0}", Close.uiText), Open.uiMoving, true, false);
         }
         
         /// <summary>
@@ -310,7 +310,7 @@ namespace SOLNOTEC.SDK.Extension
         public override void retrieveAttributes()
         {
             assignValue(getSaved<string>(attributeIO(), "false") == "true");
-            Stop.active = (getSettings().forceStop ? true : getOwner().nd.getBool(attributeStop()));
+            Stop.active = (getSettings().forceStop ? true : Owner.nd.getBool(attributeStop()));
             onConsole?.Invoke($"{Id}:{getDeviceName()}:retrieveAttributes(Value={Value},Stop.active={Stop.active},forceStop={getSettings().forceStop},promptFields={getSettings().promptFields})");
             if (getSettings().forceStop)
             {
@@ -318,16 +318,16 @@ namespace SOLNOTEC.SDK.Extension
                 if (stopDevice != null) stopDevice.hasStop = true;
             }
             if (!getSettings().promptFields) return;
-            if (!isList) { getSettings().uiTitle = getOwner().nd.getString(attributeTitle()); getSettings().coverType = getSettings().uiTitle; }
-            Close.icon = getOwner().nd.getString(attributeIcon("Close"));
-            Close.uiText = getOwner().nd.getString(attributeText("Close"));
-            Close.uiFeedback = getOwner().nd.getString(attributeFB("Close"));
-            Close.uiMoving = getOwner().nd.getString(attributeMoving("Close"));
+            if (!isList) { getSettings().uiTitle = Owner.nd.getString(attributeTitle()); getSettings().coverType = getSettings().uiTitle; }
+            Close.icon = Owner.nd.getString(attributeIcon("Close"));
+            Close.uiText = Owner.nd.getString(attributeText("Close"));
+            Close.uiFeedback = Owner.nd.getString(attributeFB("Close"));
+            Close.uiMoving = Owner.nd.getString(attributeMoving("Close"));
             Close.text = Close.uiText;
-            Open.icon = getOwner().nd.getString(attributeIcon("Open"));
-            Open.uiText = getOwner().nd.getString(attributeText("Open"));
-            Open.uiFeedback = getOwner().nd.getString(attributeFB("Open"));
-            Open.uiMoving = getOwner().nd.getString(attributeMoving("Open"));
+            Open.icon = Owner.nd.getString(attributeIcon("Open"));
+            Open.uiText = Owner.nd.getString(attributeText("Open"));
+            Open.uiFeedback = Owner.nd.getString(attributeFB("Open"));
+            Open.uiMoving = Owner.nd.getString(attributeMoving("Open"));
             Open.text = Open.uiText;
         }
 
@@ -463,7 +463,7 @@ namespace SOLNOTEC.SDK.Extension
                 if (!isActive) return;
                 if (isMoving && !eval) return;
                 timerStopped?.Dispose();
-                using (getOwner().Base.PropertyChangeTracker.StartBatchedUpdate(false))
+                using (Owner.Base.PropertyChangeTracker.StartBatchedUpdate(false))
                 {
                     if (eval) {
                         setWaiting(false); 
@@ -520,7 +520,7 @@ namespace SOLNOTEC.SDK.Extension
             onConsole?.Invoke($"{Id}:{getDeviceName()}:transitionElapsed(useOnlyFeedback={getSettings().useOnlyFeedback},isWaiting={isWaiting})");
             timerStopped?.Dispose();
             setMoving(false);
-            using (getOwner().Base.PropertyChangeTracker.StartBatchedUpdate(false))
+            using (Owner.Base.PropertyChangeTracker.StartBatchedUpdate(false))
             {
                 onTransitionStopped?.Invoke();
                 if (mFeedbackClosed) onTransitionStoppedClosing?.Invoke();

@@ -36,7 +36,7 @@ namespace SOLNOTEC.SDK.Extension
         /// <param name="off">Disabled UI Off Button</param>
         public CPLLCSDKExtensionUIOnOff(ICPLLCOwner owner, SOLNOTECBaseDevice device, CPLLCSDKDeviceSettings settings, int id, CPLLCSDKUIXButton on, CPLLCSDKUIXButton off) : base()
         {
-            setOwner(owner);
+            Owner = owner;
             setDevice(device);
             setSettings(settings);
             setType(getSettings().coverType);
@@ -44,8 +44,8 @@ namespace SOLNOTEC.SDK.Extension
             Prefix = "trigger";
             this.On = on;
             this.Off = off;
-            bOn = new CPLLCSDKExtensionUIButton(getOwner(), getDeviceName(), id, this.On);
-            bOff = new CPLLCSDKExtensionUIButton(getOwner(), getDeviceName(), (id + 1), this.Off);
+            bOn = new CPLLCSDKExtensionUIButton(Owner, getDeviceName(), id, this.On);
+            bOff = new CPLLCSDKExtensionUIButton(Owner, getDeviceName(), (id + 1), this.Off);
         }
         
         public string ioSave
@@ -145,7 +145,7 @@ namespace SOLNOTEC.SDK.Extension
             {
                 onConsole?.Invoke($"{Id}:{getDeviceName()}:handleState({state})");
                 if (!isActive) return;
-                using (getOwner().Base.PropertyChangeTracker.StartBatchedUpdate(false))
+                using (Owner.Base.PropertyChangeTracker.StartBatchedUpdate(false))
                 {
                     storeValue(state);
                     updateUI(true, true);

@@ -39,7 +39,7 @@ namespace SOLNOTEC.SDK.Extension {
     // Constructors
 
     public CPLLCSDKExtensionUIRelay(ICPLLCOwner owner, SOLNOTECBaseDevice device, CPLLCSDKDeviceSettings settings, int id, CPLLCSDKUIXButton on, CPLLCSDKUIXButton off, bool isList = false, bool alwaysTrigger = false) {
-      _owner = owner;
+      Owner = owner;
       _device = device;
       _settings = settings;
       _type = settings.coverType;
@@ -52,8 +52,8 @@ namespace SOLNOTEC.SDK.Extension {
       Value = _device.isOn;
       On.noAttributes = true;
       Off.noAttributes = true;
-      _on = new CPLLCSDKExtensionUIButton(_owner, _name, id, On);
-      _off = new CPLLCSDKExtensionUIButton(_owner, _name, id + 1, Off);
+      _on = new CPLLCSDKExtensionUIButton(Owner, _name, id, On);
+      _off = new CPLLCSDKExtensionUIButton(Owner, _name, id + 1, Off);
     }
 
     // Attribute names
@@ -101,10 +101,10 @@ namespace SOLNOTEC.SDK.Extension {
     public override void Link(bool isTesting = false) {
       onConsole?.Invoke(string.Format("{0}: {1} offline link used? {2}", Id, _name, isTesting));
       base.Link(isTesting);
-      _on.onConsole = _owner.onConsole;
+      _on.onConsole = Owner.onConsole;
       _on.onException = onException;
       _on.onButtonPressed = OnPress;
-      _off.onConsole = _owner.onConsole;
+      _off.onConsole = Owner.onConsole;
       _off.onException = onException;
       _off.onButtonPressed = OffPress;
     }
@@ -117,9 +117,9 @@ namespace SOLNOTEC.SDK.Extension {
       if (!_settings.promptFields) return;
       if (!_isList) {
         string title = CPLLCIO.checkTranslation(_settings.uiTitle);
-        _owner.nd.addString(PropertyUITitle, "UI Title", "Title shown in the UI.", title, true, false);
+        Owner.nd.addString(PropertyUITitle, "UI Title", "Title shown in the UI.", title, true, false);
       }
-      _owner.nd.addString(
+      Owner.nd.addString(
         IconAttribute("On"),
         _name + ": " + On.uiText + "(Icon)",
         "Icon for UI: " + On.uiText,
@@ -127,7 +127,7 @@ namespace SOLNOTEC.SDK.Extension {
         true,
         false
       );
-      _owner.nd.addString(
+      Owner.nd.addString(
         LabelAttribute("On"),
         _name + ": " + On.uiText + "(Label)",
         "Label for UI: " + On.uiText + ".",
@@ -135,7 +135,7 @@ namespace SOLNOTEC.SDK.Extension {
         true,
         false
       );
-      _owner.nd.addString(
+      Owner.nd.addString(
         FeedbackAttribute("On"),
         _name + ": " + On.uiText + "(Feedback)",
         "Feedback for UI: " + On.uiText,
@@ -143,7 +143,7 @@ namespace SOLNOTEC.SDK.Extension {
         true,
         false
       );
-      _owner.nd.addString(
+      Owner.nd.addString(
         IconAttribute("Off"),
         _name + ": " + Off.uiText + "(Icon)",
         "Icon for UI: " + Off.uiText,
@@ -151,7 +151,7 @@ namespace SOLNOTEC.SDK.Extension {
         true,
         false
       );
-      _owner.nd.addString(
+      Owner.nd.addString(
         LabelAttribute("Off"),
         _name + ": " + Off.uiText + "(Label)",
         "Label for UI: " + Off.uiText + ".",
@@ -159,7 +159,7 @@ namespace SOLNOTEC.SDK.Extension {
         true,
         false
       );
-      _owner.nd.addString(
+      Owner.nd.addString(
         FeedbackAttribute("Off"),
         _name + ": " + Off.uiText + "(Feedback)",
         "Feedback for UI: " + Off.uiText,
@@ -173,15 +173,15 @@ namespace SOLNOTEC.SDK.Extension {
       Value = getSaved<string>(PropertyValue, "Off") == "On";
       onConsole?.Invoke(string.Format("{0}: {1} retrieveAttributes. Value={2} prompt? {3}", Id, _name, Value, _settings.promptFields));
       if (!_settings.promptFields) return;
-      if (!_isList) _settings.uiTitle = _owner.nd.getString(PropertyUITitle);
-      On.icon = _owner.nd.getString(IconAttribute("On"));
-      On.uiText = _owner.nd.getString(LabelAttribute("On"));
-      On.uiFeedback = _owner.nd.getString(FeedbackAttribute("On"));
+      if (!_isList) _settings.uiTitle = Owner.nd.getString(PropertyUITitle);
+      On.icon = Owner.nd.getString(IconAttribute("On"));
+      On.uiText = Owner.nd.getString(LabelAttribute("On"));
+      On.uiFeedback = Owner.nd.getString(FeedbackAttribute("On"));
       On.uiMoving = On.uiFeedback;
       On.text = On.uiText;
-      Off.icon = _owner.nd.getString(IconAttribute("Off"));
-      Off.uiText = _owner.nd.getString(LabelAttribute("Off"));
-      Off.uiFeedback = _owner.nd.getString(FeedbackAttribute("Off"));
+      Off.icon = Owner.nd.getString(IconAttribute("Off"));
+      Off.uiText = Owner.nd.getString(LabelAttribute("Off"));
+      Off.uiFeedback = Owner.nd.getString(FeedbackAttribute("Off"));
       Off.uiMoving = Off.uiFeedback;
       Off.text = Off.uiText;
     }
@@ -255,7 +255,7 @@ namespace SOLNOTEC.SDK.Extension {
           )
         );
         if (!isActive) return;
-        using (_owner.Base.PropertyChangeTracker.StartBatchedUpdate()) {
+        using (Owner.Base.PropertyChangeTracker.StartBatchedUpdate()) {
           isWaiting = _settings.useOnlyFeedback && !isFeedback;
           if (!isWaiting) saveState(state);
           updateUI();

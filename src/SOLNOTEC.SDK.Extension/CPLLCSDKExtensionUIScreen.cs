@@ -13,7 +13,7 @@ namespace SOLNOTEC.SDK.Extension {
     // Constructors
 
     public CPLLCSDKExtensionUIScreen(ICPLLCOwner owner, SOLNOTECBaseDevice device, CPLLCSDKDeviceSettings settings, int id) {
-      _owner = owner;
+      Owner = owner;
       _device = device;
       _settings = settings;
       _type = settings.coverType;
@@ -37,15 +37,15 @@ namespace SOLNOTEC.SDK.Extension {
     public override void establishAttributes() {
       onConsole?.Invoke(string.Format("{0}: {1} establishAttributes. prompt? {2} hasUi={3}", Id, _name, _settings.promptScreen, _settings.hasUi));
       if (!_settings.hasUi || !_settings.promptScreen) return;
-      _owner.nd.addBoolean(pnHome, "Use On Home Screen", "Check when controls are to be on the home screen", _settings.defHome, true, false);
-      _owner.nd.addBoolean(pnRoom, "Use On Room Screen", "Check when controls are to be on the room screen", _settings.defRoom, true, false);
+      Owner.nd.addBoolean(pnHome, "Use On Home Screen", "Check when controls are to be on the home screen", _settings.defHome, true, false);
+      Owner.nd.addBoolean(pnRoom, "Use On Room Screen", "Check when controls are to be on the room screen", _settings.defRoom, true, false);
     }
 
     public override void retrieveAttributes() {
       onConsole?.Invoke(Id + ": " + _name + " retrieveAttributes.");
       bool prompted = _settings.hasUi && _settings.promptScreen ;
-      _settings.hasHome = prompted ? _owner.nd.getBool(pnHome) : _settings.defHome;
-      _settings.hasRoom = prompted ? _owner.nd.getBool(pnRoom) : _settings.defRoom;
+      _settings.hasHome = prompted ? Owner.nd.getBool(pnHome) : _settings.defHome;
+      _settings.hasRoom = prompted ? Owner.nd.getBool(pnRoom) : _settings.defRoom;
     }
 
     // Properties

@@ -55,13 +55,13 @@ namespace SOLNOTEC.SDK.Extension {
 
     public override void establishAttributes() {
       onConsole?.Invoke(Id + ": " + _name + " establishAttributes");
-      _owner.nd.addString(ioName, string.Format("Signal {0:00}", Number), "Signal value from Item Selection Profiles", string.Empty, false, false);
+      Owner.nd.addString(ioName, string.Format("Signal {0:00}", Number), "Signal value from Item Selection Profiles", string.Empty, false, false);
       addSaved<bool>(ioSaved, false);
     }
 
     public override void retrieveAttributes() {
       onConsole?.Invoke(Id + ": " + _name + " retrieveAttributes");
-      SignalName = _owner.nd.getString(ioName)?.Trim() ?? string.Empty;
+      SignalName = Owner.nd.getString(ioName)?.Trim() ?? string.Empty;
       State = getSaved<bool>(ioSaved, false);
       Label = SignalName;
       Value.text = SignalName;

@@ -30,7 +30,7 @@ namespace SOLNOTEC.SDK.Extension {
     // Constructors
 
     public CPLLCSDKExtensionUISignalList(ICPLLCOwner owner, string type, int id, int number = cMaximum) {
-      _owner = owner;
+      Owner = owner;
       _settings = owner?.Settings;
       _type = type;
       this.id = id;
@@ -39,7 +39,7 @@ namespace SOLNOTEC.SDK.Extension {
       hasVisible = false;
       hasEnable = false;
       for (int i = 0; i < _maximum; i++)
-        Signals.Add(new CPLLCSDKExtensionUISignal(_owner, id + i, i + 1));
+        Signals.Add(new CPLLCSDKExtensionUISignal(Owner, id + i, i + 1));
     }
 
     // Disposal
@@ -58,7 +58,7 @@ namespace SOLNOTEC.SDK.Extension {
       for (int i = 0; i < _maximum; i++) {
         int index = i;
         CPLLCSDKExtensionUISignal s = Signals[i];
-        s.onConsole = _owner.onConsole;
+        s.onConsole = Owner.onConsole;
         s.onException = onException;
         s.onStateChanged = (b) => { onStateChanged?.Invoke(index, b); };
         s.Link(isTesting);

@@ -26,7 +26,7 @@ namespace SOLNOTEC.SDK.Extension
 		///<param name="button">The CPLLCSDKUIXButton that respresents the navigation</param>
 		public CPLLCSDKExtensionUIStatusNavigation(ICPLLCOwner owner, String type, int id, CPLLCSDKUIXButton button)
 		{
-			setOwner(owner);
+			Owner = owner;
 			setSettings(owner?.Settings);
 			setType(type ?? owner?.Settings?.coverType);
 			setId(id);

@@ -27,7 +27,7 @@ namespace SOLNOTEC.SDK.Extension
 		/// <param name="label">Label of the Subheader - specifies type if none is provided</param>
 		public CPLLCSDKExtensionUISubheader(ICPLLCOwner owner, String type, int id, string label = null)
 		{
-			setOwner(owner);
+			Owner = owner;
 			setType(type);
 			setId(id);
 

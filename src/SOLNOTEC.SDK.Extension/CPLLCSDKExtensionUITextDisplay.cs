@@ -26,7 +26,7 @@ namespace SOLNOTEC.SDK.Extension
 		/// <param name="lines">Number of text lines to support 0-3 is the displayable range - 0 is just the title line</param>
 		public CPLLCSDKExtensionUITextDisplay(ICPLLCOwner owner, String type, int id, int lines = 0)
 		{
-			setOwner(owner);
+			Owner = owner;
 			setType(type);
 			setId(id);
 

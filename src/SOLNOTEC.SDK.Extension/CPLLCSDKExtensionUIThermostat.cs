@@ -39,7 +39,7 @@ namespace SOLNOTEC.SDK.Extension
         public CPLLCSDKExtensionUIThermostat(ICPLLCOwner owner, CPLLCHVACDevice device, CPLLCSDKDeviceSettings settings,
             int id)
         {
-            SetOwner(owner);
+            Owner = owner;
             SetDevice(device);
             SetSettings(settings);
             SetControlType(settings.coverType);

@@ -78,7 +78,7 @@ namespace SOLNOTEC.SDK.Extension
         public CPLLCSDKExtensionUIToggle(ICPLLCOwner owner, SOLNOTECBaseDevice device, CPLLCSDKDeviceSettings settings, int id,
                                         CPLLCSDKUIXButton on, CPLLCSDKUIXButton off, bool isList = false)
         {
-            establish( owner );
+            Owner = owner;
             establish( device );
             establish( settings );
             establish( settings.coverType );
@@ -97,23 +97,23 @@ namespace SOLNOTEC.SDK.Extension
                 navigation = string.Format("/device/shadeGroupSetTimes/{0};undefined", uniqueId()),
             };
 
-            ButtonDevice = new CPLLCSDKExtensionUIButton( getOwner(), null, id, autoDefinition )
+            ButtonDevice = new CPLLCSDKExtensionUIButton( Owner, null, id, autoDefinition )
             {
                 hasVisible = false,
                 hasEnable = false
             };
 
             id++;
-            promptsDevice = new CPLLCSDKExtensionUIPrompts( getOwner(), Device, Settings, id, false );
+            promptsDevice = new CPLLCSDKExtensionUIPrompts( Owner, Device, Settings, id, false );
 
 
-            relayDevice = new CPLLCSDKExtensionUIRelay( getOwner(), Device, Settings, id, onDefinition, offDefinition, false, false );
-
-            id += 2;
-            autoCloseDevice = new CPLLCSDKExtensionUIAutoClose( getOwner(), Device, Settings, id, onDefinition, offDefinition, true );
+            relayDevice = new CPLLCSDKExtensionUIRelay( Owner, Device, Settings, id, onDefinition, offDefinition, false, false );
 
             id += 2;
-            feedbackDevice = new CPLLCSDKExtensionUIFeedback( getOwner(), Device, Settings, id, onDefinition, offDefinition );
+            autoCloseDevice = new CPLLCSDKExtensionUIAutoClose( Owner, Device, Settings, id, onDefinition, offDefinition, true );
+
+            id += 2;
+            feedbackDevice = new CPLLCSDKExtensionUIFeedback( Owner, Device, Settings, id, onDefinition, offDefinition );
         }
 
         public string getLabel()
@@ -238,7 +238,7 @@ namespace SOLNOTEC.SDK.Extension
 
         void hmiButtonUIFeedback(string value)
         {
-            using (getOwner().Base.PropertyChangeTracker.StartBatchedUpdate(false))
+            using (Owner.Base.PropertyChangeTracker.StartBatchedUpdate(false))
             {
                 if (hasUi)
                 {

@@ -23,7 +23,7 @@ namespace SOLNOTEC.SDK.Extension
         public CPLLCSDKExtensionUITransitions(ICPLLCOwner owner, SOLNOTECBaseDevice device, CPLLCSDKDeviceSettings settings,
                                             int id, bool isList = false)
         {
-            establish( owner );
+            Owner = owner;
             establish( device );
             establish( settings );
             establish( settings.coverType );
@@ -57,8 +57,8 @@ namespace SOLNOTEC.SDK.Extension
 
             SOLNOTECBaseDeviceOpenCloseStop openCloseStop = Device as SOLNOTECBaseDeviceOpenCloseStop;
 
-            getOwner().nd.addNumber( acBackupTimeUp, string.Empty, "Up transitions to Stop", (int)(openCloseStop.transitionOpen / 1000) );
-            getOwner().nd.addNumber( acBackupTimeDown, string.Empty, "Down transitions to Stop", (int)(openCloseStop.transitionClose / 1000) );
+            Owner.nd.addNumber( acBackupTimeUp, string.Empty, "Up transitions to Stop", (int)(openCloseStop.transitionOpen / 1000) );
+            Owner.nd.addNumber( acBackupTimeDown, string.Empty, "Down transitions to Stop", (int)(openCloseStop.transitionClose / 1000) );
         }
 
         public override void retrieveAttributes()
@@ -73,8 +73,8 @@ namespace SOLNOTEC.SDK.Extension
                       
             SOLNOTECBaseDeviceOpenCloseStop openCloseStop = Device as SOLNOTECBaseDeviceOpenCloseStop;
 
-            openCloseStop.transitionOpen = getOwner().nd.getLong( acBackupTimeUp ) * 1000;
-            openCloseStop.transitionClose = getOwner().nd.getLong( acBackupTimeDown ) * 1000;          
+            openCloseStop.transitionOpen = Owner.nd.getLong( acBackupTimeUp ) * 1000;
+            openCloseStop.transitionClose = Owner.nd.getLong( acBackupTimeDown ) * 1000;          
         }
 
         public override void establishProperties()

@@ -39,7 +39,7 @@ namespace SOLNOTEC.SDK.Extension
 		
 		public CPLLCSDKExtensionUITriState(ICPLLCOwner owner, SOLNOTECBaseDevice device, CPLLCSDKDeviceSettings settings, int id, CPLLCSDKUIXButton close, CPLLCSDKUIXButton open, CPLLCSDKUIXButton stop)
 		{
-			setOwner(owner);
+			Owner = owner;
 			setDevice(device);
 			setSettings(settings);
 			
@@ -54,24 +54,24 @@ namespace SOLNOTEC.SDK.Extension
 			
 			set_hasStop(getSettings().hasAuto || getSettings().promptAuto);
 
-			setPrompts(new CPLLCSDKExtensionUIPrompts(getOwner(), getDevice(), getSettings(), id, false));
-			setTransitions(new CPLLCSDKExtensionUITransitions(getOwner(), getDevice(), getSettings(), id, false));
-			setOCS(new CPLLCSDKExtensionUIOCS(getOwner(), getDevice(), getSettings(), id, getClose(), getOpen(), getStop(), false, false));
+			setPrompts(new CPLLCSDKExtensionUIPrompts(Owner, getDevice(), getSettings(), id, false));
+			setTransitions(new CPLLCSDKExtensionUITransitions(Owner, getDevice(), getSettings(), id, false));
+			setOCS(new CPLLCSDKExtensionUIOCS(Owner, getDevice(), getSettings(), id, getClose(), getOpen(), getStop(), false, false));
 			id += 2;
-			setAutoClose(new CPLLCSDKExtensionUIAutoClose(getOwner(), getDevice(), getSettings(), id, getClose(), getOpen(), false));
+			setAutoClose(new CPLLCSDKExtensionUIAutoClose(Owner, getDevice(), getSettings(), id, getClose(), getOpen(), false));
 			setButton(getAutoClose().Control);
 			id += 2;
-			setFeedback(new CPLLCSDKExtensionUIFeedback(getOwner(), getDevice(), getSettings(), id, getClose(), getOpen()));
+			setFeedback(new CPLLCSDKExtensionUIFeedback(Owner, getDevice(), getSettings(), id, getClose(), getOpen()));
 			
 			SOLNOTECTriStateDevice triStateDevice = (SOLNOTECTriStateDevice)getDevice();
 			if (triStateDevice.hasOpenTilt)
 			{
-				setTiltOpenButton(new CPLLCSDKExtensionUIButton(getOwner(), getPrefix(), id, createButton("extOpenTilt", "Open", "Open")));
+				setTiltOpenButton(new CPLLCSDKExtensionUIButton(Owner, getPrefix(), id, createButton("extOpenTilt", "Open", "Open")));
 				id += 1;
 			}
 			if (triStateDevice.hasCloseTilt)
 			{
-				setTiltCloseButton(new CPLLCSDKExtensionUIButton(getOwner(), getPrefix(), id, createButton("extCloseTilt", "Close", "Close")));
+				setTiltCloseButton(new CPLLCSDKExtensionUIButton(Owner, getPrefix(), id, createButton("extCloseTilt", "Close", "Close")));
 				id += 1;
 			}
 			
@@ -460,7 +460,7 @@ namespace SOLNOTEC.SDK.Extension
 		
 		private void handleCountDown(string count)
 		{
-			using (getOwner().Base.PropertyChangeTracker.StartBatchedUpdate())
+			using (Owner.Base.PropertyChangeTracker.StartBatchedUpdate())
 			{
 				if (useButtonLabel())
 				{

@@ -35,7 +35,7 @@ namespace SOLNOTEC.SDK.Extension
 
 		public CPLLCSDKExtensionUIValue(ICPLLCOwner owner, string type, int id, string prefix)
 		{
-			setOwner(owner);
+			Owner = owner;
 			
 			setType(type);
 			setId(id);
@@ -187,7 +187,7 @@ namespace SOLNOTEC.SDK.Extension
 			setRange(min, max, step);
 			
 			setProperty(prRange, getDriverEntityValueRange());
-			if (getOwner().Properties.ContainsKey(prValue))
+			if (Owner.Properties.ContainsKey(prValue))
 			{
 				removeProperty(prValue);
 				addProperty<T>(prValue, prRange, _hasAvailable ? prAvailable : null).Value = Value;
@@ -302,7 +302,7 @@ namespace SOLNOTEC.SDK.Extension
 			if (!isActive)
 				return;
 
-			using (getOwner().Base.PropertyChangeTracker.StartBatchedUpdate())
+			using (Owner.Base.PropertyChangeTracker.StartBatchedUpdate())
 			{
 				storeValue(value);
 				onValueChanged?.Invoke(Value);
