@@ -47,16 +47,6 @@ namespace SOLNOTEC.SDK.Extension
             set { device = value; }
         }
 
-        protected SOLNOTECBaseDevice _device
-        {
-            get { return device; }
-            set { device = value; }
-        }
-
-        protected SOLNOTECBaseDevice getDevice() { return device; }
-        protected void setDevice(SOLNOTECBaseDevice value) { device = value; }
-        protected void SetDevice(SOLNOTECBaseDevice value) { device = value; }
-        protected void establish(SOLNOTECBaseDevice value) { device = value; }
         protected void _notNull(SOLNOTECBaseDevice value) { if (value != null) device = value; }
 
         // =================================================================================

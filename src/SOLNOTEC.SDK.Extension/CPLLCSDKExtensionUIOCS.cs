@@ -116,7 +116,7 @@ namespace SOLNOTEC.SDK.Extension
         public CPLLCSDKExtensionUIOCS(ICPLLCOwner owner, SOLNOTECBaseDevice device, CPLLCSDKDeviceSettings settings, int id, CPLLCSDKUIXButton close, CPLLCSDKUIXButton open, CPLLCSDKUIXButton stop, bool isList = false, bool alwaysTrigger = false) : base()
         {
             Owner = owner;
-            setDevice(device);
+            Device = device;
             setSettings(settings);
             setType(getSettings().coverType);
             setId(id);
@@ -127,7 +127,7 @@ namespace SOLNOTEC.SDK.Extension
             Open = open;
             Close = close;
             Stop = stop;
-            assignValue(getDevice().isOn);
+            assignValue(Device.isOn);
             popen(new CPLLCSDKExtensionUIButton(Owner, getDeviceName(), id, Open));
             pstop(new CPLLCSDKExtensionUIButton(Owner, getDeviceName(), (id + 1), Stop));
             pclose(new CPLLCSDKExtensionUIButton(Owner, getDeviceName(), (id + 2), Close));
@@ -314,7 +314,7 @@ namespace SOLNOTEC.SDK.Extension
             onConsole?.Invoke($"{Id}:{getDeviceName()}:retrieveAttributes(Value={Value},Stop.active={Stop.active},forceStop={getSettings().forceStop},promptFields={getSettings().promptFields})");
             if (getSettings().forceStop)
             {
-                var stopDevice = getDevice() as SOLNOTECBaseDeviceOpenCloseStop;
+                var stopDevice = Device as SOLNOTECBaseDeviceOpenCloseStop;
                 if (stopDevice != null) stopDevice.hasStop = true;
             }
             if (!getSettings().promptFields) return;
@@ -505,7 +505,7 @@ namespace SOLNOTEC.SDK.Extension
         private void startTransition(bool b)
         {
             onConsole?.Invoke($"{Id}:{getDeviceName()}:startTransition({b})");
-            var device = getDevice() as SOLNOTECBaseDeviceOpenCloseStop;
+            var device = Device as SOLNOTECBaseDeviceOpenCloseStop;
             if (device == null) return;
             long timeout = b ? device.transitionClose : device.transitionOpen;
             if (timeout == 0) return;

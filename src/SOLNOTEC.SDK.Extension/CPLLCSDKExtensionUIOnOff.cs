@@ -37,7 +37,7 @@ namespace SOLNOTEC.SDK.Extension
         public CPLLCSDKExtensionUIOnOff(ICPLLCOwner owner, SOLNOTECBaseDevice device, CPLLCSDKDeviceSettings settings, int id, CPLLCSDKUIXButton on, CPLLCSDKUIXButton off) : base()
         {
             Owner = owner;
-            setDevice(device);
+            Device = device;
             setSettings(settings);
             setType(getSettings().coverType);
             setId(id);

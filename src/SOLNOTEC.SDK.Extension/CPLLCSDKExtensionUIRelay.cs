@@ -40,7 +40,7 @@ namespace SOLNOTEC.SDK.Extension {
 
     public CPLLCSDKExtensionUIRelay(ICPLLCOwner owner, SOLNOTECBaseDevice device, CPLLCSDKDeviceSettings settings, int id, CPLLCSDKUIXButton on, CPLLCSDKUIXButton off, bool isList = false, bool alwaysTrigger = false) {
       Owner = owner;
-      _device = device;
+      Device = device;
       _settings = settings;
       _type = settings.coverType;
       this.id = id;
@@ -49,7 +49,7 @@ namespace SOLNOTEC.SDK.Extension {
       Prefix = GetType().Name;
       On = on;
       Off = off;
-      Value = _device.isOn;
+      Value = Device.isOn;
       On.noAttributes = true;
       Off.noAttributes = true;
       _on = new CPLLCSDKExtensionUIButton(Owner, _name, id, On);

@@ -14,7 +14,7 @@ namespace SOLNOTEC.SDK.Extension {
 
     public CPLLCSDKExtensionUIScreen(ICPLLCOwner owner, SOLNOTECBaseDevice device, CPLLCSDKDeviceSettings settings, int id) {
       Owner = owner;
-      _device = device;
+      Device = device;
       _settings = settings;
       _type = settings.coverType;
       this.id = id;

@@ -40,7 +40,7 @@ namespace SOLNOTEC.SDK.Extension
             int id)
         {
             Owner = owner;
-            SetDevice(device);
+            Device = device;
             SetSettings(settings);
             SetControlType(settings.coverType);
             SetId(id);

@@ -79,7 +79,7 @@ namespace SOLNOTEC.SDK.Extension
                                         CPLLCSDKUIXButton on, CPLLCSDKUIXButton off, bool isList = false)
         {
             Owner = owner;
-            establish( device );
+            Device = device;
             establish( settings );
             establish( settings.coverType );
 

@@ -24,7 +24,7 @@ namespace SOLNOTEC.SDK.Extension
                                             int id, bool isList = false)
         {
             Owner = owner;
-            establish( device );
+            Device = device;
             establish( settings );
             establish( settings.coverType );
 

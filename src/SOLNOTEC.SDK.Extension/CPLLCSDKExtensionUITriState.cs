@@ -40,7 +40,7 @@ namespace SOLNOTEC.SDK.Extension
 		public CPLLCSDKExtensionUITriState(ICPLLCOwner owner, SOLNOTECBaseDevice device, CPLLCSDKDeviceSettings settings, int id, CPLLCSDKUIXButton close, CPLLCSDKUIXButton open, CPLLCSDKUIXButton stop)
 		{
 			Owner = owner;
-			setDevice(device);
+			Device = device;
 			setSettings(settings);
 			
 			setCoverType(getSettings().coverType);
@@ -54,16 +54,16 @@ namespace SOLNOTEC.SDK.Extension
 			
 			set_hasStop(getSettings().hasAuto || getSettings().promptAuto);
 
-			setPrompts(new CPLLCSDKExtensionUIPrompts(Owner, getDevice(), getSettings(), id, false));
-			setTransitions(new CPLLCSDKExtensionUITransitions(Owner, getDevice(), getSettings(), id, false));
-			setOCS(new CPLLCSDKExtensionUIOCS(Owner, getDevice(), getSettings(), id, getClose(), getOpen(), getStop(), false, false));
+			setPrompts(new CPLLCSDKExtensionUIPrompts(Owner, Device, getSettings(), id, false));
+			setTransitions(new CPLLCSDKExtensionUITransitions(Owner, Device, getSettings(), id, false));
+			setOCS(new CPLLCSDKExtensionUIOCS(Owner, Device, getSettings(), id, getClose(), getOpen(), getStop(), false, false));
 			id += 2;
-			setAutoClose(new CPLLCSDKExtensionUIAutoClose(Owner, getDevice(), getSettings(), id, getClose(), getOpen(), false));
+			setAutoClose(new CPLLCSDKExtensionUIAutoClose(Owner, Device, getSettings(), id, getClose(), getOpen(), false));
 			setButton(getAutoClose().Control);
 			id += 2;
-			setFeedback(new CPLLCSDKExtensionUIFeedback(Owner, getDevice(), getSettings(), id, getClose(), getOpen()));
+			setFeedback(new CPLLCSDKExtensionUIFeedback(Owner, Device, getSettings(), id, getClose(), getOpen()));
 			
-			SOLNOTECTriStateDevice triStateDevice = (SOLNOTECTriStateDevice)getDevice();
+			SOLNOTECTriStateDevice triStateDevice = (SOLNOTECTriStateDevice)Device;
 			if (triStateDevice.hasOpenTilt)
 			{
 				setTiltOpenButton(new CPLLCSDKExtensionUIButton(Owner, getPrefix(), id, createButton("extOpenTilt", "Open", "Open")));
@@ -344,7 +344,7 @@ namespace SOLNOTEC.SDK.Extension
 				getOCS().onTransitionStoppedOpening = handleTransitionStoppedOpening;
 				getOCS().onTransitionStoppedClosing = handleTransitionStoppedClosing;
 				getOCS().Link(isTesting);
-				getOCS().setValue(getDevice().isOn);
+				getOCS().setValue(Device.isOn);
 				
 				getAutoClose().onConsole = forwardConsole;
 				getAutoClose().onException = onException;
