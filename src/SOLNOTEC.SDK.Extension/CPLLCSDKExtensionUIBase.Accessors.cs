@@ -58,16 +58,6 @@ namespace SOLNOTEC.SDK.Extension
             set { settings = value; }
         }
 
-        protected CPLLCSDKDeviceSettings _settings
-        {
-            get { return settings; }
-            set { settings = value; }
-        }
-
-        protected CPLLCSDKDeviceSettings getSettings() { return settings; }
-        protected void setSettings(CPLLCSDKDeviceSettings value) { settings = value; }
-        protected void SetSettings(CPLLCSDKDeviceSettings value) { settings = value; }
-        protected void establish(CPLLCSDKDeviceSettings value) { settings = value; }
         protected void _notNull(CPLLCSDKDeviceSettings value) { if (value != null) settings = value; }
 
         /// <summary>Whether the device shows a UI (the settings' hasUi).</summary>
@@ -76,8 +66,6 @@ namespace SOLNOTEC.SDK.Extension
             get { return settings?.hasUi ?? false; }
             set { if (settings != null) settings.hasUi = value; }
         }
-
-        protected bool useButtonLabel() { return hasUi; }
 
         protected bool isDevice
         {

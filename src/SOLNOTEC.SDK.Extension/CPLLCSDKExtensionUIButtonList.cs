@@ -74,7 +74,7 @@ namespace SOLNOTEC.SDK.Extension
         public CPLLCSDKExtensionUIButtonList(ICPLLCOwner owner, string type, int id, string item, int number = cMaximum) {
             if (string.IsNullOrWhiteSpace(item)) throw new System.ArgumentException(StringTable.Get(1592907664), StringTable.Get(1592889369));
             Owner = owner;
-            setSettings(owner?.Settings);
+            Settings = owner?.Settings;
             setType(type);
             setId(id);
             setNumber(System.Math.Max(0, System.Math.Min(number, cLimit)));

@@ -7,15 +7,15 @@ namespace SOLNOTEC.SDK.Extension
     /// </summary>
     public class CPLLCSDKExtensionUIDropDown : CPLLCSDKExtensionUIValue<string>
     {
-        public CPLLCSDKExtensionUIDropDown(ICPLLCOwner owner, string type, int id, CPLLCSDKDeviceSettings settings = null) : base(owner, type, id, StringTable.Get(1592890211)) { setSettings(settings ?? owner?.Settings); Value = string.Empty; }
+        public CPLLCSDKExtensionUIDropDown(ICPLLCOwner owner, string type, int id, CPLLCSDKDeviceSettings settings = null) : base(owner, type, id, StringTable.Get(1592890211)) { Settings = settings ?? owner?.Settings; Value = string.Empty; }
         ///<summary> Creates the parameters. </summary>
         public override void establishAttributes() {
             onConsole?.Invoke(Id + StringTable.Get(1592887116) + instanceName + StringTable.Get(1592906967));
             establishAttributes(StringTable.Get(1592898643));
         }
         public void retrieveAttributes (string value) {
-            onConsole?.Invoke(string.Format(StringTable.Get(1592890232), Id, instanceName, value, getSettings()?.useSaveState));
-            Value = getSettings() != null && getSettings().useSaveState ? getSaved<string>(ioSave, value) : value;
+            onConsole?.Invoke(string.Format(StringTable.Get(1592890232), Id, instanceName, value, Settings?.useSaveState));
+            Value = Settings != null && Settings.useSaveState ? getSaved<string>(ioSave, value) : value;
             updateUI();
         }
         public void select(string value) {

@@ -17,7 +17,7 @@ namespace SOLNOTEC.SDK.Extension
         {
             if (string.IsNullOrWhiteSpace(item)) throw new ArgumentException("Item reference is undefined (empty string).", "Item");
             Owner = owner;
-            setSettings(owner?.Settings);
+            Settings = owner?.Settings;
             setType(type);
             setId(id);
             setNumber(Math.Max(0, Math.Min(number, cLimit)));

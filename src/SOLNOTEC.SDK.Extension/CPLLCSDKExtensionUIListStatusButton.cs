@@ -18,7 +18,7 @@ namespace SOLNOTEC.SDK.Extension
         public CPLLCSDKExtensionUIListStatusButton(ICPLLCOwner owner, string type, int id, int maximum = cMaximum, bool hasAction = false, bool hasStatusIcon = false) : base()
         {
             Owner = owner;
-            setSettings(owner?.Settings);
+            Settings = owner?.Settings;
             setType(type);
             setId(id);
             setNumber(Math.Max(0, maximum));

@@ -117,8 +117,8 @@ namespace SOLNOTEC.SDK.Extension
         {
             Owner = owner;
             Device = device;
-            setSettings(settings);
-            setType(getSettings().coverType);
+            Settings = settings;
+            setType(Settings.coverType);
             setId(id);
             setIsList(isList);
             mAlwaysTrigger = alwaysTrigger;
@@ -289,11 +289,11 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         public override void establishAttributes()
         {
-            onConsole?.Invoke($"{Id}:{getDeviceName()}:establishAttributes:promptFields={getSettings().promptFields}");
+            onConsole?.Invoke($"{Id}:{getDeviceName()}:establishAttributes:promptFields={Settings.promptFields}");
             addSaved<string>(attributeIO(), "false");
-            if (getSettings().promptStop && !getSettings().forceStop) Owner.nd.addBoolean(attributeStop(), "Show Stop Button", "UISTOP", getSettings().defStop, true, false);
-            if (!getSettings().promptFields) return;
-            if (!isList) Owner.nd.addString(attributeTitle(), "UI Text for Cover", "UITEXT", CPLLCIO.checkTranslation(getSettings().uiTitle), true, false);
+            if (Settings.promptStop && !Settings.forceStop) Owner.nd.addBoolean(attributeStop(), "Show Stop Button", "UISTOP", Settings.defStop, true, false);
+            if (!Settings.promptFields) return;
+            if (!isList) Owner.nd.addString(attributeTitle(), "UI Text for Cover", "UITEXT", CPLLCIO.checkTranslation(Settings.uiTitle), true, false);
             Owner.nd.addString(attributeIcon("Close"), string.Format("{0} - {1} Icon", getDeviceName(), Close.uiText), string.Format("EIPJOIN:1=Icon:{0}", Close.uiText), Close.icon, true, false);
             Owner.nd.addString(attributeText("Close"), string.Format("{0} - {1} Text", getDeviceName(), Close.uiText), string.Format("EIPJOIN:1={0}:SERIAL", Close.uiText), Close.uiText, true, false);
             Owner.nd.addString(attributeFB("Close"), string.Format("{0} - {1} Feedback", getDeviceName(), Close.uiText), string.Format("EIPJOIN:1=ClosedText:{0}", Close.uiText), Close.uiFeedback, true, false);
@@ -310,15 +310,15 @@ namespace SOLNOTEC.SDK.Extension
         public override void retrieveAttributes()
         {
             assignValue(getSaved<string>(attributeIO(), "false") == "true");
-            Stop.active = (getSettings().forceStop ? true : Owner.nd.getBool(attributeStop()));
-            onConsole?.Invoke($"{Id}:{getDeviceName()}:retrieveAttributes(Value={Value},Stop.active={Stop.active},forceStop={getSettings().forceStop},promptFields={getSettings().promptFields})");
-            if (getSettings().forceStop)
+            Stop.active = (Settings.forceStop ? true : Owner.nd.getBool(attributeStop()));
+            onConsole?.Invoke($"{Id}:{getDeviceName()}:retrieveAttributes(Value={Value},Stop.active={Stop.active},forceStop={Settings.forceStop},promptFields={Settings.promptFields})");
+            if (Settings.forceStop)
             {
                 var stopDevice = Device as SOLNOTECBaseDeviceOpenCloseStop;
                 if (stopDevice != null) stopDevice.hasStop = true;
             }
-            if (!getSettings().promptFields) return;
-            if (!isList) { getSettings().uiTitle = Owner.nd.getString(attributeTitle()); getSettings().coverType = getSettings().uiTitle; }
+            if (!Settings.promptFields) return;
+            if (!isList) { Settings.uiTitle = Owner.nd.getString(attributeTitle()); Settings.coverType = Settings.uiTitle; }
             Close.icon = Owner.nd.getString(attributeIcon("Close"));
             Close.uiText = Owner.nd.getString(attributeText("Close"));
             Close.uiFeedback = Owner.nd.getString(attributeFB("Close"));
@@ -347,27 +347,27 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         public override void establishActions()
         {
-            onConsole?.Invoke($"{Id}:{getDeviceName()}:establishActions(hasActions={getSettings().hasActions})");
+            onConsole?.Invoke($"{Id}:{getDeviceName()}:establishActions(hasActions={Settings.hasActions})");
             pclose().usePress = false;
-            pclose().hasSequence = getSettings().hasActions;
+            pclose().hasSequence = Settings.hasActions;
             pclose().establishActions();
             
             popen().usePress = false;
-            popen().hasSequence = getSettings().hasActions;
+            popen().hasSequence = Settings.hasActions;
             popen().establishActions();
             
             pstop().usePress = false;
-            pstop().hasSequence = getSettings().hasActions;
+            pstop().hasSequence = Settings.hasActions;
             pstop().establishActions();
             
             removeAction(actionToggle());
-            if (getSettings().hasActions)
+            if (Settings.hasActions)
                 addSequenceAction(actionToggle(),
-                    CPLLCSDKExtensionUIBase.friendlyName(getSettings().coverType, "Toggle"), pressToggle);
+                    CPLLCSDKExtensionUIBase.friendlyName(Settings.coverType, "Toggle"), pressToggle);
             addUIAction(CPLLCSDKUIX.Action_Toggle, () =>
             {
-                onConsole?.Invoke($"{Id}:{getDeviceName()}:Click(hasClick={getSettings().hasClick},eatClick={getSettings().eatClick},isMoving={isMoving})");
-                if (!getSettings().hasClick || getSettings().eatClick || getSettings().hasPin) return;
+                onConsole?.Invoke($"{Id}:{getDeviceName()}:Click(hasClick={Settings.hasClick},eatClick={Settings.eatClick},isMoving={isMoving})");
+                if (!Settings.hasClick || Settings.eatClick || Settings.hasPin) return;
                 if (isMoving) { pstop().triggerEvent(); handleStop(); return; }
                 toggle();
             });
@@ -459,7 +459,7 @@ namespace SOLNOTEC.SDK.Extension
         {
             try
             {
-                onConsole?.Invoke($"{Id}:{getDeviceName()}:setPosition(b={b},isMoving={isMoving},eval={eval},useOnlyFeedback={getSettings().useOnlyFeedback},stop={stop})");
+                onConsole?.Invoke($"{Id}:{getDeviceName()}:setPosition(b={b},isMoving={isMoving},eval={eval},useOnlyFeedback={Settings.useOnlyFeedback},stop={stop})");
                 if (!isActive) return;
                 if (isMoving && !eval) return;
                 timerStopped?.Dispose();
@@ -476,8 +476,8 @@ namespace SOLNOTEC.SDK.Extension
                         else { onOpenPressed(); onTransitionStoppedOpening?.Invoke(); }
                         return;
                     }
-                    setWaiting(getSettings().useOnlyFeedback);
-                    if (!getSettings().useOnlyFeedback) storeValue(b);
+                    setWaiting(Settings.useOnlyFeedback);
+                    if (!Settings.useOnlyFeedback) storeValue(b);
                     if (!stop) startTransition(b);
                     updateUI(true, true);
                     onStateChanged?.Invoke(getIcon(), getFB());
@@ -517,7 +517,7 @@ namespace SOLNOTEC.SDK.Extension
         
         private void transitionElapsed()
         {
-            onConsole?.Invoke($"{Id}:{getDeviceName()}:transitionElapsed(useOnlyFeedback={getSettings().useOnlyFeedback},isWaiting={isWaiting})");
+            onConsole?.Invoke($"{Id}:{getDeviceName()}:transitionElapsed(useOnlyFeedback={Settings.useOnlyFeedback},isWaiting={isWaiting})");
             timerStopped?.Dispose();
             setMoving(false);
             using (Owner.Base.PropertyChangeTracker.StartBatchedUpdate(false))
@@ -526,7 +526,7 @@ namespace SOLNOTEC.SDK.Extension
                 if (mFeedbackClosed) onTransitionStoppedClosing?.Invoke();
                 else onTransitionStoppedOpening?.Invoke();
                 onStateChanged?.Invoke(getIcon(), getFB());
-                if (getSettings().useOnlyFeedback && isWaiting) { updateUI(true, true); return; }
+                if (Settings.useOnlyFeedback && isWaiting) { updateUI(true, true); return; }
                 setPosition(Value, false, true);
             }
         }
@@ -542,12 +542,12 @@ namespace SOLNOTEC.SDK.Extension
                 pclose().usePressed = false;
                 pclose().triggerOnPress = false;
                 pclose().establishEvents();
-                addEvent(eventClosing(), $"{getSettings().coverType} {Open.uiMoving}");
+                addEvent(eventClosing(), $"{Settings.coverType} {Open.uiMoving}");
             
                 pstop().usePressed = false;
                 pstop().triggerOnPress = true;
                 pstop().establishEvents();
-                addEvent(eventOpening(), $"{getSettings().coverType} {Close.uiMoving}");
+                addEvent(eventOpening(), $"{Settings.coverType} {Close.uiMoving}");
             
                 popen().usePressed = false;
                 popen().triggerOnPress = false;
@@ -639,7 +639,7 @@ namespace SOLNOTEC.SDK.Extension
             pclose().updateUI(Close.active, ((!Value || wasStopped) && !isMoving));
             pstop().updateUI(Stop.active, isMoving);
             popen().updateUI(Open.active, ((Value || wasStopped) && !isMoving));
-            if (!isList) this.setProperty<string>("UITEXT", getSettings().uiTitle);
+            if (!isList) this.setProperty<string>("UITEXT", Settings.uiTitle);
             this.setProperty<string>("Icon", getIcon());
             this.setProperty<string>("PositionFB", getFB());
             this.setProperty<string>("FB", getFB());

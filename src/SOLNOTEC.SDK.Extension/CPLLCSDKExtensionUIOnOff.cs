@@ -38,8 +38,8 @@ namespace SOLNOTEC.SDK.Extension
         {
             Owner = owner;
             Device = device;
-            setSettings(settings);
-            setType(getSettings().coverType);
+            Settings = settings;
+            setType(Settings.coverType);
             setId(id);
             Prefix = "trigger";
             this.On = on;

@@ -41,7 +41,7 @@ namespace SOLNOTEC.SDK.Extension {
     public CPLLCSDKExtensionUIRelay(ICPLLCOwner owner, SOLNOTECBaseDevice device, CPLLCSDKDeviceSettings settings, int id, CPLLCSDKUIXButton on, CPLLCSDKUIXButton off, bool isList = false, bool alwaysTrigger = false) {
       Owner = owner;
       Device = device;
-      _settings = settings;
+      Settings = settings;
       _type = settings.coverType;
       this.id = id;
       _isList = isList;
@@ -112,11 +112,11 @@ namespace SOLNOTEC.SDK.Extension {
     // Attributes
 
     public override void establishAttributes() {
-      onConsole?.Invoke(string.Format("{0}: {1} establishAttributes. prompt? {2}", Id, _name, _settings.promptFields));
+      onConsole?.Invoke(string.Format("{0}: {1} establishAttributes. prompt? {2}", Id, _name, Settings.promptFields));
       addSaved<string>(PropertyValue, "Off");
-      if (!_settings.promptFields) return;
+      if (!Settings.promptFields) return;
       if (!_isList) {
-        string title = CPLLCIO.checkTranslation(_settings.uiTitle);
+        string title = CPLLCIO.checkTranslation(Settings.uiTitle);
         Owner.nd.addString(PropertyUITitle, "UI Title", "Title shown in the UI.", title, true, false);
       }
       Owner.nd.addString(
@@ -171,9 +171,9 @@ namespace SOLNOTEC.SDK.Extension {
 
     public override void retrieveAttributes() {
       Value = getSaved<string>(PropertyValue, "Off") == "On";
-      onConsole?.Invoke(string.Format("{0}: {1} retrieveAttributes. Value={2} prompt? {3}", Id, _name, Value, _settings.promptFields));
-      if (!_settings.promptFields) return;
-      if (!_isList) _settings.uiTitle = Owner.nd.getString(PropertyUITitle);
+      onConsole?.Invoke(string.Format("{0}: {1} retrieveAttributes. Value={2} prompt? {3}", Id, _name, Value, Settings.promptFields));
+      if (!Settings.promptFields) return;
+      if (!_isList) Settings.uiTitle = Owner.nd.getString(PropertyUITitle);
       On.icon = Owner.nd.getString(IconAttribute("On"));
       On.uiText = Owner.nd.getString(LabelAttribute("On"));
       On.uiFeedback = Owner.nd.getString(FeedbackAttribute("On"));
@@ -198,22 +198,22 @@ namespace SOLNOTEC.SDK.Extension {
     // Actions
 
     public override void establishActions() {
-      onConsole?.Invoke(string.Format("{0}: {1} establishActions. Sequences? {2}", Id, _name, _settings.hasActions));
+      onConsole?.Invoke(string.Format("{0}: {1} establishActions. Sequences? {2}", Id, _name, Settings.hasActions));
       _on.usePress = false;
       _on.triggerOnPress = false;
-      _on.hasSequence = _settings.hasActions;
+      _on.hasSequence = Settings.hasActions;
       _on.establishActions();
       _off.usePress = false;
       _off.triggerOnPress = false;
-      _off.hasSequence = _settings.hasActions;
+      _off.hasSequence = Settings.hasActions;
       _off.establishActions();
       removeAction(ActionSetId);
-      if (_settings.hasActions) addSequenceAction(ActionSetId, CPLLCSDKExtensionUIBase.friendlyName(_name, "Set"), OnOff);
+      if (Settings.hasActions) addSequenceAction(ActionSetId, CPLLCSDKExtensionUIBase.friendlyName(_name, "Set"), OnOff);
       addUIAction(CPLLCSDKUIX.Action_Toggle, ActionToggle);
     }
     private void ActionToggle() {
-      onConsole?.Invoke(string.Format("{0}: {1} ActionToggle. Click? {2} eat={3}", Id, _name, _settings.hasClick, _settings.eatClick));
-      if (!_settings.hasClick || _settings.eatClick || _settings.hasPin) return;
+      onConsole?.Invoke(string.Format("{0}: {1} ActionToggle. Click? {2} eat={3}", Id, _name, Settings.hasClick, Settings.eatClick));
+      if (!Settings.hasClick || Settings.eatClick || Settings.hasPin) return;
       toggle();
     }
 
@@ -251,12 +251,12 @@ namespace SOLNOTEC.SDK.Extension {
     void localSet(bool state, bool isFeedback = false) {
       try {
         onConsole?.Invoke(string.Format("{0}: {1} localSet. state={2} vf={3} isFB? {4}",
-            Id, _name, state, isFeedback, _settings.useOnlyFeedback
+            Id, _name, state, isFeedback, Settings.useOnlyFeedback
           )
         );
         if (!isActive) return;
         using (Owner.Base.PropertyChangeTracker.StartBatchedUpdate()) {
-          isWaiting = _settings.useOnlyFeedback && !isFeedback;
+          isWaiting = Settings.useOnlyFeedback && !isFeedback;
           if (!isWaiting) saveState(state);
           updateUI();
           onStateChanged?.Invoke(getIcon(), getFB());
@@ -310,7 +310,7 @@ namespace SOLNOTEC.SDK.Extension {
 
     public override void initializeUI() {
       onConsole?.Invoke(Id + ": " + _name + " initializeUI. on=" + On.text + " off=" + Off.text);
-      setProperty<string>(PropertyUITitle, _settings.uiTitle);
+      setProperty<string>(PropertyUITitle, Settings.uiTitle);
       _on.initializeUI();
       _off.initializeUI();
       if (_useUIWaiting) setProperty(_uiPath, getFB());
@@ -318,7 +318,7 @@ namespace SOLNOTEC.SDK.Extension {
     }
 
     public override void updateUI(bool visible = true, bool enabled = true) {
-      onConsole?.Invoke(string.Format("{0}: {1} updateUI.  Value={2} title={3}", Id, _name, Value, _settings.uiTitle));
+      onConsole?.Invoke(string.Format("{0}: {1} updateUI.  Value={2} title={3}", Id, _name, Value, Settings.uiTitle));
       if (!uiInitialized) initializeUI();
       _on.updateUI(On.active, !isWaiting && !Value);
       _off.updateUI(Off.active, !isWaiting && Value);
@@ -327,7 +327,7 @@ namespace SOLNOTEC.SDK.Extension {
           setProperty(_uiPath, getFB());
         }
       } else {
-        setProperty<string>(PropertyUITitle, _settings.uiTitle);
+        setProperty<string>(PropertyUITitle, Settings.uiTitle);
       }
       setProperty<string>(PropertyUiIcon, getIcon());
       setProperty<string>(PropertyUiSubtitle, getFB());

@@ -15,7 +15,7 @@ namespace SOLNOTEC.SDK.Extension {
     public CPLLCSDKExtensionUIScreen(ICPLLCOwner owner, SOLNOTECBaseDevice device, CPLLCSDKDeviceSettings settings, int id) {
       Owner = owner;
       Device = device;
-      _settings = settings;
+      Settings = settings;
       _type = settings.coverType;
       this.id = id;
       Prefix = GetType().Name;
@@ -35,17 +35,17 @@ namespace SOLNOTEC.SDK.Extension {
     // Attributes
 
     public override void establishAttributes() {
-      onConsole?.Invoke(string.Format("{0}: {1} establishAttributes. prompt? {2} hasUi={3}", Id, _name, _settings.promptScreen, _settings.hasUi));
-      if (!_settings.hasUi || !_settings.promptScreen) return;
-      Owner.nd.addBoolean(pnHome, "Use On Home Screen", "Check when controls are to be on the home screen", _settings.defHome, true, false);
-      Owner.nd.addBoolean(pnRoom, "Use On Room Screen", "Check when controls are to be on the room screen", _settings.defRoom, true, false);
+      onConsole?.Invoke(string.Format("{0}: {1} establishAttributes. prompt? {2} hasUi={3}", Id, _name, Settings.promptScreen, Settings.hasUi));
+      if (!Settings.hasUi || !Settings.promptScreen) return;
+      Owner.nd.addBoolean(pnHome, "Use On Home Screen", "Check when controls are to be on the home screen", Settings.defHome, true, false);
+      Owner.nd.addBoolean(pnRoom, "Use On Room Screen", "Check when controls are to be on the room screen", Settings.defRoom, true, false);
     }
 
     public override void retrieveAttributes() {
       onConsole?.Invoke(Id + ": " + _name + " retrieveAttributes.");
-      bool prompted = _settings.hasUi && _settings.promptScreen ;
-      _settings.hasHome = prompted ? Owner.nd.getBool(pnHome) : _settings.defHome;
-      _settings.hasRoom = prompted ? Owner.nd.getBool(pnRoom) : _settings.defRoom;
+      bool prompted = Settings.hasUi && Settings.promptScreen ;
+      Settings.hasHome = prompted ? Owner.nd.getBool(pnHome) : Settings.defHome;
+      Settings.hasRoom = prompted ? Owner.nd.getBool(pnRoom) : Settings.defRoom;
     }
 
     // Properties

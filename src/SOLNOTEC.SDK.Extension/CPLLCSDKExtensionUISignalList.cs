@@ -31,7 +31,7 @@ namespace SOLNOTEC.SDK.Extension {
 
     public CPLLCSDKExtensionUISignalList(ICPLLCOwner owner, string type, int id, int number = cMaximum) {
       Owner = owner;
-      _settings = owner?.Settings;
+      Settings = owner?.Settings;
       _type = type;
       this.id = id;
       _maximum = Math.Max(0, Math.Min(number, cLimit));

@@ -27,7 +27,7 @@ namespace SOLNOTEC.SDK.Extension
 		public CPLLCSDKExtensionUIStatusNavigation(ICPLLCOwner owner, String type, int id, CPLLCSDKUIXButton button)
 		{
 			Owner = owner;
-			setSettings(owner?.Settings);
+			Settings = owner?.Settings;
 			setType(type ?? owner?.Settings?.coverType);
 			setId(id);
 

@@ -41,7 +41,7 @@ namespace SOLNOTEC.SDK.Extension
         {
             Owner = owner;
             Device = device;
-            SetSettings(settings);
+            Settings = settings;
             SetControlType(settings.coverType);
             SetId(id);
             Prefix = "solnotec-sdk-thermostat";
@@ -301,7 +301,7 @@ mode: {mode}");
 
         public override void retrieveAttributes()
         {
-            var useSaveState = getSettings().useSaveState;
+            var useSaveState = Settings.useSaveState;
             var mode = useSaveState ? getSaved(modeString, string.Empty) : device.currentMode;
             onConsole?.Invoke(
                 $@"{Id}:{Key} is retrieving attributes:

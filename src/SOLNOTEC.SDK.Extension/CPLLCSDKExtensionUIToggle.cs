@@ -80,7 +80,7 @@ namespace SOLNOTEC.SDK.Extension
         {
             Owner = owner;
             Device = device;
-            establish( settings );
+            Settings = settings;
             establish( settings.coverType );
 
             establish( id );

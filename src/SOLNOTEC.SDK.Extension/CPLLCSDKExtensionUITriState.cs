@@ -41,9 +41,9 @@ namespace SOLNOTEC.SDK.Extension
 		{
 			Owner = owner;
 			Device = device;
-			setSettings(settings);
+			Settings = settings;
 			
-			setCoverType(getSettings().coverType);
+			setCoverType(Settings.coverType);
 
 			setId(id);
 			Prefix = "TriState";
@@ -52,16 +52,16 @@ namespace SOLNOTEC.SDK.Extension
 			setClose(close);
 			setStop(stop);
 			
-			set_hasStop(getSettings().hasAuto || getSettings().promptAuto);
+			set_hasStop(Settings.hasAuto || Settings.promptAuto);
 
-			setPrompts(new CPLLCSDKExtensionUIPrompts(Owner, Device, getSettings(), id, false));
-			setTransitions(new CPLLCSDKExtensionUITransitions(Owner, Device, getSettings(), id, false));
-			setOCS(new CPLLCSDKExtensionUIOCS(Owner, Device, getSettings(), id, getClose(), getOpen(), getStop(), false, false));
+			setPrompts(new CPLLCSDKExtensionUIPrompts(Owner, Device, Settings, id, false));
+			setTransitions(new CPLLCSDKExtensionUITransitions(Owner, Device, Settings, id, false));
+			setOCS(new CPLLCSDKExtensionUIOCS(Owner, Device, Settings, id, getClose(), getOpen(), getStop(), false, false));
 			id += 2;
-			setAutoClose(new CPLLCSDKExtensionUIAutoClose(Owner, Device, getSettings(), id, getClose(), getOpen(), false));
+			setAutoClose(new CPLLCSDKExtensionUIAutoClose(Owner, Device, Settings, id, getClose(), getOpen(), false));
 			setButton(getAutoClose().Control);
 			id += 2;
-			setFeedback(new CPLLCSDKExtensionUIFeedback(Owner, Device, getSettings(), id, getClose(), getOpen()));
+			setFeedback(new CPLLCSDKExtensionUIFeedback(Owner, Device, Settings, id, getClose(), getOpen()));
 			
 			SOLNOTECTriStateDevice triStateDevice = (SOLNOTECTriStateDevice)Device;
 			if (triStateDevice.hasOpenTilt)
@@ -407,7 +407,7 @@ namespace SOLNOTEC.SDK.Extension
 		
 		private void handleTransitionStoppedOpening()
 		{
-			onConsole?.Invoke(string.Format(" - {0} - {1} - onTransitionStoppedOpening hasAutoClose:{2} isEmpty:{3} hasAutoClose:{4} isWaiting:{5}", Id, getPrefix(), getSettings().hasAuto, get_isEmpty(), get_hasAutoClose(), getOCS().isWaiting));
+			onConsole?.Invoke(string.Format(" - {0} - {1} - onTransitionStoppedOpening hasAutoClose:{2} isEmpty:{3} hasAutoClose:{4} isWaiting:{5}", Id, getPrefix(), Settings.hasAuto, get_isEmpty(), get_hasAutoClose(), getOCS().isWaiting));
 			
 			if (getOCS().isWaiting)
 				return;
@@ -419,7 +419,7 @@ namespace SOLNOTEC.SDK.Extension
 			}
 			else
 			{
-				if (getSettings().hasAuto && !get_isEmpty() && !getSettings().forceFeedback)
+				if (Settings.hasAuto && !get_isEmpty() && !Settings.forceFeedback)
 					getAutoClose().startTimer();
 			}
 		}
@@ -435,7 +435,7 @@ namespace SOLNOTEC.SDK.Extension
 		{
 			onConsole?.Invoke(string.Format(" - {0} - {1} - get_onStateChanged isMoving:{2} Value:{3}", Id, getPrefix(), getOCS().isMoving, getOCS().Value));
 			
-			getAutoClose().updateUI(getSettings().hasAuto, getOCS().State());
+			getAutoClose().updateUI(Settings.hasAuto, getOCS().State());
 			
 			onStateChanged?.Invoke(icon, fb);
 		}
@@ -462,7 +462,7 @@ namespace SOLNOTEC.SDK.Extension
 		{
 			using (Owner.Base.PropertyChangeTracker.StartBatchedUpdate())
 			{
-				if (useButtonLabel())
+				if (hasUi)
 				{
 					CPLLCSDKExtensionUIButton button = Button;
 					if (button == null)
@@ -492,7 +492,7 @@ namespace SOLNOTEC.SDK.Extension
 		
 		private void handleTransitionStarted()
 		{
-			getAutoClose().updateUI(getSettings().hasAuto, false);
+			getAutoClose().updateUI(Settings.hasAuto, false);
 		}
 		
 		private void handleAutoClose(long num)
@@ -606,7 +606,7 @@ namespace SOLNOTEC.SDK.Extension
 		
 		public override string createUI(int indent = 15)
 		{
-			onConsole?.Invoke(string.Format(" - {0} - {1} - createUI indent:{2} hasStop:{3}", Id, getPrefix(), indent, getSettings().hasAuto));
+			onConsole?.Invoke(string.Format(" - {0} - {1} - createUI indent:{2} hasStop:{3}", Id, getPrefix(), indent, Settings.hasAuto));
 			
 			StringBuilder ret = new StringBuilder();
 			
@@ -648,7 +648,7 @@ namespace SOLNOTEC.SDK.Extension
 			
 			getOCS().updateUI(true, true);
 
-			getAutoClose().updateUI(getSettings().hasAuto, getOCS().State());
+			getAutoClose().updateUI(Settings.hasAuto, getOCS().State());
 			getTiltOpenButton()?.updateUI(true, true);
 			getTiltCloseButton()?.updateUI(true, true);
 		}
