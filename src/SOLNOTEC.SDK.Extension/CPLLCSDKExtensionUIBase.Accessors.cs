@@ -86,35 +86,7 @@ namespace SOLNOTEC.SDK.Extension
             get { return instanceType; }
         }
 
-        protected string _type
-        {
-            get { return instanceType; }
-            set { setType(value); }
-        }
-
-        protected string type
-        {
-            get { return instanceType; }
-            set { setType(value); }
-        }
-
-        public string DeviceCoverType
-        {
-            get { return instanceType; }
-            set { setType(value); }
-        }
-
-        public string Key
-        {
-            get { return instanceType; }
-        }
-
-        protected string getKey() { return instanceType; }
-        protected string getDeviceKey() { return instanceType; }
         protected string subType(string sub) { return friendlyName(instanceType, sub); }
-        protected void setCoverType(string value) { setType(value); }
-        protected void SetControlType(string value) { setType(value); }
-        protected void establish(string value) { setType(value); }
         protected void _notNull(string value) { if (value != null) setType(value); }
 
         // =================================================================================

@@ -15,7 +15,7 @@ namespace SOLNOTEC.SDK.Extension
         public CPLLCSDKExtensionUIEnableDisable(ICPLLCOwner owner, string type = "Extension", int id = 0)
         {
             this.owner = owner;
-            this.type = type;
+            this.setType(type);
             this.id = id;
 
             Prefix = XUI.prefix + "ED";

@@ -22,7 +22,7 @@ namespace SOLNOTEC.SDK.Extension
             this.owner = owner;
             this.device = device;
             this.settings = settings;
-            this.type = settings.coverType;
+            this.setType(settings.coverType);
             this.id = id;
             this._on = on;
             this._off = off;

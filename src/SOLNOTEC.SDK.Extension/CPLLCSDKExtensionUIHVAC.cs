@@ -38,7 +38,7 @@ namespace SOLNOTEC.SDK.Extension
             this.owner = owner;
             this.device = device;
             this.settings = settings;
-            this.type = settings.coverType;
+            this.setType(settings.coverType);
             this.id = id;
             this.isList = isList;
 

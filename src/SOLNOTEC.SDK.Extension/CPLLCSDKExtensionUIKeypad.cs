@@ -35,7 +35,7 @@ namespace SOLNOTEC.SDK.Extension
         public CPLLCSDKExtensionUIKeypad(ICPLLCOwner owner, string type, int id, string functionLabel1 = "", string functionLabel2 = "")
         {
             this.owner = owner;
-            this.type = type;
+            this.setType(type);
             this.id = id;
 
             Prefix = XUI.prefix + "K";

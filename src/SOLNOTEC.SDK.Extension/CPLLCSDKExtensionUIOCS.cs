@@ -135,52 +135,52 @@ namespace SOLNOTEC.SDK.Extension
 
         private string attributeIO()
         {
-            return string.Format("cover{0}IO", getDeviceKey());
+            return string.Format("cover{0}IO", Type);
         }
 
         private string attributeTitle()
         {
-            return string.Format("cover{0}Title", getDeviceKey());
+            return string.Format("cover{0}Title", Type);
         }
         
         private string attributeStop()
         {
-            return string.Format("cover{0}Stop", getDeviceKey());
+            return string.Format("cover{0}Stop", Type);
         }
         
         private string actionToggle()
         {
-            return string.Format("Toggle{0}", getDeviceKey());
+            return string.Format("Toggle{0}", Type);
         }
 
         private string eventClosing()
         {
-            return string.Format("cover{0}Closing", getDeviceKey());
+            return string.Format("cover{0}Closing", Type);
         }
 
         private string eventOpening()
         {
-            return string.Format("cover{0}Opening", getDeviceKey());
+            return string.Format("cover{0}Opening", Type);
         }
 
         private string attributeIcon(string side)
         {
-            return string.Format("cover{0}{1}Icon", getDeviceKey(), side);
+            return string.Format("cover{0}{1}Icon", Type, side);
         }
         
         private string attributeText(string side)
         {
-            return string.Format("cover{0}{1}Text", getDeviceKey(), side);
+            return string.Format("cover{0}{1}Text", Type, side);
         }
         
         private string attributeFB(string side)
         {
-            return string.Format("cover{0}{1}FB", getDeviceKey(), side);
+            return string.Format("cover{0}{1}FB", Type, side);
         }
         
         private string attributeMoving(string side)
         {
-            return string.Format("cover{0}{1}Moving", getDeviceKey(), side);
+            return string.Format("cover{0}{1}Moving", Type, side);
         }
         
         /// <summary>

@@ -27,7 +27,7 @@ namespace SOLNOTEC.SDK.Extension
             this.Owner = owner;
             this.Device = device;
             this.Settings = settings;
-            this.DeviceCoverType = settings.coverType;
+            this.setType(settings.coverType);
             this.id = id;
 
             this.Prefix = "PC";
@@ -56,7 +56,7 @@ namespace SOLNOTEC.SDK.Extension
             // Root UI
             get
             {
-                return String.Format("Type{0}PC", this.DeviceCoverType);
+                return String.Format("Type{0}PC", this.Type);
             }
         }
 
@@ -64,7 +64,7 @@ namespace SOLNOTEC.SDK.Extension
         {
             get
             {
-                return String.Format("Type{0}PCC", this.DeviceCoverType);
+                return String.Format("Type{0}PCC", this.Type);
             }
         }
 
@@ -72,28 +72,28 @@ namespace SOLNOTEC.SDK.Extension
         {
             get
             {
-                return String.Format("Type{0}PCU", this.DeviceCoverType);
+                return String.Format("Type{0}PCU", this.Type);
             }
         }
 
         string attrPC()
         {
-            return string.Format("Type{0}PC", this.DeviceCoverType);
+            return string.Format("Type{0}PC", this.Type);
         }
 
         string attrPPC()
         {
-            return string.Format("Type{0}PPC", this.DeviceCoverType);
+            return string.Format("Type{0}PPC", this.Type);
         }
 
         string attrMPC()
         {
-            return string.Format("Type{0}MPC", this.DeviceCoverType);
+            return string.Format("Type{0}MPC", this.Type);
         }
 
         string attrUN()
         {
-            return string.Format("Type{0}UN", this.DeviceCoverType);
+            return string.Format("Type{0}UN", this.Type);
         }
 
         #region	Object Access

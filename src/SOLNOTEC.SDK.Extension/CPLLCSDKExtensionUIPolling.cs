@@ -22,7 +22,7 @@ namespace SOLNOTEC.SDK.Extension
             this.Owner = owner;
             this.Device = device;
             this.Settings = settings;
-            this.DeviceCoverType = settings?.coverType;
+            this.setType(settings?.coverType);
             this.id = id;
 
             this.Prefix = "PL";
@@ -44,7 +44,7 @@ namespace SOLNOTEC.SDK.Extension
 
         string attrT()
         {
-            return string.Format("Device{0}Time", this.DeviceCoverType);
+            return string.Format("Device{0}Time", this.Type);
         }
         #endregion
 

@@ -23,7 +23,7 @@ namespace SOLNOTEC.SDK.Extension
             this.Owner = owner;
             this.Device = device;
             this.Settings = settings;
-            this.DeviceCoverType = settings.coverType;
+            this.setType(settings.coverType);
             this.id = id;
             this.List = isList;
 
@@ -33,32 +33,32 @@ namespace SOLNOTEC.SDK.Extension
 
         string attrC()
         {
-            return string.Format("Prmt{0}Click", this.DeviceCoverType);
+            return string.Format("Prmt{0}Click", this.Type);
         }
 
         string attrA()
         {
-            return string.Format("Prmt{0}Auto", this.DeviceCoverType);
+            return string.Format("Prmt{0}Auto", this.Type);
         }
 
         string attrAS()
         {
-            return string.Format("Prmt{0}AutoSeconds", this.DeviceCoverType);
+            return string.Format("Prmt{0}AutoSeconds", this.Type);
         }
 
         string attrAM()
         {
-            return string.Format("Prmt{0}Max", this.DeviceCoverType);
+            return string.Format("Prmt{0}Max", this.Type);
         }
 
         string attrF()
         {
-            return string.Format("Prmt{0}FeedbackOnly", this.DeviceCoverType);
+            return string.Format("Prmt{0}FeedbackOnly", this.Type);
         }
 
         string attrTO()
         {
-            return string.Format("Prmt{0}TileOnly", this.DeviceCoverType);
+            return string.Format("Prmt{0}TileOnly", this.Type);
         }
 
         #region	PRIVATE / PUBLIC Methods

@@ -28,7 +28,7 @@ namespace SOLNOTEC.SDK.Extension
         public CPLLCSDKExtensionUIRadialGauge(ICPLLCOwner owner, string type, int id, T minimum, T maximum, int lines = 1)
         {
             this.Owner = owner;
-            this.DeviceCoverType = type;
+            this.setType(type);
             this.id = id;
 
             this.Prefix = "RG";

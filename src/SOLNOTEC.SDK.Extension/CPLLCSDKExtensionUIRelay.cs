@@ -42,7 +42,7 @@ namespace SOLNOTEC.SDK.Extension {
       Owner = owner;
       Device = device;
       Settings = settings;
-      _type = settings.coverType;
+      setType(settings.coverType);
       this.id = id;
       _isList = isList;
       _alwaysTrigger = alwaysTrigger;

@@ -16,7 +16,7 @@ namespace SOLNOTEC.SDK.Extension {
       Owner = owner;
       Device = device;
       Settings = settings;
-      _type = settings.coverType;
+      setType(settings.coverType);
       this.id = id;
       Prefix = GetType().Name;
     }

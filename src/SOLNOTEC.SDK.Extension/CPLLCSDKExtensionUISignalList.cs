@@ -32,7 +32,7 @@ namespace SOLNOTEC.SDK.Extension {
     public CPLLCSDKExtensionUISignalList(ICPLLCOwner owner, string type, int id, int number = cMaximum) {
       Owner = owner;
       Settings = owner?.Settings;
-      _type = type;
+      setType(type);
       this.id = id;
       _maximum = Math.Max(0, Math.Min(number, cLimit));
       Prefix = GetType().Name;

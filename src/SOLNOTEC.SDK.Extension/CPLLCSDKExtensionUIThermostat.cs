@@ -42,7 +42,7 @@ namespace SOLNOTEC.SDK.Extension
             Owner = owner;
             Device = device;
             Settings = settings;
-            SetControlType(settings.coverType);
+            setType(settings.coverType);
             SetId(id);
             Prefix = "solnotec-sdk-thermostat";
             SetHVACDevice(device);
@@ -268,7 +268,7 @@ namespace SOLNOTEC.SDK.Extension
 
         public override void Dispose()
         {
-            onConsole?.Invoke($"{Id}:{Key} is disposing ...");
+            onConsole?.Invoke($"{Id}:{Type} is disposing ...");
         }
 
         public override void establishAttributes()
@@ -278,7 +278,7 @@ namespace SOLNOTEC.SDK.Extension
             var auto = device.auto.value;
             var mode = device.currentMode;
             onConsole?.Invoke(
-                $@"{Id}:{Key} is establishing attributes:
+                $@"{Id}:{Type} is establishing attributes:
 heat: {heat}
 cool: {cool}
 auto: {auto}
@@ -304,7 +304,7 @@ mode: {mode}");
             var useSaveState = Settings.useSaveState;
             var mode = useSaveState ? getSaved(modeString, string.Empty) : device.currentMode;
             onConsole?.Invoke(
-                $@"{Id}:{Key} is retrieving attributes:
+                $@"{Id}:{Type} is retrieving attributes:
 useSaveState: {useSaveState}
 mode: {mode}");
             if (isLong())
@@ -336,7 +336,7 @@ mode: {mode}");
         public void establishProperties(SOLNOTECRange heat, SOLNOTECRange cool)
         {
             onConsole?.Invoke(
-                $@"{Id}:{Key} is establishing Thermostat properties ...
+                $@"{Id}:{Type} is establishing Thermostat properties ...
 heat: {heat}
 cool: {cool}");
             addProperty<DriverEntityValueRange>(heatChanged);
@@ -360,7 +360,7 @@ cool: {cool}");
         private void establishThermostatRange(SOLNOTECRange heat, SOLNOTECRange cool)
         {
             onConsole?.Invoke(
-                $@"{Id}:{Key} is establishing Thermostat ranges ...
+                $@"{Id}:{Type} is establishing Thermostat ranges ...
 heat: {heat}
 cool: {cool}");
             if (isLong())
@@ -382,7 +382,7 @@ cool: {cool}");
         public override void establishActions()
         {
             onConsole?.Invoke(
-                $@"{Id}:{Key} is establishing actions ...
+                $@"{Id}:{Type} is establishing actions ...
 useSingleSetPoint: {device.useSingleSetPoint}");
             var single = device.useSingleSetPoint;
             removeAction(heatActionString);
@@ -405,7 +405,7 @@ useSingleSetPoint: {device.useSingleSetPoint}");
         protected virtual void handleHeatSetpoint(T value)
         {
             onConsole?.Invoke(
-                $@"{Id}:{Key} is handling heat setpoint ...
+                $@"{Id}:{Type} is handling heat setpoint ...
 value: {value}
 isActive: {isActive}");
             if (!isActive) return;
@@ -424,7 +424,7 @@ isActive: {isActive}");
         protected virtual void handleCoolSetpoint(T value)
         {
             onConsole?.Invoke(
-                $@"{Id}:{Key} is handling cool setpoint ...
+                $@"{Id}:{Type} is handling cool setpoint ...
 value: {value}
 isActive: {isActive}");
             if (!isActive) return;
@@ -443,7 +443,7 @@ isActive: {isActive}");
         protected virtual void handleAutoSetpoint(T value)
         {
             onConsole?.Invoke(
-                $@"{Id}:{Key} is handling auto setpoint ...
+                $@"{Id}:{Type} is handling auto setpoint ...
 value: {value}
 isActive: {isActive}");
             if (!isActive) return;
@@ -461,7 +461,7 @@ isActive: {isActive}");
 
         public override void establishEvents()
         {
-            onConsole?.Invoke($"{Id}:{Key} is establishing events ...");
+            onConsole?.Invoke($"{Id}:{Type} is establishing events ...");
             addEvent(modeChanged, "mode_changed");
             addEvent(modeOffString, "mode_off");
             addEvent(warmerThanString, "warmer_than_setpoint");
@@ -472,7 +472,7 @@ isActive: {isActive}");
         private void handleTemp()
         {
             onConsole?.Invoke(
-                $@"{Id}:{Key} is handling temp.
+                $@"{Id}:{Type} is handling temp.
 mode: {mode}
 currentTemp: {currentTemp}
 execution: {execution}
@@ -511,7 +511,7 @@ hasCurrentTemp: {device.hasCurrentTemp}");
 
         public void triggerOn()
         {
-            onConsole?.Invoke($"{Id}:{Key} is triggering on ...");
+            onConsole?.Invoke($"{Id}:{Type} is triggering on ...");
             if (triggered != 2 && hasEvents())
                 raiseEvent(modeChanged);
             SetTriggered(2);
@@ -519,7 +519,7 @@ hasCurrentTemp: {device.hasCurrentTemp}");
 
         public void triggerOff()
         {
-            onConsole?.Invoke($"{Id}:{Key} is triggering off ...");
+            onConsole?.Invoke($"{Id}:{Type} is triggering off ...");
             if (triggered != 3 && hasEvents())
                 raiseEvent(modeOffString);
             SetTriggered(3);
@@ -528,7 +528,7 @@ hasCurrentTemp: {device.hasCurrentTemp}");
         public override string createUI(int indent = 15)
         {
             onConsole?.Invoke(
-                $@"{Id}:{Key} is creating UI:
+                $@"{Id}:{Type} is creating UI:
 indent: {indent}
 type: {valueType}");
             return CPLLCSDKUIX.uiBeginOfLine("Thermostat", indent) +
@@ -562,7 +562,7 @@ type: {valueType}");
         public void setMode(string mode, bool trigger = true)
         {
             onConsole?.Invoke(
-                $@"{Id}:{Key} is setting mode:
+                $@"{Id}:{Type} is setting mode:
 mode: {mode}
 trigger: {trigger}");
             if (string.IsNullOrEmpty(mode)) return;
@@ -642,7 +642,7 @@ trigger: {trigger}");
         private void _deviceModeChanged(bool heat, bool cool, bool auto)
         {
             onConsole?.Invoke(
-                $@"{Id}:{Key} is setting _deviceModeChanged:
+                $@"{Id}:{Type} is setting _deviceModeChanged:
 heat: {heat}
 cool: {cool}
 auto: {auto}");
@@ -659,7 +659,7 @@ auto: {auto}");
         public override void initializeUI()
         {
             onConsole?.Invoke(
-                $@"{Id}:{Key} is initializing UI:
+                $@"{Id}:{Type} is initializing UI:
 type: {valueType}
 value: {Value}");
             this.setProperty(currentModeString, valueType);
@@ -673,7 +673,7 @@ value: {Value}");
 
         public override void updateDeviceValues()
         {
-            onConsole?.Invoke($"{Id}:{Key} is updating device values ...");
+            onConsole?.Invoke($"{Id}:{Type} is updating device values ...");
             currentTemp = (T) Convert.ChangeType(device.currentTemp, typeof(T));
             SetAuto((T) Convert.ChangeType((device.auto.value), typeof(T)));
             SetHeat((T) Convert.ChangeType((device.heat.value), typeof(T)));
@@ -684,14 +684,14 @@ value: {Value}");
 
         public void setCurrentTemp(T value)
         {
-            onConsole?.Invoke($"{Id}:{Key} is setting currentTemp: {value}");
+            onConsole?.Invoke($"{Id}:{Type} is setting currentTemp: {value}");
             currentTemp = value;
         }
 
         public override void updateUI(bool visible = true, bool enabled = true)
         {
             onConsole?.Invoke(
-                $@"{Id}:{Key} is updating UI:
+                $@"{Id}:{Type} is updating UI:
 Value: {Value}
 visible: {visible}");
             if (!isInitialize())

@@ -56,7 +56,7 @@ namespace SOLNOTEC.SDK.Extension
             get { return Label; }
             set
             {
-                establish( value );
+                setType( value );
                 relayDevice.Name = value;
                 autoCloseDevice.Name = value;
                 feedbackDevice.Name = value;
@@ -81,7 +81,7 @@ namespace SOLNOTEC.SDK.Extension
             Owner = owner;
             Device = device;
             Settings = settings;
-            establish( settings.coverType );
+            setType( settings.coverType );
 
             establish( id );
             establish( isList );

@@ -26,7 +26,7 @@ namespace SOLNOTEC.SDK.Extension
             Owner = owner;
             Device = device;
             Settings = settings;
-            establish( settings.coverType );
+            setType( settings.coverType );
 
             establish( id );
             establish( isList );

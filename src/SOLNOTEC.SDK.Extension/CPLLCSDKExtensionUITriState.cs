@@ -43,7 +43,7 @@ namespace SOLNOTEC.SDK.Extension
 			Device = device;
 			Settings = settings;
 			
-			setCoverType(Settings.coverType);
+			setType(Settings.coverType);
 
 			setId(id);
 			Prefix = "TriState";

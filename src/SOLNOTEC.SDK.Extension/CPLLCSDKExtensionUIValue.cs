@@ -161,7 +161,7 @@ namespace SOLNOTEC.SDK.Extension
 		{
 			get
 			{
-				return string.Format("{0}_{1}", getKey(), Prefix);
+				return string.Format("{0}_{1}", Type, Prefix);
 			}
 		}
 		
