@@ -90,29 +90,7 @@ namespace SOLNOTEC.SDK.Extension
         protected void _notNull(string value) { if (value != null) setType(value); }
 
         // =================================================================================
-        // Name
-
-        protected string _name
-        {
-            get { return instanceName; }
-            set { instanceName = value; }
-        }
-
-        public string Label
-        {
-            get { return instanceName; }
-        }
-
-        public string MemberName
-        {
-            get { return instanceName; }
-        }
-
-        protected string name() { return instanceName; }
-        protected string uiName() { return instanceName; }
-        protected string uiDevice() { return instanceName; }
-        protected string getDeviceName() { return instanceName; }
-        protected string propertiesId() { return instanceName; }
+        // Name: callers read and set Name (CPLLCSDKExtensionUIBase.cs); Relay, Toggle and AutoClose override Name and use instanceName.
 
         // =================================================================================
         // Id: the index is the number, Id the prefixed name of it.

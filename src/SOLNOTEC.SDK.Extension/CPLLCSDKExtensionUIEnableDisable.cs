@@ -25,24 +25,24 @@ namespace SOLNOTEC.SDK.Extension
 
         public override void Dispose()
         {
-            onConsole?.Invoke(Id + XUI.identifier + name() + XUI.identifier + "dispose");
+            onConsole?.Invoke(Id + XUI.identifier + Name + XUI.identifier + "dispose");
         }
 
         public override void establishAttributes()
         {
-            onConsole?.Invoke(Id + XUI.identifier + name() + XUI.identifier + "establishAttributes");
+            onConsole?.Invoke(Id + XUI.identifier + Name + XUI.identifier + "establishAttributes");
             establishAttributes(XUI.Enable);
         }
 
         public void establishAttributes(string value)
         {
-            onConsole?.Invoke(Id + XUI.identifier + name() + XUI.identifier + "establishAttributes value " + value);
+            onConsole?.Invoke(Id + XUI.identifier + Name + XUI.identifier + "establishAttributes value " + value);
             addSaved(XUI.sPrefix + "state", value);
         }
 
         public override void retrieveAttributes()
         {
-            onConsole?.Invoke(Id + XUI.identifier + name() + XUI.identifier + "retrieveAttributes");
+            onConsole?.Invoke(Id + XUI.identifier + Name + XUI.identifier + "retrieveAttributes");
             owner.isEnabled = getSaved(XUI.sPrefix + "state", XUI.Enable) == XUI.Enable;
 
             raiseEvent(owner.isEnabled ? XUI.eState : XUI.dState);
@@ -50,19 +50,19 @@ namespace SOLNOTEC.SDK.Extension
 
         public override void establishProperties()
         {
-            onConsole?.Invoke(Id + XUI.identifier + name() + XUI.identifier + "establishProperties");
+            onConsole?.Invoke(Id + XUI.identifier + Name + XUI.identifier + "establishProperties");
         }
 
         public override void establishActions()
         {
-            onConsole?.Invoke(Id + XUI.identifier + name() + XUI.identifier + "establishActions");
-            addSequenceAction(XUI.Enable, name() + XUI.Action + XUI.Enable, handleEnable);
-            addSequenceAction(XUI.Disable, name() + XUI.Action + XUI.Disable, handleDisable);
+            onConsole?.Invoke(Id + XUI.identifier + Name + XUI.identifier + "establishActions");
+            addSequenceAction(XUI.Enable, Name + XUI.Action + XUI.Enable, handleEnable);
+            addSequenceAction(XUI.Disable, Name + XUI.Action + XUI.Disable, handleDisable);
         }
 
         protected virtual void handleState(bool enabled)
         {
-            onConsole?.Invoke(string.Format("IH." + XUI.handleState, Id, name(), enabled, owner.isLicensed, owner.isEnabled));
+            onConsole?.Invoke(string.Format("IH." + XUI.handleState, Id, Name, enabled, owner.isLicensed, owner.isEnabled));
             if (!owner.isLicensed || owner.isEnabled == enabled)
             {
                 return;
@@ -81,9 +81,9 @@ namespace SOLNOTEC.SDK.Extension
 
         public override void establishEvents()
         {
-            onConsole?.Invoke(Id + XUI.identifier + name() + XUI.identifier + "establishEvents");
-            addEvent(XUI.eState, name() + XUI.Event + XUI.eState);
-            addEvent(XUI.dState, name() + XUI.Event + XUI.dState);
+            onConsole?.Invoke(Id + XUI.identifier + Name + XUI.identifier + "establishEvents");
+            addEvent(XUI.eState, Name + XUI.Event + XUI.eState);
+            addEvent(XUI.dState, Name + XUI.Event + XUI.dState);
         }
 
         void handleEnable()

@@ -14,8 +14,8 @@ namespace SOLNOTEC.SDK.Extension
         public Action<bool> onValueChanged;
 
         CPLLCSDKUIXButton _on, _off;
-        public string caOn { get { return string.Format("{0}-on", uiName()); } }
-        public string caOff { get { return string.Format("{0}-off", uiName()); } }
+        public string caOn { get { return string.Format("{0}-on", Name); } }
+        public string caOff { get { return string.Format("{0}-off", Name); } }
 
         public CPLLCSDKExtensionUIFeedback(ICPLLCOwner owner, SOLNOTECBaseDevice device, CPLLCSDKDeviceSettings settings, int id, CPLLCSDKUIXButton on, CPLLCSDKUIXButton off)
         {
@@ -32,24 +32,24 @@ namespace SOLNOTEC.SDK.Extension
 
         public override void Dispose()
         {
-            onConsole?.Invoke(Id + XUI.identifier + name() + XUI.identifier + "dispose");
+            onConsole?.Invoke(Id + XUI.identifier + Name + XUI.identifier + "dispose");
         }
 
         public override void establishProperties()
         {
-            onConsole?.Invoke(Id + XUI.identifier + name() + XUI.identifier + "establishProperties");
+            onConsole?.Invoke(Id + XUI.identifier + Name + XUI.identifier + "establishProperties");
         }
 
         public override void establishActions()
         {
-            onConsole?.Invoke(Id + XUI.identifier + name() + XUI.identifier + "establishActions");
+            onConsole?.Invoke(Id + XUI.identifier + Name + XUI.identifier + "establishActions");
             addSequenceAction(caOn, friendlyName(settings.coverType, "Set " + _on.text), handleOn);
             addSequenceAction(caOff, friendlyName(settings.coverType, "Set " + _off.text), handleOff);
         }
 
         protected virtual void handleFeedback(bool state)
         {
-            onConsole?.Invoke(string.Format("IO." + XUI.handleState, Id, name(), state));
+            onConsole?.Invoke(string.Format("IO." + XUI.handleState, Id, Name, state));
             if (onValueChanged != null)
             {
                 onValueChanged(state);

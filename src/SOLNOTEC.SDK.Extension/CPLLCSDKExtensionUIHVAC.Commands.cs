@@ -8,25 +8,25 @@ namespace SOLNOTEC.SDK.Extension
 
         void handleMode(string value)
         {
-            onConsole?.Invoke(Id + XUI.identifier + name() + XUI.identifier + "handleMode " + value);
+            onConsole?.Invoke(Id + XUI.identifier + Name + XUI.identifier + "handleMode " + value);
             hvac.sendModeCommand(value);
         }
 
         void handleFanMode(string value)
         {
-            onConsole?.Invoke(Id + XUI.identifier + name() + XUI.identifier + "handleFanMode " + value);
+            onConsole?.Invoke(Id + XUI.identifier + Name + XUI.identifier + "handleFanMode " + value);
             hvac.sendFanCommand(value);
         }
 
         void handleSwingMode(string value)
         {
-            onConsole?.Invoke(Id + XUI.identifier + name() + XUI.identifier + "handleSwingMode " + value);
+            onConsole?.Invoke(Id + XUI.identifier + Name + XUI.identifier + "handleSwingMode " + value);
             hvac.sendSwingCommand(value);
         }
 
         void handleSmartMode(string value)
         {
-            onConsole?.Invoke(Id + XUI.identifier + name() + XUI.identifier + "handleSmartMode " + value);
+            onConsole?.Invoke(Id + XUI.identifier + Name + XUI.identifier + "handleSmartMode " + value);
             hvac.sendSmartCommand(value);
         }
     }

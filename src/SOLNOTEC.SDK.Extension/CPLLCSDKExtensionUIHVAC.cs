@@ -128,7 +128,7 @@ namespace SOLNOTEC.SDK.Extension
 
         public override void Dispose()
         {
-            onConsole?.Invoke(Id + XUI.identifier + name() + XUI.identifier + "dispose");
+            onConsole?.Invoke(Id + XUI.identifier + Name + XUI.identifier + "dispose");
 
             var p = prompts;
             if (p != null)
@@ -174,7 +174,7 @@ namespace SOLNOTEC.SDK.Extension
 
         public override void Link(bool isTesting = false)
         {
-            onConsole?.Invoke(string.Format("HL." + XUI.Link, Id, name(), isTesting));
+            onConsole?.Invoke(string.Format("HL." + XUI.Link, Id, Name, isTesting));
 
             base.Link(isTesting);
 
@@ -229,7 +229,7 @@ namespace SOLNOTEC.SDK.Extension
 
         private void sendTemp(Action<double> action)
         {
-            onConsole?.Invoke(string.Format("HTU." + XUI.sendValue, Id, name(), settings.isDevice));
+            onConsole?.Invoke(string.Format("HTU." + XUI.sendValue, Id, Name, settings.isDevice));
             double value = hvac.isCentigrade ? thermostat.getDouble() : thermostat.getLong();
 
             doButtonPress(() => { action(value); });
@@ -239,7 +239,7 @@ namespace SOLNOTEC.SDK.Extension
         {
             try
             {
-                onConsole?.Invoke(string.Format("HT." + XUI.triggerButton, Id, name(), value, settings.isDevice));
+                onConsole?.Invoke(string.Format("HT." + XUI.triggerButton, Id, Name, value, settings.isDevice));
 
                 thermostat?.setMode(value, false);
 
@@ -251,7 +251,7 @@ namespace SOLNOTEC.SDK.Extension
             }
             catch (Exception e)
             {
-                onException?.Invoke(Id + XUI.identifier + name() + " triggerButton " + value + " failed", e);
+                onException?.Invoke(Id + XUI.identifier + Name + " triggerButton " + value + " failed", e);
             }
         }
 
@@ -266,7 +266,7 @@ namespace SOLNOTEC.SDK.Extension
 
         public override void establishAttributes()
         {
-            onConsole?.Invoke(string.Format("HA." + XUI.establishAttributes, Id, name(), settings.hasUi));
+            onConsole?.Invoke(string.Format("HA." + XUI.establishAttributes, Id, Name, settings.hasUi));
 
             thermostat?.establishAttributes();
             
@@ -283,7 +283,7 @@ namespace SOLNOTEC.SDK.Extension
 
         public override void retrieveAttributes()
         {
-            onConsole?.Invoke(string.Format("HR." + XUI.retrieveAttributes, Id, name(), isDevice));
+            onConsole?.Invoke(string.Format("HR." + XUI.retrieveAttributes, Id, Name, isDevice));
             thermostat?.retrieveAttributes();
 
             uiMode?.retrieveAttributes(hvac.currentMode);
@@ -299,7 +299,7 @@ namespace SOLNOTEC.SDK.Extension
 
         public override void establishProperties()
         {
-            onConsole?.Invoke(Id + XUI.identifier + name() + XUI.identifier + "establishProperties");
+            onConsole?.Invoke(Id + XUI.identifier + Name + XUI.identifier + "establishProperties");
 
             thermostat?.establishProperties(hvac.heat, hvac.cool);
 
@@ -322,7 +322,7 @@ namespace SOLNOTEC.SDK.Extension
 
         public override void establishActions()
         {
-            onConsole?.Invoke(string.Format("HS." + XUI.establishActions, Id, name(), isDevice));
+            onConsole?.Invoke(string.Format("HS." + XUI.establishActions, Id, Name, isDevice));
 
             thermostat?.establishActions();
 
@@ -339,7 +339,7 @@ namespace SOLNOTEC.SDK.Extension
 
         public override void establishEvents()
         {
-            onConsole?.Invoke(Id + XUI.identifier + name() + XUI.identifier + "establishEvents");
+            onConsole?.Invoke(Id + XUI.identifier + Name + XUI.identifier + "establishEvents");
 
             thermostat?.establishEvents();
             uiMode?.establishEvents();
@@ -353,14 +353,14 @@ namespace SOLNOTEC.SDK.Extension
 
         public override string createUI(int indent = 15)
         {
-            onConsole?.Invoke(string.Format("EP." + XUI.createUI, Id, name(), indent));
+            onConsole?.Invoke(string.Format("EP." + XUI.createUI, Id, Name, indent));
 
             return thermostat?.createUI(indent) + displayHumidity?.createUI(indent) + createButtonSection(indent);
         }
 
         string createButtonSection(int indent)
         {
-            onConsole?.Invoke(string.Format("EP." + XUI.createUI, Id, name(), indent));
+            onConsole?.Invoke(string.Format("EP." + XUI.createUI, Id, Name, indent));
             var buttons = new List<CPLLCSDKExtensionUIBase> { uiMode, uiFanmode, uiSwing, uiSmart, uiSync }.Where(ui => ui != null).ToList();
             var total = buttons.Count <= 3 ? buttons.Count : (buttons.Count + 1) / 2;
 
@@ -369,7 +369,7 @@ namespace SOLNOTEC.SDK.Extension
 
         string createButtonGroup(IEnumerable<CPLLCSDKExtensionUIBase> items, int indent)
         {
-            onConsole?.Invoke(string.Format("BG." + XUI.createUI, Id, name(), indent));
+            onConsole?.Invoke(string.Format("BG." + XUI.createUI, Id, Name, indent));
 
             var buttonGroup = items.ToList();
             var count = buttonGroup.Count;
@@ -385,7 +385,7 @@ namespace SOLNOTEC.SDK.Extension
 
         public override void initializeUI()
         {
-            onConsole?.Invoke(Id + XUI.identifier + name() + XUI.identifier + "initializeUI");
+            onConsole?.Invoke(Id + XUI.identifier + Name + XUI.identifier + "initializeUI");
 
             thermostat?.initializeUI();
 
@@ -403,7 +403,7 @@ namespace SOLNOTEC.SDK.Extension
 
         public override void updateDeviceValues()
         {
-            onConsole?.Invoke(Id + XUI.identifier + name() + XUI.identifier + "updateDeviceValues");
+            onConsole?.Invoke(Id + XUI.identifier + Name + XUI.identifier + "updateDeviceValues");
 
             thermostat?.updateDeviceValues();
 
@@ -417,7 +417,7 @@ namespace SOLNOTEC.SDK.Extension
 
         public override void updateUI(bool visible = true, bool enabled = true)
         {
-            onConsole?.Invoke(Id + XUI.identifier + name() + XUI.identifier + "updateUI");
+            onConsole?.Invoke(Id + XUI.identifier + Name + XUI.identifier + "updateUI");
 
             if (!hasUi)
             {
@@ -444,7 +444,7 @@ namespace SOLNOTEC.SDK.Extension
 
         private string humidityText()
         {
-            onConsole?.Invoke(string.Format("HUT." + XUI.updateOnly, Id, name(), hvac.humidity));
+            onConsole?.Invoke(string.Format("HUT." + XUI.updateOnly, Id, Name, hvac.humidity));
             return string.Format("{0}%", Math.Round(hvac.humidity));
         }
 

@@ -46,12 +46,12 @@ namespace SOLNOTEC.SDK.Extension
 
         public override void Dispose()
         {
-            onConsole?.Invoke(Id + XUI.identifier + name() + XUI.identifier + "dispose");
+            onConsole?.Invoke(Id + XUI.identifier + Name + XUI.identifier + "dispose");
         }
 
         public override void establishProperties()
         {
-            onConsole?.Invoke(Id + XUI.identifier + name() + XUI.identifier + "establishProperties");
+            onConsole?.Invoke(Id + XUI.identifier + Name + XUI.identifier + "establishProperties");
 
             base.establishProperties();
 
@@ -64,13 +64,13 @@ namespace SOLNOTEC.SDK.Extension
 
         public override void establishActions()
         {
-            onConsole?.Invoke(Id + XUI.identifier + name() + XUI.identifier + "establishActions");
+            onConsole?.Invoke(Id + XUI.identifier + Name + XUI.identifier + "establishActions");
             addUIArgsAction(caCommand, handleKey);
         }
 
         protected virtual void handleKey(List<string> args)
         {
-            onConsole?.Invoke(string.Format("K1." + XUI.handleArgs, Id, name(), isActive));
+            onConsole?.Invoke(string.Format("K1." + XUI.handleArgs, Id, Name, isActive));
             if (!isActive || args.Count == 0)
             {
                 return;
@@ -108,19 +108,19 @@ namespace SOLNOTEC.SDK.Extension
 
         public void setValue(string value)
         {
-            onConsole?.Invoke(Id + XUI.identifier + name() + XUI.identifier + "prompt input " + value);
+            onConsole?.Invoke(Id + XUI.identifier + Name + XUI.identifier + "prompt input " + value);
             Value = value ?? string.Empty;
         }
 
         public void clear()
         {
-            onConsole?.Invoke(Id + XUI.identifier + name() + XUI.identifier + "prompt input cleared");
+            onConsole?.Invoke(Id + XUI.identifier + Name + XUI.identifier + "prompt input cleared");
             setValue(string.Empty);
         }
 
         public override string createUI(int indent = 15)
         {
-            onConsole?.Invoke(string.Format("K3." + XUI.createUI, Id, name(), indent));
+            onConsole?.Invoke(string.Format("K3." + XUI.createUI, Id, Name, indent));
 
             return CPLLCSDKUIX.uiBeginOfLine(XUI.UIKeypad, indent)
                 + CPLLCSDKUIX.uiId(Id)
@@ -135,7 +135,7 @@ namespace SOLNOTEC.SDK.Extension
 
         public override void initializeUI()
         {
-            onConsole?.Invoke(Id + XUI.identifier + name() + XUI.identifier + "initializeUI.fl1 " + FunctionLabel1 + "; fl2 " + FunctionLabel2);
+            onConsole?.Invoke(Id + XUI.identifier + Name + XUI.identifier + "initializeUI.fl1 " + FunctionLabel1 + "; fl2 " + FunctionLabel2);
 
             setProperty(prFunction1, !string.IsNullOrEmpty(FunctionLabel1));
             setProperty(prFunction2, !string.IsNullOrEmpty(FunctionLabel2));

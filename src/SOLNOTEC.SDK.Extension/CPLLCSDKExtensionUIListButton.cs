@@ -133,7 +133,7 @@ namespace SOLNOTEC.SDK.Extension
 
         public override void Dispose()
         {
-            onConsole?.Invoke(Id + " <" + propertiesId() + "> Disposed");
+            onConsole?.Invoke(Id + " <" + Name + "> Disposed");
         }
 
         /// <summary>
@@ -142,7 +142,7 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         public override void establishProperties()
         {
-            onConsole?.Invoke(Id + " <" + propertiesId() + "> Establish Properties, source=" + Source);
+            onConsole?.Invoke(Id + " <" + Name + "> Establish Properties, source=" + Source);
             base.establishProperties();
             addProperty<string>(prLabel);
         }
@@ -152,7 +152,7 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         public override void establishActions()
         {
-            onConsole?.Invoke(string.Format("{0} <{1}> Establish Actions, hasAction={2}", Id, propertiesId(), hasAction));
+            onConsole?.Invoke(string.Format("{0} <{1}> Establish Actions, hasAction={2}", Id, Name, hasAction));
 
             removeAction(caCommand);
 
@@ -164,7 +164,7 @@ namespace SOLNOTEC.SDK.Extension
 
         protected virtual void handleSelect(List<string> args)
         {
-            onConsole?.Invoke(string.Format("{0} <{1}> Select, isActive={2}", Id, propertiesId(), isActive));
+            onConsole?.Invoke(string.Format("{0} <{1}> Select, isActive={2}", Id, Name, isActive));
 
             if (!isActive) return;
 
@@ -179,7 +179,7 @@ namespace SOLNOTEC.SDK.Extension
         /// <returns></returns>
         public override string createUI(int indent = 15)
         {
-            onConsole?.Invoke(string.Format("{0} <{1}> createUI, indent={2}", Id, propertiesId(), indent));
+            onConsole?.Invoke(string.Format("{0} <{1}> createUI, indent={2}", Id, Name, indent));
 
             bool isNavigation = !string.IsNullOrEmpty(Navigation);
 
@@ -205,7 +205,7 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         public override void initializeUI()
         {
-            onConsole?.Invoke(Id + " <" + propertiesId() + "> Initialize UI, Label=" + Label);
+            onConsole?.Invoke(Id + " <" + Name + "> Initialize UI, Label=" + Label);
             setProperty<string>(prLabel, Label);
         }
 
@@ -216,7 +216,7 @@ namespace SOLNOTEC.SDK.Extension
         /// <param name="label"></param>
         public void setLabel(string label)
         {
-            onConsole?.Invoke(Id + " <" + propertiesId() + "> setLabel, Label=" + label);
+            onConsole?.Invoke(Id + " <" + Name + "> setLabel, Label=" + label);
             Label = label;
             setProperty<string>(prLabel, Label);
         }

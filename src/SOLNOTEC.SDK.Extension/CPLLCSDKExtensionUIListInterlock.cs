@@ -49,14 +49,14 @@ namespace SOLNOTEC.SDK.Extension
 
         public void setMode(string mode)
         {
-            onConsole?.Invoke(Id + " <" + propertiesId() + "> Set Mode: " + mode);
+            onConsole?.Invoke(Id + " <" + Name + "> Set Mode: " + mode);
             CPLLCSDKExtensionUIButton item = find(mode);
             if (item != null) select(item);
         }
 
         public override void restore()
         {
-            onConsole?.Invoke(string.Format("{0} <{1}> Restore, Last={2}, isActive={3}", Id, propertiesId(), Last, isActive));
+            onConsole?.Invoke(string.Format("{0} <{1}> Restore, Last={2}, isActive={3}", Id, Name, Last, isActive));
 
             if (find(Last) != null) { pressAsNow(Last); lastPressed(Last); return; }
 
@@ -68,7 +68,7 @@ namespace SOLNOTEC.SDK.Extension
 
         public override void establishEvents()
         {
-            onConsole?.Invoke(Id + " <" + propertiesId() + "> Establish Events");
+            onConsole?.Invoke(Id + " <" + Name + "> Establish Events");
 
             foreach(CPLLCSDKExtensionUIButton item in Buttons)
             {
@@ -89,7 +89,7 @@ namespace SOLNOTEC.SDK.Extension
 
         protected override void raisePressed(int index)
         {
-            onConsole?.Invoke(string.Format("{0} <{1}> raisePressed, last={2}, index={3}", Id, propertiesId(), lastPressed(), index));
+            onConsole?.Invoke(string.Format("{0} <{1}> raisePressed, last={2}, index={3}", Id, Name, lastPressed(), index));
             if (lastPressed() != index && (find(lastPressed()) != null)) raiseEvent(caRelease(lastPressed()));
             raiseEvent(caPress(index));
             lastPressed(index);

@@ -80,7 +80,7 @@ namespace SOLNOTEC.SDK.Extension
 
         public override void Dispose()
         {
-            onConsole?.Invoke(Id + " <" + propertiesId() + "> Disposed");
+            onConsole?.Invoke(Id + " <" + Name + "> Disposed");
 
             foreach (CPLLCSDKExtensionUIButton item in Buttons)
             {
@@ -90,7 +90,7 @@ namespace SOLNOTEC.SDK.Extension
 
         public override void Link(bool isTesting = false)
         {
-            onConsole?.Invoke(string.Format("{0} <{1}> Link, isTesting={2}", Id, propertiesId(), isTesting));
+            onConsole?.Invoke(string.Format("{0} <{1}> Link, isTesting={2}", Id, Name, isTesting));
 
             base.Link(isTesting);
 
@@ -111,7 +111,7 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         public override void establishAttributes()
         {
-            onConsole?.Invoke(Id + " <" + propertiesId() + "> Establish Attributes");
+            onConsole?.Invoke(Id + " <" + Name + "> Establish Attributes");
 
             foreach (CPLLCSDKExtensionUIButton item in Buttons)
             {
@@ -128,7 +128,7 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         public override void retrieveAttributes()
         {
-            onConsole?.Invoke(Id + " <" + propertiesId() + "> Retrieve Attributes");
+            onConsole?.Invoke(Id + " <" + Name + "> Retrieve Attributes");
 
             foreach (CPLLCSDKExtensionUIButton item in Buttons)
             {
@@ -143,7 +143,7 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         public override void establishProperties()
         {
-            onConsole?.Invoke(Id + " <" + propertiesId() + "> Establish Properties");
+            onConsole?.Invoke(Id + " <" + Name + "> Establish Properties");
 
             foreach (CPLLCSDKExtensionUIButton item in Buttons)
             {
@@ -156,7 +156,7 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         public override void establishActions()
         {
-            onConsole?.Invoke(Id + " <" + propertiesId() + "> Establish Actions");
+            onConsole?.Invoke(Id + " <" + Name + "> Establish Actions");
 
             // Buttons
             foreach (CPLLCSDKExtensionUIButton item in Buttons)
@@ -167,7 +167,7 @@ namespace SOLNOTEC.SDK.Extension
 
         protected virtual void handlePress(int index)
         {
-            onConsole?.Invoke(string.Format("{0} <{1}> Press, index={2}", Id, propertiesId(), index));
+            onConsole?.Invoke(string.Format("{0} <{1}> Press, index={2}", Id, Name, index));
             onButtonPressed?.Invoke(index);
         }
 
@@ -178,7 +178,7 @@ namespace SOLNOTEC.SDK.Extension
         /// <returns></returns>
         public override string createUI(int indent = 15)
         {
-            onConsole?.Invoke(string.Format("{0} <{1}> createUI, indent={2}", Id, propertiesId(), indent));
+            onConsole?.Invoke(string.Format("{0} <{1}> createUI, indent={2}", Id, Name, indent));
 
             StringBuilder sb = new StringBuilder();
 
@@ -198,7 +198,7 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         public override void initializeUI()
         {
-            onConsole?.Invoke(Id + " <" + propertiesId() + "> Initialize UI");
+            onConsole?.Invoke(Id + " <" + Name + "> Initialize UI");
 
             foreach (CPLLCSDKExtensionUIButton item in Buttons.Where(x => x.isValid()))
             {

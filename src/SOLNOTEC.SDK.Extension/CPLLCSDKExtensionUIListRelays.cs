@@ -147,7 +147,7 @@ namespace SOLNOTEC.SDK.Extension
 
         public override void Dispose()
         {
-            onConsole?.Invoke(Id + " <" + propertiesId() + "> Disposed");
+            onConsole?.Invoke(Id + " <" + Name + "> Disposed");
 
             _status?.Dispose();
             _alerts?.Dispose();
@@ -155,7 +155,7 @@ namespace SOLNOTEC.SDK.Extension
 
         public override void Link(bool isTesting = false)
         {
-            onConsole?.Invoke(string.Format("{0} <{1}> Link, isTesting={2}", Id, propertiesId(), isTesting));
+            onConsole?.Invoke(string.Format("{0} <{1}> Link, isTesting={2}", Id, Name, isTesting));
 
             base.Link(isTesting);
 
@@ -218,7 +218,7 @@ namespace SOLNOTEC.SDK.Extension
         /// <param name="name">unadded name</param>
         public void setDefaultName(int index, string name)
         {
-            onConsole?.Invoke(string.Format("{0} <{1}> setDefaultName, index={2}, name={3}", Id, propertiesId(), index, name));
+            onConsole?.Invoke(string.Format("{0} <{1}> setDefaultName, index={2}, name={3}", Id, Name, index, name));
 
             if ((index < 0) || (index >= totalNumber())) return;
 
@@ -232,7 +232,7 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         public void clearDefaultNames()
         {
-            onConsole?.Invoke(Id + " <" + propertiesId() + "> clearDefaultNames");
+            onConsole?.Invoke(Id + " <" + Name + "> clearDefaultNames");
 
             _default.Clear();
         }
@@ -252,7 +252,7 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         public override void establishAttributes()
         {
-            onConsole?.Invoke(string.Format("{0} <{1}> Establish Attributes, numberOfButtons={2}", Id, propertiesId(), totalNumber()));
+            onConsole?.Invoke(string.Format("{0} <{1}> Establish Attributes, numberOfButtons={2}", Id, Name, totalNumber()));
 
             // All defined buttons
 
@@ -267,7 +267,7 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         public override void retrieveAttributes()
         {
-            onConsole?.Invoke(Id + " <" + propertiesId() + "> Retrieve Attributes");
+            onConsole?.Invoke(Id + " <" + Name + "> Retrieve Attributes");
 
             _names.Clear();
             _added.Clear();
@@ -313,7 +313,7 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         public override void establishProperties()
         {
-            onConsole?.Invoke(Id + " <" + propertiesId() + "> Establish Properties");
+            onConsole?.Invoke(Id + " <" + Name + "> Establish Properties");
 
             _status.establishProperties();
 
@@ -325,7 +325,7 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         public override void establishActions()
         {
-            onConsole?.Invoke(string.Format("{0} <{1}> Establish Actions, count={2}", Id, propertiesId(), Count));
+            onConsole?.Invoke(string.Format("{0} <{1}> Establish Actions, count={2}", Id, Name, Count));
 
             _status.establishActions();
             _alerts.establishActions();
@@ -344,7 +344,7 @@ namespace SOLNOTEC.SDK.Extension
 
         private void handleSelect(int index)
         {
-            onConsole?.Invoke(string.Format("{0} <{1}> handleSelect, index={2}, isActive={3}", Id, propertiesId(), index, isActive));
+            onConsole?.Invoke(string.Format("{0} <{1}> handleSelect, index={2}, isActive={3}", Id, Name, index, isActive));
 
             if (!isActive || (index < 0) || index >= _added.Count) return;
 
@@ -355,7 +355,7 @@ namespace SOLNOTEC.SDK.Extension
 
         private void handleAlert(int index)
         {
-            onConsole?.Invoke(string.Format("{0} <{1}> handleAlert, index={2}, selection={3}", Id, propertiesId(), index, _selection));
+            onConsole?.Invoke(string.Format("{0} <{1}> handleAlert, index={2}, selection={3}", Id, Name, index, _selection));
 
             if (!isNamed(_selection)) return;
 
@@ -368,7 +368,7 @@ namespace SOLNOTEC.SDK.Extension
 
         private void command_raise(string cmd, string name)
         {
-            onConsole?.Invoke(Id + " <" + propertiesId() + "> command_raise, command=" + cmd + ", name=" + name);
+            onConsole?.Invoke(Id + " <" + Name + "> command_raise, command=" + cmd + ", name=" + name);
 
             int index = find(name);
 
@@ -377,7 +377,7 @@ namespace SOLNOTEC.SDK.Extension
 
         public void command(int index, string cmd)
         {
-            onConsole?.Invoke(string.Format("{0} <{1}> Command, index={2}, cmd={3}, isActive={4}", Id, propertiesId(), index, cmd, isActive));
+            onConsole?.Invoke(string.Format("{0} <{1}> Command, index={2}, cmd={3}, isActive={4}", Id, Name, index, cmd, isActive));
 
             if (!isActive || !isNamed(index)) return;
 
@@ -388,7 +388,7 @@ namespace SOLNOTEC.SDK.Extension
 
         public override void establishEvents()
         {
-            onConsole?.Invoke(string.Format("{0} <{1}> Establish Events, count={2}", Id, propertiesId(), Count));
+            onConsole?.Invoke(string.Format("{0} <{1}> Establish Events, count={2}", Id, Name, Count));
 
             for (int index = 0; index < totalNumber(); index++)
             {
@@ -410,7 +410,7 @@ namespace SOLNOTEC.SDK.Extension
         /// <returns></returns>
         public override string createUI(int indent = 12)
         {
-            onConsole?.Invoke(string.Format("{0} <{1}> createUI, indent={2}, count={3}", Id, propertiesId(), indent, Count));
+            onConsole?.Invoke(string.Format("{0} <{1}> createUI, indent={2}, count={3}", Id, Name, indent, Count));
 
             return _status.createUI(indent);
         }
@@ -422,7 +422,7 @@ namespace SOLNOTEC.SDK.Extension
         /// <returns></returns>
         public string createAlerts(int indent = 6)
         {
-            onConsole?.Invoke(string.Format("{0} <{1}> createAlerts, indent={2}", Id, propertiesId(), indent));
+            onConsole?.Invoke(string.Format("{0} <{1}> createAlerts, indent={2}", Id, Name, indent));
 
             if (Count == 0) return string.Empty;
 
@@ -437,7 +437,7 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         public override void initializeUI()
         {
-            onConsole?.Invoke(Id + " <" + propertiesId() + "> Initialize UI");
+            onConsole?.Invoke(Id + " <" + Name + "> Initialize UI");
 
             _status.initializeUI();
             _alerts.initializeUI();
@@ -453,7 +453,7 @@ namespace SOLNOTEC.SDK.Extension
         /// <param name="available">available or not</param>
         public void setState(int index, bool on, bool available = true)
         {
-            onConsole?.Invoke(string.Format("{0} <{1}> setState, index={2}, on={3}, available={4}", Id, propertiesId(), index, on, available));
+            onConsole?.Invoke(string.Format("{0} <{1}> setState, index={2}, on={3}, available={4}", Id, Name, index, on, available));
 
             if ((index < 0) || (index >= totalNumber())) return;
 

@@ -104,7 +104,7 @@ namespace SOLNOTEC.SDK.Extension
 
         public override void Dispose()
         {
-            onConsole?.Invoke(Id + " <" + propertiesId() + "> Disposed");
+            onConsole?.Invoke(Id + " <" + Name + "> Disposed");
 
             foreach (CPLLCSDKExtensionUIStatusButton item in Buttons)
             {
@@ -114,7 +114,7 @@ namespace SOLNOTEC.SDK.Extension
 
         public override void Link(bool isTesting = false)
         {
-            onConsole?.Invoke(string.Format("{0} <{1}> Link, isTesting={2}", Id, propertiesId(), isTesting));
+            onConsole?.Invoke(string.Format("{0} <{1}> Link, isTesting={2}", Id, Name, isTesting));
 
             base.Link(isTesting);
 
@@ -134,7 +134,7 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         public override void establishProperties()
         {
-            onConsole?.Invoke(string.Format("{0} <{1}> Establish Properties, count={2}", Id, propertiesId(), totalNumber()));
+            onConsole?.Invoke(string.Format("{0} <{1}> Establish Properties, count={2}", Id, Name, totalNumber()));
 
             foreach (CPLLCSDKExtensionUIStatusButton item in Buttons)
             {
@@ -148,7 +148,7 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         public override void establishActions()
         {
-            onConsole?.Invoke(string.Format("{0} <{1}> Establish Actions, hasAction={2}", Id, propertiesId(), hasAction()));
+            onConsole?.Invoke(string.Format("{0} <{1}> Establish Actions, hasAction={2}", Id, Name, hasAction()));
 
             if (!hasAction()) return;
 
@@ -160,14 +160,14 @@ namespace SOLNOTEC.SDK.Extension
 
         protected virtual void handlePress(int index)
         {
-            onConsole?.Invoke(string.Format("{0} <{1}> Press, index={2}", Id, propertiesId(), index));
+            onConsole?.Invoke(string.Format("{0} <{1}> Press, index={2}", Id, Name, index));
             onButtonPressed?.Invoke(index);
         }
 
 
         public override void establishEvents()
         {
-            onConsole?.Invoke(string.Format("{0} <{1}> Establish Events, hasEvent={2}", Id, propertiesId(), hasEvents()));
+            onConsole?.Invoke(string.Format("{0} <{1}> Establish Events, hasEvent={2}", Id, Name, hasEvents()));
 
             if (!hasEvents()) return;
 
@@ -184,7 +184,7 @@ namespace SOLNOTEC.SDK.Extension
         /// <returns></returns>
         public override string createUI(int indent = 12)
         {
-            onConsole?.Invoke(string.Format("{0} <{1}> createUI, indent={2}, count={3}", Id, propertiesId(), indent, Count));
+            onConsole?.Invoke(string.Format("{0} <{1}> createUI, indent={2}, count={3}", Id, Name, indent, Count));
 
             if (Count < 2) return (Count == 1) ? Buttons[0].createUI(indent) : string.Empty;
 
@@ -202,7 +202,7 @@ namespace SOLNOTEC.SDK.Extension
         /// <param name="count"></param>
         public void setCount(int count)
         {
-            onConsole?.Invoke(string.Format("{0} <{1}> setCount, Count={2}, Maximum={3}", Id, propertiesId(), count, Maximum));
+            onConsole?.Invoke(string.Format("{0} <{1}> setCount, Count={2}, Maximum={3}", Id, Name, count, Maximum));
 
             assignCount(Math.Max(0, Math.Min(count, Maximum)));
         }
@@ -217,7 +217,7 @@ namespace SOLNOTEC.SDK.Extension
         /// <param name="icon">Optional for Status Icon</param>
         public void setItem(int index, string label, string status, string button, string icon = "")
         {
-            onConsole?.Invoke(string.Format("{0} <{1}> setStatus, index={2}, label={3}, status={4}, button={5}", Id, propertiesId(), index, label, status, button));
+            onConsole?.Invoke(string.Format("{0} <{1}> setStatus, index={2}, label={3}, status={4}, button={5}", Id, Name, index, label, status, button));
 
             if ((index < 0) || (index >= Maximum)) return;
 
@@ -234,7 +234,7 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         public override void initializeUI()
         {
-            onConsole?.Invoke(Id + " <" + propertiesId() + "> Initialize UI");
+            onConsole?.Invoke(Id + " <" + Name + "> Initialize UI");
 
             foreach (CPLLCSDKExtensionUIStatusButton item in Buttons)
             {

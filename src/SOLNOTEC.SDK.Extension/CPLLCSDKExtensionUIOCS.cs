@@ -128,9 +128,9 @@ namespace SOLNOTEC.SDK.Extension
             Close = close;
             Stop = stop;
             assignValue(Device.isOn);
-            popen(new CPLLCSDKExtensionUIButton(Owner, getDeviceName(), id, Open));
-            pstop(new CPLLCSDKExtensionUIButton(Owner, getDeviceName(), (id + 1), Stop));
-            pclose(new CPLLCSDKExtensionUIButton(Owner, getDeviceName(), (id + 2), Close));
+            popen(new CPLLCSDKExtensionUIButton(Owner, Name, id, Open));
+            pstop(new CPLLCSDKExtensionUIButton(Owner, Name, (id + 1), Stop));
+            pclose(new CPLLCSDKExtensionUIButton(Owner, Name, (id + 2), Close));
         }
 
         private string attributeIO()
@@ -257,7 +257,7 @@ namespace SOLNOTEC.SDK.Extension
 
         public override void Dispose()
         {
-            onConsole?.Invoke($"{Id}:{getDeviceName()}:Dispose");
+            onConsole?.Invoke($"{Id}:{Name}:Dispose");
             timerStopped?.Dispose();
             popen()?.Dispose();
             pstop()?.Dispose();
@@ -269,7 +269,7 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         public override void Link(bool isTesting = false)
         {
-            onConsole?.Invoke($"{Id}:{getDeviceName()}:Link(isTesting={isTesting})");
+            onConsole?.Invoke($"{Id}:{Name}:Link(isTesting={isTesting})");
             base.Link(isTesting);
             popen().onConsole = relayConsole;
             popen().onException = onException;
@@ -289,19 +289,19 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         public override void establishAttributes()
         {
-            onConsole?.Invoke($"{Id}:{getDeviceName()}:establishAttributes:promptFields={Settings.promptFields}");
+            onConsole?.Invoke($"{Id}:{Name}:establishAttributes:promptFields={Settings.promptFields}");
             addSaved<string>(attributeIO(), "false");
             if (Settings.promptStop && !Settings.forceStop) Owner.nd.addBoolean(attributeStop(), "Show Stop Button", "UISTOP", Settings.defStop, true, false);
             if (!Settings.promptFields) return;
             if (!isList) Owner.nd.addString(attributeTitle(), "UI Text for Cover", "UITEXT", CPLLCIO.checkTranslation(Settings.uiTitle), true, false);
-            Owner.nd.addString(attributeIcon("Close"), string.Format("{0} - {1} Icon", getDeviceName(), Close.uiText), string.Format("EIPJOIN:1=Icon:{0}", Close.uiText), Close.icon, true, false);
-            Owner.nd.addString(attributeText("Close"), string.Format("{0} - {1} Text", getDeviceName(), Close.uiText), string.Format("EIPJOIN:1={0}:SERIAL", Close.uiText), Close.uiText, true, false);
-            Owner.nd.addString(attributeFB("Close"), string.Format("{0} - {1} Feedback", getDeviceName(), Close.uiText), string.Format("EIPJOIN:1=ClosedText:{0}", Close.uiText), Close.uiFeedback, true, false);
-            Owner.nd.addString(attributeMoving("Close"), string.Format("{0} - {1} Moving {2}", getDeviceName(), Close.uiText, Open.uiText), string.Format("EIPJOIN:1=Moving:{0}", Open.uiText), Close.uiMoving, true, false);
-            Owner.nd.addString(attributeIcon("Open"), string.Format("{0} - {1} Icon", getDeviceName(), Open.uiText), string.Format("EIPJOIN:1=Icon:{0}", Open.uiText), Open.icon, true, false);
-            Owner.nd.addString(attributeText("Open"), string.Format("{0} - {1} Text", getDeviceName(), Open.uiText), string.Format("EIPJOIN:1={0}:SERIAL", Open.uiText), Open.uiText, true, false);
-            Owner.nd.addString(attributeFB("Open"), string.Format("{0} - {1} Feedback", getDeviceName(), Open.uiText), string.Format("EIPJOIN:1=OpenText:{0}", Open.uiText), Open.uiFeedback, true, false);
-            Owner.nd.addString(attributeMoving("Open"), string.Format("{0} - {1} Moving {2}", getDeviceName(), Open.uiText, Close.uiText), string.Format("EIPJOIN:1=Moving:{0}", Close.uiText), Open.uiMoving, true, false);
+            Owner.nd.addString(attributeIcon("Close"), string.Format("{0} - {1} Icon", Name, Close.uiText), string.Format("EIPJOIN:1=Icon:{0}", Close.uiText), Close.icon, true, false);
+            Owner.nd.addString(attributeText("Close"), string.Format("{0} - {1} Text", Name, Close.uiText), string.Format("EIPJOIN:1={0}:SERIAL", Close.uiText), Close.uiText, true, false);
+            Owner.nd.addString(attributeFB("Close"), string.Format("{0} - {1} Feedback", Name, Close.uiText), string.Format("EIPJOIN:1=ClosedText:{0}", Close.uiText), Close.uiFeedback, true, false);
+            Owner.nd.addString(attributeMoving("Close"), string.Format("{0} - {1} Moving {2}", Name, Close.uiText, Open.uiText), string.Format("EIPJOIN:1=Moving:{0}", Open.uiText), Close.uiMoving, true, false);
+            Owner.nd.addString(attributeIcon("Open"), string.Format("{0} - {1} Icon", Name, Open.uiText), string.Format("EIPJOIN:1=Icon:{0}", Open.uiText), Open.icon, true, false);
+            Owner.nd.addString(attributeText("Open"), string.Format("{0} - {1} Text", Name, Open.uiText), string.Format("EIPJOIN:1={0}:SERIAL", Open.uiText), Open.uiText, true, false);
+            Owner.nd.addString(attributeFB("Open"), string.Format("{0} - {1} Feedback", Name, Open.uiText), string.Format("EIPJOIN:1=OpenText:{0}", Open.uiText), Open.uiFeedback, true, false);
+            Owner.nd.addString(attributeMoving("Open"), string.Format("{0} - {1} Moving {2}", Name, Open.uiText, Close.uiText), string.Format("EIPJOIN:1=Moving:{0}", Close.uiText), Open.uiMoving, true, false);
         }
         
         /// <summary>
@@ -311,7 +311,7 @@ namespace SOLNOTEC.SDK.Extension
         {
             assignValue(getSaved<string>(attributeIO(), "false") == "true");
             Stop.active = (Settings.forceStop ? true : Owner.nd.getBool(attributeStop()));
-            onConsole?.Invoke($"{Id}:{getDeviceName()}:retrieveAttributes(Value={Value},Stop.active={Stop.active},forceStop={Settings.forceStop},promptFields={Settings.promptFields})");
+            onConsole?.Invoke($"{Id}:{Name}:retrieveAttributes(Value={Value},Stop.active={Stop.active},forceStop={Settings.forceStop},promptFields={Settings.promptFields})");
             if (Settings.forceStop)
             {
                 var stopDevice = Device as SOLNOTECBaseDeviceOpenCloseStop;
@@ -336,7 +336,7 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         public override void establishProperties()
         {
-            onConsole?.Invoke($"{Id}:{getDeviceName()}:establishProperties");
+            onConsole?.Invoke($"{Id}:{Name}:establishProperties");
             pclose().establishProperties();
             pstop().establishProperties();
             popen().establishProperties();
@@ -347,7 +347,7 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         public override void establishActions()
         {
-            onConsole?.Invoke($"{Id}:{getDeviceName()}:establishActions(hasActions={Settings.hasActions})");
+            onConsole?.Invoke($"{Id}:{Name}:establishActions(hasActions={Settings.hasActions})");
             pclose().usePress = false;
             pclose().hasSequence = Settings.hasActions;
             pclose().establishActions();
@@ -366,7 +366,7 @@ namespace SOLNOTEC.SDK.Extension
                     CPLLCSDKExtensionUIBase.friendlyName(Settings.coverType, "Toggle"), pressToggle);
             addUIAction(CPLLCSDKUIX.Action_Toggle, () =>
             {
-                onConsole?.Invoke($"{Id}:{getDeviceName()}:Click(hasClick={Settings.hasClick},eatClick={Settings.eatClick},isMoving={isMoving})");
+                onConsole?.Invoke($"{Id}:{Name}:Click(hasClick={Settings.hasClick},eatClick={Settings.eatClick},isMoving={isMoving})");
                 if (!Settings.hasClick || Settings.eatClick || Settings.hasPin) return;
                 if (isMoving) { pstop().triggerEvent(); handleStop(); return; }
                 toggle();
@@ -379,7 +379,7 @@ namespace SOLNOTEC.SDK.Extension
         /// <param name="closed">The UI Position to go to, closed being true</param>
         protected virtual void handlePress(bool closed)
         {
-            onConsole?.Invoke($"{Id}:{getDeviceName()}:handlePress({closed})");
+            onConsole?.Invoke($"{Id}:{Name}:handlePress({closed})");
             if (!isActive) return;
             onButtonPressed?.Invoke();
             setStopped(false);
@@ -391,7 +391,7 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         protected virtual void handleStop()
         {
-            onConsole?.Invoke($"{Id}:{getDeviceName()}:handleStop()");
+            onConsole?.Invoke($"{Id}:{Name}:handleStop()");
             if (!isActive) return;
             bool resolving = (isMoving ? mFeedbackClosed : Value);
             timerStopped?.Dispose();
@@ -410,7 +410,7 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         public void toggle()
         {
-            onConsole?.Invoke($"{Id}:{getDeviceName()}:toggle(Value={Value},isMoving={isMoving})");
+            onConsole?.Invoke($"{Id}:{Name}:toggle(Value={Value},isMoving={isMoving})");
             if (!isActive || isMoving) return;
             setStopped(false);
             onButtonPressed?.Invoke();
@@ -422,7 +422,7 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         public void command(bool closed)
         {
-            onConsole?.Invoke($"{Id}:{getDeviceName()}:command({closed})");
+            onConsole?.Invoke($"{Id}:{Name}:command({closed})");
             timerStopped?.Dispose();
             setStopped(false);
             setPosition(closed, false, false);
@@ -434,7 +434,7 @@ namespace SOLNOTEC.SDK.Extension
         /// <param name="closed">The UI Position to show, closed being true</param>
         public void setFeedback(bool closed)
         {
-            onConsole?.Invoke($"{Id}:{getDeviceName()}:setFeedback({closed})");
+            onConsole?.Invoke($"{Id}:{Name}:setFeedback({closed})");
             timerStopped?.Dispose();
             setPosition(closed, true, false);
         }
@@ -445,7 +445,7 @@ namespace SOLNOTEC.SDK.Extension
         /// <param name="closed">The UI Position to show, closed being true</param>
         public void setValue(bool closed)
         {
-            onConsole?.Invoke($"{Id}:{getDeviceName()}:setValue({closed},isMoving={isMoving},wasStopped={wasStopped},saved={mSaved})");
+            onConsole?.Invoke($"{Id}:{Name}:setValue({closed},isMoving={isMoving},wasStopped={wasStopped},saved={mSaved})");
             mPosition = closed;
             if (isMoving) return;
             if (wasStopped && closed == mSaved.GetValueOrDefault() && mSaved.HasValue) return;
@@ -459,7 +459,7 @@ namespace SOLNOTEC.SDK.Extension
         {
             try
             {
-                onConsole?.Invoke($"{Id}:{getDeviceName()}:setPosition(b={b},isMoving={isMoving},eval={eval},useOnlyFeedback={Settings.useOnlyFeedback},stop={stop})");
+                onConsole?.Invoke($"{Id}:{Name}:setPosition(b={b},isMoving={isMoving},eval={eval},useOnlyFeedback={Settings.useOnlyFeedback},stop={stop})");
                 if (!isActive) return;
                 if (isMoving && !eval) return;
                 timerStopped?.Dispose();
@@ -491,20 +491,20 @@ namespace SOLNOTEC.SDK.Extension
             }
             catch (Exception e)
             {
-                onException?.Invoke($"{Id}:{getDeviceName()}:setPosition()", e);
+                onException?.Invoke($"{Id}:{Name}:setPosition()", e);
             }
         }
         
         private void storeValue(bool b)
         {
-            onConsole?.Invoke($"{Id}:{getDeviceName()}:storeValue({b})");
+            onConsole?.Invoke($"{Id}:{Name}:storeValue({b})");
             assignValue(b);
             this.storeSaved<string>(attributeIO(), Value ? "true" : "false");
         }
         
         private void startTransition(bool b)
         {
-            onConsole?.Invoke($"{Id}:{getDeviceName()}:startTransition({b})");
+            onConsole?.Invoke($"{Id}:{Name}:startTransition({b})");
             var device = Device as SOLNOTECBaseDeviceOpenCloseStop;
             if (device == null) return;
             long timeout = b ? device.transitionClose : device.transitionOpen;
@@ -517,7 +517,7 @@ namespace SOLNOTEC.SDK.Extension
         
         private void transitionElapsed()
         {
-            onConsole?.Invoke($"{Id}:{getDeviceName()}:transitionElapsed(useOnlyFeedback={Settings.useOnlyFeedback},isWaiting={isWaiting})");
+            onConsole?.Invoke($"{Id}:{Name}:transitionElapsed(useOnlyFeedback={Settings.useOnlyFeedback},isWaiting={isWaiting})");
             timerStopped?.Dispose();
             setMoving(false);
             using (Owner.Base.PropertyChangeTracker.StartBatchedUpdate(false))
@@ -538,7 +538,7 @@ namespace SOLNOTEC.SDK.Extension
         {
             try
             {
-                onConsole?.Invoke($"{Id}:{getDeviceName()}:establishEvents");
+                onConsole?.Invoke($"{Id}:{Name}:establishEvents");
                 pclose().usePressed = false;
                 pclose().triggerOnPress = false;
                 pclose().establishEvents();
@@ -557,7 +557,7 @@ namespace SOLNOTEC.SDK.Extension
             }
             catch (Exception e)
             {
-                onException?.Invoke($"{Id}:{getDeviceName()}:establishEvents", e);
+                onException?.Invoke($"{Id}:{Name}:establishEvents", e);
             }
         }
 
@@ -573,7 +573,7 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         private void onOpeningPressed()
         {
-            onConsole?.Invoke($"{Id}:{getDeviceName()}:onOpeningPressed()");
+            onConsole?.Invoke($"{Id}:{Name}:onOpeningPressed()");
             if (setEventKey(1)) raiseEvent(eventOpening());
         }
 
@@ -582,7 +582,7 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         private void onOpenPressed()
         {
-            onConsole?.Invoke($"{Id}:{getDeviceName()}:onOpenPressed()");
+            onConsole?.Invoke($"{Id}:{Name}:onOpenPressed()");
             if (setEventKey(2)) popen().triggerEvent();
         }
 
@@ -591,7 +591,7 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         private void onClosingPressed()
         {
-            onConsole?.Invoke($"{Id}:{getDeviceName()}:onClosingPressed()");
+            onConsole?.Invoke($"{Id}:{Name}:onClosingPressed()");
             if (setEventKey(3)) raiseEvent(eventClosing());
         }
 
@@ -600,7 +600,7 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         private void onClosedPressed()
         {
-            onConsole?.Invoke($"{Id}:{getDeviceName()}:onClosedPressed()");
+            onConsole?.Invoke($"{Id}:{Name}:onClosedPressed()");
             if (setEventKey(4)) pclose().triggerEvent();
         }
         
@@ -609,7 +609,7 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         public override string createUI(int indent = 15)
         {
-            onConsole?.Invoke($"{Id}:{getDeviceName()}:createUI(indent={indent})");
+            onConsole?.Invoke($"{Id}:{Name}:createUI(indent={indent})");
             return (CPLLCSDKUIX.uiButtonGroupBegin(indent) +
                     popen().createUI(indent + 3) +
                     pstop().createUI(indent + 3) +
@@ -622,7 +622,7 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         public override void initializeUI()
         {
-            onConsole?.Invoke($"{Id}:{getDeviceName()}:initializeUI");
+            onConsole?.Invoke($"{Id}:{Name}:initializeUI");
             pclose().initializeUI();
             pstop().initializeUI();
             popen().initializeUI();
@@ -635,7 +635,7 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         public override void updateUI(bool visible = true, bool enabled = true)
         {
-            onConsole?.Invoke($"{Id}:{getDeviceName()}:updateUI(Value={Value},isMoving={isMoving},Stop.active={Stop.active})");
+            onConsole?.Invoke($"{Id}:{Name}:updateUI(Value={Value},isMoving={isMoving},Stop.active={Stop.active})");
             pclose().updateUI(Close.active, ((!Value || wasStopped) && !isMoving));
             pstop().updateUI(Stop.active, isMoving);
             popen().updateUI(Open.active, ((Value || wasStopped) && !isMoving));

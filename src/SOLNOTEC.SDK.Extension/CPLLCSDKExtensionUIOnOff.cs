@@ -44,23 +44,23 @@ namespace SOLNOTEC.SDK.Extension
             Prefix = "trigger";
             this.On = on;
             this.Off = off;
-            bOn = new CPLLCSDKExtensionUIButton(Owner, getDeviceName(), id, this.On);
-            bOff = new CPLLCSDKExtensionUIButton(Owner, getDeviceName(), (id + 1), this.Off);
+            bOn = new CPLLCSDKExtensionUIButton(Owner, Name, id, this.On);
+            bOff = new CPLLCSDKExtensionUIButton(Owner, Name, (id + 1), this.Off);
         }
         
         public string ioSave
         {
-            get => $"trigger{CPLLCSDKUIX.uiRemoveSpaces(getDeviceName())}IO";
+            get => $"trigger{CPLLCSDKUIX.uiRemoveSpaces(Name)}IO";
         }
         
         private string actionName()
         {
-            return $"trigger{CPLLCSDKUIX.uiRemoveSpaces(getDeviceName())}IO";
+            return $"trigger{CPLLCSDKUIX.uiRemoveSpaces(Name)}IO";
         }
 
         public override void Dispose()
         {
-            onConsole?.Invoke($"{Id}:{getDeviceName()}:Dispose");
+            onConsole?.Invoke($"{Id}:{Name}:Dispose");
             bOn?.Dispose();
             bOff?.Dispose();
         }
@@ -70,7 +70,7 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         public override void Link(bool isTesting = false)
         {
-            onConsole?.Invoke($"{Id}:{getDeviceName()}:Link(isTesting={isTesting})");
+            onConsole?.Invoke($"{Id}:{Name}:Link(isTesting={isTesting})");
             base.Link(isTesting);
             bOn.onConsole = relayConsole;
             bOn.onException = onException;
@@ -86,7 +86,7 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         public override void establishAttributes()
         {
-            onConsole?.Invoke($"{Id}:{getDeviceName()}:establishAttributes");
+            onConsole?.Invoke($"{Id}:{Name}:establishAttributes");
             establishAttributes("false");
         }
         
@@ -95,7 +95,7 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         public void establishAttributes(string value)
         {
-            onConsole?.Invoke($"{Id}:{getDeviceName()}:establishAttributes:Value={value}");
+            onConsole?.Invoke($"{Id}:{Name}:establishAttributes:Value={value}");
             this.addSaved<string>(ioSave, value);
         }
         
@@ -105,7 +105,7 @@ namespace SOLNOTEC.SDK.Extension
         public override void retrieveAttributes()
         {
             assignValue(getSaved<string>(ioSave, "false") == "true");
-            onConsole?.Invoke($"{Id}:{getDeviceName()}:retrieveAttributes(Value={Value})");
+            onConsole?.Invoke($"{Id}:{Name}:retrieveAttributes(Value={Value})");
         }
 
         /// <summary>
@@ -113,7 +113,7 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         public override void establishProperties()
         {
-            onConsole?.Invoke($"{Id}:{getDeviceName()}:establishProperties");
+            onConsole?.Invoke($"{Id}:{Name}:establishProperties");
             bOn.establishProperties();
             bOff.establishProperties();
         }
@@ -123,7 +123,7 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         public override void establishActions()
         {
-            onConsole?.Invoke($"{Id}:{getDeviceName()}:establishActions");
+            onConsole?.Invoke($"{Id}:{Name}:establishActions");
             bOn.usePress = false;
             bOn.triggerOnPress = false;
             bOn.establishActions();
@@ -133,7 +133,7 @@ namespace SOLNOTEC.SDK.Extension
             bOff.establishActions();
 
             addSequenceAction(actionName(),
-                CPLLCSDKExtensionUIBase.friendlyName(getDeviceName(), "Toggle"), pressToggle);
+                CPLLCSDKExtensionUIBase.friendlyName(Name, "Toggle"), pressToggle);
         }
 
         /// <summary>
@@ -143,7 +143,7 @@ namespace SOLNOTEC.SDK.Extension
         {
             try
             {
-                onConsole?.Invoke($"{Id}:{getDeviceName()}:handleState({state})");
+                onConsole?.Invoke($"{Id}:{Name}:handleState({state})");
                 if (!isActive) return;
                 using (Owner.Base.PropertyChangeTracker.StartBatchedUpdate(false))
                 {
@@ -156,7 +156,7 @@ namespace SOLNOTEC.SDK.Extension
             }
             catch (Exception e)
             {
-                onException?.Invoke($"{Id}:{getDeviceName()}:handleState()", e);
+                onException?.Invoke($"{Id}:{Name}:handleState()", e);
             }
         }
         
@@ -166,7 +166,7 @@ namespace SOLNOTEC.SDK.Extension
         /// <param name="state">The UI State to show, on being true</param>
         public void setValue(bool state)
         {
-            onConsole?.Invoke($"{Id}:{getDeviceName()}:setValue({state})");
+            onConsole?.Invoke($"{Id}:{Name}:setValue({state})");
             storeValue(state);
             updateUI(true, true);
         }
@@ -176,7 +176,7 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         private void storeValue(bool b)
         {
-            onConsole?.Invoke($"{Id}:{getDeviceName()}:storeValue({b})");
+            onConsole?.Invoke($"{Id}:{Name}:storeValue({b})");
             assignValue(b);
             this.storeSaved<string>(ioSave, Value ? "true" : "false");
         }
@@ -186,7 +186,7 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         public override void establishEvents()
         {
-            onConsole?.Invoke($"{Id}:{getDeviceName()}:establishEvents");
+            onConsole?.Invoke($"{Id}:{Name}:establishEvents");
             bOn.establishEvents();
             bOff.establishEvents();
         }
@@ -196,7 +196,7 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         public override string createUI(int indent = 15)
         {
-            onConsole?.Invoke($"{Id}:{getDeviceName()}:createUI(indent={indent})");
+            onConsole?.Invoke($"{Id}:{Name}:createUI(indent={indent})");
             return (CPLLCSDKUIX.uiButtonGroupBegin(indent) +
                     bOn.createUI(indent + 3) +
                     bOff.createUI(indent + 3) +
@@ -208,7 +208,7 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         public override void initializeUI()
         {
-            onConsole?.Invoke($"{Id}:{getDeviceName()}:initializeUI(Value={Value})");
+            onConsole?.Invoke($"{Id}:{Name}:initializeUI(Value={Value})");
             bOn.setButton(On.text, Value ? "On" : "Off");
             bOff.setButton(Off.text, Value ? "Off" : "On");
         }
@@ -218,7 +218,7 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         public override void updateUI(bool visible = true, bool enabled = true)
         {
-            onConsole?.Invoke($"{Id}:{getDeviceName()}:updateUI(Value={Value})");
+            onConsole?.Invoke($"{Id}:{Name}:updateUI(Value={Value})");
             bOn.updateUI(On.text, Value ? "On" : "Off", visible, !Value);
             bOff.updateUI(Off.text, Value ? "Off" : "On", visible, Value);
         }

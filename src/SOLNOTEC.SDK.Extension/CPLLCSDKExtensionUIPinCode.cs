@@ -189,7 +189,7 @@ namespace SOLNOTEC.SDK.Extension
         // Called when unloading the extension.
         public override void Dispose()
         {
-            this.onConsole?.Invoke(this.Id + this.uiDevice() + " is being disposed.");
+            this.onConsole?.Invoke(this.Id + this.Name + " is being disposed.");
 
             this._TimerPC()?.Dispose();
 
@@ -205,7 +205,7 @@ namespace SOLNOTEC.SDK.Extension
         // Called from extension constructor.  Provides access to initalized device class and child extensions.
         public override void Link(bool isTesting = false)
         {
-            this.onConsole?.Invoke($"UI {this.Id} {this.uiDevice()} UI Link({isTesting}).");
+            this.onConsole?.Invoke($"UI {this.Id} {this.Name} UI Link({isTesting}).");
 
             base.Link(isTesting);
 
@@ -230,7 +230,7 @@ namespace SOLNOTEC.SDK.Extension
         // Called from extension constructor.  Establishes available attributes.  Should only have one per attribute connect to the panel.  Do not store.  Reuse the function for retrieving the value by reference.  Attribute setter / getter; use extension's "Prefix" to define group as a property or function.
         public override void establishAttributes()
         {
-            this.onConsole?.Invoke($"UI {this.Id} {this.uiDevice()} UI establishAttributes hasUi({this.Settings.hasUi}) promptPin({this.Settings.promptPin}).");
+            this.onConsole?.Invoke($"UI {this.Id} {this.Name} UI establishAttributes hasUi({this.Settings.hasUi}) promptPin({this.Settings.promptPin}).");
 
             // Authenticated attributes; use this.getSaved<variable_type>() for persistance
 
@@ -250,7 +250,7 @@ namespace SOLNOTEC.SDK.Extension
         public override void retrieveAttributes()
         {
 
-            this.onConsole?.Invoke($"UI {this.Id} {this.uiDevice()} UI retrieveAttributes hasUi({this.Settings.hasUi}) promptPin({this.Settings.promptPin}).");
+            this.onConsole?.Invoke($"UI {this.Id} {this.Name} UI retrieveAttributes hasUi({this.Settings.hasUi}) promptPin({this.Settings.promptPin}).");
 
             // Authenticated attributes; use this.getSaved<variable_type>() for persistance
 
@@ -288,7 +288,7 @@ namespace SOLNOTEC.SDK.Extension
         // Called by panel notification of join value changed form the user.
         void _uiPinCodeChanged(string s)
         {
-            this.onConsole?.Invoke(this.Id + this.uiDevice() + " UI _uiPinCodeChanged.");
+            this.onConsole?.Invoke(this.Id + this.Name + " UI _uiPinCodeChanged.");
 
             this._PinCodeEntry(s);
             this.setProperty<string>("RootPropertyUIPCVisible", this._PinCodeEntry());
@@ -302,7 +302,7 @@ namespace SOLNOTEC.SDK.Extension
         // Called by panel notification of join being pressed form the user.
         void _uiButtonViewPressed()
         {
-            this.onConsole?.Invoke(this.Id + this.uiDevice() + " UI _uiButtonViewPressed.");
+            this.onConsole?.Invoke(this.Id + this.Name + " UI _uiButtonViewPressed.");
             if (!this.pinCodeIsValid()) { return; }
 
             using (this.Owner.Base.PropertyChangeTracker.StartBatchedUpdate(false))
@@ -315,14 +315,14 @@ namespace SOLNOTEC.SDK.Extension
         // Called by panel notification of join being pressed form the user.
         void _uiButtonCancelPressed()
         {
-            this.onConsole?.Invoke(this.Id + this.uiDevice() + " UI _uiButtonCancelPressed.");
+            this.onConsole?.Invoke(this.Id + this.Name + " UI _uiButtonCancelPressed.");
             if (this.pinCodeIsValid()) { this.hidePinCode(); }
         }
 
         // Called by panel notification of join being pressed form the user.
         void _uiButtonUpdatePressed()
         {
-            this.onConsole?.Invoke(this.Id + this.uiDevice() + " UI _uiButtonUpdatePressed.");
+            this.onConsole?.Invoke(this.Id + this.Name + " UI _uiButtonUpdatePressed.");
 
             using (this.Owner.Base.PropertyChangeTracker.StartBatchedUpdate(false))
             {
@@ -334,7 +334,7 @@ namespace SOLNOTEC.SDK.Extension
         // Called by panel notification of join being pressed form the user.
         void _uiButtonClearPressed()
         {
-            this.onConsole?.Invoke(this.Id + this.uiDevice() + " UI _uiButtonClearPressed.");
+            this.onConsole?.Invoke(this.Id + this.Name + " UI _uiButtonClearPressed.");
 
             if (string.IsNullOrEmpty(this._PinCodeEntry())) { return; }
 
@@ -349,7 +349,7 @@ namespace SOLNOTEC.SDK.Extension
         // Called to show pin code, using the seconds timer value.
         public void showPinCode()
         {
-            this.onConsole?.Invoke(this.Id + this.uiDevice() + " UI showPinCode.");
+            this.onConsole?.Invoke(this.Id + this.Name + " UI showPinCode.");
 
             this._PinCodeEntry(string.Empty);
 
@@ -372,7 +372,7 @@ namespace SOLNOTEC.SDK.Extension
         // Called to Hide pin code, using the seconds timer value.
         public void hidePinCode()
         {
-            this.onConsole?.Invoke(this.Id + this.uiDevice() + " UI hidePinCode.");
+            this.onConsole?.Invoke(this.Id + this.Name + " UI hidePinCode.");
 
             this._PinCodeEntry(string.Empty);
 
@@ -397,7 +397,7 @@ namespace SOLNOTEC.SDK.Extension
         // Called to enable Pantry Check PIN Code visible.
         public void timerStart()
         {
-            this.onConsole?.Invoke($"UI {this.Id} {this.uiDevice()} UI timerStart hasPinCode {this.hasPinCode}.");
+            this.onConsole?.Invoke($"UI {this.Id} {this.Name} UI timerStart hasPinCode {this.hasPinCode}.");
 
             if (!this.hasPinCode) { return; }
 
@@ -409,7 +409,7 @@ namespace SOLNOTEC.SDK.Extension
         // Called to reset the timer of Pantry Check PIN Code visible.
         public void timerExtend()
         {
-            this.onConsole?.Invoke($"UI {this.Id} {this.uiDevice()} UI timerExtend hasPinCode {this.hasPinCode} hasPinCodeTimer {this._PantryCheckPCEnabled()}.");
+            this.onConsole?.Invoke($"UI {this.Id} {this.Name} UI timerExtend hasPinCode {this.hasPinCode} hasPinCodeTimer {this._PantryCheckPCEnabled()}.");
 
             if (!this.hasPinCode || !this._PantryCheckPCEnabled()) { return; }
 
@@ -420,7 +420,7 @@ namespace SOLNOTEC.SDK.Extension
         // Called by timer initiated elapsed cycle for enable Pantry Check PIN Code visible.
         public void timerStop()
         {
-            this.onConsole?.Invoke(this.Id + this.uiDevice() + " UI timerStop.");
+            this.onConsole?.Invoke(this.Id + this.Name + " UI timerStop.");
 
             this._PantryCheckPCEnabled(false);
             this._TimerPC()?.Dispose();
@@ -438,7 +438,7 @@ namespace SOLNOTEC.SDK.Extension
         // Devices should always use the default events, usecase is character devices like a receiver to 0001Solnotec01, 0001Solnotec02, 0001Solnotec03, etc.
         public void establishEvents(string name)
         {
-            this.onConsole?.Invoke($"UI {this.Id} {this.uiDevice()} UI establishEvents {name}");
+            this.onConsole?.Invoke($"UI {this.Id} {this.Name} UI establishEvents {name}");
 
             this.addEvent("EventPinLocked", name + " PIN Code.");
             this.addEvent("EventPinUnlocked", name + " PIN Code is unlocked.");
@@ -448,7 +448,7 @@ namespace SOLNOTEC.SDK.Extension
         // Called from extension constructor.  Establishes available properties.  Define variables and functions as a property in Crestron Neo; use extension's "Prefix" to define group as a property or function.
         public override void establishProperties()
         {
-            this.onConsole?.Invoke(this.Id + this.uiDevice() + " UI establishProperties.");
+            this.onConsole?.Invoke(this.Id + this.Name + " UI establishProperties.");
             // Root UI
             base.addProperty<bool>(this.prPCVisible);
             base.addProperty<bool>(this.prPCCVisible);
@@ -463,7 +463,7 @@ namespace SOLNOTEC.SDK.Extension
         // Called from extension constructor.  Establishes available actions.  Define functions as a verb, something the device can do, in Crestron Neo; use extension's "Prefix" to define group as a property or function.
         public override void establishActions()
         {
-            this.onConsole?.Invoke(this.Id + this.uiDevice() + " UI establishActions.");
+            this.onConsole?.Invoke(this.Id + this.Name + " UI establishActions.");
             // Root
             this._Keypad().establishActions();
             this._ButtonView().establishActions();
@@ -478,7 +478,7 @@ namespace SOLNOTEC.SDK.Extension
         // Called by UI join from console to populate pin code entered.
         public override string createUI(int indent = 15)
         {
-            this.onConsole?.Invoke($"UI {this.Id} {this.uiDevice()} UI createUI ({indent}).");
+            this.onConsole?.Invoke($"UI {this.Id} {this.Name} UI createUI ({indent}).");
 
             return CPLLCSDKUIX.uiControlGroupBegin(this.prPCVisible, 12) +
                 this._Keypad().createUI(indent) +
@@ -498,7 +498,7 @@ namespace SOLNOTEC.SDK.Extension
         // Called to set join value.
         public override void initializeUI()
         {
-            this.onConsole?.Invoke($"UI {this.Id} {this.uiDevice()} UI initializeUI hasPinCode({this.hasPinCode}).");
+            this.onConsole?.Invoke($"UI {this.Id} {this.Name} UI initializeUI hasPinCode({this.hasPinCode}).");
 
             if (this.hasPinCode) { this.showPinCode(); }
             else { this.hidePinCode(); }
@@ -515,7 +515,7 @@ namespace SOLNOTEC.SDK.Extension
         // Called from panelCommmonSigChange to update join value with initialized variable when a change occures.  Reset flag after all devices call ui sigInitialized has changed.
         public override void updateUI(bool visible = true, bool enabled = true)
         {
-            this.onConsole?.Invoke($"UI {this.Id} {this.uiDevice()} UI updateUI({visible}, {enabled}) is initilaized by child ({this.isInitialized()}).");
+            this.onConsole?.Invoke($"UI {this.Id} {this.Name} UI updateUI({visible}, {enabled}) is initilaized by child ({this.isInitialized()}).");
 
             if (!this.isInitialized()) { this.initializeUI(); }
 

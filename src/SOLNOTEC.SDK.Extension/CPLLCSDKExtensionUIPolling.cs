@@ -53,7 +53,7 @@ namespace SOLNOTEC.SDK.Extension
         // Called when unloading the extension.
         public override void Dispose()
         {
-            this.onConsole?.Invoke(this.Id + this.uiDevice() + " is being disposed.");
+            this.onConsole?.Invoke(this.Id + this.Name + " is being disposed.");
 
             this._PollingDevice()?.Dispose();
         }
@@ -61,7 +61,7 @@ namespace SOLNOTEC.SDK.Extension
         // Called from extension constructor.  Provides access to initalized device class and child extensions.
         public override void Link(bool isTesting = false)
         {
-            this.onConsole?.Invoke($"UI {this.Id} {this.uiDevice()} UI Link({isTesting}).");
+            this.onConsole?.Invoke($"UI {this.Id} {this.Name} UI Link({isTesting}).");
 
             base.Link(isTesting);
 
@@ -72,7 +72,7 @@ namespace SOLNOTEC.SDK.Extension
         // Called from extension constructor.  Establishes available attributes.  Should only have one per attribute connect to the panel.  Do not store.  Reuse the function for retrieving the value by reference.  Attribute setter / getter; use extension's "Prefix" to define group as a property or function.
         public override void establishAttributes()
         {
-            this.onConsole?.Invoke($"UI {this.Id} {this.uiDevice()} UI establishAttributes poll_seconds({this.Device.pollingSeconds}) poll_min({this.Device.pollingMin}) poll_max({this.Device.pollingMax}).");
+            this.onConsole?.Invoke($"UI {this.Id} {this.Name} UI establishAttributes poll_seconds({this.Device.pollingSeconds}) poll_min({this.Device.pollingMin}) poll_max({this.Device.pollingMax}).");
 
             // Device attributes; use this.Device.nd.<variable_type>() for persistance.
 
@@ -82,7 +82,7 @@ namespace SOLNOTEC.SDK.Extension
         // Called from extension constructor.  Retrieves updated attributes from cldbServer. Use once per board per attribute.  Use variables; attribute setter / getter; use extension's "Prefix" to define group as a property or function.
         public override void retrieveAttributes()
         {
-            this.onConsole?.Invoke(this.Id + this.uiDevice() + " UI retrieveAttributes.");
+            this.onConsole?.Invoke(this.Id + this.Name + " UI retrieveAttributes.");
 
             // Device attributes; use this.Device.nd.<variable_type>() for persistance.
 
@@ -93,27 +93,27 @@ namespace SOLNOTEC.SDK.Extension
         // Called from extension constructor.  Establishes available properties.  Define variables and functions as a property in Crestron Neo; use extension's "Prefix" to define group as a property or function.
         public override void establishProperties()
         {
-            this.onConsole?.Invoke(this.Id + this.uiDevice() + " UI establishProperties.");
+            this.onConsole?.Invoke(this.Id + this.Name + " UI establishProperties.");
             // Do not add action to the default property category.
         }
 
         public void startPolling()
         {
-            this.onConsole?.Invoke($"UI {this.Id} {this.uiDevice()} Start Polling {this.Device.pollingSeconds}.");
+            this.onConsole?.Invoke($"UI {this.Id} {this.Name} Start Polling {this.Device.pollingSeconds}.");
             this._PollingDevice().Stop();
             if (this.Device.pollingSeconds > 0) { this._PollingDevice().Start(this.Device.pollingSeconds); }
         }
 
         public void stopPolling()
         {
-            this.onConsole?.Invoke(this.Id + this.uiDevice() + " Stop Polling.");
+            this.onConsole?.Invoke(this.Id + this.Name + " Stop Polling.");
             this._PollingDevice().Stop();
         }
 
         public Action onPollingTriggered;
         private void _pollingTriggered()
         {
-            this.onConsole?.Invoke(this.Id + this.uiDevice() + " Polling Triggered.");
+            this.onConsole?.Invoke(this.Id + this.Name + " Polling Triggered.");
             this.onPollingTriggered?.Invoke();
         }
         #endregion

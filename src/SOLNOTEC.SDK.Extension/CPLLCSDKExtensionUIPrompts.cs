@@ -65,22 +65,22 @@ namespace SOLNOTEC.SDK.Extension
         // Called when unloading the extension.
         public override void Dispose()
         {
-            this.onConsole?.Invoke(this.Id + this.uiDevice() + " is being disposed.");
+            this.onConsole?.Invoke(this.Id + this.Name + " is being disposed.");
         }
 
         public override void establishAttributes()
         {
-            this.onConsole?.Invoke($"{this.Id} {this.uiDevice()} establishAttributes hasAttributes ({this.List}).");
+            this.onConsole?.Invoke($"{this.Id} {this.Name} establishAttributes hasAttributes ({this.List}).");
 
             if (this.List)
             {
-                if (this.Settings.promptClick) { this.Owner.nd.addBoolean(this.attrC(), this.uiDevice() + " Offers Click.", "Offers Click.", this.Settings.defClick, true, false); }
+                if (this.Settings.promptClick) { this.Owner.nd.addBoolean(this.attrC(), this.Name + " Offers Click.", "Offers Click.", this.Settings.defClick, true, false); }
 
-                if (this.Settings.promptAuto) { this.Owner.nd.addBoolean(this.attrA(), this.uiDevice() + " Offers Auto.", "Offers Auto.", false, true, false); }
-                if (this.Settings.promptAutoSeconds) { this.Owner.nd.addBoolean(this.attrAS(), this.uiDevice() + " Offers Auto Seconds.", "Offers Auto Seconds.", false, true, false); }
-                if (this.Settings.promptAuto) { this.Owner.nd.addNumber(this.attrAM(), this.uiDevice() + " maximum value.", "maximum value.", (int)this.Settings.max, 1, 0, true, false); }
+                if (this.Settings.promptAuto) { this.Owner.nd.addBoolean(this.attrA(), this.Name + " Offers Auto.", "Offers Auto.", false, true, false); }
+                if (this.Settings.promptAutoSeconds) { this.Owner.nd.addBoolean(this.attrAS(), this.Name + " Offers Auto Seconds.", "Offers Auto Seconds.", false, true, false); }
+                if (this.Settings.promptAuto) { this.Owner.nd.addNumber(this.attrAM(), this.Name + " maximum value.", "maximum value.", (int)this.Settings.max, 1, 0, true, false); }
 
-                if (this.Settings.promptFeedback) { this.Owner.nd.addBoolean(this.attrF(), this.uiDevice() + " Uses Feedback Only.", "Uses Feedback Only.", this.Settings.defFeedback, true, false); }
+                if (this.Settings.promptFeedback) { this.Owner.nd.addBoolean(this.attrF(), this.Name + " Uses Feedback Only.", "Uses Feedback Only.", this.Settings.defFeedback, true, false); }
 
             }
             else
@@ -98,7 +98,7 @@ namespace SOLNOTEC.SDK.Extension
 
         public override void retrieveAttributes()
         {
-            this.onConsole?.Invoke(this.Id + this.uiDevice() + " UI retrieveAttributes.");
+            this.onConsole?.Invoke(this.Id + this.Name + " UI retrieveAttributes.");
 
             this.Settings.hasClick = this.Settings.promptClick ? this.Owner.nd.getBool(this.attrC()) : this.Settings.defClick;
             this.Settings.hasTileOnly = this.Settings.promptTileOnly ? this.Owner.nd.getBool(this.attrTO()) : this.Settings.defTileOnly;
@@ -113,7 +113,7 @@ namespace SOLNOTEC.SDK.Extension
         // Called from extension constructor.  Establishes available properties.  Define variables and functions as a property in Crestron Neo; use extension's "Prefix" to define group as a property or function.
         public override void establishProperties()
         {
-            this.onConsole?.Invoke(this.Id + this.uiDevice() + " UI establishProperties.");
+            this.onConsole?.Invoke(this.Id + this.Name + " UI establishProperties.");
         }
         #endregion
     }

@@ -162,12 +162,12 @@ namespace SOLNOTEC.SDK.Extension
         // Called when unloading the extension.
         public override void Dispose()
         {
-            this.onConsole?.Invoke(this.Id + this.uiDevice() + " is being disposed.");
+            this.onConsole?.Invoke(this.Id + this.Name + " is being disposed.");
         }
 
         public override void establishProperties()
         {
-            this.onConsole?.Invoke(String.Format("UI {0} {1} UI establishProperties Minimum({2}) Maximum({3}) Lines({4}).", this.Id, this.uiDevice(), this.Minimum, this.Maximum, this.Lines));
+            this.onConsole?.Invoke(String.Format("UI {0} {1} UI establishProperties Minimum({2}) Maximum({3}) Lines({4}).", this.Id, this.Name, this.Minimum, this.Maximum, this.Lines));
 
             base.establishProperties();
 
@@ -183,7 +183,7 @@ namespace SOLNOTEC.SDK.Extension
 
         public override string createUI(int indent = 15)
         {
-            this.onConsole?.Invoke(String.Format("UI {0} {1} UI createUI ({2}).", this.Id, this.uiDevice(), indent));
+            this.onConsole?.Invoke(String.Format("UI {0} {1} UI createUI ({2}).", this.Id, this.Name, indent));
 
             return CPLLCSDKUIX.uiBeginOfLine("RadialGauge", indent) +
                     CPLLCSDKUIX.uiId(this.Id) +
@@ -199,7 +199,7 @@ namespace SOLNOTEC.SDK.Extension
 
         public override void initializeUI()
         {
-            this.onConsole?.Invoke(String.Format("UI {0} {1} UI initializeUI Label({2}) Value({3}).", this.Id, this.uiDevice(), this.Label, this.Value));
+            this.onConsole?.Invoke(String.Format("UI {0} {1} UI initializeUI Label({2}) Value({3}).", this.Id, this.Name, this.Label, this.Value));
 
             this.setProperty<string>(this.prLabel, this.Label);
             this.setProperty<T>(this.prValue, this.Value);
@@ -211,7 +211,7 @@ namespace SOLNOTEC.SDK.Extension
 
         public void setLabel(string label)
         {
-            this.onConsole?.Invoke(this.Id + this.uiDevice() + " UI setLabel = " + label);
+            this.onConsole?.Invoke(this.Id + this.Name + " UI setLabel = " + label);
 
             this.Label = label;
             this.setProperty<string>(this.prLabel, this.Label);
@@ -220,7 +220,7 @@ namespace SOLNOTEC.SDK.Extension
 
         public void setValue(T value)
         {
-            this.onConsole?.Invoke(String.Format("UI {0} {1} UI setValue ({2}).", this.Id, this.uiDevice(), value));
+            this.onConsole?.Invoke(String.Format("UI {0} {1} UI setValue ({2}).", this.Id, this.Name, value));
 
             this._value(value);
             this.setProperty<T>(this.prValue, this.Value);
@@ -229,7 +229,7 @@ namespace SOLNOTEC.SDK.Extension
 
         public void setLines(string line1, string line2 = "", string line3 = "")
         {
-            this.onConsole?.Invoke(this.Id + this.uiDevice() + " UI setLabel1 = " + line1 + ", " + line2 + ", " + line3);
+            this.onConsole?.Invoke(this.Id + this.Name + " UI setLabel1 = " + line1 + ", " + line2 + ", " + line3);
             this.Text[0] = line1 == null ? string.Empty : line1;
             this.Text[1] = line2 == null ? string.Empty : line2;
             this.Text[2] = line3 == null ? string.Empty : line3;
@@ -240,7 +240,7 @@ namespace SOLNOTEC.SDK.Extension
 
         public void setFillColor(string color)
         {
-            this.onConsole?.Invoke(this.Id + this.uiDevice() + " UI setFillColor = " + color);
+            this.onConsole?.Invoke(this.Id + this.Name + " UI setFillColor = " + color);
             this.FillColor = color;
             this.setProperty<string>(this.prColor, this.FillColor);
 

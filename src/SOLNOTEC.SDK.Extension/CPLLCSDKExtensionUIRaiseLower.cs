@@ -43,7 +43,7 @@ namespace SOLNOTEC.SDK.Extension
         // Called from extension constructor.  Establishes available properties.  Define variables and functions as a property in Crestron Neo; use extension's "Prefix" to define group as a property or function.
         public override void establishProperties()
         {
-            this.onConsole?.Invoke(this.Id + this.uiDevice() + " UI establishProperties.");
+            this.onConsole?.Invoke(this.Id + this.Name + " UI establishProperties.");
             base.establishProperties();
 
             base.addProperty<string>(this.prFormat);
@@ -52,7 +52,7 @@ namespace SOLNOTEC.SDK.Extension
         // Called by UI join from console to populate Device value entered.
         public override string createUI(int indent = 15)
         {
-            this.onConsole?.Invoke(String.Format("UI {0} {1} UI createUI ({2}).", this.Id, this.uiDevice(), indent));
+            this.onConsole?.Invoke(String.Format("UI {0} {1} UI createUI ({2}).", this.Id, this.Name, indent));
 
             return CPLLCSDKUIX.uiBeginOfLine("RaiseLower", indent) +
                 CPLLCSDKUIX.uiId(this.Id) +
@@ -66,14 +66,14 @@ namespace SOLNOTEC.SDK.Extension
         // Called to set join value.
         public override void initializeUI()
         {
-            this.onConsole?.Invoke(this.Id + this.uiDevice() + " UI initializeUI with value " + this.Format);
+            this.onConsole?.Invoke(this.Id + this.Name + " UI initializeUI with value " + this.Format);
             base.initializeUI();
             this.setProperty<string>(this.prFormat, this.Format);
         }
 
         public void setFormat(string format)
         {
-            this.onConsole?.Invoke($"{this.Id} {this.uiDevice()} UI setFormat with value {format}");
+            this.onConsole?.Invoke($"{this.Id} {this.Name} UI setFormat with value {format}");
             this.Format = format;
             this.setProperty<string>(this.prFormat, this.Format);
         }

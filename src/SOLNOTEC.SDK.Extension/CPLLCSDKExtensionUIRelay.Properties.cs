@@ -12,7 +12,7 @@ namespace SOLNOTEC.SDK.Extension {
     // Properties
 
     void establishUiProperties() {
-      onConsole?.Invoke(Id + ": " + _name + " establishUiProperties.");
+      onConsole?.Invoke(Id + ": " + instanceName + " establishUiProperties.");
       addProperty<string>(PropertyUITitle);
       addProperty<string>(PropertyUiIcon);
       addProperty<string>(PropertyUiSubtitle);

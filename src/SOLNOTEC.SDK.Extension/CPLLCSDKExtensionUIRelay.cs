@@ -52,8 +52,8 @@ namespace SOLNOTEC.SDK.Extension {
       Value = Device.isOn;
       On.noAttributes = true;
       Off.noAttributes = true;
-      _on = new CPLLCSDKExtensionUIButton(Owner, _name, id, On);
-      _off = new CPLLCSDKExtensionUIButton(Owner, _name, id + 1, Off);
+      _on = new CPLLCSDKExtensionUIButton(Owner, instanceName, id, On);
+      _off = new CPLLCSDKExtensionUIButton(Owner, instanceName, id + 1, Off);
     }
 
     // Attribute names
@@ -73,9 +73,9 @@ namespace SOLNOTEC.SDK.Extension {
     // Naming
 
     public override string Name {
-      get { return _name; }
+      get { return instanceName; }
       set {
-        _name = value;
+        instanceName = value;
         _on.Name = value;
         _off.Name = value;
       }
@@ -91,7 +91,7 @@ namespace SOLNOTEC.SDK.Extension {
     // Dispose
 
     public override void Dispose() {
-      onConsole?.Invoke(Id + ": " + _name + " dispose.");
+      onConsole?.Invoke(Id + ": " + instanceName + " dispose.");
       _on?.Dispose();
       _off?.Dispose();
     }
@@ -99,7 +99,7 @@ namespace SOLNOTEC.SDK.Extension {
     // Linkage
 
     public override void Link(bool isTesting = false) {
-      onConsole?.Invoke(string.Format("{0}: {1} offline link used? {2}", Id, _name, isTesting));
+      onConsole?.Invoke(string.Format("{0}: {1} offline link used? {2}", Id, instanceName, isTesting));
       base.Link(isTesting);
       _on.onConsole = Owner.onConsole;
       _on.onException = onException;
@@ -112,7 +112,7 @@ namespace SOLNOTEC.SDK.Extension {
     // Attributes
 
     public override void establishAttributes() {
-      onConsole?.Invoke(string.Format("{0}: {1} establishAttributes. prompt? {2}", Id, _name, Settings.promptFields));
+      onConsole?.Invoke(string.Format("{0}: {1} establishAttributes. prompt? {2}", Id, instanceName, Settings.promptFields));
       addSaved<string>(PropertyValue, "Off");
       if (!Settings.promptFields) return;
       if (!_isList) {
@@ -121,7 +121,7 @@ namespace SOLNOTEC.SDK.Extension {
       }
       Owner.nd.addString(
         IconAttribute("On"),
-        _name + ": " + On.uiText + "(Icon)",
+        instanceName + ": " + On.uiText + "(Icon)",
         "Icon for UI: " + On.uiText,
         On.icon,
         true,
@@ -129,7 +129,7 @@ namespace SOLNOTEC.SDK.Extension {
       );
       Owner.nd.addString(
         LabelAttribute("On"),
-        _name + ": " + On.uiText + "(Label)",
+        instanceName + ": " + On.uiText + "(Label)",
         "Label for UI: " + On.uiText + ".",
         On.uiText,
         true,
@@ -137,7 +137,7 @@ namespace SOLNOTEC.SDK.Extension {
       );
       Owner.nd.addString(
         FeedbackAttribute("On"),
-        _name + ": " + On.uiText + "(Feedback)",
+        instanceName + ": " + On.uiText + "(Feedback)",
         "Feedback for UI: " + On.uiText,
         On.uiText,
         true,
@@ -145,7 +145,7 @@ namespace SOLNOTEC.SDK.Extension {
       );
       Owner.nd.addString(
         IconAttribute("Off"),
-        _name + ": " + Off.uiText + "(Icon)",
+        instanceName + ": " + Off.uiText + "(Icon)",
         "Icon for UI: " + Off.uiText,
         Off.icon,
         true,
@@ -153,7 +153,7 @@ namespace SOLNOTEC.SDK.Extension {
       );
       Owner.nd.addString(
         LabelAttribute("Off"),
-        _name + ": " + Off.uiText + "(Label)",
+        instanceName + ": " + Off.uiText + "(Label)",
         "Label for UI: " + Off.uiText + ".",
         Off.uiText,
         true,
@@ -161,7 +161,7 @@ namespace SOLNOTEC.SDK.Extension {
       );
       Owner.nd.addString(
         FeedbackAttribute("Off"),
-        _name + ": " + Off.uiText + "(Feedback)",
+        instanceName + ": " + Off.uiText + "(Feedback)",
         "Feedback for UI: " + Off.uiText,
         Off.uiText,
         true,
@@ -171,7 +171,7 @@ namespace SOLNOTEC.SDK.Extension {
 
     public override void retrieveAttributes() {
       Value = getSaved<string>(PropertyValue, "Off") == "On";
-      onConsole?.Invoke(string.Format("{0}: {1} retrieveAttributes. Value={2} prompt? {3}", Id, _name, Value, Settings.promptFields));
+      onConsole?.Invoke(string.Format("{0}: {1} retrieveAttributes. Value={2} prompt? {3}", Id, instanceName, Value, Settings.promptFields));
       if (!Settings.promptFields) return;
       if (!_isList) Settings.uiTitle = Owner.nd.getString(PropertyUITitle);
       On.icon = Owner.nd.getString(IconAttribute("On"));
@@ -189,7 +189,7 @@ namespace SOLNOTEC.SDK.Extension {
     // Properties
 
     public override void establishProperties() {
-      onConsole?.Invoke(Id + ": " + _name + " establishProperties.");
+      onConsole?.Invoke(Id + ": " + instanceName + " establishProperties.");
       _on.establishProperties();
       _off.establishProperties();
       establishUiProperties();
@@ -198,7 +198,7 @@ namespace SOLNOTEC.SDK.Extension {
     // Actions
 
     public override void establishActions() {
-      onConsole?.Invoke(string.Format("{0}: {1} establishActions. Sequences? {2}", Id, _name, Settings.hasActions));
+      onConsole?.Invoke(string.Format("{0}: {1} establishActions. Sequences? {2}", Id, instanceName, Settings.hasActions));
       _on.usePress = false;
       _on.triggerOnPress = false;
       _on.hasSequence = Settings.hasActions;
@@ -208,41 +208,41 @@ namespace SOLNOTEC.SDK.Extension {
       _off.hasSequence = Settings.hasActions;
       _off.establishActions();
       removeAction(ActionSetId);
-      if (Settings.hasActions) addSequenceAction(ActionSetId, CPLLCSDKExtensionUIBase.friendlyName(_name, "Set"), OnOff);
+      if (Settings.hasActions) addSequenceAction(ActionSetId, CPLLCSDKExtensionUIBase.friendlyName(instanceName, "Set"), OnOff);
       addUIAction(CPLLCSDKUIX.Action_Toggle, ActionToggle);
     }
     private void ActionToggle() {
-      onConsole?.Invoke(string.Format("{0}: {1} ActionToggle. Click? {2} eat={3}", Id, _name, Settings.hasClick, Settings.eatClick));
+      onConsole?.Invoke(string.Format("{0}: {1} ActionToggle. Click? {2} eat={3}", Id, instanceName, Settings.hasClick, Settings.eatClick));
       if (!Settings.hasClick || Settings.eatClick || Settings.hasPin) return;
       toggle();
     }
 
     protected virtual void handlePress(bool state) {
-      onConsole?.Invoke(string.Format("{0}: {1} offline handlePress. State={2}", Id, _name, state));
+      onConsole?.Invoke(string.Format("{0}: {1} offline handlePress. State={2}", Id, instanceName, state));
       if (!isActive) return;
       onButtonPressed?.Invoke();  // Bubble event.
       localSet(state);
     }
 
     public void toggle() {
-      onConsole?.Invoke(string.Format("{0}: {1} offline toggle called.  Current state={2}", Id, _name, Value));
+      onConsole?.Invoke(string.Format("{0}: {1} offline toggle called.  Current state={2}", Id, instanceName, Value));
       if (!isActive) return;
       onButtonPressed?.Invoke();  // Bubble event.
       localSet(!Value);
     }
 
     public void command(bool state) {
-      onConsole?.Invoke(string.Format("{0}: {1} command state {2}", Id, _name, state));
+      onConsole?.Invoke(string.Format("{0}: {1} command state {2}", Id, instanceName, state));
       localSet(state);
     }
 
     public void setFeedback(bool state) {
-      onConsole?.Invoke(string.Format("{0}: {1} setFeedback {2}", Id, _name, state));
+      onConsole?.Invoke(string.Format("{0}: {1} setFeedback {2}", Id, instanceName, state));
       localSet(state, true);
     }
 
     public void setValue(bool state) {
-      onConsole?.Invoke(string.Format("{0}: {1} setValue {2}", Id, _name, state));
+      onConsole?.Invoke(string.Format("{0}: {1} setValue {2}", Id, instanceName, state));
       if (uiInitialized && state != Value) { setFeedback(state); return; }     // once the UI is up, a change the device reports shows as feedback
       saveState(state);
       _lastSegmentId = state ? 1 : 2;                                    // a state read at start, or unchanged, is no change: no event for it
@@ -251,7 +251,7 @@ namespace SOLNOTEC.SDK.Extension {
     void localSet(bool state, bool isFeedback = false) {
       try {
         onConsole?.Invoke(string.Format("{0}: {1} localSet. state={2} vf={3} isFB? {4}",
-            Id, _name, state, isFeedback, Settings.useOnlyFeedback
+            Id, instanceName, state, isFeedback, Settings.useOnlyFeedback
           )
         );
         if (!isActive) return;
@@ -264,12 +264,12 @@ namespace SOLNOTEC.SDK.Extension {
         }
         if (state) onFirst(); else onSecond();
       } catch (Exception e) {
-        onException?.Invoke(Id + ": " + _name + " issue.", e);
+        onException?.Invoke(Id + ": " + instanceName + " issue.", e);
       }
     }
 
     void saveState(bool state) {
-      onConsole?.Invoke(string.Format("{0}: {1} saveState {2}", Id, _name, state));
+      onConsole?.Invoke(string.Format("{0}: {1} saveState {2}", Id, instanceName, state));
       Value = state;
       storeSaved<string>(PropertyValue, Value ? "On" : "Off");
     }
@@ -277,7 +277,7 @@ namespace SOLNOTEC.SDK.Extension {
     // Events
 
     public override void establishEvents() {
-      onConsole?.Invoke(Id + ": " + _name + " establishEvents.");
+      onConsole?.Invoke(Id + ": " + instanceName + " establishEvents.");
       _on.usePressed = false;
       _on.establishEvents();
       _off.usePressed = false;
@@ -286,13 +286,13 @@ namespace SOLNOTEC.SDK.Extension {
     }
 
     void onFirst() {
-      onConsole?.Invoke(Id + ": " + _name + " onFirst.");
+      onConsole?.Invoke(Id + ": " + instanceName + " onFirst.");
       if (_lastSegmentId != 1 || _alwaysTrigger) { if (hasEvent) _on.triggerEvent(); }
       _lastSegmentId = 1;
     }
 
     void onSecond() {
-      onConsole?.Invoke(Id + ": " + _name + " onSecond.");
+      onConsole?.Invoke(Id + ": " + instanceName + " onSecond.");
       if (_lastSegmentId != 2 || _alwaysTrigger) { if (hasEvent) _off.triggerEvent(); }
       _lastSegmentId = 2;
     }
@@ -300,7 +300,7 @@ namespace SOLNOTEC.SDK.Extension {
     // UI
 
     public override string createUI(int indent = 15) {
-      onConsole?.Invoke(string.Format("{0}: {1} createUI. indent={2}", Id, _name, indent));
+      onConsole?.Invoke(string.Format("{0}: {1} createUI. indent={2}", Id, instanceName, indent));
       return 
         CPLLCSDKUIX.uiButtonGroupBegin(indent) + 
           _on.createUI(indent + 3) + 
@@ -309,7 +309,7 @@ namespace SOLNOTEC.SDK.Extension {
     }
 
     public override void initializeUI() {
-      onConsole?.Invoke(Id + ": " + _name + " initializeUI. on=" + On.text + " off=" + Off.text);
+      onConsole?.Invoke(Id + ": " + instanceName + " initializeUI. on=" + On.text + " off=" + Off.text);
       setProperty<string>(PropertyUITitle, Settings.uiTitle);
       _on.initializeUI();
       _off.initializeUI();
@@ -318,7 +318,7 @@ namespace SOLNOTEC.SDK.Extension {
     }
 
     public override void updateUI(bool visible = true, bool enabled = true) {
-      onConsole?.Invoke(string.Format("{0}: {1} updateUI.  Value={2} title={3}", Id, _name, Value, Settings.uiTitle));
+      onConsole?.Invoke(string.Format("{0}: {1} updateUI.  Value={2} title={3}", Id, instanceName, Value, Settings.uiTitle));
       if (!uiInitialized) initializeUI();
       _on.updateUI(On.active, !isWaiting && !Value);
       _off.updateUI(Off.active, !isWaiting && Value);

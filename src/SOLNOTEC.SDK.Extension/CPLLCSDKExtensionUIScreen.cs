@@ -29,20 +29,20 @@ namespace SOLNOTEC.SDK.Extension {
     // Dispose
 
     public override void Dispose() {
-      onConsole?.Invoke(Id + ": " + _name + " dispose.");
+      onConsole?.Invoke(Id + ": " + Name + " dispose.");
     }
 
     // Attributes
 
     public override void establishAttributes() {
-      onConsole?.Invoke(string.Format("{0}: {1} establishAttributes. prompt? {2} hasUi={3}", Id, _name, Settings.promptScreen, Settings.hasUi));
+      onConsole?.Invoke(string.Format("{0}: {1} establishAttributes. prompt? {2} hasUi={3}", Id, Name, Settings.promptScreen, Settings.hasUi));
       if (!Settings.hasUi || !Settings.promptScreen) return;
       Owner.nd.addBoolean(pnHome, "Use On Home Screen", "Check when controls are to be on the home screen", Settings.defHome, true, false);
       Owner.nd.addBoolean(pnRoom, "Use On Room Screen", "Check when controls are to be on the room screen", Settings.defRoom, true, false);
     }
 
     public override void retrieveAttributes() {
-      onConsole?.Invoke(Id + ": " + _name + " retrieveAttributes.");
+      onConsole?.Invoke(Id + ": " + Name + " retrieveAttributes.");
       bool prompted = Settings.hasUi && Settings.promptScreen ;
       Settings.hasHome = prompted ? Owner.nd.getBool(pnHome) : Settings.defHome;
       Settings.hasRoom = prompted ? Owner.nd.getBool(pnRoom) : Settings.defRoom;
@@ -51,7 +51,7 @@ namespace SOLNOTEC.SDK.Extension {
     // Properties
 
     public override void establishProperties() {
-      onConsole?.Invoke(Id + ": " + _name + " establishProperties.");
+      onConsole?.Invoke(Id + ": " + Name + " establishProperties.");
     }
 
   }

@@ -13,15 +13,15 @@ namespace SOLNOTEC.SDK.Extension {
     }
 
     public override void establishProperties() {
-      onConsole?.Invoke(string.Format("{0}: {1} establishProperties. Has {2} segments", Id, _name, _available.Count));
+      onConsole?.Invoke(string.Format("{0}: {1} establishProperties. Has {2} segments", Id, Name, _available.Count));
       if (_available.Count > maxSegments) {
-        onException?.Invoke(string.Format("{0}: {1} too many segments {2}/{3}", Id, _name, _available.Count, maxSegments), null);
+        onException?.Invoke(string.Format("{0}: {1} too many segments {2}/{3}", Id, Name, _available.Count, maxSegments), null);
       }
       base.establishProperties();
     }
 
     public override string createUI(int indent = 15) {
-      onConsole?.Invoke(string.Format("{0}: {1} createUI indent={2}", Id, _name, indent));
+      onConsole?.Invoke(string.Format("{0}: {1} createUI indent={2}", Id, Name, indent));
       return CPLLCSDKUIX.uiBeginOfLine("Segmented", indent) +
               CPLLCSDKUIX.uiId(Id) +
               CPLLCSDKUIX.uiLabel(prLabel) +

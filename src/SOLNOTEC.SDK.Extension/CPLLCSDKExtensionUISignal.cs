@@ -54,13 +54,13 @@ namespace SOLNOTEC.SDK.Extension {
     // Attributes
 
     public override void establishAttributes() {
-      onConsole?.Invoke(Id + ": " + _name + " establishAttributes");
+      onConsole?.Invoke(Id + ": " + Name + " establishAttributes");
       Owner.nd.addString(ioName, string.Format("Signal {0:00}", Number), "Signal value from Item Selection Profiles", string.Empty, false, false);
       addSaved<bool>(ioSaved, false);
     }
 
     public override void retrieveAttributes() {
-      onConsole?.Invoke(Id + ": " + _name + " retrieveAttributes");
+      onConsole?.Invoke(Id + ": " + Name + " retrieveAttributes");
       SignalName = Owner.nd.getString(ioName)?.Trim() ?? string.Empty;
       State = getSaved<bool>(ioSaved, false);
       Label = SignalName;
@@ -71,24 +71,24 @@ namespace SOLNOTEC.SDK.Extension {
     // Actions
 
     public override void establishActions() {
-      onConsole?.Invoke(string.Format("{0}: {1} establishActions. Used? {2}", Id, _name, isUsed));
+      onConsole?.Invoke(string.Format("{0}: {1} establishActions. Used? {2}", Id, Name, isUsed));
       base.establishActions();
       removeAction(caRaise);
       removeAction(caLower);
     }
 
     public void raise() {
-      onConsole?.Invoke(Id + ": " + _name + " raise");
+      onConsole?.Invoke(Id + ": " + Name + " raise");
       ButtonPressed(true);
     }
 
     public void lower() {
-      onConsole?.Invoke(Id + ": " + _name + " lower");
+      onConsole?.Invoke(Id + ": " + Name + " lower");
       ButtonPressed(false);
     }
 
     void ButtonPressed(bool b) {
-      onConsole?.Invoke(string.Format("{0}: {1} ButtonPressed state={2} isActive? {3} isUsed? {4}", Id, _name, b, isActive, isUsed));
+      onConsole?.Invoke(string.Format("{0}: {1} ButtonPressed state={2} isActive? {3} isUsed? {4}", Id, Name, b, isActive, isUsed));
       if (!isActive || !isUsed) return;
       setState(b);
       onStateChanged?.Invoke(b);
@@ -101,12 +101,12 @@ namespace SOLNOTEC.SDK.Extension {
     // UI
 
     public override void initializeUI() {
-      onConsole?.Invoke(Id + ": " + _name + " initializeUI");
+      onConsole?.Invoke(Id + ": " + Name + " initializeUI");
       updateGui();
     }
 
     public void setState(bool state) {
-      onConsole?.Invoke(string.Format("{0}: {1} setState state={2}", Id, _name, state));
+      onConsole?.Invoke(string.Format("{0}: {1} setState state={2}", Id, Name, state));
       State = state;
       storeSaved<bool>(ioSaved, state);
       updateGui();

@@ -45,7 +45,7 @@ namespace SOLNOTEC.SDK.Extension {
     // Disposal
 
     public override void Dispose() {
-      onConsole?.Invoke(Id + ": " + _name + " dispose.");
+      onConsole?.Invoke(Id + ": " + Name + " dispose.");
       foreach (CPLLCSDKExtensionUISignal s in Signals)
         s.Dispose();
     }
@@ -53,7 +53,7 @@ namespace SOLNOTEC.SDK.Extension {
     // Linkage
 
     public override void Link(bool isTesting = false) {
-      onConsole?.Invoke(string.Format("{0}: {1} offline link used? {2}", Id, _name, isTesting));
+      onConsole?.Invoke(string.Format("{0}: {1} offline link used? {2}", Id, Name, isTesting));
       base.Link(isTesting);
       for (int i = 0; i < _maximum; i++) {
         int index = i;
@@ -76,13 +76,13 @@ namespace SOLNOTEC.SDK.Extension {
     // Attributes
 
     public override void establishAttributes() {
-      onConsole?.Invoke(string.Format("{0}: {1} establishAttributes. max={2}", Id, _name, _maximum));
+      onConsole?.Invoke(string.Format("{0}: {1} establishAttributes. max={2}", Id, Name, _maximum));
       foreach (CPLLCSDKExtensionUISignal s in Signals)
         s.establishAttributes();
     }
 
     public override void retrieveAttributes() {
-      onConsole?.Invoke(Id + ": " + _name + " retrieveAttributes");
+      onConsole?.Invoke(Id + ": " + Name + " retrieveAttributes");
       List<DriverEntityAvailableValue> available = new List<DriverEntityAvailableValue>();
       foreach (CPLLCSDKExtensionUISignal s in Signals) {
         s.retrieveAttributes();
@@ -96,7 +96,7 @@ namespace SOLNOTEC.SDK.Extension {
     // Properties
 
     public override void establishProperties() {
-      onConsole?.Invoke(Id + ": " + _name + " establishProperties.");
+      onConsole?.Invoke(Id + ": " + Name + " establishProperties.");
       foreach (CPLLCSDKExtensionUISignal s in Signals)
         s.establishProperties();
     }
@@ -104,7 +104,7 @@ namespace SOLNOTEC.SDK.Extension {
     // Actions and Callsigns
 
     public override void establishActions() {
-      onConsole?.Invoke(string.Format("{0}: {1} establishActions. Requested={2}", Id, _name, Count));
+      onConsole?.Invoke(string.Format("{0}: {1} establishActions. Requested={2}", Id, Name, Count));
       foreach (CPLLCSDKExtensionUISignal s in Signals)
         s.establishActions();
       removeAction(caRaise);
@@ -121,7 +121,7 @@ namespace SOLNOTEC.SDK.Extension {
     // UI
 
     public override string createUI(int indent = 15) {
-      onConsole?.Invoke(string.Format("{0}: {1} createUI. indent={2} count={3}", Id, _name, indent, Count));
+      onConsole?.Invoke(string.Format("{0}: {1} createUI. indent={2} count={3}", Id, Name, indent, Count));
       StringBuilder sb = new StringBuilder();
       foreach (CPLLCSDKExtensionUISignal s in Used)
         sb.Append(s.createUI(indent));
@@ -129,7 +129,7 @@ namespace SOLNOTEC.SDK.Extension {
     }
 
     public override void initializeUI() {
-      onConsole?.Invoke(Id + ": " + _name + " initializeUI.");
+      onConsole?.Invoke(Id + ": " + Name + " initializeUI.");
       foreach (CPLLCSDKExtensionUISignal s in Signals)
         s.initializeUI();
     }

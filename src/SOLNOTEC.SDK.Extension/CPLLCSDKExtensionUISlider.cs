@@ -25,14 +25,14 @@ namespace SOLNOTEC.SDK.Extension {
     }
 
     public override void establishProperties() {
-      onConsole?.Invoke(Id + ": " + _name + " establishProperties.");
+      onConsole?.Invoke(Id + ": " + Name + " establishProperties.");
       base.establishProperties();
       addProperty<string>(prFormat, default, default);
     }
 
     public override string createUI(int indent = 15) {
       onConsole?.Invoke(string.Format("{0}: {1} createUI. indent={2} segmented? {3} group? {4}", 
-        Id, _name, indent, useSegmented, useGroup)
+        Id, Name, indent, useSegmented, useGroup)
       );
       int cIndent = useGroup ? indent + 3 : indent;
       string segmented = useSegmented ? CPLLCSDKUIX.uiBeginOfLine("Segmented", cIndent) +
@@ -55,13 +55,13 @@ namespace SOLNOTEC.SDK.Extension {
     }
 
     public override void initializeUI() {
-      onConsole?.Invoke(Id + ": " + _name + " initializeUI. format=" + Format);
+      onConsole?.Invoke(Id + ": " + Name + " initializeUI. format=" + Format);
       base.initializeUI();
       setProperty<string>(prFormat, Format);
     }
 
     public void setFormat(string format) {
-      onConsole?.Invoke(Id + ": " + _name + " setFormat format=" + format);
+      onConsole?.Invoke(Id + ": " + Name + " setFormat format=" + format);
       Format = format;
       setProperty<string>(prFormat, Format);
     }

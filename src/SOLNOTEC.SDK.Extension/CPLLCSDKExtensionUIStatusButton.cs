@@ -19,7 +19,7 @@ namespace SOLNOTEC.SDK.Extension
 
 		public override void establishProperties()
 		{
-			onConsole?.Invoke(String.Format(@"establishProperties(Id={0} MemberName={1} {2}) ENTER", Id, MemberName, Value.hasStatusIcon));
+			onConsole?.Invoke(String.Format(@"establishProperties(Id={0} MemberName={1} {2}) ENTER", Id, Name, Value.hasStatusIcon));
 
 			base.establishProperties();
 
@@ -31,7 +31,7 @@ namespace SOLNOTEC.SDK.Extension
 
 		public override String createUI(int indent = 15)
 		{
-			onConsole?.Invoke(String.Format(@"createUI(Id={0} MemberName={1} indent={2} hasAction={3} hasNavigation={4}) ENTER", Id, MemberName, indent, Value.hasAction, Value.hasNavigation));
+			onConsole?.Invoke(String.Format(@"createUI(Id={0} MemberName={1} indent={2} hasAction={3} hasNavigation={4}) ENTER", Id, Name, indent, Value.hasAction, Value.hasNavigation));
 
 			// Form the StatusButton spec
 			return CPLLCSDKUIX.uiBeginOfLine(CPLLCSDKUIX.constUIElementStatusButton, indent) +
@@ -51,7 +51,7 @@ namespace SOLNOTEC.SDK.Extension
 		}
 		public override void initializeUI()
 		{
-			onConsole?.Invoke(Id + @" " + MemberName + @" initializeUI() ENTER " + Label + @" " + Value.uiText + @" " + Value.uiFeedback + @" " + Value.icon);
+			onConsole?.Invoke(Id + @" " + Name + @" initializeUI() ENTER " + Label + @" " + Value.uiText + @" " + Value.uiFeedback + @" " + Value.icon);
 
 			setStatus(Label, Value.uiFeedback, Value.icon, Value.uiText);
 		}
@@ -65,7 +65,7 @@ namespace SOLNOTEC.SDK.Extension
 		/// <param name="button">ID of a button to display on the host</param>
 		public void setStatus(string label, string status, string icon, string button)
 		{
-			onConsole?.Invoke(Id + @" " + MemberName + @" setStatus() ENTER " + label + @" " + status + @" " + icon + @" " + button);
+			onConsole?.Invoke(Id + @" " + Name + @" setStatus() ENTER " + label + @" " + status + @" " + icon + @" " + button);
 
 			setProperty(prLabel, label);
 			setProperty(prStatus, status);
@@ -82,7 +82,7 @@ namespace SOLNOTEC.SDK.Extension
 		/// <param name="button">ID of a button to display on the host</param>
 		public void updateUI(string label, string status, string icon, string button, bool visible = true, bool enabled = true)
 		{
-			onConsole?.Invoke(Id + @" " + MemberName + @" updateUI() ENTER " + label + @" " + status + @" " + icon + @" " + button);
+			onConsole?.Invoke(Id + @" " + Name + @" updateUI() ENTER " + label + @" " + status + @" " + icon + @" " + button);
 
 			updateUI(visible, enabled);
 			setStatus(label, status, icon, button);

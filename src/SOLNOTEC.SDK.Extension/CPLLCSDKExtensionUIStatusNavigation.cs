@@ -48,7 +48,7 @@ namespace SOLNOTEC.SDK.Extension
 		}
 		public override void Dispose()
 		{
-			onConsole?.Invoke(Id + @" " + MemberName + @" Dispose() ENTER");
+			onConsole?.Invoke(Id + @" " + Name + @" Dispose() ENTER");
 
 		}
 
@@ -57,7 +57,7 @@ namespace SOLNOTEC.SDK.Extension
 		/// </summary>
 		public override void establishProperties()
 		{
-			onConsole?.Invoke(Id + @" " + MemberName + @" establishProperties() ENTER");
+			onConsole?.Invoke(Id + @" " + Name + @" establishProperties() ENTER");
 
 			// establish all common properties 
 			base.establishProperties();
@@ -75,7 +75,7 @@ namespace SOLNOTEC.SDK.Extension
 		/// <returns>string representing the UI Element for the given member</returns>
 		public override String createUI(int indent = 15)
 		{
-			onConsole?.Invoke($@"createUI(Id={Id} MemberName={MemberName} indent={indent} hasNavigation={Value.hasNavigation}) ENTER");
+			onConsole?.Invoke($@"createUI(Id={Id} MemberName={Name} indent={indent} hasNavigation={Value.hasNavigation}) ENTER");
 
 			// Does this status have a navigation target?
 			string navigation = Value.hasNavigation ?
@@ -94,7 +94,7 @@ namespace SOLNOTEC.SDK.Extension
 		}
 		public override void initializeUI()
 		{
-			onConsole?.Invoke(Id + @" " + MemberName + @" initializeUI() ENTER " + Value.uiText + @" " + Value.uiFeedback + @" " + Value.icon);
+			onConsole?.Invoke(Id + @" " + Name + @" initializeUI() ENTER " + Value.uiText + @" " + Value.uiFeedback + @" " + Value.icon);
 
 			setStatus(Value.uiText, Value.uiFeedback, Value.icon);
 		}
@@ -107,7 +107,7 @@ namespace SOLNOTEC.SDK.Extension
 		/// <param name="icon">MDI icon to associate with the button</param>
 		public void setStatus(string label, string status, string icon)
 		{
-			onConsole?.Invoke(Id + @" " + MemberName + @" setStatus() ENTER " + label +
+			onConsole?.Invoke(Id + @" " + Name + @" setStatus() ENTER " + label +
 				@" " + status + @" " + icon);
 
 			setProperty(prLabel, label);
@@ -123,7 +123,7 @@ namespace SOLNOTEC.SDK.Extension
 		/// <param name="icon">a MDI icon to associate with the button</param>
 		public void updateUI(string label, string status, string icon, bool visible = true, bool enabled = true)
 		{
-			onConsole?.Invoke(Id + @" " + MemberName + @" updateUI() ENTER " + label + @" " + status +
+			onConsole?.Invoke(Id + @" " + Name + @" updateUI() ENTER " + label + @" " + status +
 				@" " + icon);
 
 			updateUI(visible, enabled);

@@ -43,7 +43,7 @@ namespace SOLNOTEC.SDK.Extension
 		public string prLabel { get { return propertyName(kPropLabel); } }
 		public override void Dispose()
 		{
-			onConsole?.Invoke(Id + @" " + MemberName + @" Dispose() ENTER");
+			onConsole?.Invoke(Id + @" " + Name + @" Dispose() ENTER");
 
 		}
 
@@ -52,7 +52,7 @@ namespace SOLNOTEC.SDK.Extension
 		/// </summary>
 		public override void establishProperties()
 		{
-			onConsole?.Invoke(Id + @" " + MemberName + @" establishProperties() ENTER");
+			onConsole?.Invoke(Id + @" " + Name + @" establishProperties() ENTER");
 
 			// establish all common properties 
 			base.establishProperties();
@@ -67,7 +67,7 @@ namespace SOLNOTEC.SDK.Extension
 		/// <returns>string representing the UI Element for the given member</returns>
 		public override String createUI(int indent = 15)
 		{
-			onConsole?.Invoke(String.Format(@"createUI(Id={0} MemberName={1} indent={2}) ENTER", Id, MemberName, indent));
+			onConsole?.Invoke(String.Format(@"createUI(Id={0} MemberName={1} indent={2}) ENTER", Id, Name, indent));
 
 			// Form the Section Header element 
 			return CPLLCSDKUIX.uiBeginOfLine(CPLLCSDKUIX.constUIElementSelectHeader, indent) +
@@ -78,7 +78,7 @@ namespace SOLNOTEC.SDK.Extension
 		}
 		public override void initializeUI()
 		{
-			onConsole?.Invoke(Id + @" " + MemberName + @" initializeUI() ENTER " + Label);
+			onConsole?.Invoke(Id + @" " + Name + @" initializeUI() ENTER " + Label);
 
 			setProperty(prLabel, Label);
 		}
@@ -89,7 +89,7 @@ namespace SOLNOTEC.SDK.Extension
 		/// <param name="label">Name associated with the group</param>
 		public void setLabel(string label)
 		{
-			onConsole?.Invoke(Id + @" " + MemberName + @" setLabel() ENTER " + label);
+			onConsole?.Invoke(Id + @" " + Name + @" setLabel() ENTER " + label);
 
 			Label = label;
 
@@ -102,7 +102,7 @@ namespace SOLNOTEC.SDK.Extension
 		/// <param name="label">Name associated with the group</param>
 		public void updateUI(string label, bool visible = true)
 		{
-			onConsole?.Invoke(String.Format(@"Id={0} MemberName={1} updateUI({2}) ENTER - visible={3}", Id, MemberName, label, visible));
+			onConsole?.Invoke(String.Format(@"Id={0} MemberName={1} updateUI({2}) ENTER - visible={3}", Id, Name, label, visible));
 
 			setLabel(label);
 			updateUI(visible, true);

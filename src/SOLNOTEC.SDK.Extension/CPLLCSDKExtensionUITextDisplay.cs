@@ -49,7 +49,7 @@ namespace SOLNOTEC.SDK.Extension
 
 		public override void Dispose()
 		{
-			onConsole?.Invoke(Id + @" " + MemberName + @" Dispose() ENTER");
+			onConsole?.Invoke(Id + @" " + Name + @" Dispose() ENTER");
 
 		}
 
@@ -58,7 +58,7 @@ namespace SOLNOTEC.SDK.Extension
 		/// </summary>
 		public override void establishProperties()
 		{
-			onConsole?.Invoke(String.Format(@"establishProperties(Id={0} MemberName={1} {2}) ENTER", Id, MemberName, Lines));
+			onConsole?.Invoke(String.Format(@"establishProperties(Id={0} MemberName={1} {2}) ENTER", Id, Name, Lines));
 
 			// establish all common properties 
 			base.establishProperties();
@@ -80,7 +80,7 @@ namespace SOLNOTEC.SDK.Extension
 		/// <returns>String representing the element</returns>
 		public override String createUI(int indent = 15)
 		{
-			onConsole?.Invoke(String.Format(@"createUI(Id={0} MemberName={1} indent={2} lines={3}) ENTER", Id, MemberName, indent, Lines));
+			onConsole?.Invoke(String.Format(@"createUI(Id={0} MemberName={1} indent={2} lines={3}) ENTER", Id, Name, indent, Lines));
 
 			// Form the TextDisplay spec
 			return CPLLCSDKUIX.uiBeginOfLine(CPLLCSDKUIX.constUIElementTextDisplay, indent) +
@@ -94,7 +94,7 @@ namespace SOLNOTEC.SDK.Extension
 		}
 		public override void initializeUI()
 		{
-			onConsole?.Invoke(Id + @" " + MemberName + @" initializeUI() ENTER " + Title);
+			onConsole?.Invoke(Id + @" " + Name + @" initializeUI() ENTER " + Title);
 
 			// Initialize the component properties
 			setProperty(prTitle, Title);
@@ -111,7 +111,7 @@ namespace SOLNOTEC.SDK.Extension
 		/// <param name="line3"></param>
 		public void setText(string title, string line1 = "", string line2 = "", string line3 = "")
 		{
-			onConsole?.Invoke(Id + @" " + MemberName + @" setText() ENTER " + title + @" " + line1 +
+			onConsole?.Invoke(Id + @" " + Name + @" setText() ENTER " + title + @" " + line1 +
 				@" " + line2 + @" " + line3);
 
 			Title = title ?? string.Empty;
@@ -128,7 +128,7 @@ namespace SOLNOTEC.SDK.Extension
 		/// <param name="title">Name associated with the group</param>
 		public void setTitle(string title)
 		{
-			onConsole?.Invoke(Id + @" " + MemberName + @" setTitle() ENTER " + title);
+			onConsole?.Invoke(Id + @" " + Name + @" setTitle() ENTER " + title);
 
 			Title = title ?? string.Empty;
 
@@ -142,7 +142,7 @@ namespace SOLNOTEC.SDK.Extension
 		/// <param name="text">Text to display</param>
 		public void setLine(int line, string text)
 		{
-			onConsole?.Invoke(String.Format(@"Id={0} MemberName={1} setLine({2}) ENTER - {3}", Id, MemberName, line, text));
+			onConsole?.Invoke(String.Format(@"Id={0} MemberName={1} setLine({2}) ENTER - {3}", Id, Name, line, text));
 
 			if (line < 1 || line > maxLines)
 				return;
@@ -174,7 +174,7 @@ namespace SOLNOTEC.SDK.Extension
 		/// <param name="line3"></param>
 		public void updateUI(string title, string line1 = "", string line2 = "", string line3 = "", bool visible = true)
 		{
-			onConsole?.Invoke(String.Format(@"Id={0} MemberName={1} updateUI({2}) ENTER - visible={3}", Id, MemberName, title, visible));
+			onConsole?.Invoke(String.Format(@"Id={0} MemberName={1} updateUI({2}) ENTER - visible={3}", Id, Name, title, visible));
 
 			updateUI(visible, true);
 			setText(title, line1, line2, line3);

@@ -47,7 +47,7 @@ namespace SOLNOTEC.SDK.Extension
 		/// </summary>
 		public override void establishProperties()
 		{
-			onConsole?.Invoke(Id + @" " + MemberName + @" establishProperties() ENTER");
+			onConsole?.Invoke(Id + @" " + Name + @" establishProperties() ENTER");
 
 			// establish all common properties 
 			base.establishProperties();
@@ -63,7 +63,7 @@ namespace SOLNOTEC.SDK.Extension
 		/// <returns>string representing the UI Element for the given member</returns>
 		public override String createUI(int indent = 15)
 		{
-			onConsole?.Invoke(String.Format(@"createUI(Id={0} MemberName={1} indent={2} obscure={3} numeric={4}) ENTER", Id, MemberName, indent, obscureInput, numericInputOnly));
+			onConsole?.Invoke(String.Format(@"createUI(Id={0} MemberName={1} indent={2} obscure={3} numeric={4}) ENTER", Id, Name, indent, obscureInput, numericInputOnly));
 
 			// Form the TextEntry spec
 			return CPLLCSDKUIX.uiBeginOfLine(CPLLCSDKUIX.constUIElementTextEntry, indent) +
@@ -83,7 +83,7 @@ namespace SOLNOTEC.SDK.Extension
 		/// <param name="message">Error text to display</param>
 		public void setError(string message)
 		{
-			onConsole?.Invoke(Id + @" " + MemberName + @" setError() ENTER " + message);
+			onConsole?.Invoke(Id + @" " + Name + @" setError() ENTER " + message);
 
 			// Set the value as a string
 			setProperty(prError, message);
@@ -93,7 +93,7 @@ namespace SOLNOTEC.SDK.Extension
 		/// </summary>
 		public void clearError()
 		{
-			onConsole?.Invoke(Id + @" " + MemberName + @" clearError() ENTER");
+			onConsole?.Invoke(Id + @" " + Name + @" clearError() ENTER");
 
 			// Set the value as a string
 			setProperty(prError, string.Empty);
@@ -103,7 +103,7 @@ namespace SOLNOTEC.SDK.Extension
 		/// </summary>
 		public void clear()
 		{
-			onConsole?.Invoke(Id + @" " + MemberName + @" clear() ENTER");
+			onConsole?.Invoke(Id + @" " + Name + @" clear() ENTER");
 
 			setValue(string.Empty);
 

@@ -53,7 +53,7 @@ namespace SOLNOTEC.SDK.Extension
 
         public override string Name
         {
-            get { return Label; }
+            get { return instanceName; }
             set
             {
                 setType( value );
@@ -134,7 +134,7 @@ namespace SOLNOTEC.SDK.Extension
         #region IDispose
         public override void Dispose()
         {
-            onConsole?.Invoke(Id + "_" + Label + " Disposing");
+            onConsole?.Invoke(Id + "_" + instanceName + " Disposing");
 
             Button?.Dispose();
 
@@ -152,7 +152,7 @@ namespace SOLNOTEC.SDK.Extension
 
         public override void Link(bool isTesting = false)
         {
-            onConsole?.Invoke( string.Format("{0}_{1} isTesting {2}", Id, Label, isTesting ));
+            onConsole?.Invoke( string.Format("{0}_{1} isTesting {2}", Id, instanceName, isTesting ));
             base.Link( isTesting );
 
             /*
@@ -193,7 +193,7 @@ namespace SOLNOTEC.SDK.Extension
 
         void defaultButtonUIFeedback()
         {
-            onConsole?.Invoke( Id + "_" + Label + " defaultButtonUIFeedback" );
+            onConsole?.Invoke( Id + "_" + instanceName + " defaultButtonUIFeedback" );
 
             _closedViaAction = true;
             _closingViaAction = false;
@@ -205,7 +205,7 @@ namespace SOLNOTEC.SDK.Extension
         void handleStateChange(string icon, string secondary)
         {
             onConsole?.Invoke( string.Format( "{0}_{1} handleStateChange -- hasAuto {2} relayDevice.Value {3}, _closedViaAction {4}, relayDevice.isWaiting {5}",
-                Id, Label, Settings.hasAuto, relayDevice.Value, _closedViaAction, relayDevice.isWaiting) );
+                Id, instanceName, Settings.hasAuto, relayDevice.Value, _closedViaAction, relayDevice.isWaiting) );
 
             onStateChanged?.Invoke(icon, secondary);
 
@@ -221,7 +221,7 @@ namespace SOLNOTEC.SDK.Extension
 
         void handleAutoCloseUIFeedback()
         {
-            onConsole?.Invoke( Id + "_" + Label + " handleAutoCloseUIFeedback" );
+            onConsole?.Invoke( Id + "_" + instanceName + " handleAutoCloseUIFeedback" );
             onButtonPressed?.Invoke();
 
             relayDevice.command( true );
@@ -259,7 +259,7 @@ namespace SOLNOTEC.SDK.Extension
 
         void handleTimerExpired(bool value)
         {
-            onConsole?.Invoke( string.Format("{0}_{1} handleTimerExpired {2}", Id, Label, value ));         
+            onConsole?.Invoke( string.Format("{0}_{1} handleTimerExpired {2}", Id, instanceName, value ));         
 
             relayDevice.setFeedback( value );
 
@@ -298,7 +298,7 @@ namespace SOLNOTEC.SDK.Extension
 
         public override void establishAttributes()
         {
-            onConsole?.Invoke( string.Format("{0}_{1} establishAttributes {2}", Id, Label, Settings.hasUi ));
+            onConsole?.Invoke( string.Format("{0}_{1} establishAttributes {2}", Id, instanceName, Settings.hasUi ));
 
             if (!Settings.hasUi)
             {
@@ -307,7 +307,7 @@ namespace SOLNOTEC.SDK.Extension
 
             if ( hasUi )
             {
-                Button.establishAttributes( Label + " toggle", "cfgTagsUIToggle", string.Empty, false );
+                Button.establishAttributes( instanceName + " toggle", "cfgTagsUIToggle", string.Empty, false );
             }
 
             promptsDevice.establishAttributes();
@@ -317,7 +317,7 @@ namespace SOLNOTEC.SDK.Extension
 
         public override void retrieveAttributes()
         {
-            onConsole?.Invoke( string.Format("{0}_{1} retrieveAttributes {2}", Id, Label, hasUi ));
+            onConsole?.Invoke( string.Format("{0}_{1} retrieveAttributes {2}", Id, instanceName, hasUi ));
 
             if (hasUi)
             {
@@ -346,7 +346,7 @@ namespace SOLNOTEC.SDK.Extension
 
         public override void establishProperties()
         {
-            onConsole?.Invoke($"{Id}_{Label} create_properties");
+            onConsole?.Invoke($"{Id}_{instanceName} create_properties");
 
             addProperty<string>(CPLLCSDKUIX.uiPageSubTitle(Button.Value.navigation));
 
@@ -362,7 +362,7 @@ namespace SOLNOTEC.SDK.Extension
 
         public override void establishActions()
         {
-            onConsole?.Invoke( string.Format("{0}_{1} establishActions {2}", Id, Label, hasUi ));
+            onConsole?.Invoke( string.Format("{0}_{1} establishActions {2}", Id, instanceName, hasUi ));
 
             if(hasUi)
             {
@@ -380,7 +380,7 @@ namespace SOLNOTEC.SDK.Extension
         //---------------
         public void setValue(bool state)
         {
-            onConsole?.Invoke( string.Format("{0}_{1} setValue {2}", Id, Label, state ));
+            onConsole?.Invoke( string.Format("{0}_{1} setValue {2}", Id, instanceName, state ));
 
             relayDevice.setValue(state);
 
@@ -392,14 +392,14 @@ namespace SOLNOTEC.SDK.Extension
 
         public override void establishEvents()
         {
-            onConsole?.Invoke($"{Id}_{Label} establishEvents");
+            onConsole?.Invoke($"{Id}_{instanceName} establishEvents");
 
             relayDevice.establishEvents();
         }
 
         public override string createUI(int indent = 15)
         {
-            onConsole?.Invoke( string.Format("{0}_{1} create_UI_device indent {2} hasAuto {3}", Id, Label, indent, Settings.hasAuto ));
+            onConsole?.Invoke( string.Format("{0}_{1} create_UI_device indent {2} hasAuto {3}", Id, instanceName, indent, Settings.hasAuto ));
                          
             return ( relayDevice.createUI( indent ) +
                      autoCloseDevice.createUI( indent, false ) );
@@ -407,7 +407,7 @@ namespace SOLNOTEC.SDK.Extension
 
         public override void initializeUI()
         {
-            onConsole?.Invoke( Id + "_" + Label + " initialize_UI_device text " + onDefinition.text + " + " + offDefinition.text );
+            onConsole?.Invoke( Id + "_" + instanceName + " initialize_UI_device text " + onDefinition.text + " + " + offDefinition.text );
 
             if ( hasUi )
             {
@@ -423,7 +423,7 @@ namespace SOLNOTEC.SDK.Extension
 
         public override void updateUI( bool visible = true, bool enabled = true )
         {
-            onConsole?.Invoke( string.Format("{0}_{1} update_UI_device value {2}", Id, Label, Value ));
+            onConsole?.Invoke( string.Format("{0}_{1} update_UI_device value {2}", Id, instanceName, Value ));
 
             if ( !uiInitialized )
             {
@@ -436,7 +436,7 @@ namespace SOLNOTEC.SDK.Extension
 
         public void resetUi()
         {
-            onConsole?.Invoke( Id + "_" + Label + " reset_UI_device" );
+            onConsole?.Invoke( Id + "_" + instanceName + " reset_UI_device" );
 
             onStateChanged?.Invoke( relayDevice.getIcon(), relayDevice.getFB() );
         }

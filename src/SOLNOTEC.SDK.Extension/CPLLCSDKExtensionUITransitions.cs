@@ -37,7 +37,7 @@ namespace SOLNOTEC.SDK.Extension
         #region IDispose
         public override void Dispose()
         {
-            onConsole?.Invoke($"{Id}_{Label} Disposing");
+            onConsole?.Invoke($"{Id}_{Name} Disposing");
         }
         #endregion
 
@@ -47,7 +47,7 @@ namespace SOLNOTEC.SDK.Extension
         //---------------
         public override void establishAttributes()
         {
-            onConsole?.Invoke( string.Format("{0}_{1} establishAttributes {2}", Id, Label, Settings.promptTransition ));
+            onConsole?.Invoke( string.Format("{0}_{1} establishAttributes {2}", Id, Name, Settings.promptTransition ));
 
             if( !(Device is SOLNOTECBaseDeviceOpenCloseStop)
                 || !Settings.promptTransition)
@@ -63,7 +63,7 @@ namespace SOLNOTEC.SDK.Extension
 
         public override void retrieveAttributes()
         {
-            onConsole?.Invoke( string.Format("{0}_{1} retrieveAttributes {2}", Id, Label, Settings.promptTransition ));
+            onConsole?.Invoke( string.Format("{0}_{1} retrieveAttributes {2}", Id, Name, Settings.promptTransition ));
 
             if( !(Device is SOLNOTECBaseDeviceOpenCloseStop)
                || !Settings.promptTransition )
@@ -79,7 +79,7 @@ namespace SOLNOTEC.SDK.Extension
 
         public override void establishProperties()
         {
-            onConsole?.Invoke( Id + "_" + Label + " create_properties" );        
+            onConsole?.Invoke( Id + "_" + Name + " create_properties" );        
         }
         #endregion
     }
