@@ -38,7 +38,7 @@ namespace SOLNOTEC.SDK.Extension
 		{
 			_notNull(owner);
 			_notNull(type);
-			_notNull(id);
+			instanceIndex = id;
 			Prefix = "switch";
 			hasEnable = false;
 		}
@@ -65,12 +65,12 @@ namespace SOLNOTEC.SDK.Extension
 		public string prLabel { get { return pr("label"); } }
 		#endregion
 		#region Profile
-		private string _On() { return string.Format("{0}-ex-switch-{0}-on", _id()); }
-		private string _Off() { return string.Format("{0}-ex-switch-{0}-off", _id()); }
-		private string _Toggle() { return string.Format("{0}-ex-switch-{0}-toggle", _id()); }
-		private string _UISwitch() { return string.Format("{0}-ex-switch-{0}-ui-switch", _id()); }
-		private string _SwitchEventOn() { return string.Format("{0}-ex-switch-{0}-switch-event-on", _id()); }
-		private string _SwitchEventOff() { return string.Format("{0}-ex-switch-{0}-switch-event-off", _id()); }
+		private string _On() { return string.Format("{0}-ex-switch-{0}-on", instanceIndex); }
+		private string _Off() { return string.Format("{0}-ex-switch-{0}-off", instanceIndex); }
+		private string _Toggle() { return string.Format("{0}-ex-switch-{0}-toggle", instanceIndex); }
+		private string _UISwitch() { return string.Format("{0}-ex-switch-{0}-ui-switch", instanceIndex); }
+		private string _SwitchEventOn() { return string.Format("{0}-ex-switch-{0}-switch-event-on", instanceIndex); }
+		private string _SwitchEventOff() { return string.Format("{0}-ex-switch-{0}-switch-event-off", instanceIndex); }
 		private int _evt() {
 			return _lastEvent;
 		}

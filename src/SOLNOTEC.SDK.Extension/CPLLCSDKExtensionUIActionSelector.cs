@@ -40,7 +40,7 @@ namespace SOLNOTEC.SDK.Extension
 		{
 			_notNull(owner);
 			_notNull(type);
-			_notNull(id);
+			instanceIndex = id;
 			Prefix = "actionSelector";
 			Title = title;
 			hasVisible = false;

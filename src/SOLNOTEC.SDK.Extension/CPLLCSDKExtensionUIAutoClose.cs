@@ -49,7 +49,7 @@ namespace SOLNOTEC.SDK.Extension
 			_notNull(device);
 			_notNull(settings);
 			_notNull(Settings.coverType);
-			_notNull(id);
+			instanceIndex = id;
 			Prefix = "autoClose";
 
 			_on(isRelay);
@@ -137,8 +137,8 @@ namespace SOLNOTEC.SDK.Extension
 			_useSeconds = b; }
 		#endregion
 		#region Profile
-		private string _Start() { return string.Format("{0}-ex-{0}-start", _id()); }
-		private string _StartSecond() { return string.Format("{0}-ex-{0}-start-seconds", _id()); }
+		private string _Start() { return string.Format("{0}-ex-{0}-start", instanceIndex); }
+		private string _StartSecond() { return string.Format("{0}-ex-{0}-start-seconds", instanceIndex); }
 		public override string Name
 		{
 			get {

@@ -93,30 +93,7 @@ namespace SOLNOTEC.SDK.Extension
         // Name: callers read and set Name (CPLLCSDKExtensionUIBase.cs); Relay, Toggle and AutoClose override Name and use instanceName.
 
         // =================================================================================
-        // Id: the index is the number, Id the prefixed name of it.
-
-        protected int id
-        {
-            get { return instanceIndex; }
-            set { instanceIndex = value; }
-        }
-
-        protected int _id() { return instanceIndex; }
-        protected void setId(int value) { instanceIndex = value; }
-        protected void SetId(int value) { instanceIndex = value; }
-        protected void establish(int value) { instanceIndex = value; }
-        protected void _notNull(int value) { instanceIndex = value; }
-
-        public string uniqueKey
-        {
-            get { return Id; }
-        }
-
-        protected string uniqueId() { return Id; }
-
-        protected string getPrefix() { return Prefix; }
-
-        protected string propertyName(string suffix) { return pr(suffix); }
+        // Id: the index is the number (instanceIndex), Id the prefixed name of it (Prefix; pr(suffix) names a property).
 
         // =================================================================================
         // List

@@ -76,7 +76,7 @@ namespace SOLNOTEC.SDK.Extension
             Owner = owner;
             Settings = owner?.Settings;
             setType(type);
-            setId(id);
+            instanceIndex = id;
             setNumber(System.Math.Max(0, System.Math.Min(number, cLimit)));
             Item = item.Trim();
             compactItem = CPLLCSDKUIX.uiRemoveSpaces(Item);

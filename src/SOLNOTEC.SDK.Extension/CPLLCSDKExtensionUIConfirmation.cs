@@ -55,7 +55,7 @@ namespace SOLNOTEC.SDK.Extension
         public CPLLCSDKExtensionUIConfirmation(ICPLLCOwner owner, string type, int id, string message) {
             Owner = owner;
             setType(type);
-            setId(id);
+            instanceIndex = id;
             Prefix = StringTable.Get(1592889900);
             Message = message;
             hasVisible = false;

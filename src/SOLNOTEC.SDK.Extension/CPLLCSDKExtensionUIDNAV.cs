@@ -43,7 +43,7 @@ namespace SOLNOTEC.SDK.Extension
         public CPLLCSDKExtensionUIDNAV(ICPLLCOwner owner, string type, int id) {
             Owner = owner;
             setType(type);
-            setId(id);
+            instanceIndex = id;
             Prefix = StringTable.Get(1592889923);
         }
         public override void Dispose() {

@@ -23,7 +23,7 @@ namespace SOLNOTEC.SDK.Extension
             this.device = device;
             this.settings = settings;
             this.setType(settings.coverType);
-            this.id = id;
+            this.instanceIndex = id;
             this._on = on;
             this._off = off;
 

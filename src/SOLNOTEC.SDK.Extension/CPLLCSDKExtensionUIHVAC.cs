@@ -39,7 +39,7 @@ namespace SOLNOTEC.SDK.Extension
             this.device = device;
             this.settings = settings;
             this.setType(settings.coverType);
-            this.id = id;
+            this.instanceIndex = id;
             this.isList = isList;
 
             Prefix = XUI.prefix + "E";

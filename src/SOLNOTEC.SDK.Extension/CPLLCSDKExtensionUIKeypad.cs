@@ -36,7 +36,7 @@ namespace SOLNOTEC.SDK.Extension
         {
             this.owner = owner;
             this.setType(type);
-            this.id = id;
+            this.instanceIndex = id;
 
             Prefix = XUI.prefix + "K";
 

@@ -30,7 +30,7 @@ namespace SOLNOTEC.SDK.Extension
         {
             Owner = owner;
             setType(type);
-            setId(id);
+            instanceIndex = id;
             Prefix = "button";
             Label = type;
             Source = source;

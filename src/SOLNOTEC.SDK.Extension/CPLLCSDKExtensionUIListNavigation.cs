@@ -31,7 +31,7 @@ namespace SOLNOTEC.SDK.Extension
         {
             Owner = owner;
             setType(type);
-            setId(id);
+            instanceIndex = id;
             setNumber(Math.Max(0, number));
 
             Prefix = "list";

@@ -19,7 +19,7 @@ namespace SOLNOTEC.SDK.Extension
             Owner = owner;
             Settings = owner?.Settings;
             setType(type);
-            setId(id);
+            instanceIndex = id;
             setNumber(Math.Max(0, Math.Min(number, cLimit)));
             setItem(item.Trim());
 

@@ -20,7 +20,7 @@ namespace SOLNOTEC.SDK.Extension
             Owner = owner;
             Settings = owner?.Settings;
             setType(type);
-            setId(id);
+            instanceIndex = id;
             setNumber(Math.Max(0, maximum));
             setHasAction(hasAction);
             enableEvents(hasAction);

@@ -119,7 +119,7 @@ namespace SOLNOTEC.SDK.Extension
             Device = device;
             Settings = settings;
             setType(Settings.coverType);
-            setId(id);
+            instanceIndex = id;
             setIsList(isList);
             mAlwaysTrigger = alwaysTrigger;
             

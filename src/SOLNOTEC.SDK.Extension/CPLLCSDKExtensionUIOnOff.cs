@@ -40,7 +40,7 @@ namespace SOLNOTEC.SDK.Extension
             Device = device;
             Settings = settings;
             setType(Settings.coverType);
-            setId(id);
+            instanceIndex = id;
             Prefix = "trigger";
             this.On = on;
             this.Off = off;

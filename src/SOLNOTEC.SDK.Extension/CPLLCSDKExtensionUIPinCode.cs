@@ -28,7 +28,7 @@ namespace SOLNOTEC.SDK.Extension
             this.Device = device;
             this.Settings = settings;
             this.setType(settings.coverType);
-            this.id = id;
+            this.instanceIndex = id;
 
             this.Prefix = "PC";
 

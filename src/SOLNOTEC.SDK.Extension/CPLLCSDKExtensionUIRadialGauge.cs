@@ -29,7 +29,7 @@ namespace SOLNOTEC.SDK.Extension
         {
             this.Owner = owner;
             this.setType(type);
-            this.id = id;
+            this.instanceIndex = id;
 
             this.Prefix = "RG";
             this.Label = type;

@@ -43,7 +43,7 @@ namespace SOLNOTEC.SDK.Extension {
       Device = device;
       Settings = settings;
       setType(settings.coverType);
-      this.id = id;
+      this.instanceIndex = id;
       _isList = isList;
       _alwaysTrigger = alwaysTrigger;
       Prefix = GetType().Name;

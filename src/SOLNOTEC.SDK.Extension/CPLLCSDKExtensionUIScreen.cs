@@ -17,7 +17,7 @@ namespace SOLNOTEC.SDK.Extension {
       Device = device;
       Settings = settings;
       setType(settings.coverType);
-      this.id = id;
+      this.instanceIndex = id;
       Prefix = GetType().Name;
     }
 

@@ -33,7 +33,7 @@ namespace SOLNOTEC.SDK.Extension {
       Owner = owner;
       Settings = owner?.Settings;
       setType(type);
-      this.id = id;
+      this.instanceIndex = id;
       _maximum = Math.Max(0, Math.Min(number, cLimit));
       Prefix = GetType().Name;
       hasVisible = false;

@@ -13,9 +13,9 @@ namespace SOLNOTEC.SDK.Extension
 
 		public string Label { get { return _label; } set { _label = value; } }
 
-		public string prStatus { get { return propertyName(kPropStatus); } }
-		public string prStatusIcon { get { return propertyName(kPropStatusIcon); } }
-		public string prButtonLabel { get { return propertyName(kPropButtonLabel); } }
+		public string prStatus { get { return pr(kPropStatus); } }
+		public string prStatusIcon { get { return pr(kPropStatusIcon); } }
+		public string prButtonLabel { get { return pr(kPropButtonLabel); } }
 
 		public override void establishProperties()
 		{

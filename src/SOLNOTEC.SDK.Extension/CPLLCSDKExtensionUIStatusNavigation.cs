@@ -29,7 +29,7 @@ namespace SOLNOTEC.SDK.Extension
 			Owner = owner;
 			Settings = owner?.Settings;
 			setType(type ?? owner?.Settings?.coverType);
-			setId(id);
+			instanceIndex = id;
 
 			Prefix = CPLLCSDKUIX.constStatusNavigationPrefix;
 
@@ -38,9 +38,9 @@ namespace SOLNOTEC.SDK.Extension
 		}
 		public CPLLCSDKUIXButton Value { get { return _value; } set { _value = value; } }
 
-		public string prLabel { get { return propertyName(kPropLabel); } }
-		public string prStatus { get { return propertyName(kPropStatus); } }
-		public string prStatusIcon { get { return propertyName(kPropStatusIcon); } }
+		public string prLabel { get { return pr(kPropLabel); } }
+		public string prStatus { get { return pr(kPropStatus); } }
+		public string prStatusIcon { get { return pr(kPropStatusIcon); } }
 
 		public override String ToString()
 		{

@@ -29,7 +29,7 @@ namespace SOLNOTEC.SDK.Extension
 		{
 			Owner = owner;
 			setType(type);
-			setId(id);
+			instanceIndex = id;
 
 			Prefix = CPLLCSDKUIX.constSubheaderPrefix;
 
@@ -40,7 +40,7 @@ namespace SOLNOTEC.SDK.Extension
 		}
 		public string Label { get { return _label; } set { _label = value; } }
 
-		public string prLabel { get { return propertyName(kPropLabel); } }
+		public string prLabel { get { return pr(kPropLabel); } }
 		public override void Dispose()
 		{
 			onConsole?.Invoke(Id + @" " + Name + @" Dispose() ENTER");

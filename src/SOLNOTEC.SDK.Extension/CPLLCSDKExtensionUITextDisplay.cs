@@ -28,7 +28,7 @@ namespace SOLNOTEC.SDK.Extension
 		{
 			Owner = owner;
 			setType(type);
-			setId(id);
+			instanceIndex = id;
 
 			Prefix = CPLLCSDKUIX.constTextDisplayPrefix;
 
@@ -42,10 +42,10 @@ namespace SOLNOTEC.SDK.Extension
 		public string Title { get { return _title; } private set { _title = value; } }
 		public string[] Text { get { return _text; } private set { _text = value; } }
 
-		public string prTitle { get { return propertyName(kPropLabel); } }
-		public string prLine1 { get { return propertyName(kPropLine1); } }
-		public string prLine2 { get { return propertyName(kPropLine2); } }
-		public string prLine3 { get { return propertyName(kPropLine3); } }
+		public string prTitle { get { return pr(kPropLabel); } }
+		public string prLine1 { get { return pr(kPropLine1); } }
+		public string prLine2 { get { return pr(kPropLine2); } }
+		public string prLine3 { get { return pr(kPropLine3); } }
 
 		public override void Dispose()
 		{

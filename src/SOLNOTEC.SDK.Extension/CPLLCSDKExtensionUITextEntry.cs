@@ -40,7 +40,7 @@ namespace SOLNOTEC.SDK.Extension
 		public bool obscureInput { get { return _obscure; } set { _obscure = value; } }
 		public bool numericInputOnly { get { return _numeric; } set { _numeric = value; } }
 
-		public string prError { get { return propertyName(kPropError); } }
+		public string prError { get { return pr(kPropError); } }
 
 		/// <summary>
 		/// establishProperties - Called during Cover.Start() SDK process to initialize the members on startup

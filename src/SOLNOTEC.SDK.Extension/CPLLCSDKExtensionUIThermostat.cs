@@ -43,7 +43,7 @@ namespace SOLNOTEC.SDK.Extension
             Device = device;
             Settings = settings;
             setType(settings.coverType);
-            SetId(id);
+            instanceIndex = id;
             Prefix = "solnotec-sdk-thermostat";
             SetHVACDevice(device);
         }
@@ -191,55 +191,55 @@ namespace SOLNOTEC.SDK.Extension
             _currentMode = b;
         }
 
-        private string heatString => $"heat:{uniqueKey}";
+        private string heatString => $"heat:{Id}";
 
-        private string coolString => $"cool:{uniqueKey}";
+        private string coolString => $"cool:{Id}";
 
-        private string autoString => $"auto:{uniqueKey}";
+        private string autoString => $"auto:{Id}";
 
-        private string modeString => $"mode:{uniqueKey}";
+        private string modeString => $"mode:{Id}";
 
-        private string heatChanged => $"heatSetpoint_Changed:{uniqueKey}";
+        private string heatChanged => $"heatSetpoint_Changed:{Id}";
 
-        private string coolChanged => $"coolSetpoint_Changed:{uniqueKey}";
+        private string coolChanged => $"coolSetpoint_Changed:{Id}";
 
-        private string heatSetpointString => $"heatSetpoint:{uniqueKey}";
+        private string heatSetpointString => $"heatSetpoint:{Id}";
 
-        private string coolSetpointString => $"coolSetpoint:{uniqueKey}";
+        private string coolSetpointString => $"coolSetpoint:{Id}";
 
-        private string autoSetpointString => $"autoSetpoint:{uniqueKey}";
+        private string autoSetpointString => $"autoSetpoint:{Id}";
 
-        private string currentTempChanged => $"currentTemp_Changed:{uniqueKey}";
+        private string currentTempChanged => $"currentTemp_Changed:{Id}";
 
-        private string currentModeString => $"currentMode:{uniqueKey}";
+        private string currentModeString => $"currentMode:{Id}";
 
-        private string heatVisibleString => $"heatVisible:{uniqueKey}";
+        private string heatVisibleString => $"heatVisible:{Id}";
 
-        private string coolVisibleString => $"coolVisible:{uniqueKey}";
+        private string coolVisibleString => $"coolVisible:{Id}";
 
-        private string execRequestString => $"execRequest:{uniqueKey}";
+        private string execRequestString => $"execRequest:{Id}";
 
-        private string iconString => $"icon:{uniqueKey}";
+        private string iconString => $"icon:{Id}";
 
-        private string iconIdString => $"iconId:{uniqueKey}";
+        private string iconIdString => $"iconId:{Id}";
 
-        private string labelString => $"label:{uniqueKey}";
+        private string labelString => $"label:{Id}";
 
-        private string valueTypeString => $"valueType:{uniqueKey}";
+        private string valueTypeString => $"valueType:{Id}";
 
-        private string heatActionString => $"heatAction:{uniqueKey}";
+        private string heatActionString => $"heatAction:{Id}";
 
-        private string coolActionString => $"coolAction:{uniqueKey}";
+        private string coolActionString => $"coolAction:{Id}";
 
-        private string autoChanged => $"autoSetpoint_Changed:{uniqueKey}";
+        private string autoChanged => $"autoSetpoint_Changed:{Id}";
 
-        private string modeChanged => $"mode_Changed:{uniqueKey}";
+        private string modeChanged => $"mode_Changed:{Id}";
 
-        private string modeOffString => $"mode_Off:{uniqueKey}";
+        private string modeOffString => $"mode_Off:{Id}";
 
-        private string warmerThanString => $"warmerThan:{uniqueKey}";
+        private string warmerThanString => $"warmerThan:{Id}";
 
-        private string coolerThanString => $"coolerThan:{uniqueKey}";
+        private string coolerThanString => $"coolerThan:{Id}";
 
         public string getIcon()
         {

@@ -83,7 +83,7 @@ namespace SOLNOTEC.SDK.Extension
             Settings = settings;
             setType( settings.coverType );
 
-            establish( id );
+            instanceIndex = id;
             establish( isList );
 
             Prefix = "toggle";
@@ -94,7 +94,7 @@ namespace SOLNOTEC.SDK.Extension
             autoDefinition = new CPLLCSDKUIXButton()
             {
                 active = false,
-                navigation = string.Format("/device/shadeGroupSetTimes/{0};undefined", uniqueId()),
+                navigation = string.Format("/device/shadeGroupSetTimes/{0};undefined", Id),
             };
 
             ButtonDevice = new CPLLCSDKExtensionUIButton( Owner, null, id, autoDefinition )

@@ -10,12 +10,12 @@ namespace SOLNOTEC.SDK.Extension
 
         private string acBackupTimeUp
         {
-            get { return string.Format("B{0}TimeUp", uniqueId()); }
+            get { return string.Format("B{0}TimeUp", Id); }
         }
 
         private string acBackupTimeDown
         {
-            get { return string.Format("B{0}TimeDown", uniqueId()); }
+            get { return string.Format("B{0}TimeDown", Id); }
         }
 
         public const int totalIDs = 0;
@@ -28,7 +28,7 @@ namespace SOLNOTEC.SDK.Extension
             Settings = settings;
             setType( settings.coverType );
 
-            establish( id );
+            instanceIndex = id;
             establish( isList );
 
             Prefix = "transitions";

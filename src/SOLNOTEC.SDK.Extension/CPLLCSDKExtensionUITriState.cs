@@ -45,7 +45,7 @@ namespace SOLNOTEC.SDK.Extension
 			
 			setType(Settings.coverType);
 
-			setId(id);
+			instanceIndex = id;
 			Prefix = "TriState";
 			
 			setOpen(open);
@@ -66,12 +66,12 @@ namespace SOLNOTEC.SDK.Extension
 			SOLNOTECTriStateDevice triStateDevice = (SOLNOTECTriStateDevice)Device;
 			if (triStateDevice.hasOpenTilt)
 			{
-				setTiltOpenButton(new CPLLCSDKExtensionUIButton(Owner, getPrefix(), id, createButton("extOpenTilt", "Open", "Open")));
+				setTiltOpenButton(new CPLLCSDKExtensionUIButton(Owner, Prefix, id, createButton("extOpenTilt", "Open", "Open")));
 				id += 1;
 			}
 			if (triStateDevice.hasCloseTilt)
 			{
-				setTiltCloseButton(new CPLLCSDKExtensionUIButton(Owner, getPrefix(), id, createButton("extCloseTilt", "Close", "Close")));
+				setTiltCloseButton(new CPLLCSDKExtensionUIButton(Owner, Prefix, id, createButton("extCloseTilt", "Close", "Close")));
 				id += 1;
 			}
 			
@@ -308,7 +308,7 @@ namespace SOLNOTEC.SDK.Extension
 		
 		public override void Dispose()
 		{
-			onConsole?.Invoke(Id + " - " + getPrefix() + " - Disposing ...");
+			onConsole?.Invoke(Id + " - " + Prefix + " - Disposing ...");
 			
 			// Dispose sub-extensions.
 			get_Prompts()?.Dispose();
@@ -324,7 +324,7 @@ namespace SOLNOTEC.SDK.Extension
 		{
 			try
 			{
-				onConsole?.Invoke(string.Format(" - {0} - {1} - Linking... {2}", Id, getPrefix(), isTesting));
+				onConsole?.Invoke(string.Format(" - {0} - {1} - Linking... {2}", Id, Prefix, isTesting));
 				
 				base.Link(isTesting);
 				
@@ -377,7 +377,7 @@ namespace SOLNOTEC.SDK.Extension
 			}
 			catch (Exception ex)
 			{
-				onException?.Invoke(Id + " - " + getPrefix() + " - Exception thrown while linking.", ex);
+				onException?.Invoke(Id + " - " + Prefix + " - Exception thrown while linking.", ex);
 			}
 		}
 		
@@ -385,7 +385,7 @@ namespace SOLNOTEC.SDK.Extension
 		
 		private void handleButtonPressed()
 		{
-			onConsole?.Invoke(Id + " - " + getPrefix() + " - onButtonPressed");
+			onConsole?.Invoke(Id + " - " + Prefix + " - onButtonPressed");
 			set_isEmpty(true);
 			set_hasAutoClose(false);
 			
@@ -396,7 +396,7 @@ namespace SOLNOTEC.SDK.Extension
 		
 		private void handleStopPressed()
 		{
-			onConsole?.Invoke(Id + " - " + getPrefix() + " - onStopPressed");
+			onConsole?.Invoke(Id + " - " + Prefix + " - onStopPressed");
 			set_isEmpty(true);
 			set_hasAutoClose(false);
 			
@@ -407,7 +407,7 @@ namespace SOLNOTEC.SDK.Extension
 		
 		private void handleTransitionStoppedOpening()
 		{
-			onConsole?.Invoke(string.Format(" - {0} - {1} - onTransitionStoppedOpening hasAutoClose:{2} isEmpty:{3} hasAutoClose:{4} isWaiting:{5}", Id, getPrefix(), Settings.hasAuto, get_isEmpty(), get_hasAutoClose(), getOCS().isWaiting));
+			onConsole?.Invoke(string.Format(" - {0} - {1} - onTransitionStoppedOpening hasAutoClose:{2} isEmpty:{3} hasAutoClose:{4} isWaiting:{5}", Id, Prefix, Settings.hasAuto, get_isEmpty(), get_hasAutoClose(), getOCS().isWaiting));
 			
 			if (getOCS().isWaiting)
 				return;
@@ -426,14 +426,14 @@ namespace SOLNOTEC.SDK.Extension
 		
 		private void handleTransitionStoppedClosing()
 		{
-			onConsole?.Invoke(Id + " - " + getPrefix() + " - onTransitionStoppedClosing");
+			onConsole?.Invoke(Id + " - " + Prefix + " - onTransitionStoppedClosing");
 			set_hasAutoClose(false);
 			getAutoClose().cancelTimer();
 		}
 		
 		private void handleStateChanged(string icon, string fb)
 		{
-			onConsole?.Invoke(string.Format(" - {0} - {1} - get_onStateChanged isMoving:{2} Value:{3}", Id, getPrefix(), getOCS().isMoving, getOCS().Value));
+			onConsole?.Invoke(string.Format(" - {0} - {1} - get_onStateChanged isMoving:{2} Value:{3}", Id, Prefix, getOCS().isMoving, getOCS().Value));
 			
 			getAutoClose().updateUI(Settings.hasAuto, getOCS().State());
 			
@@ -442,7 +442,7 @@ namespace SOLNOTEC.SDK.Extension
 		
 		private void handleButtonOCS()
 		{
-			onConsole?.Invoke(Id + " - " + getPrefix() + " - get_onButtonOCS ");
+			onConsole?.Invoke(Id + " - " + Prefix + " - get_onButtonOCS ");
 			
 			onButtonPressed?.Invoke();
 			
@@ -479,7 +479,7 @@ namespace SOLNOTEC.SDK.Extension
 		
 		protected virtual void handleTilt(bool open)
 		{
-			onConsole?.Invoke(string.Format(" - {0} - {1} - handleTilt open:{2}", Id, getPrefix(), open));
+			onConsole?.Invoke(string.Format(" - {0} - {1} - handleTilt open:{2}", Id, Prefix, open));
 			
 			onButtonPressed?.Invoke();
 			onTiltPressed?.Invoke(open);
@@ -524,7 +524,7 @@ namespace SOLNOTEC.SDK.Extension
 		
 		public override void establishAttributes()
 		{
-			onConsole?.Invoke(Id + " - " + getPrefix() + " - establishAttributes");
+			onConsole?.Invoke(Id + " - " + Prefix + " - establishAttributes");
 			
 			get_Prompts().establishAttributes();
 			get_Transitions().establishAttributes();
@@ -538,7 +538,7 @@ namespace SOLNOTEC.SDK.Extension
 		
 		public override void retrieveAttributes()
 		{
-			onConsole?.Invoke(string.Format(" - {0} - {1} - retrieveAttributes! {2}", Id, getPrefix(), Value));
+			onConsole?.Invoke(string.Format(" - {0} - {1} - retrieveAttributes! {2}", Id, Prefix, Value));
 			
 			get_Prompts().retrieveAttributes();
 			get_Transitions().retrieveAttributes();
@@ -552,7 +552,7 @@ namespace SOLNOTEC.SDK.Extension
 		
 		public override void establishProperties()
 		{
-			onConsole?.Invoke(Id + " - " + getPrefix() + " - establishProperties");
+			onConsole?.Invoke(Id + " - " + Prefix + " - establishProperties");
 			
 			get_Prompts().establishProperties();
 			get_Transitions().establishProperties();
@@ -566,7 +566,7 @@ namespace SOLNOTEC.SDK.Extension
 		
 		public override void establishActions()
 		{
-			onConsole?.Invoke(string.Format(" - {0} - {1} - establishActions hasStop:{2}", Id, getPrefix(), get_hasStop()));
+			onConsole?.Invoke(string.Format(" - {0} - {1} - establishActions hasStop:{2}", Id, Prefix, get_hasStop()));
 			
 			getOCS().establishActions();
 			
@@ -583,7 +583,7 @@ namespace SOLNOTEC.SDK.Extension
 		
 		public void setValue(bool closed)
 		{
-			onConsole?.Invoke(string.Format(" - {0} - {1} - setValue:{2}", Id, getPrefix(), closed));
+			onConsole?.Invoke(string.Format(" - {0} - {1} - setValue:{2}", Id, Prefix, closed));
 			getOCS().setValue(closed);
 		}
 		
@@ -591,7 +591,7 @@ namespace SOLNOTEC.SDK.Extension
 		{
 			try
 			{
-				onConsole?.Invoke(Id + " - " + getPrefix() + " - establishEvents");
+				onConsole?.Invoke(Id + " - " + Prefix + " - establishEvents");
 				
 				getOCS().establishEvents();
 				
@@ -600,13 +600,13 @@ namespace SOLNOTEC.SDK.Extension
 			}
 			catch (Exception ex)
 			{
-				onException?.Invoke(Id + " - " + getPrefix() + " - establishEvents", ex);
+				onException?.Invoke(Id + " - " + Prefix + " - establishEvents", ex);
 			}
 		}
 		
 		public override string createUI(int indent = 15)
 		{
-			onConsole?.Invoke(string.Format(" - {0} - {1} - createUI indent:{2} hasStop:{3}", Id, getPrefix(), indent, Settings.hasAuto));
+			onConsole?.Invoke(string.Format(" - {0} - {1} - createUI indent:{2} hasStop:{3}", Id, Prefix, indent, Settings.hasAuto));
 			
 			StringBuilder ret = new StringBuilder();
 			
@@ -627,7 +627,7 @@ namespace SOLNOTEC.SDK.Extension
 		
 		public override void initializeUI()
 		{
-			onConsole?.Invoke(Id + " - " + getPrefix() + " - initializeUI.");
+			onConsole?.Invoke(Id + " - " + Prefix + " - initializeUI.");
 
 			getOCS().initializeUI();
 			getAutoClose().initializeUI();
@@ -641,7 +641,7 @@ namespace SOLNOTEC.SDK.Extension
 
 		public override void updateUI(bool visible = true, bool enabled = true)
 		{
-			onConsole?.Invoke(string.Format(" - {0} - {1} - updateUI Value:{2} isMoving:{3}", Id, getPrefix(), Value, getOCS().isMoving));
+			onConsole?.Invoke(string.Format(" - {0} - {1} - updateUI Value:{2} isMoving:{3}", Id, Prefix, Value, getOCS().isMoving));
 			
 			if (!getIsUIInitialized())
 				initializeUI();
@@ -655,7 +655,7 @@ namespace SOLNOTEC.SDK.Extension
 		
 		public void resetUi()
 		{
-			onConsole?.Invoke(Id + " - " + getPrefix() + " - resetUi");
+			onConsole?.Invoke(Id + " - " + Prefix + " - resetUi");
 			onStateChanged?.Invoke(getIcon(), getFB());
 		}
 	}

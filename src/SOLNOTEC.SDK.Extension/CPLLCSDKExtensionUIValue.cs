@@ -38,7 +38,7 @@ namespace SOLNOTEC.SDK.Extension
 			Owner = owner;
 			
 			setType(type);
-			setId(id);
+			instanceIndex = id;
 			Prefix = prefix;
 			
 			SequenceName = type;
@@ -167,12 +167,12 @@ namespace SOLNOTEC.SDK.Extension
 		
 		public override void Dispose()
 		{
-			onConsole?.Invoke(Id + " - " + getPrefix() + " - Disposing ...");
+			onConsole?.Invoke(Id + " - " + Prefix + " - Disposing ...");
 		}
 
 		public void setRange(T min, T max, T step)
 		{
-			onConsole?.Invoke(string.Format(" - {0} - {1} - setRange min:{2} max:{3} step:{4}", Id, getPrefix(), min, max, step));
+			onConsole?.Invoke(string.Format(" - {0} - {1} - setRange min:{2} max:{3} step:{4}", Id, Prefix, min, max, step));
 			
 			_hasRange = true;
 
@@ -183,7 +183,7 @@ namespace SOLNOTEC.SDK.Extension
 
 		public void updateRange(T min, T max, T step)
 		{
-			onConsole?.Invoke(string.Format(" - {0} - {1} - updateRange min:{2} max:{3} step:{4}", Id, getPrefix(), min, max, step));
+			onConsole?.Invoke(string.Format(" - {0} - {1} - updateRange min:{2} max:{3} step:{4}", Id, Prefix, min, max, step));
 			setRange(min, max, step);
 			
 			setProperty(prRange, getDriverEntityValueRange());
@@ -196,7 +196,7 @@ namespace SOLNOTEC.SDK.Extension
 
 		public void setAvailable(IEnumerable<string> values)
 		{
-			onConsole?.Invoke(Id + " - " + getPrefix() + " - setAvailable.");
+			onConsole?.Invoke(Id + " - " + Prefix + " - setAvailable.");
 			_available = new List<string>(values);
 			_hasAvailable = _available.Count > 0;
 		}
@@ -205,13 +205,13 @@ namespace SOLNOTEC.SDK.Extension
 
 		public override void establishAttributes()
 		{
-			onConsole?.Invoke(Id + " - " + getPrefix() + " - establishAttributes");
+			onConsole?.Invoke(Id + " - " + Prefix + " - establishAttributes");
 			establishAttributes(Value);
 		}
 
 		public virtual void establishAttributes(T start)
 		{
-			onConsole?.Invoke(string.Format(" - {0} - {1} - establishAttributes start:{2} hasSave:{3}", Id, getPrefix(), start, hasSave));
+			onConsole?.Invoke(string.Format(" - {0} - {1} - establishAttributes start:{2} hasSave:{3}", Id, Prefix, start, hasSave));
 			
 			Value = start;
 
@@ -223,7 +223,7 @@ namespace SOLNOTEC.SDK.Extension
 
 		public override void retrieveAttributes()
 		{
-			onConsole?.Invoke(string.Format(" - {0} - {1} - retrieveAttributes! hasSave:{2}", Id, getPrefix(), hasSave));
+			onConsole?.Invoke(string.Format(" - {0} - {1} - retrieveAttributes! hasSave:{2}", Id, Prefix, hasSave));
 			
 			if (hasSave)
 			{
@@ -233,7 +233,7 @@ namespace SOLNOTEC.SDK.Extension
 		
 		public override void establishProperties()
 		{
-			onConsole?.Invoke(string.Format(" - {0} - {1} - establishProperties _hasRange:{2} _hasAvailable:{3}", Id, getPrefix(), _hasRange, _hasAvailable));
+			onConsole?.Invoke(string.Format(" - {0} - {1} - establishProperties _hasRange:{2} _hasAvailable:{3}", Id, Prefix, _hasRange, _hasAvailable));
 			
 			base.establishProperties();
 			
@@ -266,7 +266,7 @@ namespace SOLNOTEC.SDK.Extension
 
 		private DriverEntityValueRange getDriverEntityValueRange()
 		{
-			onConsole?.Invoke(Id + " - " + getPrefix() + " - getDriverEntityValueRange");
+			onConsole?.Invoke(Id + " - " + Prefix + " - getDriverEntityValueRange");
 			
 			if (typeof(T) == typeof(double))
 			{
@@ -278,7 +278,7 @@ namespace SOLNOTEC.SDK.Extension
 
 		public override void establishActions()
 		{
-			onConsole?.Invoke(string.Format(" - {0} - {1} - establishActions hasSequence:{2}", Id, getPrefix(), hasSequence));
+			onConsole?.Invoke(string.Format(" - {0} - {1} - establishActions hasSequence:{2}", Id, Prefix, hasSequence));
 			
 			addSetAction<T>(prValue, handleValue);
 			
@@ -291,13 +291,13 @@ namespace SOLNOTEC.SDK.Extension
 		
 		protected virtual void establishSequence()
 		{
-			onConsole?.Invoke(Id + " - " + getPrefix() + " - establishSequence " + SequenceName);
-			addSequenceAction<T>(acSequence, SequenceName, getPrefix(), handleValue, Units, _hasRange ? prRange : null, _hasAvailable ? prAvailable : null);
+			onConsole?.Invoke(Id + " - " + Prefix + " - establishSequence " + SequenceName);
+			addSequenceAction<T>(acSequence, SequenceName, Prefix, handleValue, Units, _hasRange ? prRange : null, _hasAvailable ? prAvailable : null);
 		}
 
 		protected virtual void handleValue(T value)
 		{
-			onConsole?.Invoke(string.Format(" - {0} - {1} - handleValue:{2}", Id, getPrefix(), value));
+			onConsole?.Invoke(string.Format(" - {0} - {1} - handleValue:{2}", Id, Prefix, value));
 
 			if (!isActive)
 				return;
@@ -311,13 +311,13 @@ namespace SOLNOTEC.SDK.Extension
 		
 		public virtual void setValue(T value)
 		{
-			onConsole?.Invoke(string.Format(" - {0} - {1} - setValue:{2}", Id, getPrefix(), value));
+			onConsole?.Invoke(string.Format(" - {0} - {1} - setValue:{2}", Id, Prefix, value));
 			storeValue(value);
 		}
 
 		protected virtual void storeValue(T value)
 		{
-			onConsole?.Invoke(string.Format(" - {0} - {1} - storeValue:{2} hasSave:{3}", Id, getPrefix(), value, hasSave));
+			onConsole?.Invoke(string.Format(" - {0} - {1} - storeValue:{2} hasSave:{3}", Id, Prefix, value, hasSave));
 			Value = value;
 			setProperty<T>(prValue, Value);
 			if (hasSave)
@@ -326,7 +326,7 @@ namespace SOLNOTEC.SDK.Extension
 
 		public override void initializeUI()
 		{
-			onConsole?.Invoke(string.Format(" - {0} - {1} - initializeUI: {2}:{3}", Id, getPrefix(), Label, Value));
+			onConsole?.Invoke(string.Format(" - {0} - {1} - initializeUI: {2}:{3}", Id, Prefix, Label, Value));
 
 			setProperty<string>(prLabel, Label);
 			setProperty<T>(prValue, Value);
@@ -334,14 +334,14 @@ namespace SOLNOTEC.SDK.Extension
 		
 		public virtual void initializeUI(string label)
 		{
-			onConsole?.Invoke(Id + " - " + getPrefix() + " - initializeUI label:" + label);
+			onConsole?.Invoke(Id + " - " + Prefix + " - initializeUI label:" + label);
 			Label = label;
 			initializeUI();
 		}
 
 		public void setLabel(string label)
 		{
-			onConsole?.Invoke(Id + " - " + getPrefix() + " - setLabel " + label);
+			onConsole?.Invoke(Id + " - " + Prefix + " - setLabel " + label);
 			Label = label;
 			setProperty<string>(prLabel, Label);
 		}
