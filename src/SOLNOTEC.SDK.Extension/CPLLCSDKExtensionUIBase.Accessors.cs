@@ -96,28 +96,7 @@ namespace SOLNOTEC.SDK.Extension
         // Id: the index is the number (instanceIndex), Id the prefixed name of it (Prefix; pr(suffix) names a property).
 
         // =================================================================================
-        // List
-
-        public bool List
-        {
-            get { return instanceList; }
-            set { instanceList = value; }
-        }
-
-        protected bool _isList
-        {
-            get { return instanceList; }
-            set { instanceList = value; }
-        }
-
-        protected bool isList
-        {
-            get { return instanceList; }
-            set { instanceList = value; }
-        }
-
-        protected void setIsList(bool value) { instanceList = value; }
-        protected void establish(bool value) { instanceList = value; }
+        // List: callers read and set the field instanceList (above).
 
         // =================================================================================
         // Number of items

@@ -40,7 +40,7 @@ namespace SOLNOTEC.SDK.Extension
             this.settings = settings;
             this.setType(settings.coverType);
             this.instanceIndex = id;
-            this.isList = isList;
+            this.instanceList = isList;
 
             Prefix = XUI.prefix + "E";
 

@@ -120,7 +120,7 @@ namespace SOLNOTEC.SDK.Extension
             Settings = settings;
             setType(Settings.coverType);
             instanceIndex = id;
-            setIsList(isList);
+            instanceList = isList;
             mAlwaysTrigger = alwaysTrigger;
             
             Prefix = "cover";
@@ -293,7 +293,7 @@ namespace SOLNOTEC.SDK.Extension
             addSaved<string>(attributeIO(), "false");
             if (Settings.promptStop && !Settings.forceStop) Owner.nd.addBoolean(attributeStop(), "Show Stop Button", "UISTOP", Settings.defStop, true, false);
             if (!Settings.promptFields) return;
-            if (!isList) Owner.nd.addString(attributeTitle(), "UI Text for Cover", "UITEXT", CPLLCIO.checkTranslation(Settings.uiTitle), true, false);
+            if (!instanceList) Owner.nd.addString(attributeTitle(), "UI Text for Cover", "UITEXT", CPLLCIO.checkTranslation(Settings.uiTitle), true, false);
             Owner.nd.addString(attributeIcon("Close"), string.Format("{0} - {1} Icon", Name, Close.uiText), string.Format("EIPJOIN:1=Icon:{0}", Close.uiText), Close.icon, true, false);
             Owner.nd.addString(attributeText("Close"), string.Format("{0} - {1} Text", Name, Close.uiText), string.Format("EIPJOIN:1={0}:SERIAL", Close.uiText), Close.uiText, true, false);
             Owner.nd.addString(attributeFB("Close"), string.Format("{0} - {1} Feedback", Name, Close.uiText), string.Format("EIPJOIN:1=ClosedText:{0}", Close.uiText), Close.uiFeedback, true, false);
@@ -318,7 +318,7 @@ namespace SOLNOTEC.SDK.Extension
                 if (stopDevice != null) stopDevice.hasStop = true;
             }
             if (!Settings.promptFields) return;
-            if (!isList) { Settings.uiTitle = Owner.nd.getString(attributeTitle()); Settings.coverType = Settings.uiTitle; }
+            if (!instanceList) { Settings.uiTitle = Owner.nd.getString(attributeTitle()); Settings.coverType = Settings.uiTitle; }
             Close.icon = Owner.nd.getString(attributeIcon("Close"));
             Close.uiText = Owner.nd.getString(attributeText("Close"));
             Close.uiFeedback = Owner.nd.getString(attributeFB("Close"));
@@ -639,7 +639,7 @@ namespace SOLNOTEC.SDK.Extension
             pclose().updateUI(Close.active, ((!Value || wasStopped) && !isMoving));
             pstop().updateUI(Stop.active, isMoving);
             popen().updateUI(Open.active, ((Value || wasStopped) && !isMoving));
-            if (!isList) this.setProperty<string>("UITEXT", Settings.uiTitle);
+            if (!instanceList) this.setProperty<string>("UITEXT", Settings.uiTitle);
             this.setProperty<string>("Icon", getIcon());
             this.setProperty<string>("PositionFB", getFB());
             this.setProperty<string>("FB", getFB());

@@ -25,7 +25,7 @@ namespace SOLNOTEC.SDK.Extension
             this.Settings = settings;
             this.setType(settings.coverType);
             this.instanceIndex = id;
-            this.List = isList;
+            this.instanceList = isList;
 
             this.Prefix = "UI";
         }
@@ -70,9 +70,9 @@ namespace SOLNOTEC.SDK.Extension
 
         public override void establishAttributes()
         {
-            this.onConsole?.Invoke($"{this.Id} {this.Name} establishAttributes hasAttributes ({this.List}).");
+            this.onConsole?.Invoke($"{this.Id} {this.Name} establishAttributes hasAttributes ({this.instanceList}).");
 
-            if (this.List)
+            if (this.instanceList)
             {
                 if (this.Settings.promptClick) { this.Owner.nd.addBoolean(this.attrC(), this.Name + " Offers Click.", "Offers Click.", this.Settings.defClick, true, false); }
 

@@ -44,7 +44,7 @@ namespace SOLNOTEC.SDK.Extension {
       Settings = settings;
       setType(settings.coverType);
       this.instanceIndex = id;
-      _isList = isList;
+      instanceList = isList;
       _alwaysTrigger = alwaysTrigger;
       Prefix = GetType().Name;
       On = on;
@@ -115,7 +115,7 @@ namespace SOLNOTEC.SDK.Extension {
       onConsole?.Invoke(string.Format("{0}: {1} establishAttributes. prompt? {2}", Id, instanceName, Settings.promptFields));
       addSaved<string>(PropertyValue, "Off");
       if (!Settings.promptFields) return;
-      if (!_isList) {
+      if (!instanceList) {
         string title = CPLLCIO.checkTranslation(Settings.uiTitle);
         Owner.nd.addString(PropertyUITitle, "UI Title", "Title shown in the UI.", title, true, false);
       }
@@ -173,7 +173,7 @@ namespace SOLNOTEC.SDK.Extension {
       Value = getSaved<string>(PropertyValue, "Off") == "On";
       onConsole?.Invoke(string.Format("{0}: {1} retrieveAttributes. Value={2} prompt? {3}", Id, instanceName, Value, Settings.promptFields));
       if (!Settings.promptFields) return;
-      if (!_isList) Settings.uiTitle = Owner.nd.getString(PropertyUITitle);
+      if (!instanceList) Settings.uiTitle = Owner.nd.getString(PropertyUITitle);
       On.icon = Owner.nd.getString(IconAttribute("On"));
       On.uiText = Owner.nd.getString(LabelAttribute("On"));
       On.uiFeedback = Owner.nd.getString(FeedbackAttribute("On"));
@@ -322,7 +322,7 @@ namespace SOLNOTEC.SDK.Extension {
       if (!uiInitialized) initializeUI();
       _on.updateUI(On.active, !isWaiting && !Value);
       _off.updateUI(Off.active, !isWaiting && Value);
-      if (_isList) {
+      if (instanceList) {
         if (_useUIWaiting) {
           setProperty(_uiPath, getFB());
         }

@@ -29,7 +29,7 @@ namespace SOLNOTEC.SDK.Extension
             setType( settings.coverType );
 
             instanceIndex = id;
-            establish( isList );
+            instanceList = isList;
 
             Prefix = "transitions";
         }
