@@ -99,16 +99,7 @@ namespace SOLNOTEC.SDK.Extension
         // List: callers read and set the field instanceList (above).
 
         // =================================================================================
-        // Number of items
-
-        protected int _maximum
-        {
-            get { return instanceCount; }
-            set { instanceCount = value; }
-        }
-
-        protected int totalNumber() { return instanceCount; }
-        protected void setNumber(int value) { instanceCount = value; }
+        // Number of items: callers read and set the field instanceCount (above).
 
         // =================================================================================
         // Actions and events

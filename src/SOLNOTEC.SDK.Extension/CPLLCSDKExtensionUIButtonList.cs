@@ -77,7 +77,7 @@ namespace SOLNOTEC.SDK.Extension
             Settings = owner?.Settings;
             setType(type);
             instanceIndex = id;
-            setNumber(System.Math.Max(0, System.Math.Min(number, cLimit)));
+            instanceCount = System.Math.Max(0, System.Math.Min(number, cLimit));
             Item = item.Trim();
             compactItem = CPLLCSDKUIX.uiRemoveSpaces(Item);
             camelItem = string.Format(StringTable.Get(1592889364), char.ToLowerInvariant(compactItem[0]), compactItem.Substring(1));
@@ -85,7 +85,7 @@ namespace SOLNOTEC.SDK.Extension
             Prefix = StringTable.Get(1592889416);
             hasVisible = false;
             hasEnable = false;
-            for (int i = 0; i < totalNumber(); i++)
+            for (int i = 0; i < instanceCount; i++)
                 Buttons.Add(new CPLLCSDKExtensionUIButton(Owner, ioText(i), id + i, new CPLLCSDKUIXButton() { index = i }) { hasSequence = false, hasEvent = false, triggerOnPress = false });
         }
         public System.Collections.Generic.List<CPLLCSDKExtensionUIButton> Buttons {
@@ -138,7 +138,7 @@ namespace SOLNOTEC.SDK.Extension
             onConsole?.Invoke(Id + StringTable.Get(1592887116) + instanceName + StringTable.Get(1592908082));
             deviceItems.Clear();
             if (items == null) return;
-            foreach (var item in items.Take(totalNumber()))
+            foreach (var item in items.Take(instanceCount))
                 deviceItems.Add(item ?? new string[0]);
         }
         private string[] deviceParameters (int index, int cols) {
@@ -161,7 +161,7 @@ namespace SOLNOTEC.SDK.Extension
         public override void establishAttributes() {
             onConsole?.Invoke(Id + StringTable.Get(1592887116) + instanceName + StringTable.Get(1592906967));
             if (!fromDevice)
-                for (int i = 0; i < totalNumber(); i++)
+                for (int i = 0; i < instanceCount; i++)
                 addParameters(ioText(i), ioLabel(i), Parameters, Example, string.Empty, false);
             addSaved<long>(ioSave, 0);
         }

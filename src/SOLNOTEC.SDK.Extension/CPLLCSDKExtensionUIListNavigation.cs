@@ -32,7 +32,7 @@ namespace SOLNOTEC.SDK.Extension
             Owner = owner;
             setType(type);
             instanceIndex = id;
-            setNumber(Math.Max(0, number));
+            instanceCount = Math.Max(0, number);
 
             Prefix = "list";
 
@@ -41,7 +41,7 @@ namespace SOLNOTEC.SDK.Extension
 
             // Create Buttons
 
-            for (int i = 0; i < totalNumber(); i++)
+            for (int i = 0; i < instanceCount; i++)
             {
                 CPLLCSDKUIXButton ux = new CPLLCSDKUIXButton();
                 ux.index = i;

@@ -20,7 +20,7 @@ namespace SOLNOTEC.SDK.Extension
             Settings = owner?.Settings;
             setType(type);
             instanceIndex = id;
-            setNumber(Math.Max(0, Math.Min(number, cLimit)));
+            instanceCount = Math.Max(0, Math.Min(number, cLimit));
             setItem(item.Trim());
 
             _itemCompact = CPLLCSDKUIX.uiRemoveSpaces(Item);
@@ -31,8 +31,8 @@ namespace SOLNOTEC.SDK.Extension
             hasVisible = false;
             hasEnable = false;
 
-            _states = new System.Nullable<bool>[totalNumber()];
-            _available = Enumerable.Repeat(true, totalNumber()).ToArray();
+            _states = new System.Nullable<bool>[instanceCount];
+            _available = Enumerable.Repeat(true, instanceCount).ToArray();
 
 
             // Alerts
@@ -42,7 +42,7 @@ namespace SOLNOTEC.SDK.Extension
             _alerts.addChoice("Off", null);
             _alerts.addChoice("Cancel", null);
 
-            _status = new CPLLCSDKExtensionUIListStatusButton(owner, Item, id, totalNumber(), hasAction: true, hasStatusIcon: true);
+            _status = new CPLLCSDKExtensionUIListStatusButton(owner, Item, id, instanceCount, hasAction: true, hasStatusIcon: true);
             foreach (CPLLCSDKExtensionUIStatusButton button in _status.Buttons)
             {
                 button.hasSequence = false;
@@ -220,7 +220,7 @@ namespace SOLNOTEC.SDK.Extension
         {
             onConsole?.Invoke(string.Format("{0} <{1}> setDefaultName, index={2}, name={3}", Id, Name, index, name));
 
-            if ((index < 0) || (index >= totalNumber())) return;
+            if ((index < 0) || (index >= instanceCount)) return;
 
             if (string.IsNullOrWhiteSpace(name)) return;
 
@@ -252,11 +252,11 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         public override void establishAttributes()
         {
-            onConsole?.Invoke(string.Format("{0} <{1}> Establish Attributes, numberOfButtons={2}", Id, Name, totalNumber()));
+            onConsole?.Invoke(string.Format("{0} <{1}> Establish Attributes, numberOfButtons={2}", Id, Name, instanceCount));
 
             // All defined buttons
 
-            for (int index = 0; index < totalNumber(); index++)
+            for (int index = 0; index < instanceCount; index++)
             {
                 Owner.nd.addString(ioText(index), ioLabel(index), "Entered Name for Ouput Relay ID.", string.Empty, false, false);
             }
@@ -276,7 +276,7 @@ namespace SOLNOTEC.SDK.Extension
 
             // Defined Labels
 
-            for (int index = 0; index < totalNumber(); index++)
+            for (int index = 0; index < instanceCount; index++)
             {
                 string name = Owner.nd.getString(ioText(index))?.Trim() ?? string.Empty;
 
@@ -390,7 +390,7 @@ namespace SOLNOTEC.SDK.Extension
         {
             onConsole?.Invoke(string.Format("{0} <{1}> Establish Events, count={2}", Id, Name, Count));
 
-            for (int index = 0; index < totalNumber(); index++)
+            for (int index = 0; index < instanceCount; index++)
             {
                 removeEvent(caListOn(index));
                 removeEvent(caListOff(index));
@@ -455,7 +455,7 @@ namespace SOLNOTEC.SDK.Extension
         {
             onConsole?.Invoke(string.Format("{0} <{1}> setState, index={2}, on={3}, available={4}", Id, Name, index, on, available));
 
-            if ((index < 0) || (index >= totalNumber())) return;
+            if ((index < 0) || (index >= instanceCount)) return;
 
             System.Nullable<bool> last = _states[index];
 

@@ -21,15 +21,15 @@ namespace SOLNOTEC.SDK.Extension
             Settings = owner?.Settings;
             setType(type);
             instanceIndex = id;
-            setNumber(Math.Max(0, maximum));
+            instanceCount = Math.Max(0, maximum);
             setHasAction(hasAction);
             enableEvents(hasAction);
 
             Prefix = "status_buttons";
 
-            setMaximum(totalNumber());
+            setMaximum(instanceCount);
 
-            for (int index = 0; index < totalNumber(); index++)
+            for (int index = 0; index < instanceCount; index++)
             {
                 CPLLCSDKUIXButton ux = new CPLLCSDKUIXButton();
                 ux.index = index;
@@ -134,7 +134,7 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         public override void establishProperties()
         {
-            onConsole?.Invoke(string.Format("{0} <{1}> Establish Properties, count={2}", Id, Name, totalNumber()));
+            onConsole?.Invoke(string.Format("{0} <{1}> Establish Properties, count={2}", Id, Name, instanceCount));
 
             foreach (CPLLCSDKExtensionUIStatusButton item in Buttons)
             {

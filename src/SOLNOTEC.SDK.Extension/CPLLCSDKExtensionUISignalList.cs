@@ -34,11 +34,11 @@ namespace SOLNOTEC.SDK.Extension {
       Settings = owner?.Settings;
       setType(type);
       this.instanceIndex = id;
-      _maximum = Math.Max(0, Math.Min(number, cLimit));
+      instanceCount = Math.Max(0, Math.Min(number, cLimit));
       Prefix = GetType().Name;
       hasVisible = false;
       hasEnable = false;
-      for (int i = 0; i < _maximum; i++)
+      for (int i = 0; i < instanceCount; i++)
         Signals.Add(new CPLLCSDKExtensionUISignal(Owner, id + i, i + 1));
     }
 
@@ -55,7 +55,7 @@ namespace SOLNOTEC.SDK.Extension {
     public override void Link(bool isTesting = false) {
       onConsole?.Invoke(string.Format("{0}: {1} offline link used? {2}", Id, Name, isTesting));
       base.Link(isTesting);
-      for (int i = 0; i < _maximum; i++) {
+      for (int i = 0; i < instanceCount; i++) {
         int index = i;
         CPLLCSDKExtensionUISignal s = Signals[i];
         s.onConsole = Owner.onConsole;
@@ -76,7 +76,7 @@ namespace SOLNOTEC.SDK.Extension {
     // Attributes
 
     public override void establishAttributes() {
-      onConsole?.Invoke(string.Format("{0}: {1} establishAttributes. max={2}", Id, Name, _maximum));
+      onConsole?.Invoke(string.Format("{0}: {1} establishAttributes. max={2}", Id, Name, instanceCount));
       foreach (CPLLCSDKExtensionUISignal s in Signals)
         s.establishAttributes();
     }
