@@ -102,18 +102,7 @@ namespace SOLNOTEC.SDK.Extension
         // Number of items: callers read and set the field instanceCount (above).
 
         // =================================================================================
-        // Actions and events
-
-        protected bool hasAction() { return hasActions; }
-        protected void setHasAction(bool value) { hasActions = value; }
-
-        protected bool hasEvents() { return hasEvent; }
-        protected void hasEvents(bool value) { hasEvent = value; }
-        protected void enableEvents(bool value) { hasEvent = value; }
-        protected void setEvents(bool value) { hasEvent = value; }
-        protected void setHasLongEvents(bool value) { hasEvent = value; }
-        protected bool isTransitionalEvents() { return hasEvent; }
-        protected void setTransitionalEvents(bool value) { hasEvent = value; }
+        // Actions and events: callers read and set the fields hasActions and hasEvent (CPLLCSDKExtensionUIBase.cs).
 
         // =================================================================================
         // UI initialized

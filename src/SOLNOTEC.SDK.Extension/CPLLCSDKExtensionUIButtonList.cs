@@ -234,10 +234,10 @@ namespace SOLNOTEC.SDK.Extension
     	}
         ///<summary> Selects the button and newly updates state. Saves index. </summary>
         protected void select(CPLLCSDKExtensionUIButton button) {
-            onConsole?.Invoke(string.Format(StringTable.Get(1592889705), Id, instanceName, button.Value.index, hasEvents()));
+            onConsole?.Invoke(string.Format(StringTable.Get(1592889705), Id, instanceName, button.Value.index, hasEvent));
             Last = button.Value.index;
             storeSaved<long>(ioSave, Last + 1);
-            if (hasEvents())
+            if (hasEvent)
                 raisePressed(Last);
             onStateChanged?.Invoke(button.Value.icon, button.Value.text);
         }
@@ -257,10 +257,10 @@ namespace SOLNOTEC.SDK.Extension
  	    }
         ///<summary> Presses the button as the device is now: its state follows, no event is raised. </summary>
         protected void pressAsNow(int index) {
-            bool events = hasEvents();
-            setEvents(false);
+            bool events = hasEvent;
+            hasEvent = false;
             handlePress(index);
-            setEvents(events);
+            hasEvent = events;
         }
         ///<summary> Moves to the next button not disabled or the first button not blocked. </summary>
         public void next() {
@@ -282,7 +282,7 @@ namespace SOLNOTEC.SDK.Extension
                     addEvent(eventName(index), button.Value.text + StringTable.Get(1592889091));
             }
             // Allow events to be raised again.
-            setEvents(true);
+            hasEvent = true;
         }
         public override string createUI(int indent = 15) {
             onConsole?.Invoke(string.Format(StringTable.Get(1592887548), Id, instanceName, indent));

@@ -348,7 +348,7 @@ namespace SOLNOTEC.SDK.Extension
             uiSmart?.establishEvents();
             uiSync?.establishEvents();
 
-            setHasLongEvents(true);
+            hasEvent = true;
         }
 
         public override string createUI(int indent = 15)

@@ -84,7 +84,7 @@ namespace SOLNOTEC.SDK.Extension
                 }
             }
 
-            enableEvents(true);
+            hasEvent = true;
         }
 
         protected override void raisePressed(int index)

@@ -22,8 +22,8 @@ namespace SOLNOTEC.SDK.Extension
             setType(type);
             instanceIndex = id;
             instanceCount = Math.Max(0, maximum);
-            setHasAction(hasAction);
-            enableEvents(hasAction);
+            hasActions = hasAction;
+            hasEvent = hasAction;
 
             Prefix = "status_buttons";
 
@@ -148,9 +148,9 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         public override void establishActions()
         {
-            onConsole?.Invoke(string.Format("{0} <{1}> Establish Actions, hasAction={2}", Id, Name, hasAction()));
+            onConsole?.Invoke(string.Format("{0} <{1}> Establish Actions, hasAction={2}", Id, Name, hasActions));
 
-            if (!hasAction()) return;
+            if (!hasActions) return;
 
             foreach (CPLLCSDKExtensionUIStatusButton item in Buttons)
             {
@@ -167,9 +167,9 @@ namespace SOLNOTEC.SDK.Extension
 
         public override void establishEvents()
         {
-            onConsole?.Invoke(string.Format("{0} <{1}> Establish Events, hasEvent={2}", Id, Name, hasEvents()));
+            onConsole?.Invoke(string.Format("{0} <{1}> Establish Events, hasEvent={2}", Id, Name, hasEvent));
 
-            if (!hasEvents()) return;
+            if (!hasEvent) return;
 
             foreach (CPLLCSDKExtensionUIStatusButton item in Buttons)
             {

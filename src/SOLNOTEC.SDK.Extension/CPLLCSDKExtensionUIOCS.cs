@@ -553,7 +553,7 @@ namespace SOLNOTEC.SDK.Extension
                 popen().triggerOnPress = false;
                 popen().establishEvents();
                 
-                setTransitionalEvents(true);
+                hasEvent = true;
             }
             catch (Exception e)
             {
@@ -563,7 +563,7 @@ namespace SOLNOTEC.SDK.Extension
 
         private bool setEventKey(int i)
         {
-            bool updated = isTransitionalEvents() && (eventsPressed != i || mAlwaysTrigger);
+            bool updated = hasEvent && (eventsPressed != i || mAlwaysTrigger);
             eventsPressed = i;
             return updated;
         }

@@ -442,7 +442,7 @@ namespace SOLNOTEC.SDK.Extension
 
             this.addEvent("EventPinLocked", name + " PIN Code.");
             this.addEvent("EventPinUnlocked", name + " PIN Code is unlocked.");
-            this.setEvents(true);
+            this.hasEvent = true;
         }
 
         // Called from extension constructor.  Establishes available properties.  Define variables and functions as a property in Crestron Neo; use extension's "Prefix" to define group as a property or function.

@@ -466,7 +466,7 @@ isActive: {isActive}");
             addEvent(modeOffString, "mode_off");
             addEvent(warmerThanString, "warmer_than_setpoint");
             addEvent(coolerThanString, "cooler_than_setpoint");
-            hasEvents(true);
+            hasEvent = true;
         }
 
         private void handleTemp()
@@ -505,14 +505,14 @@ hasCurrentTemp: {device.hasCurrentTemp}");
             var comp = temp > pt ? 1 : temp < pt ? -1 : 0;
             if (comp == 0 || comp == execution) return;
             SetExecution(comp);
-            if (hasEvents())
+            if (hasEvent)
                 raiseEvent(comp > 0 ? warmerThanString : coolerThanString);
         }
 
         public void triggerOn()
         {
             onConsole?.Invoke($"{Id}:{Type} is triggering on ...");
-            if (triggered != 2 && hasEvents())
+            if (triggered != 2 && hasEvent)
                 raiseEvent(modeChanged);
             SetTriggered(2);
         }
@@ -520,7 +520,7 @@ hasCurrentTemp: {device.hasCurrentTemp}");
         public void triggerOff()
         {
             onConsole?.Invoke($"{Id}:{Type} is triggering off ...");
-            if (triggered != 3 && hasEvents())
+            if (triggered != 3 && hasEvent)
                 raiseEvent(modeOffString);
             SetTriggered(3);
         }
