@@ -349,7 +349,7 @@ namespace SOLNOTEC.SDK.Extension
 
 			_slider().initializeUI(_relSeconds() ? "progress" : "autoClose");
 			_control().initializeUI();
-			setIsUIInitialized(true);
+			uiInitialized = true;
 		}
 		public override void updateUI(bool visible = true, bool enabled = true)
 		{

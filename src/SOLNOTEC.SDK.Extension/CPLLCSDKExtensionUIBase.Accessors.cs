@@ -113,12 +113,6 @@ namespace SOLNOTEC.SDK.Extension
             set { hasBeenInitialized = value; }
         }
 
-        protected bool getIsUIInitialized() { return hasBeenInitialized; }
-        protected void setIsUIInitialized(bool value) { hasBeenInitialized = value; }
-        protected bool isInitialized() { return hasBeenInitialized; }
-        protected bool isInitialize() { return hasBeenInitialized; }
-        protected void setInitialize(bool value) { hasBeenInitialized = value; }
-
         // =================================================================================
         // Console handed on to the child extensions
 

@@ -509,15 +509,15 @@ namespace SOLNOTEC.SDK.Extension
             this._ButtonUpdate().setButton("Clear", "Mode");
             this._ButtonClear().setButton("Delete", "Delete");
 
-            this.setIsUIInitialized(true);
+            this.uiInitialized = true;
         }
 
         // Called from panelCommmonSigChange to update join value with initialized variable when a change occures.  Reset flag after all devices call ui sigInitialized has changed.
         public override void updateUI(bool visible = true, bool enabled = true)
         {
-            this.onConsole?.Invoke($"UI {this.Id} {this.Name} UI updateUI({visible}, {enabled}) is initilaized by child ({this.isInitialized()}).");
+            this.onConsole?.Invoke($"UI {this.Id} {this.Name} UI updateUI({visible}, {enabled}) is initilaized by child ({this.uiInitialized}).");
 
-            if (!this.isInitialized()) { this.initializeUI(); }
+            if (!this.uiInitialized) { this.initializeUI(); }
 
             this._Keypad().updateUI();
             this._ButtonView().updateUI();

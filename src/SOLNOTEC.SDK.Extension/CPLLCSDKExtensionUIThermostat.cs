@@ -668,7 +668,7 @@ value: {Value}");
             this.setProperty(heatSetpointString, heat);
             this.setProperty(coolSetpointString, cool);
             this.setProperty(autoSetpointString, auto);
-            setInitialize(true);
+            uiInitialized = true;
         }
 
         public override void updateDeviceValues()
@@ -694,7 +694,7 @@ value: {Value}");
                 $@"{Id}:{Type} is updating UI:
 Value: {Value}
 visible: {visible}");
-            if (!isInitialize())
+            if (!uiInitialized)
             {
                 initializeUI();
             }

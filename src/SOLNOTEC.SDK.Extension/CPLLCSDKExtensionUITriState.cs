@@ -636,14 +636,14 @@ namespace SOLNOTEC.SDK.Extension
 			getTiltOpenButton()?.initializeUI();
 			getTiltCloseButton()?.initializeUI();
 
-			setIsUIInitialized(true);
+			uiInitialized = true;
 		}
 
 		public override void updateUI(bool visible = true, bool enabled = true)
 		{
 			onConsole?.Invoke(string.Format(" - {0} - {1} - updateUI Value:{2} isMoving:{3}", Id, Prefix, Value, getOCS().isMoving));
 			
-			if (!getIsUIInitialized())
+			if (!uiInitialized)
 				initializeUI();
 			
 			getOCS().updateUI(true, true);
