@@ -169,11 +169,11 @@ namespace SOLNOTEC.SDK.Extension
 			onConsole?.Invoke($"{Id}.{Name}: starting Link: {isTesting}");
 			base.Link(isTesting);
 
-			_slider().onConsole = _console;
+			_slider().onConsole = forwardConsole;
 			_slider().onException = onException;
 			_slider().onValueChanged = (long i) => { _handleUIValueChanged(i); };
 
-			_control().onConsole = _console;
+			_control().onConsole = forwardConsole;
 			_control().onException = onException;
 			_control().onButtonPressed = () => { _buttonPressed(); };
 		}

@@ -5,7 +5,7 @@ using SOLNOTEC.BaseClass;
 namespace SOLNOTEC.SDK.Extension
 {
     /// <summary>
-    /// The accessors the UI extensions call, each under the names its callers use.
+    /// The accessors the UI extensions call, each under one name; a banner with nothing under it names what callers use.
     /// Every name hands on to one of the fields of CPLLCSDKExtensionUIBase.
     /// </summary>
     public partial class CPLLCSDKExtensionUIBase
@@ -120,11 +120,5 @@ namespace SOLNOTEC.SDK.Extension
         {
             onConsole?.Invoke(message);
         }
-
-        protected Action<string> relayConsole { get { return forwardConsole; } }
-        protected Action<string> parentConsole { get { return forwardConsole; } }
-        protected Action<string> onConsoleAdmin { get { return forwardConsole; } }
-        protected Action<string> _console { get { return forwardConsole; } }
-        protected Action<string> feedback { get { return forwardConsole; } }
     }
 }

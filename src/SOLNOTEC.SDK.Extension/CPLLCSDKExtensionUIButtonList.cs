@@ -119,7 +119,7 @@ namespace SOLNOTEC.SDK.Extension
             base.Link(isTesting);
             foreach (var button in Buttons) {
                 int index = button.Value.index;
-                button.onConsole = relayConsole;
+                button.onConsole = forwardConsole;
                 button.onException = onException;
                 button.onButtonPressed = () => handlePress(index);
             }

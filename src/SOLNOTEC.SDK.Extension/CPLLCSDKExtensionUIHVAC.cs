@@ -181,14 +181,14 @@ namespace SOLNOTEC.SDK.Extension
             var p = prompts;
             if (p != null)
             {
-                p.onConsole = onConsoleAdmin;
+                p.onConsole = forwardConsole;
                 p.onException = onException;
             }
 
             var thermo = thermostat;
             if (thermo != null)
             {
-                thermo.onConsole = onConsoleAdmin;
+                thermo.onConsole = forwardConsole;
                 thermo.onException = onException;
                 thermo.onHeatSetpointChanged = handleHeat;
                 thermo.onCoolSetpointChanged = handleCool;
@@ -198,7 +198,7 @@ namespace SOLNOTEC.SDK.Extension
             var dh = displayHumidity;
             if (dh != null)
             {
-                dh.onConsole = onConsoleAdmin;
+                dh.onConsole = forwardConsole;
                 dh.onException = onException;
             }
 
@@ -209,7 +209,7 @@ namespace SOLNOTEC.SDK.Extension
 
             if (uiSync != null)
             {
-                uiSync.onConsole = onConsoleAdmin;
+                uiSync.onConsole = forwardConsole;
                 uiSync.onException = onException;
                 uiSync.onButtonPressed = handleBtnSync;
             }
@@ -222,7 +222,7 @@ namespace SOLNOTEC.SDK.Extension
                 return;
             }
 
-            ui.onConsole = onConsoleAdmin;
+            ui.onConsole = forwardConsole;
             ui.onException = onException;
             ui.onValueChanged = handler;
         }

@@ -98,7 +98,7 @@ namespace SOLNOTEC.SDK.Extension
             {
                 int index = item.Value.index;
 
-                item.onConsole = feedback;
+                item.onConsole = forwardConsole;
                 item.onException = onException;
                 item.onButtonPressed = delegate () { handlePress(index); };
             }

@@ -159,12 +159,12 @@ namespace SOLNOTEC.SDK.Extension
 
             base.Link(isTesting);
 
-            _status.onConsole = feedback;
+            _status.onConsole = forwardConsole;
             _status.onException = onException;
             _status.onButtonPressed = handleSelect;
             _status.Link(isTesting);
 
-            _alerts.onConsole = feedback;
+            _alerts.onConsole = forwardConsole;
             _alerts.onException = onException;
             _alerts.onButtonPressed = handleAlert;
             _alerts.Link(isTesting);

@@ -271,15 +271,15 @@ namespace SOLNOTEC.SDK.Extension
         {
             onConsole?.Invoke($"{Id}:{Name}:Link(isTesting={isTesting})");
             base.Link(isTesting);
-            popen().onConsole = relayConsole;
+            popen().onConsole = forwardConsole;
             popen().onException = onException;
             popen().onButtonPressed = pressOpen;
             
-            pclose().onConsole = relayConsole;
+            pclose().onConsole = forwardConsole;
             pclose().onException = onException;
             pclose().onButtonPressed = pressClose;
 
-            pstop().onConsole = relayConsole;
+            pstop().onConsole = forwardConsole;
             pstop().onException = onException;
             pstop().onButtonPressed = handleStop;
         }

@@ -72,11 +72,11 @@ namespace SOLNOTEC.SDK.Extension
         {
             onConsole?.Invoke($"{Id}:{Name}:Link(isTesting={isTesting})");
             base.Link(isTesting);
-            bOn.onConsole = relayConsole;
+            bOn.onConsole = forwardConsole;
             bOn.onException = onException;
             bOn.onButtonPressed = pressOn;
             
-            bOff.onConsole = relayConsole;
+            bOff.onConsole = forwardConsole;
             bOff.onException = onException;
             bOff.onButtonPressed = pressOff;
         }

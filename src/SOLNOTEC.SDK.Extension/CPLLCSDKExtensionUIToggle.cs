@@ -161,23 +161,23 @@ namespace SOLNOTEC.SDK.Extension
 
             if (hasUi)
             {
-                Button.onConsole = parentConsole;
+                Button.onConsole = forwardConsole;
                 Button.onException = onException;
 
                 Button.onButtonPressed = hmiClosingActions;
             }
 
-            promptsDevice.onConsole = parentConsole;
+            promptsDevice.onConsole = forwardConsole;
             promptsDevice.onException = onException;
 
-            relayDevice.onConsole = parentConsole;
+            relayDevice.onConsole = forwardConsole;
             relayDevice.onException = onException;
             relayDevice.onButtonPressed = defaultButtonUIFeedback;
             relayDevice.onStateChanged = handleStateChange;
             relayDevice.onValueChanged = handleOnValueChanged;
             relayDevice.Link( isTesting );
 
-            autoCloseDevice.onConsole = parentConsole;
+            autoCloseDevice.onConsole = forwardConsole;
             autoCloseDevice.onException = onException;
             autoCloseDevice.onButtonPressed = handleAutoCloseUIFeedback;
             autoCloseDevice.onValueChanged = handleCountChange;
@@ -185,7 +185,7 @@ namespace SOLNOTEC.SDK.Extension
             autoCloseDevice.onCountDown = hmiButtonUIFeedback;
             autoCloseDevice.Link( isTesting );
 
-            feedbackDevice.onConsole = parentConsole;
+            feedbackDevice.onConsole = forwardConsole;
             feedbackDevice.onException = onException;
             feedbackDevice.onValueChanged = handleTimerExpired;
             feedbackDevice.Link( isTesting );
