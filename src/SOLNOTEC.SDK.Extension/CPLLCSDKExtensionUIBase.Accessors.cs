@@ -5,7 +5,7 @@ using SOLNOTEC.BaseClass;
 namespace SOLNOTEC.SDK.Extension
 {
     /// <summary>
-    /// The accessors the UI extensions call, each under one name; a banner with nothing under it names what callers use.
+    /// The accessors the UI extensions call, each under one name.
     /// Every name hands on to one of the fields of CPLLCSDKExtensionUIBase.
     /// </summary>
     public partial class CPLLCSDKExtensionUIBase
@@ -88,21 +88,6 @@ namespace SOLNOTEC.SDK.Extension
 
         protected string subType(string sub) { return friendlyName(instanceType, sub); }
         protected void _notNull(string value) { if (value != null) setType(value); }
-
-        // =================================================================================
-        // Name: callers read and set Name (CPLLCSDKExtensionUIBase.cs); Relay, Toggle and AutoClose override Name and use instanceName.
-
-        // =================================================================================
-        // Id: the index is the number (instanceIndex), Id the prefixed name of it (Prefix; pr(suffix) names a property).
-
-        // =================================================================================
-        // List: callers read and set the field instanceList (above).
-
-        // =================================================================================
-        // Number of items: callers read and set the field instanceCount (above).
-
-        // =================================================================================
-        // Actions and events: callers read and set the fields hasActions and hasEvent (CPLLCSDKExtensionUIBase.cs).
 
         // =================================================================================
         // UI initialized
